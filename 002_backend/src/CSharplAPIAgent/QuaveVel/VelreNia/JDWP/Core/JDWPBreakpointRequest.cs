@@ -1,0 +1,9 @@
+namespace VelreNia.JDWP
+{
+    internal class JDWPBreakpointRequest : JDWPEventRequest
+    {
+        internal JDWPBreakpointRequest(JDWPVirtualMachine virtualMachine) : base(virtualMachine, JDWPEventKind.BREAKPOINT, JDWPSuspendPolicy.ALL)
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace VelreNia.JDWP
+{
+    internal class JDWPPlsqlBFileValue : JDWPPlsqlLobValue
+    {
+        internal JDWPPlsqlBFileValue(
+            JDWPVirtualMachine virtualMachine,
+            byte[] id
+            )
+            :
+                base(virtualMachine, id, JDWPTypeEnum.BFILE)
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace VelreNia.JDWP
+{
+    internal class JDWPPlsqlDateValue : JDWPPlsqlValue
+    {
+        internal JDWPPlsqlDateValue(
+            JDWPVirtualMachine virtualMachine,
+            byte[] id
+            )
+            :
+                base(virtualMachine, id, JDWPTypeEnum.DATE)
+        {
+
+        }
+    }
+}
