@@ -25,6 +25,7 @@ namespace OracleInternal.StatementsInfo
             m_vRuleProcessorTableDictionary.Add("subprg_body", new OracleMbEarleyRuleMultiProcessorTable(grammar, LsSubprogramBodyRulesMultiProcessors.s_vRuleProcessorItems));
             m_vRuleProcessorTableDictionary.Add("subprg_i", new OracleMbEarleyRuleMultiProcessorTable(grammar, LsSubprogramRulesMultiProcessors.s_vRuleProcessorItems));
             m_vRuleProcessorTableDictionary.Add("subprg_spec", new OracleMbEarleyRuleMultiProcessorTable(grammar, LsSubprogramSpecificationRulesMultiProcessors.s_vRuleProcessorItems));
+            m_vRuleProcessorTableDictionary.Add("fml_part", new OracleMbEarleyRuleMultiProcessorTable(grammar, LsSubprogramSpecificationRulesMultiProcessors.s_vRuleProcessorItems));
             m_vRuleProcessorTableDictionary.Add("prm_spec", new OracleMbEarleyRuleMultiProcessorTable(grammar, LsParameterSpecificationRulesMultiProcessors.s_vRuleProcessorItems));
 
             m_vRuleProcessorTableDictionary.Add("aliased_dml_table_expression_clause", new OracleMbEarleyRuleMultiProcessorTable(grammar, LsAliasedDmlTableExpressionRulesMultiProcessors.s_vRuleProcessorItems));
