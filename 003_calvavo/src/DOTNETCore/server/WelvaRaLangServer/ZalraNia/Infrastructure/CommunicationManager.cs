@@ -252,7 +252,7 @@ namespace ZalraNia.Infrastructure
         /// <param name="handler">The handler that would exercised on receiving the request on the request object.</param>
         /// <param name="replaceRequest">Flag used to indicate if the request should be overriden if it has already been added to the dictionary.</param>
         public void AddRequestHandler<TArguments, TResult>(RequestStronglyTyped<TArguments, TResult> request,
-            Func<IContext<TResult>, TArguments, Task<TResult>> handler, bool replaceRequest)
+            Func<IContext<TResult>, TArguments, Task<TResult>> handler, bool replaceRequest = true, bool isParallelProcessingSupported = true)
         {
             this.Dispatcher.AddRequestHandler(request, handler, replaceRequest);
         }
@@ -265,7 +265,7 @@ namespace ZalraNia.Infrastructure
         /// <param name="handler">The handler that would exercised on receiving the request on the event object.</param>
         /// <param name="replaceEvent">Flag used to indicate if the event should be overriden if it has already been added to the dictionary.</param>
         public void AddEventListenerHandler<TParams>(EventStronglyTyped<TParams> eventtoAdd,
-            Func<IContext,TParams,Task> handler, bool replaceEvent)
+            Func<IContext,TParams,Task> handler, bool replaceEvent = true)
         {
             this.Dispatcher.AddEventListener(eventtoAdd, handler, replaceEvent);
         }
