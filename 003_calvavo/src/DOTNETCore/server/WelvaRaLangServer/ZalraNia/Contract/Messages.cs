@@ -66,7 +66,8 @@ namespace ZalraNia.Contract
             {
                 return new Message() { Type = type, Id = id, Method = method, Error = payLoad };
             }
-            return new Message() { Type = type, Id = id, Method = method, PayLoad = payLoad };
+            // a message without params (shutdown, exit) reads as JSON null, so its handler gets default arguments
+            return new Message() { Type = type, Id = id, Method = method, PayLoad = payLoad ?? JValue.CreateNull() };
         }
     }
 
