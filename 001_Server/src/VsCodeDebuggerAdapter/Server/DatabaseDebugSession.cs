@@ -713,7 +713,7 @@ namespace QuaveVel.VsCodeDebuggerAdapter.Server
             }
         }
 
-        void ClearStackInformation()
+        internal void ClearStackInformation()
         {
             using (var ml = new MethodLogger("Clear stack"))
             {

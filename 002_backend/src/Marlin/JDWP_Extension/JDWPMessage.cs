@@ -18,6 +18,13 @@ namespace VelreNia.JDWP
         private JDWPMessageWriter m_dataWriter;   // actual data to the target VM (not header part)
         private static int s_idGen; //ID generator
 
+        internal const byte Object_Reference_ReferenceType = ObjRefCmdSet.REFERENCETYPE;
+        internal const byte Object_Reference_GetValues = ObjRefCmdSet.GETVALUES;
+        internal const byte Object_Reference_SetValues = ObjRefCmdSet.SETVALUES;
+        internal const byte String_Reference_Value = StringRefCmdSet.VALUE;
+        internal const byte Array_Reference_Length = ArrRefCmdSet.LENGTH;
+        internal const byte Array_Reference_GetValues = ArrRefCmdSet.GETVALUES;
+
         internal JDWPMessageWriter DataWriter
         {
             get { return m_dataWriter;}

@@ -10,14 +10,20 @@ namespace QuaveVel.DebugAdapterProtocol.Requests
         // The data is sent as the 'restart' attribute of the 'terminated' event.
         // The client should leave the data intact.
         public object __restart;
+        // Address and port range of the JDWP listener the database connects to.
+        public string jdwp_address;
+        public int jdwp_startPort;
+        public int jdwp_endPort;
+        // Stop on entry to the debugged unit.
+        public bool stopOnEntry;
     }
 
     public class AttachRequest : Request
     {
         [JsonIgnore]
-        public new object TypedArguments { get; set; }
+        public new AttachRequestArguments TypedArguments { get; set; }
 
-        public new object Arguments
+        public new AttachRequestArguments Arguments
         {
             get { return TypedArguments; }
             set { TypedArguments = value; }

@@ -12,14 +12,22 @@ namespace QuaveVel.DebugAdapterProtocol.Requests
         // The data is sent as the 'restart' attribute of the 'terminated' event.
         // The client should leave the data intact.
         public object __restart;
+        // Address and port range of the JDWP listener the database connects to.
+        public string jdwp_address;
+        public int jdwp_startPort;
+        public int jdwp_endPort;
+        // Stop on entry to the debugged unit.
+        public bool stopOnEntry;
+        // The script (an oracle:/// URI of the unit) the database runs under the debugger.
+        public string entryScript;
     }
 
     public class LaunchRequest : Request
     {
         [JsonIgnore]
-        public new object TypedArguments { get; set; }
+        public new LaunchRequestArguments TypedArguments { get; set; }
 
-        public new object Arguments
+        public new LaunchRequestArguments Arguments
         {
             get { return TypedArguments; }
             set { TypedArguments = value; }
