@@ -1,0 +1,353 @@
+// Stand-in for the Oracle database's PL/SQL engine (not the real thing): runs one unit's body statement by
+// statement (SQL, assignments, DBMS_OUTPUT, IF, loops, RETURN, RAISE, exception handlers); expressions are
+// evaluated by the SQL host (SQLite); anything else fails with an ORA- error naming the statement.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+
+namespace OracleDb.Plsql
+{
+    /// <summary>A variable (or a record field) of a running frame.</summary>
+    public sealed class PlsqlVariable
+    {
+        public string Name;
+        public PlsqlType Type;
+        public PlsqlDecl Decl;
+        public object Value;                    // null, long, double, string or bool
+        public List<PlsqlVariable> Fields;      // record variables
+        public int Slot;
+
+        public PlsqlVariable(string name, PlsqlType type, PlsqlDecl decl = null)
+        {
+            Name = name; Type = type; Decl = decl;
+            if (type.IsRecord) Fields = type.Fields.Select(f => new PlsqlVariable(f.Name, f.Type)).ToList();
+        }
+
+        public PlsqlVariable Field(string name) => Fields?.FirstOrDefault(f => f.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+
+        /// <summary>Stores a value converted to the variable's type (ORA-06502 when it does not fit).</summary>
+        public void Assign(object v)
+        {
+            if (Fields != null) throw new PlsqlException(6550, $"PLS-00382: expression is of wrong type for record {Name}");
+            Value = Convert(v, Type);
+        }
+
+        /// <summary>Stores a value typed by a user (debugger): 'text' or text for strings, TRUE/FALSE, numbers, NULL.</summary>
+        public void AssignText(string text)
+        {
+            text = text?.Trim();
+            if (text == null || text.Equals("NULL", StringComparison.OrdinalIgnoreCase)) { Assign(null); return; }
+            if (text.Length >= 2 && text[0] == '\'' && text[^1] == '\'') text = text[1..^1].Replace("''", "'");
+            Assign(text);
+        }
+
+        /// <summary>The value as the debugger shows it (null when NULL).</summary>
+        public string Text => PlsqlRunner.ToText(Value);
+
+        static object Convert(object v, PlsqlType t)
+        {
+            if (v == null || v is DBNull || (v is string es && es.Length == 0)) return null;
+            switch (t.Name)
+            {
+                case "BOOLEAN":
+                    if (v is bool) return v;
+                    if (v is string bs) { if (bs.Equals("TRUE", StringComparison.OrdinalIgnoreCase)) return true; if (bs.Equals("FALSE", StringComparison.OrdinalIgnoreCase)) return false; throw ValueError("not a BOOLEAN"); }
+                    return System.Convert.ToDouble(v, CultureInfo.InvariantCulture) != 0;
+                case "NUMBER": case "PLS_INTEGER": case "BINARY_DOUBLE":
+                    {
+                        double d;
+                        if (v is bool) throw ValueError("wrong type");
+                        if (v is string s) { if (!double.TryParse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d)) throw ValueError("character to number conversion error"); }
+                        else d = System.Convert.ToDouble(v, CultureInfo.InvariantCulture);
+                        if (t.Name == "PLS_INTEGER") d = Math.Round(d, MidpointRounding.AwayFromZero);
+                        if (t.Scale >= 0 && t.Name == "NUMBER")
+                        {
+                            d = Math.Round(d, Math.Min(t.Scale, 15), MidpointRounding.AwayFromZero);
+                            if (t.Precision > 0 && Math.Abs(d) >= Math.Pow(10, t.Precision - t.Scale)) throw ValueError("number precision too large");
+                        }
+                        return d == Math.Floor(d) && Math.Abs(d) < 1e15 ? (object)(long)d : d;
+                    }
+                default:
+                    {
+                        var s = PlsqlRunner.ToText(v);
+                        if (t.MaxLength > 0 && s.Length > t.MaxLength) throw ValueError("character string buffer too small");
+                        return s;
+                    }
+            }
+        }
+
+        static PlsqlException ValueError(string what) => new PlsqlException(6502, "PL/SQL: numeric or value error: " + what) { Name = "VALUE_ERROR" };
+    }
+
+    /// <summary>One running unit: its variables and the line it is on.</summary>
+    public sealed class PlsqlFrame
+    {
+        public PlsqlUnit Unit;
+        public List<PlsqlVariable> Variables = new();
+        public int Line;
+        public bool RestartRequested;
+        internal List<PlsqlVariable> Locals = new();     // loop indexes
+        internal PlsqlException Error;                  // SQLERRM / SQLCODE inside a handler
+        internal long RowCount;
+
+        public PlsqlVariable Find(string name) =>
+            Locals.LastOrDefault(v => v.Name.Equals(name, StringComparison.OrdinalIgnoreCase))
+            ?? Variables.FirstOrDefault(v => v.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+    }
+
+    public sealed class PlsqlResult
+    {
+        public List<string> Output = new();
+        public Dictionary<string, object> OutValues = new(StringComparer.OrdinalIgnoreCase);
+        public object ReturnValue;
+        public PlsqlException Error;
+    }
+
+    public sealed class PlsqlRunner
+    {
+        readonly IPlsqlSqlHost _sql;
+        readonly IPlsqlDebugHook _hook;
+        readonly StringBuilder _partLine = new();
+        PlsqlResult _res;
+
+        sealed class ExitSignal : Exception { }
+        sealed class ReturnSignal : Exception { }
+        sealed class RestartSignal : Exception { }
+
+        static readonly Dictionary<string, int> s_named = new(StringComparer.OrdinalIgnoreCase)
+        {
+            ["NO_DATA_FOUND"] = 1403, ["TOO_MANY_ROWS"] = 1422, ["ZERO_DIVIDE"] = 1476, ["VALUE_ERROR"] = 6502,
+            ["DUP_VAL_ON_INDEX"] = 1, ["INVALID_NUMBER"] = 1722,
+        };
+
+        public PlsqlRunner(IPlsqlSqlHost sql, IPlsqlDebugHook hook = null) { _sql = sql; _hook = hook; }
+
+        /// <summary>The frame built for a unit (variables in slot order: parameters, declarations, then _return).</summary>
+        public static PlsqlFrame CreateFrame(PlsqlUnit unit)
+        {
+            var f = new PlsqlFrame { Unit = unit };
+            foreach (var d in unit.Params.Concat(unit.Decls)) f.Variables.Add(new PlsqlVariable(d.Name, d.Type, d) { Slot = f.Variables.Count });
+            if (unit.ReturnType != null) f.Variables.Add(new PlsqlVariable("_return", unit.ReturnType) { Slot = f.Variables.Count });
+            return f;
+        }
+
+        /// <summary>Runs the unit with the given argument values (by parameter name; strings are converted).</summary>
+        public PlsqlResult Run(PlsqlUnit unit, IDictionary<string, object> args, PlsqlFrame frame = null)
+        {
+            _res = new PlsqlResult();
+            frame ??= CreateFrame(unit);
+            args = new Dictionary<string, object>(args ?? new Dictionary<string, object>(), StringComparer.OrdinalIgnoreCase);
+            try
+            {
+                while (true)
+                {
+                    try
+                    {
+                        Init(frame, args);
+                        frame.Line = unit.Body.Body.Count > 0 ? unit.Body.Body[0].Line : unit.Body.Line;
+                        _hook?.Enter(frame);
+                        if (frame.RestartRequested) throw new RestartSignal();
+                        try { ExecBlock(unit.Body, frame); }
+                        catch (ReturnSignal) { }
+                        break;
+                    }
+                    catch (RestartSignal) { frame.RestartRequested = false; _res.Output.Clear(); }
+                }
+                foreach (var v in frame.Variables)
+                    if (v.Decl != null && v.Decl.IsParam && v.Decl.Mode != ParamMode.In) _res.OutValues[v.Name] = v.Value;
+                _res.ReturnValue = frame.Variables.FirstOrDefault(v => v.Name == "_return")?.Value;
+            }
+            catch (PlsqlException e) { _res.Error = e; }
+            if (_partLine.Length > 0) { _res.Output.Add(_partLine.ToString()); _partLine.Clear(); }
+            _hook?.Exit(frame);
+            return _res;
+        }
+
+        void Init(PlsqlFrame f, IDictionary<string, object> args)
+        {
+            f.Locals.Clear();
+            foreach (var v in f.Variables)
+            {
+                if (v.Fields != null) { foreach (var fl in v.Fields) fl.Value = null; continue; }
+                v.Value = null;
+                var d = v.Decl;
+                if (d == null) continue;
+                try
+                {
+                    if (d.IsParam && d.Mode != ParamMode.Out && args.TryGetValue(d.Name, out var a)) v.Assign(a);
+                    else if (d.Init != null && !(d.IsParam && d.Mode == ParamMode.Out)) v.Assign(Eval(d.Init, f));
+                }
+                catch (PlsqlException e) { e.Line = d.Line; throw; }
+            }
+        }
+
+        void ExecStmts(List<Stmt> list, PlsqlFrame f)
+        {
+            foreach (var s in list)
+            {
+                f.Line = s.Line;
+                _hook?.Statement(f);
+                if (f.RestartRequested) throw new RestartSignal();
+                try { Exec(s, f); }
+                catch (PlsqlException e) when (!e.Reported)
+                {
+                    e.Reported = true; e.Line = s.Line;
+                    _hook?.Error(f, e);
+                    if (f.RestartRequested) throw new RestartSignal();
+                    throw;
+                }
+            }
+        }
+
+        void Exec(Stmt s, PlsqlFrame f)
+        {
+            switch (s)
+            {
+                case NullStmt: break;
+                case BlockStmt b: ExecBlock(b, f); break;
+                case AssignStmt a: Target(a.Target, f).Assign(Eval(a.Expr, f)); break;
+                case PutStmt p:
+                    _partLine.Append(ToText(Eval(p.Expr, f)));
+                    if (p.NewLine) { _res.Output.Add(_partLine.ToString()); _partLine.Clear(); }
+                    break;
+                case IfStmt i:
+                    foreach (var (cond, body) in i.Branches)
+                        if (Cond(cond, f)) { ExecStmts(body, f); return; }
+                    if (i.Else != null) ExecStmts(i.Else, f);
+                    break;
+                case LoopStmt l: Loop(l, f); break;
+                case ExitStmt x: if (x.When == null || Cond(x.When, f)) throw new ExitSignal(); break;
+                case ReturnStmt r:
+                    if (r.Expr != null) (f.Find("_return") ?? throw new PlsqlException(6550, "PLS-00372: RETURN with a value in a procedure")).Assign(Eval(r.Expr, f));
+                    throw new ReturnSignal();
+                case RaiseStmt r:
+                    if (r.Code != null)
+                    {
+                        long code = Math.Abs(System.Convert.ToInt64(Eval(r.Code, f), CultureInfo.InvariantCulture));
+                        throw new PlsqlException((int)code, ToText(Eval(r.Message, f)));
+                    }
+                    if (r.Name == null) throw f.Error != null ? new PlsqlException(f.Error.Code, f.Error.Message[11..]) { Name = f.Error.Name } : new PlsqlException(6550, "PLS-00367: a RAISE statement with no exception name must be inside an exception handler");
+                    throw s_named.TryGetValue(r.Name, out int c) ? new PlsqlException(c, r.Name.ToLowerInvariant().Replace('_', ' ')) { Name = r.Name }
+                        : new PlsqlException(6510, "PL/SQL: unhandled user-defined exception") { Name = r.Name };
+                case SqlStmt q: Sql(q, f); break;
+                default: throw new PlsqlException(6550, $"line {s.Line}, column {s.Column}: PLS-00103: statement not supported by the stand-in PL/SQL engine: {s.Text}");
+            }
+        }
+
+        void ExecBlock(BlockStmt b, PlsqlFrame f)
+        {
+            try { ExecStmts(b.Body, f); }
+            catch (PlsqlException e) when (b.Handlers != null)
+            {
+                var h = b.Handlers.FirstOrDefault(x => x.Names.Any(n => n == "OTHERS" || n == e.Name || (s_named.TryGetValue(n, out int c) && c == e.Code)));
+                if (h.Body == null) throw;
+                var prev = f.Error; f.Error = e;
+                try { ExecStmts(h.Body, f); } finally { f.Error = prev; }
+            }
+        }
+
+        void Loop(LoopStmt l, PlsqlFrame f)
+        {
+            PlsqlVariable idx = null; long from = 0, to = 0;
+            if (l.Var != null)
+            {
+                from = System.Convert.ToInt64(Eval(l.From, f) ?? 0L, CultureInfo.InvariantCulture);
+                to = System.Convert.ToInt64(Eval(l.To, f) ?? 0L, CultureInfo.InvariantCulture);
+                idx = new PlsqlVariable(l.Var, new PlsqlType { Name = "PLS_INTEGER" });
+                f.Locals.Add(idx);
+            }
+            try
+            {
+                for (long i = l.Reverse ? to : from; ; i += l.Reverse ? -1 : 1)
+                {
+                    if (idx != null) { if (l.Reverse ? i < from : i > to) break; idx.Value = i; }
+                    if (l.While != null && !Cond(l.While, f)) break;
+                    ExecStmts(l.Body, f);
+                }
+            }
+            catch (ExitSignal) { }
+            finally { if (idx != null) f.Locals.Remove(idx); }
+        }
+
+        void Sql(SqlStmt q, PlsqlFrame f)
+        {
+            var binds = new Dictionary<string, object>();
+            string sql = Bind(q.Sql, f, binds);
+            if (q.Into == null) { f.RowCount = _sql.Execute(sql, binds); return; }
+            var rows = _sql.Query(sql, binds);
+            if (rows.Count == 0) throw new PlsqlException(1403, "no data found") { Name = "NO_DATA_FOUND" };
+            if (rows.Count > 1) throw new PlsqlException(1422, "exact fetch returns more than requested number of rows") { Name = "TOO_MANY_ROWS" };
+            var targets = q.Into.Select(t => Target(t, f, true)).ToList();
+            if (targets.Count == 1 && targets[0].Fields != null) targets = targets[0].Fields;
+            for (int i = 0; i < targets.Count && i < rows[0].Length; i++) targets[i].Assign(rows[0][i]);
+            f.RowCount = 1;
+        }
+
+        static PlsqlVariable Target(string name, PlsqlFrame f, bool allowRecord = false)
+        {
+            var parts = name.Split('.');
+            var v = f.Find(parts[0]);
+            if (v != null && parts.Length == 2) v = v.Field(parts[1]);
+            if (v == null || parts.Length > 2) throw new PlsqlException(6550, $"PLS-00201: identifier '{name}' must be declared");
+            if (v.Decl != null && (v.Decl.IsConstant || (v.Decl.IsParam && v.Decl.Mode == ParamMode.In)))
+                throw new PlsqlException(6550, $"PLS-00363: expression '{name}' cannot be used as an assignment target");
+            if (v.Fields != null && !allowRecord) throw new PlsqlException(6550, $"PLS-00382: expression is of wrong type");
+            return v;
+        }
+
+        bool Cond(string expr, PlsqlFrame f) => Truth(Eval($"CASE WHEN ({expr}) THEN 1 ELSE 0 END", f));
+
+        static bool Truth(object v) => v is bool b ? b : v != null && System.Convert.ToDouble(v, CultureInfo.InvariantCulture) != 0;
+
+        object Eval(string expr, PlsqlFrame f)
+        {
+            var binds = new Dictionary<string, object>();
+            string e = Bind(expr, f, binds);
+            var t = e.Trim();
+            if (t.StartsWith(":b") && binds.TryGetValue(t[1..], out var direct)) return direct;
+            return _sql.EvaluateScalar(e, binds);
+        }
+
+        /// <summary>Replaces the variables of an expression or statement by :bN binds.</summary>
+        static string Bind(string text, PlsqlFrame f, Dictionary<string, object> binds)
+        {
+            var toks = PlsqlLexer.Tokenize(text);
+            var sb = new StringBuilder();
+            int pos = 0;
+            for (int i = 0; i < toks.Count; i++)
+            {
+                var t = toks[i];
+                if (t.Kind != TokKind.Word || (i > 0 && toks[i - 1].Is("."))) continue;
+                object value = null; int last = i; bool hit = true;
+                PlsqlVariable v = f.Find(t.Text.Trim('"'));
+                if (v != null && v.Fields != null && i + 2 < toks.Count && toks[i + 1].Is(".") && v.Field(toks[i + 2].Text) is PlsqlVariable fld) { value = fld.Value; last = i + 2; }
+                else if (v != null && v.Fields == null && !(i + 1 < toks.Count && toks[i + 1].Is("("))) value = v.Value;
+                else if (t.Is("TRUE") || t.Is("FALSE")) value = t.Is("TRUE");
+                else if (t.Is("SQLERRM")) value = f.Error?.Message ?? "ORA-0000: normal, successful completion";
+                else if (t.Is("SQLCODE")) value = f.Error == null ? 0L : (f.Error.Code >= 20000 ? -(long)f.Error.Code : f.Error.Code == 1403 ? 100L : -(long)f.Error.Code);
+                else if (t.Is("SQL") && i + 2 < toks.Count && toks[i + 1].Is("%") && toks[i + 2].Is("ROWCOUNT")) { value = f.RowCount; last = i + 2; }
+                else hit = false;
+                if (!hit) continue;
+                string name = "b" + binds.Count;
+                binds[name] = value is bool bv ? (bv ? 1L : 0L) : value;
+                sb.Append(text, pos, t.Start - pos).Append(':').Append(name);
+                pos = toks[last].End;
+                i = last;
+            }
+            return sb.Append(text, pos, text.Length - pos).ToString();
+        }
+
+        /// <summary>Text of a value as PL/SQL's TO_CHAR gives it.</summary>
+        public static string ToText(object v) => v switch
+        {
+            null => null,
+            bool b => b ? "TRUE" : "FALSE",
+            double d => d == Math.Floor(d) && Math.Abs(d) < 1e15 ? ((long)d).ToString(CultureInfo.InvariantCulture) : d.ToString("0.###############", CultureInfo.InvariantCulture),
+            decimal m => m.ToString(CultureInfo.InvariantCulture),
+            IFormattable x => x.ToString(null, CultureInfo.InvariantCulture),
+            _ => v.ToString(),
+        };
+    }
+}
