@@ -9,7 +9,7 @@ namespace OracleDb.Debugger
 {
     public static class Program
     {
-        const string Usage = "usage: ObriVan --debug HOST PORT unit.sql [NAME=value ...] | --run unit.sql [NAME=value ...]   (option: --schema NAME)";
+        const string Usage = "usage: ObriVan --debug HOST PORT unit.sql [called-unit.sql ...] [NAME=value ...] | --run unit.sql [...] [NAME=value ...]   (option: --schema NAME)";
 
         public static int Main(string[] argv)
         {
@@ -21,13 +21,14 @@ namespace OracleDb.Debugger
             if (!debug && !(rest.Count >= 2 && rest[0] == "--run")) { Console.Error.WriteLine(Usage); return 2; }
             int first = debug ? 4 : 2;
             var args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            using var host = new SqlitePlsqlHost();
             for (int i = first; i < rest.Count; i++)
             {
                 int eq = rest[i].IndexOf('=');
                 if (eq > 0) args[rest[i][..eq]] = rest[i][(eq + 1)..];
+                else host.AddUnit(File.ReadAllText(rest[i]), schema);
             }
             string source = File.ReadAllText(rest[first - 1]);
-            using var host = new SqlitePlsqlHost();
             PlsqlResult res = debug
                 ? JdwpDebuggee.Start(rest[1], int.Parse(rest[2]), source, args, host, schema).Result
                 : new PlsqlRunner(host).Run(PlsqlUnit.Parse(source, schema), args);

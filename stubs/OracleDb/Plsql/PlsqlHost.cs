@@ -32,6 +32,12 @@ namespace OracleDb.Plsql
         int Execute(string sql, IReadOnlyDictionary<string, object> binds);
     }
 
+    /// <summary>Optional on a host: the source of another unit a statement calls (<c>NAME</c> or <c>SCHEMA.NAME</c>), or null.</summary>
+    public interface IPlsqlUnitResolver
+    {
+        string GetUnitSource(string name);
+    }
+
     /// <summary>Where a debugger follows the run: called on the running thread, it may block there (suspend).</summary>
     public interface IPlsqlDebugHook
     {
@@ -42,9 +48,19 @@ namespace OracleDb.Plsql
     }
 
     /// <summary>The standalone host: an in-memory SQLite database (Microsoft.Data.Sqlite).</summary>
-    public sealed class SqlitePlsqlHost : IPlsqlSqlHost, IDisposable
+    public sealed class SqlitePlsqlHost : IPlsqlSqlHost, IPlsqlUnitResolver, IDisposable
     {
         readonly SqliteConnection _cn;
+        readonly Dictionary<string, string> _units = new(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>Makes a unit callable by name (and by SCHEMA.NAME).</summary>
+        public void AddUnit(string source, string schema)
+        {
+            var u = PlsqlUnit.Parse(source, schema);
+            _units[u.Name] = _units[(u.Schema ?? schema) + "." + u.Name] = source;
+        }
+
+        public string GetUnitSource(string name) => _units.TryGetValue(name, out var s) ? s : null;
 
         public SqlitePlsqlHost(SqliteConnection connection = null)
         {

@@ -111,6 +111,7 @@ namespace OracleDb.Plsql
         readonly IPlsqlDebugHook _hook;
         readonly StringBuilder _partLine = new();
         PlsqlResult _res;
+        readonly Dictionary<string, PlsqlUnit> _units = new();
 
         sealed class ExitSignal : Exception { }
         sealed class ReturnSignal : Exception { }
@@ -138,7 +139,22 @@ namespace OracleDb.Plsql
         {
             _res = new PlsqlResult();
             frame ??= CreateFrame(unit);
+            try
+            {
+                Call(frame, args);
+                foreach (var v in frame.Variables)
+                    if (v.Decl != null && v.Decl.IsParam && v.Decl.Mode != ParamMode.In) _res.OutValues[v.Name] = v.Value;
+                _res.ReturnValue = frame.Find("_return")?.Value;
+            }
+            catch (PlsqlException e) { _res.Error = e; }
+            if (_partLine.Length > 0) { _res.Output.Add(_partLine.ToString()); _partLine.Clear(); }
+            return _res;
+        }
+
+        void Call(PlsqlFrame frame, IDictionary<string, object> args)
+        {
             args = new Dictionary<string, object>(args ?? new Dictionary<string, object>(), StringComparer.OrdinalIgnoreCase);
+            var unit = frame.Unit;
             try
             {
                 while (true)
@@ -153,16 +169,32 @@ namespace OracleDb.Plsql
                         catch (ReturnSignal) { }
                         break;
                     }
-                    catch (RestartSignal) { frame.RestartRequested = false; _res.Output.Clear(); }
+                    catch (RestartSignal) { frame.RestartRequested = false; }
                 }
-                foreach (var v in frame.Variables)
-                    if (v.Decl != null && v.Decl.IsParam && v.Decl.Mode != ParamMode.In) _res.OutValues[v.Name] = v.Value;
-                _res.ReturnValue = frame.Variables.FirstOrDefault(v => v.Name == "_return")?.Value;
             }
-            catch (PlsqlException e) { _res.Error = e; }
-            if (_partLine.Length > 0) { _res.Output.Add(_partLine.ToString()); _partLine.Clear(); }
-            _hook?.Exit(frame);
-            return _res;
+            finally { _hook?.Exit(frame); }
+        }
+
+        /// <summary>A call statement: the called unit runs in its own frame; OUT arguments are copied back.</summary>
+        void CallUnit(CallStmt c, PlsqlFrame f)
+        {
+            string src = (_sql as IPlsqlUnitResolver)?.GetUnitSource(c.Name);
+            if (src == null) throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00201: identifier '{c.Name}' must be declared");
+            if (!_units.TryGetValue(src, out var unit)) _units[src] = unit = PlsqlUnit.Parse(src, f.Unit.Schema);
+            var frame = CreateFrame(unit);
+            var args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            var outs = new List<(PlsqlVariable Target, string Param)>();
+            for (int i = 0; i < c.Args.Count; i++)
+            {
+                var m = System.Text.RegularExpressions.Regex.Match(c.Args[i], @"^\s*(\w+)\s*=>(.*)$", System.Text.RegularExpressions.RegexOptions.Singleline);
+                var p = m.Success ? unit.Params.FirstOrDefault(x => x.Name.Equals(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase)) : i < unit.Params.Count ? unit.Params[i] : null;
+                if (p == null) throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00306: wrong number or types of arguments in call to '{c.Name}'");
+                string expr = m.Success ? m.Groups[2].Value : c.Args[i];
+                if (p.Mode != ParamMode.In) outs.Add((Target(expr.Trim(), f), p.Name));
+                if (p.Mode != ParamMode.Out) args[p.Name] = Eval(expr, f);
+            }
+            Call(frame, args);
+            foreach (var (target, param) in outs) target.Assign(frame.Find(param).Value);
         }
 
         void Init(PlsqlFrame f, IDictionary<string, object> args)
@@ -232,6 +264,7 @@ namespace OracleDb.Plsql
                     throw s_named.TryGetValue(r.Name, out int c) ? new PlsqlException(c, r.Name.ToLowerInvariant().Replace('_', ' ')) { Name = r.Name }
                         : new PlsqlException(6510, "PL/SQL: unhandled user-defined exception") { Name = r.Name };
                 case SqlStmt q: Sql(q, f); break;
+                case CallStmt call: CallUnit(call, f); break;
                 default: throw new PlsqlException(6550, $"line {s.Line}, column {s.Column}: PLS-00103: statement not supported by the stand-in PL/SQL engine: {s.Text}");
             }
         }

@@ -40,6 +40,7 @@ namespace OracleDb.Plsql
     public sealed class SqlStmt : Stmt { public string Sql; public List<string> Into; }
     public sealed class RaiseStmt : Stmt { public string Code, Message, Name; }
     public sealed class BlockStmt : Stmt { public List<Stmt> Body; public List<(List<string> Names, List<Stmt> Body)> Handlers; }
+    public sealed class CallStmt : Stmt { public string Name; public List<string> Args; }
     public sealed class UnsupportedStmt : Stmt { }
 
     /// <summary>One PL/SQL unit: CREATE [OR REPLACE] PROCEDURE/FUNCTION or an anonymous block.</summary>
@@ -353,6 +354,14 @@ namespace OracleDb.Plsql
                     }
                     if (e > s + 2 && (_t[s + 2].Is("ENABLE") || _t[s + 2].Is("DISABLE"))) return new NullStmt();
                     break;
+            }
+            int n = s;
+            if (t.Kind == TokKind.Word)
+            {
+                n++;
+                while (n + 1 < e && _t[n].Is(".") && _t[n + 1].Kind == TokKind.Word) n += 2;
+                if (n == e || (_t[n].Is("(") && _t[e - 1].Is(")")))
+                    return new CallStmt { Name = string.Concat(_t.Skip(s).Take(n - s).Select(x => x.Text)).ToUpperInvariant(), Args = Args(n, e) };
             }
             return new UnsupportedStmt();
         }
