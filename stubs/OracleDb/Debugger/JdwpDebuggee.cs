@@ -161,7 +161,7 @@ namespace OracleDb.Debugger
                 var loc = new Loc { Class = fi.Class.Id, Method = fi.Class.MethodId, Index = frame.Line };
                 var exType = TypeFor($"L$Oracle/Exception/ORA-{error.Code:D5};");
                 long exId = ObjectId(error);
-                foreach (var r in Matching(EvException, ClassName(fi.Class.Signature), loc, exType))
+                foreach (var r in Matching(EvException, ClassName(fi.Class.Signature), loc, exType, error.Caught))
                 {
                     evs.Add((EvException, r.Id, w => w.Id(ThreadId).Location(loc).B(TagObject).Id(exId).Location(new Loc())));
                     policy = Math.Max(policy, r.Policy);
@@ -221,7 +221,7 @@ namespace OracleDb.Debugger
         }
 
         /// <summary>Requests of a kind whose modifiers let the event through (Count modifiers are consumed).</summary>
-        List<Request> Matching(byte kind, string cls, Loc loc, RefType type = null)
+        List<Request> Matching(byte kind, string cls, Loc loc, RefType type = null, bool caught = false)
         {
             var res = new List<Request>();
             foreach (var r in _requests.Where(r => r.Kind == kind).ToList())
@@ -236,7 +236,7 @@ namespace OracleDb.Debugger
                         ModClassMatch => cls != null && Like(cls, (string)v),
                         ModClassExclude => cls == null || !Like(cls, (string)v),
                         ModLocationOnly => loc != null && v is Loc l && l.Class == loc.Class && l.Method == loc.Method && l.Index == loc.Index,
-                        ModExceptionOnly => v is long ex && (ex == 0 || (type != null && ex == type.Id)),
+                        ModExceptionOnly => v is (long ex, bool c, bool u) && (ex == 0 || (type != null && ex == type.Id)) && (caught ? c : u),
                         _ => true,
                     };
                 }
@@ -734,7 +734,7 @@ namespace OracleDb.Debugger
             return 0;
         }
 
-        static object ExceptionMod(Reader r) { long t = r.Id(); r.B(); r.B(); return t; }
+        static object ExceptionMod(Reader r) => (r.Id(), r.B() != 0, r.B() != 0);
 
         object StepMod(Reader r, Request q)
         {

@@ -14,6 +14,8 @@ namespace OracleDb.Plsql
         public int Line { get; set; }
         /// <summary>Exception name for handlers (NO_DATA_FOUND, a user exception...).</summary>
         public string Name { get; set; }
+        /// <summary>Whether an enclosing exception handler of the run takes this error (known when the debugger hears of it).</summary>
+        public bool Caught { get; internal set; }
         internal bool Reported;
         public PlsqlException(int code, string message) : base($"ORA-{code:D5}: {message}") { Code = code; }
     }

@@ -112,6 +112,7 @@ namespace OracleDb.Plsql
         readonly StringBuilder _partLine = new();
         PlsqlResult _res;
         readonly Dictionary<string, PlsqlUnit> _units = new();
+        readonly List<BlockStmt> _handlers = new();      // blocks with handlers being run
 
         sealed class ExitSignal : Exception { }
         sealed class ReturnSignal : Exception { }
@@ -226,6 +227,7 @@ namespace OracleDb.Plsql
                 catch (PlsqlException e) when (!e.Reported)
                 {
                     e.Reported = true; e.Line = s.Line;
+                    e.Caught = _handlers.Any(b => Handler(b, e).Body != null);
                     _hook?.Error(f, e);
                     if (f.RestartRequested) throw new RestartSignal();
                     throw;
@@ -269,16 +271,22 @@ namespace OracleDb.Plsql
             }
         }
 
+        static (List<string> Names, List<Stmt> Body) Handler(BlockStmt b, PlsqlException e) =>
+            b.Handlers.FirstOrDefault(x => x.Names.Any(n => n == "OTHERS" || n == e.Name || (s_named.TryGetValue(n, out int c) && c == e.Code)));
+
         void ExecBlock(BlockStmt b, PlsqlFrame f)
         {
+            if (b.Handlers != null) _handlers.Add(b);
             try { ExecStmts(b.Body, f); }
             catch (PlsqlException e) when (b.Handlers != null)
             {
-                var h = b.Handlers.FirstOrDefault(x => x.Names.Any(n => n == "OTHERS" || n == e.Name || (s_named.TryGetValue(n, out int c) && c == e.Code)));
+                _handlers.Remove(b);
+                var h = Handler(b, e);
                 if (h.Body == null) throw;
                 var prev = f.Error; f.Error = e;
                 try { ExecStmts(h.Body, f); } finally { f.Error = prev; }
             }
+            finally { _handlers.Remove(b); }
         }
 
         void Loop(LoopStmt l, PlsqlFrame f)
