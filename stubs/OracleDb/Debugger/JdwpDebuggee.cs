@@ -477,7 +477,7 @@ namespace OracleDb.Debugger
                     {
                         string sig = r.S();
                         var t = TypeFor(sig);
-                        if (t == null || (t.Unit == null && t.Builtin == null && t.Record == null)) { w.I(0); return 0; }
+                        if (t == null) { w.I(0); return 0; }
                         w.I(1).B(TagClass).Id(t.Id).I(StatusPrepared);
                         return 0;
                     }
