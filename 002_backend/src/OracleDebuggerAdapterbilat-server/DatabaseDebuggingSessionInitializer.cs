@@ -61,6 +61,11 @@ namespace QuaveVel.VsCodeDebuggerAdapter.Server {
                     JDWPDBListener.StartAcceptingConnections();
                 }
             }
+            else {
+                // A later session of the process: the listener waits again on the port it got
+                _connectedPort = JDWPDBListener.Port;
+                JDWPDBListener.StartAcceptingConnections();
+            }
 
         }
 

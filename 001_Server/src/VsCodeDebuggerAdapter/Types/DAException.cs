@@ -50,13 +50,15 @@ namespace QuaveVel.VsCodeDebuggerAdapter.Types
                 return value;
             }
             List<string> parts = new List<string>();
-            if (exception.GetReferenceType(out JDWPRefType refType) && refType.GetFields(out List<JDWPField> fields) && fields.Count > 0 &&
-                exception.GetValues(fields, out List<JDWPValue> values))
+            if (exception.GetReferenceType(out JDWPRefType refType) && refType.GetFields(out List<JDWPField> fields))
             {
-                for (int i = 0; i < fields.Count && i < values.Count; i++)
+                // field by field: a field the value classes cannot read (e.g. an int code) leaves the others readable
+                foreach (JDWPField field in fields)
                 {
-                    values[i].GetValue(out string fieldValue);
-                    parts.Add(fields[i].Name.TrimStart('_') + "=" + fieldValue);
+                    if (exception.GetValueOfField(field, out JDWPValue fieldValue) && fieldValue.GetValue(out string text) && !string.IsNullOrEmpty(text))
+                    {
+                        parts.Add(text);
+                    }
                 }
             }
             return string.Join(", ", parts);

@@ -63,6 +63,11 @@ namespace QuaveVel.VsCodeDebuggerAdapter.Types
         {
             string strValue = null;
             Value?.GetValue(out strValue);
+            if (string.IsNullOrEmpty(strValue) && GetChildren() != null && !IsCollection)
+            {
+                // a record or object shows its type, its fields are its children
+                strValue = "{" + TypeName + "}";
+            }
             return strValue ?? string.Empty;
         }
 

@@ -35,6 +35,15 @@ namespace VelreNia.JDWP
             set;
         }
 
+        /// <summary>
+        /// The port the listener got
+        /// </summary>
+        public static int Port
+        {
+            get;
+            private set;
+        }
+
         public static bool IsStarted
         {
             get;
@@ -125,6 +134,7 @@ namespace VelreNia.JDWP
                                                 _sListener = new TcpListener(ipAddress, port);
                                                 _sListener.Start();
                                                 iPort = port;
+                                                Port = port;
 
                                                 // it worked. 
                                                 break;
