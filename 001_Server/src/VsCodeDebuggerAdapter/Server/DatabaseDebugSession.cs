@@ -697,6 +697,7 @@ namespace QuaveVel.VsCodeDebuggerAdapter.Server
         internal void Terminate()
         {
             using (var ml = new MethodLogger("Terminate"))
+            lock (this)
             {
                 if (_running)
                 {

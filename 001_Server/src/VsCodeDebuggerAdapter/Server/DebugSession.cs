@@ -442,7 +442,8 @@ namespace QuaveVel.VsCodeDebuggerAdapter.Server
 
         public Response ProcessRequest(ContinueRequest req)
         {
-            if (!DBSession.Continue())
+            DatabaseDebugSession dbSession = DBSession;
+            if (!dbSession.Continue() && !HasEnded(dbSession))
             {
                 return CreateErrorResponse(req, (int)ErrorCodes.RequestFailed, "The database did not resume", null, false, false);
             }
@@ -474,11 +475,21 @@ namespace QuaveVel.VsCodeDebuggerAdapter.Server
 
         private Response Step(Request req, DAT.SteppingGranularity? granularity, ODT.JDWP.JDWPStepDepth depth, Response response)
         {
-            if (!DBSession.Step(granularity, depth))
+            DatabaseDebugSession dbSession = DBSession;
+            if (!dbSession.Step(granularity, depth) && !HasEnded(dbSession))
             {
                 return CreateErrorResponse(req, (int)ErrorCodes.RequestFailed, "The database did not step", null, false, false);
             }
             return Succeed(response);
+        }
+
+        /// <summary>
+        /// The run ended while the command was on its way (the terminated event follows)
+        /// </summary>
+        private static bool HasEnded(DatabaseDebugSession dbSession)
+        {
+            ODT.JDWP.JDWPVirtualMachine vm = dbSession.VirtualMachine;
+            return vm == null || vm.CancellationToken.IsCancellationRequested;
         }
 
         public Response ProcessRequest(PauseRequest req)
