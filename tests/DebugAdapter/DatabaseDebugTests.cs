@@ -43,6 +43,8 @@ namespace Tests.DebugAdapter
                 h.Run(port, DapSessionHarness.AddBonus);
 
                 Assert.Equal("configComplete", (string)h.WaitEvent("calvavo")["body"]["type"]);
+                Assert.True((bool)h.WaitEvent("capabilities")["body"]["capabilities"]["supportsRestartFrame"]);
+                Assert.Equal("started", (string)h.WaitEvent("thread")["body"]["reason"]);
                 JObject stopped = h.WaitEvent("stopped");
                 Assert.Equal("breakpoint", (string)stopped["body"]["reason"]);
                 int[] verified = h.Events("breakpoint").Select(e => (int)e["body"]["breakpoint"]["line"]).ToArray();

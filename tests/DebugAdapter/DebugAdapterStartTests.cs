@@ -166,5 +166,18 @@ namespace Tests.DebugAdapter
             Assert.Equal(5, (int)replies[0]["request_seq"]);
             Assert.Contains("not supported", (string)replies[0]["message"]);
         }
+
+        [Fact]
+        public void CalvaVoLogging_UpdatesSettings_UnknownTypeFails()
+        {
+            JObject[] replies = RunSession(
+                DapTestClient.Frame("{\"seq\":1,\"type\":\"request\",\"command\":\"calvavo\",\"arguments\":{\"type\":\"logging\",\"loggingEnabled\":true,\"logLevel\":\"Error\"}}"),
+                DapTestClient.Frame("{\"seq\":2,\"type\":\"request\",\"command\":\"calvavo\",\"arguments\":{\"type\":\"other\"}}"));
+
+            Assert.True((bool)replies[0]["success"]);
+            Assert.True(Logger.Settings.Enable);
+            Assert.Equal(LogLevel.Error, Logger.Settings.Level);
+            Assert.False((bool)replies[1]["success"]);
+        }
     }
 }

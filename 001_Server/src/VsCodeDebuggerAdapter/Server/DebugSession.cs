@@ -217,6 +217,11 @@ namespace QuaveVel.VsCodeDebuggerAdapter.Server
             DatabaseDebugSessionFactory.StopWaiting(Context);
             DatabaseDebugSession dbSession = Context.DBSession;
             Context.DBSession = null;
+            if (dbSession != null && !Context.ConfigurationDone)
+            {
+                // the database thread may wait for the configuration: let it see the end
+                DatabaseDebugSession._configCompleteEvent.Set();
+            }
             dbSession?.Dispose();
         }
         #endregion
