@@ -217,12 +217,12 @@ namespace QuaveVel.VsCodeDebuggerAdapter.Server
             DatabaseDebugSessionFactory.StopWaiting(Context);
             DatabaseDebugSession dbSession = Context.DBSession;
             Context.DBSession = null;
+            dbSession?.Dispose();
             if (dbSession != null && !Context.ConfigurationDone)
             {
-                // the database thread may wait for the configuration: let it see the end
+                // the database thread may still wait for the configuration: let it see the end
                 DatabaseDebugSession._configCompleteEvent.Set();
             }
-            dbSession?.Dispose();
         }
         #endregion
 
