@@ -1,0 +1,330 @@
+// Stand-in for an Oracle database session (not the real thing): PL/SQL units kept as source, their compile
+// (the statements the plain runner cannot take are the errors), runs of blocks and stored units with the plain
+// runner, DBMS_OUTPUT, DBMS_DEBUG_JDWP.CONNECT_TCP, sequences, synonyms and SQL scripts.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Microsoft.Data.Sqlite;
+using OracleDb.Debugger;
+using OracleDb.Plsql;
+
+namespace OracleDb.Provider
+{
+    public sealed partial class OracleConnection
+    {
+        /// <summary>PROCEDURE, FUNCTION, PACKAGE [BODY], TRIGGER or TYPE [BODY] of a CREATE statement, else null.</summary>
+        static string UnitKind(List<Tok> t)
+        {
+            int i = 1;
+            if (i < t.Count && t[i].Is("OR")) i += 2;
+            if (i < t.Count && (t[i].Is("EDITIONABLE") || t[i].Is("NONEDITIONABLE"))) i++;
+            if (i >= t.Count || !UnitKinds.Contains(t[i].Upper)) return null;
+            return i + 1 < t.Count && t[i + 1].Is("BODY") ? t[i].Upper + " BODY" : t[i].Upper;
+        }
+
+        /// <summary>Owner and name following the token at index i.</summary>
+        (string Owner, string Name) QualifiedName(List<Tok> t, int i) =>
+            i + 2 < t.Count && t[i + 1].Is(".") ? (Name(t[i].Text), Name(t[i + 2].Text)) : (CurrentSchema, Name(t[i].Text));
+
+        void CreateUnit(string text, List<Tok> t)
+        {
+            string kind = UnitKind(t);
+            int k = t.FindIndex(x => x.Is(kind.Split(' ')[0]));
+            var (owner, name) = QualifiedName(t, k + (kind.EndsWith(" BODY") ? 2 : 1));
+            if (!_schemas.ContainsKey(owner)) throw new OracleException(1917, $"user or role '{owner}' does not exist");
+            string source = Regex.Replace(text.Substring(t[k].Start), @"\s*/\s*$", "");
+            if (!source.TrimEnd().EndsWith(";")) source += ";";
+            string now = DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture);
+            Sqlite($"INSERT INTO \"{owner}\"._ORA_OBJECTS (NAME, TYPE, SOURCE, CREATED, LAST_DDL_TIME, DEBUG) VALUES (:N, :T, :S, :C, :C, :D) " +
+                "ON CONFLICT (NAME, TYPE) DO UPDATE SET SOURCE = excluded.SOURCE, LAST_DDL_TIME = excluded.LAST_DDL_TIME, DEBUG = excluded.DEBUG",
+                new Dictionary<string, object> { ["N"] = name, ["T"] = kind, ["S"] = source, ["C"] = now, ["D"] = _plsqlDebug ? 1 : 0 });
+            _dictionaryStale = true;
+            if (CompileErrors(kind, source).Count > 0)
+                Notify?.SetWarningMessage($"Warning: {char.ToUpper(kind[0]) + kind.Substring(1).ToLowerInvariant()} created with compilation errors.");
+        }
+
+        /// <summary>ALTER PROCEDURE|FUNCTION|PACKAGE|TRIGGER|TYPE name COMPILE [BODY] [DEBUG]: recompiles the unit.</summary>
+        void AlterUnit(List<Tok> t)
+        {
+            var (owner, name) = QualifiedName(t, 2);
+            string kind = t.Any(x => x.Is("BODY")) ? t[1].Upper + " BODY" : t[1].Upper;
+            int n = Sqlite($"UPDATE \"{owner}\"._ORA_OBJECTS SET LAST_DDL_TIME = :C, DEBUG = :D WHERE NAME = :N AND TYPE = :T",
+                new Dictionary<string, object> { ["N"] = name, ["T"] = kind, ["C"] = DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture), ["D"] = _plsqlDebug || t.Any(x => x.Is("DEBUG")) ? 1 : 0 });
+            if (n == 0) throw new OracleException(4043, $"object {name} does not exist");
+            _dictionaryStale = true;
+        }
+
+        void DropObject(List<Tok> t)
+        {
+            int k = t[1].Is("PUBLIC") ? 2 : 1;
+            var (owner, name) = QualifiedName(t, k + (t[k + 1].Is("BODY") ? 2 : 1));
+            string kind = t[k + 1].Is("BODY") ? t[k].Upper + " BODY" : t[k].Upper;
+            int n = kind == "SEQUENCE" ? Sqlite($"DELETE FROM \"{owner}\"._ORA_SEQUENCES WHERE NAME = :N", new Dictionary<string, object> { ["N"] = name })
+                : kind == "SYNONYM" ? Sqlite($"DELETE FROM \"{owner}\"._ORA_SYNONYMS WHERE NAME = :N", new Dictionary<string, object> { ["N"] = name })
+                : Sqlite($"DELETE FROM \"{owner}\"._ORA_OBJECTS WHERE NAME = :N AND (TYPE = :T OR TYPE = :T || ' BODY')", new Dictionary<string, object> { ["N"] = name, ["T"] = kind });
+            if (kind == "SYNONYM") Sqlite($"DROP VIEW IF EXISTS temp.\"{name}\"");
+            if (n == 0) throw new OracleException(4043, $"object {name} does not exist");
+            _dictionaryStale = true;
+        }
+
+        /// <summary>CREATE SEQUENCE name [START WITH n] [INCREMENT BY n]; CREATE [PUBLIC] SYNONYM name FOR [owner.]object.</summary>
+        void CreateSequenceOrSynonym(List<Tok> t)
+        {
+            int k = t.FindIndex(x => x.Is("SEQUENCE") || x.Is("SYNONYM"));
+            var (owner, name) = QualifiedName(t, k + 1);
+            if (t[k].Is("SEQUENCE"))
+            {
+                long Option(string word, long dflt) { int i = t.FindIndex(x => x.Is(word)); return i >= 0 && i + 2 < t.Count ? long.Parse(t[i + 2].Text) : dflt; }
+                long inc = Option("INCREMENT", 1);
+                Sqlite($"INSERT INTO \"{owner}\"._ORA_SEQUENCES (NAME, LAST_NUMBER, INCREMENT_BY, MIN_VALUE) VALUES (:N, :L, :I, 1)",
+                    new Dictionary<string, object> { ["N"] = name, ["L"] = Option("START", 1), ["I"] = inc });
+            }
+            else
+            {
+                if (t[1].Is("PUBLIC")) owner = CurrentSchema;
+                var (tOwner, tName) = QualifiedName(t, t.FindIndex(x => x.Is("FOR")) + 1);
+                Sqlite($"INSERT OR REPLACE INTO \"{owner}\"._ORA_SYNONYMS (NAME, TABLE_OWNER, TABLE_NAME) VALUES (:N, :O, :T)",
+                    new Dictionary<string, object> { ["N"] = name, ["O"] = tOwner, ["T"] = tName });
+            }
+            RecordObject(owner, name, t[k].Upper);
+            _dictionaryStale = true;
+        }
+
+        /// <summary>Keeps CREATED and LAST_DDL_TIME of tables, views, indexes, sequences and synonyms.</summary>
+        void RecordDdl(List<Tok> t)
+        {
+            _dictionaryStale = true;
+            int k = t.FindIndex(x => x.Is("TABLE") || x.Is("VIEW") || x.Is("INDEX"));
+            if (k < 0 || k + 1 >= t.Count) return;
+            if (t[k + 1].Is("IF")) k += t[k + 2].Is("NOT") ? 3 : 2;
+            var (owner, name) = QualifiedName(t, k + 1);
+            if (t[0].Is("DROP")) Sqlite($"DELETE FROM \"{owner}\"._ORA_OBJECTS WHERE NAME = :N AND TYPE = :T", new Dictionary<string, object> { ["N"] = name, ["T"] = t[k].Upper });
+            else RecordObject(owner, name, t[k].Upper);
+        }
+
+        void RecordObject(string owner, string name, string type)
+        {
+            string now = DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture);
+            Sqlite($"INSERT INTO \"{owner}\"._ORA_OBJECTS (NAME, TYPE, CREATED, LAST_DDL_TIME, DEBUG) VALUES (:N, :T, :C, :C, 0) ON CONFLICT (NAME, TYPE) DO UPDATE SET LAST_DDL_TIME = excluded.LAST_DDL_TIME",
+                new Dictionary<string, object> { ["N"] = name, ["T"] = type, ["C"] = now });
+        }
+
+        /// <summary>
+        /// The stand-in's compile: line, position and text of what the plain runner cannot parse or run.
+        /// Package specs are checked member by member; package bodies, triggers and types are taken as written.
+        /// </summary>
+        internal static List<(int Line, int Position, string Text)> CompileErrors(string kind, string source)
+        {
+            var errors = new List<(int, int, string)>();
+            IEnumerable<(string Text, int LineOffset)> parts = kind switch
+            {
+                "PROCEDURE" or "FUNCTION" => new[] { (source, 0) },
+                "PACKAGE" => PackageMembers(source).Select(m => (m.Header + " IS BEGIN NULL; END;", m.Line - 1)),
+                _ => Enumerable.Empty<(string, int)>()
+            };
+            foreach (var (text, offset) in parts)
+            {
+                try
+                {
+                    foreach (var s in PlsqlUnit.Parse(text).Unsupported)
+                        errors.Add((s.Line + offset, s.Column, $"PLS-00999: not supported by the plain PL/SQL runner: {s.Text}"));
+                }
+                catch (PlsqlException e) { errors.Add((e.Line + offset, 1, Regex.Replace(e.Message, @"^ORA-\d+: (line \d+: )?", ""))); }
+            }
+            return errors;
+        }
+
+        /// <summary>The PROCEDURE/FUNCTION headers of a package spec with the line each starts on.</summary>
+        internal static List<(string Name, string Header, int Line)> PackageMembers(string spec)
+        {
+            var members = new List<(string, string, int)>();
+            var t = Tokens(spec);
+            int start = t.FindIndex(x => x.Is("IS") || x.Is("AS"));
+            for (int i = start + 1; i < t.Count; i++)
+            {
+                if (!(t[i].Is("PROCEDURE") || t[i].Is("FUNCTION")) || i + 1 >= t.Count) continue;
+                int j = i, depth = 0;
+                while (j < t.Count && !(depth == 0 && t[j].Is(";"))) { if (t[j].Is("(")) depth++; if (t[j].Is(")")) depth--; j++; }
+                members.Add((Name(t[i + 1].Text), spec.Substring(t[i].Start, t[Math.Min(j, t.Count) - 1].End - t[i].Start), t[i].Line));
+                i = j;
+            }
+            return members;
+        }
+
+        /// <summary>The source of a stored unit (NAME, SCHEMA.NAME, or PACKAGE.MEMBER / SCHEMA.PACKAGE.MEMBER cut from the package body).</summary>
+        public string GetUnitSource(string name)
+        {
+            var parts = Regex.Split(name, @"\s*\.\s*").Select(Name).ToList();
+            string owner = parts.Count > 1 && _schemas.ContainsKey(parts[0]) && (parts.Count == 3 || Source(parts[0], parts[1], null) != null) ? parts[0] : CurrentSchema;
+            if (owner == parts[0] && parts.Count > 1) parts.RemoveAt(0);
+            if (parts.Count == 1) return Source(owner, parts[0], null);
+            string body = Source(owner, parts[0], "PACKAGE BODY");
+            if (body == null) return null;
+            var m = Regex.Match(body, $@"\b(PROCEDURE|FUNCTION)\s+{Regex.Escape(parts[1])}\b.*?\bEND\s+{Regex.Escape(parts[1])}\s*;", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            return m.Success ? m.Value : null;
+        }
+
+        string Source(string owner, string name, string type)
+        {
+            if (!_schemas.ContainsKey(owner)) return null;
+            using var c = new SqliteCommand($"SELECT SOURCE FROM \"{owner}\"._ORA_OBJECTS WHERE NAME = $n AND " + (type == null ? "TYPE IN ('PROCEDURE', 'FUNCTION')" : "TYPE = $t"), _db);
+            c.Parameters.AddWithValue("$n", name);
+            c.Parameters.AddWithValue("$t", type ?? "");
+            return c.ExecuteScalar() as string;
+        }
+
+        /// <summary>A stored procedure or function called with the command's parameters (by name); OUT values and the return value come back.</summary>
+        void CallUnit(OracleCommand cmd)
+        {
+            string source = GetUnitSource(cmd.CommandText.Trim()) ?? throw new OracleException(6550, $"PLS-00201: identifier '{cmd.CommandText.Trim()}' must be declared");
+            var unit = PlsqlUnit.Parse(source, CurrentSchema);
+            var args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            foreach (var p in cmd.Binds.Where(p => p.Direction == ParameterDirection.Input || p.Direction == ParameterDirection.InputOutput))
+                args[Name(p.ParameterName)] = ToRunner(p.Value);
+            var res = Run(unit, args);
+            foreach (var p in cmd.Binds)
+            {
+                if (p.Direction == ParameterDirection.ReturnValue) p.Value = FromRunner(res.ReturnValue, p.OracleDbType);
+                else if (p.Direction != ParameterDirection.Input && res.OutValues.TryGetValue(Name(p.ParameterName), out var v)) p.Value = FromRunner(v, p.OracleDbType);
+            }
+        }
+
+        /// <summary>
+        /// An anonymous block: input binds become literals; DBMS_OUTPUT.ENABLE/DISABLE switch the session's buffer;
+        /// DBMS_DEBUG_JDWP.CONNECT_TCP(host, port) dials the debugger, which then follows the next run of this session.
+        /// </summary>
+        void RunBlock(string text, OracleCommand cmd)
+        {
+            var jdwp = Regex.Match(text, @"DBMS_DEBUG_JDWP\s*\.\s*CONNECT_TCP\s*\(\s*'([^']*)'\s*,\s*(\d+)\s*\)", RegexOptions.IgnoreCase);
+            if (jdwp.Success)
+            {
+                _debuggee?.Dispose();
+                try { _debuggee = JdwpDebuggee.Connect(jdwp.Groups[1].Value, int.Parse(jdwp.Groups[2].Value)); }
+                catch (Exception e) when (e is System.Net.Sockets.SocketException || e is System.IO.IOException) { throw new OracleException(30683, "failure establishing connection to debugger: " + e.Message); }
+                return;
+            }
+            if (Regex.IsMatch(text, @"DBMS_DEBUG_JDWP\s*\.\s*DISCONNECT", RegexOptions.IgnoreCase)) { _debuggee?.Dispose(); _debuggee = null; return; }
+            if (Regex.IsMatch(text, @"DBMS_OUTPUT\s*\.\s*ENABLE", RegexOptions.IgnoreCase)) _outputEnabled = true;
+            if (Regex.IsMatch(text, @"DBMS_OUTPUT\s*\.\s*DISABLE", RegexOptions.IgnoreCase)) _outputEnabled = false;
+            var binds = cmd.Binds.ToList();
+            int position = 0;
+            var sb = new StringBuilder();
+            int last = 0;
+            foreach (var k in Tokens(text).Where(x => x.Kind == TokKind.Bind))
+            {
+                var p = binds.FirstOrDefault(x => Name(x.ParameterName) == Name(k.Text)) ?? (position < binds.Count ? binds[position] : null);
+                position++;
+                if (p == null) throw new OracleException(1008, "not all variables bound");
+                object v = ToRunner(p.Value);
+                sb.Append(text, last, k.Start - last).Append(v == null ? "NULL" : v is string s ? Quote(s) : Convert.ToString(v, CultureInfo.InvariantCulture));
+                last = k.End;
+            }
+            sb.Append(text, last, text.Length - last);
+            Run(PlsqlUnit.Parse(sb.ToString(), CurrentSchema), new Dictionary<string, object>());
+        }
+
+        PlsqlResult Run(PlsqlUnit unit, IDictionary<string, object> args)
+        {
+            PlsqlResult res;
+            if (_debuggee != null)
+            {
+                using (var d = _debuggee) { _debuggee = null; res = d.Run(unit, args, this); }
+            }
+            else res = new PlsqlRunner(this).Run(unit, args);
+            if (_outputEnabled) _output.AddRange(res.Output);
+            if (res.Error != null) throw new OracleException(res.Error.Code, res.Error.Message);
+            return res;
+        }
+
+        static object ToRunner(object v) => v switch
+        {
+            null or DBNull => null,
+            decimal d => d == Math.Truncate(d) && Math.Abs(d) < long.MaxValue ? (object)(long)d : (double)d,
+            int or short or byte => Convert.ToInt64(v),
+            float or double => Convert.ToDouble(v),
+            DateTime dt => dt.ToString(DateFormat, CultureInfo.InvariantCulture),
+            bool b => b ? 1L : 0L,
+            _ => Convert.ToString(v, CultureInfo.InvariantCulture)
+        };
+
+        static object FromRunner(object v, OracleDbType type)
+        {
+            if (v == null) return DBNull.Value;
+            if (v is long || v is double) return type == OracleDbType.BinaryDouble ? Convert.ToDouble(v) : (object)Convert.ToDecimal(v, CultureInfo.InvariantCulture);
+            if (v is bool b) return b;
+            return (type == OracleDbType.Date || type == OracleDbType.TimeStamp) && DateTime.TryParse(v.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out var d) ? d : v;
+        }
+
+        #region Host of the plain runner
+
+        public object EvaluateScalar(string expression, IReadOnlyDictionary<string, object> binds)
+        {
+            var rows = Query("SELECT " + expression, binds);
+            return rows.Count > 0 ? rows[0][0] : null;
+        }
+
+        public List<object[]> Query(string sql, IReadOnlyDictionary<string, object> binds)
+        {
+            try
+            {
+                using var c = Translate(sql, RunnerBinds(binds), true, false);
+                using var r = c.ExecuteReader();
+                var rows = new List<object[]>();
+                while (r.Read()) { var row = new object[r.FieldCount]; r.GetValues(row); for (int i = 0; i < row.Length; i++) if (row[i] is DBNull) row[i] = null; rows.Add(row); }
+                return rows;
+            }
+            catch (SqliteException e) { throw new PlsqlException(Ora(e).Number, Regex.Replace(Ora(e).Message, @"^ORA-\d+: ", "")); }
+        }
+
+        public int Execute(string sql, IReadOnlyDictionary<string, object> binds)
+        {
+            try
+            {
+                using var c = Translate(sql, RunnerBinds(binds), true, false);
+                return c.ExecuteNonQuery();
+            }
+            catch (SqliteException e) { throw new PlsqlException(Ora(e).Number, Regex.Replace(Ora(e).Message, @"^ORA-\d+: ", "")); }
+        }
+
+        static IEnumerable<OracleParameter> RunnerBinds(IReadOnlyDictionary<string, object> binds) =>
+            binds.Select(b => new OracleParameter { ParameterName = b.Key, Value = b.Value });
+
+        #endregion
+
+        /// <summary>Runs a SQL*Plus style script as the given schema: statements end with ';', PL/SQL units with a line holding '/'.</summary>
+        internal void RunScript(string script, string schema)
+        {
+            string saved = CurrentSchema;
+            if (schema != CurrentSchema) SetCurrentSchema(schema);
+            try
+            {
+                var statement = new StringBuilder();
+                bool plsql = false;
+                foreach (string line in script.Replace("\r", "").Split('\n'))
+                {
+                    if (statement.Length == 0)
+                    {
+                        if (line.Trim().Length == 0 || line.TrimStart().StartsWith("--")) continue;
+                        var t = Tokens(line);
+                        plsql = t.Count > 0 && (t[0].Is("BEGIN") || t[0].Is("DECLARE") || t[0].Is("CREATE") && UnitKind(t) != null);
+                    }
+                    if (plsql && line.Trim() == "/") { Exec(statement.ToString()); statement.Clear(); continue; }
+                    statement.AppendLine(line);
+                    if (!plsql && line.TrimEnd().EndsWith(";")) { Exec(statement.ToString()); statement.Clear(); }
+                }
+                if (statement.ToString().Trim().Length > 0) Exec(statement.ToString());
+            }
+            finally { if (saved != CurrentSchema) SetCurrentSchema(saved); }
+
+            void Exec(string sql)
+            {
+                using var c = new OracleCommand { Connection = this, CommandText = sql };
+                c.ExecuteNonQuery();
+            }
+        }
+    }
+}
