@@ -223,49 +223,40 @@ namespace OracleDb.Provider
         SqliteCommand Translate(string sql, IEnumerable<OracleParameter> parameters, bool bindByName, bool ddl)
         {
             var t = Tokens(sql);
-            var parts = new List<string>();
+            var sb = new StringBuilder();
             var c = new SqliteCommand { Connection = _db };
             var named = (parameters ?? Enumerable.Empty<OracleParameter>()).ToList();
             string limit = null;
-            int position = 0;
-            bool dictionary = false;
+            int position = 0, end = 0;
+            void Emit(string text, int first, int last) { sb.Append(sql, end, t[first].Start - end).Append(text); end = t[last].End; }
             for (int i = 0; i < t.Count; i++)
             {
                 Tok k = t[i];
                 bool dot = i > 0 && t[i - 1].Is(".") || i + 1 < t.Count && t[i + 1].Is(".");
                 string u = k.Upper;
-                if (k.Kind == TokKind.Word && !k.Text.StartsWith("\"") && (u.StartsWith("ALL_") || u.StartsWith("USER_"))) dictionary = true;
-                if (k.Is("FROM") && i + 1 < t.Count && t[i + 1].Is("DUAL")) { i++; continue; }
-                if (k.Is("SYSDATE") || k.Is("SYSTIMESTAMP")) { parts.Add($"(strftime('%Y-%m-%d %H:%M:%S', 'now', 'localtime'))"); continue; }
-                if (k.Is("USER") && !dot) { parts.Add(Quote(User)); continue; }
-                if (k.Is("MINUS")) { parts.Add("EXCEPT"); continue; }
-                if (k.Is("DATE") && i + 1 < t.Count && t[i + 1].Kind == TokKind.String) { parts.Add(Quote(t[i + 1].Text.Trim('\'') + " 00:00:00")); i++; continue; }
-                if (k.Is("SYS_CONTEXT") && i + 5 < t.Count && t[i + 5].Is(")")) { parts.Add(Quote(UserEnv(t[i + 4].Text.Trim('\'').ToUpperInvariant()))); i += 5; continue; }
-                if ((k.Is("NEXTVAL") || k.Is("CURRVAL")) && i >= 2 && t[i - 1].Is("."))
-                {
-                    string seq = Name(t[i - 2].Text), owner = i >= 4 && t[i - 3].Is(".") ? Name(t[i - 4].Text) : CurrentSchema;
-                    parts.RemoveRange(parts.Count - (i >= 4 && t[i - 3].Is(".") ? 4 : 2), i >= 4 && t[i - 3].Is(".") ? 4 : 2);
-                    parts.Add($"ORA_{u}({Quote(owner)}, {Quote(seq)})");
-                    continue;
-                }
-                if (k.Is("ROWNUM") && i + 2 < t.Count && (t[i + 1].Is("<=") || t[i + 1].Is("<") || t[i + 1].Is("=")))
+                bool Next(int n, string w) => i + n < t.Count && t[i + n].Is(w);
+                if (k.Is("FROM") && Next(1, "DUAL")) { Emit("", i, i + 1); i++; }
+                else if (k.Is("SYSDATE") || k.Is("SYSTIMESTAMP")) Emit("(strftime('%Y-%m-%d %H:%M:%S', 'now', 'localtime'))", i, i);
+                else if (k.Is("USER") && !dot) Emit(Quote(User), i, i);
+                else if (k.Is("MINUS")) Emit("EXCEPT", i, i);
+                else if (k.Is("DATE") && i + 1 < t.Count && t[i + 1].Kind == TokKind.String) { Emit(Quote(t[i + 1].Text.Trim('\'') + " 00:00:00"), i, i + 1); i++; }
+                else if (k.Is("SYS_CONTEXT") && Next(5, ")")) { Emit(Quote(UserEnv(t[i + 4].Text.Trim('\'').ToUpperInvariant())), i, i + 5); i += 5; }
+                else if (Next(1, ".") && (Next(2, "NEXTVAL") || Next(2, "CURRVAL"))) { Emit($"ORA_{t[i + 2].Upper}({Quote(CurrentSchema)}, {Quote(Name(k.Text))})", i, i + 2); i += 2; }
+                else if (Next(1, ".") && Next(3, ".") && (Next(4, "NEXTVAL") || Next(4, "CURRVAL"))) { Emit($"ORA_{t[i + 4].Upper}({Quote(Name(k.Text))}, {Quote(Name(t[i + 2].Text))})", i, i + 4); i += 4; }
+                else if (k.Is("ROWNUM") && (Next(1, "<=") || Next(1, "<") || Next(1, "=")) && i + 2 < t.Count)
                 {
                     string n = t[i + 2].Kind == TokKind.Number ? t[i + 2].Text : null;
                     limit = n == null ? Bind(c, t[i + 2], named, bindByName, ref position) : t[i + 1].Is("<") ? (long.Parse(n) - 1).ToString() : t[i + 1].Is("=") ? "1" : n;
-                    parts.Add("1 = 1");
+                    Emit("1 = 1", i, i + 2);
                     i += 2;
-                    continue;
                 }
-                if (ddl && i > 0 && (t[i - 1].Is("TABLE") || t[i - 1].Is("VIEW") || t[i - 1].Is("INDEX")) && t[0].Is("CREATE") && !(i + 1 < t.Count && t[i + 1].Is(".")) && !k.Is("IF"))
-                {
-                    parts.Add($"\"{CurrentSchema}\"." + (k.Text.StartsWith("\"") ? k.Text : u));
-                    continue;
-                }
-                if (k.Kind == TokKind.Bind) { parts.Add(Bind(c, k, named, bindByName, ref position)); continue; }
-                parts.Add(k.Kind == TokKind.Word && !k.Text.StartsWith("\"") ? u : k.Text);
+                else if (ddl && i > 0 && t[0].Is("CREATE") && (t[i - 1].Is("TABLE") || t[i - 1].Is("VIEW") || t[i - 1].Is("INDEX")) && !Next(1, ".") && !k.Is("IF"))
+                    Emit($"\"{CurrentSchema}\"." + (k.Text.StartsWith("\"") ? k.Text : u), i, i);
+                else if (k.Kind == TokKind.Bind) Emit(Bind(c, k, named, bindByName, ref position), i, i);
+                else Emit(k.Kind == TokKind.Word && !k.Text.StartsWith("\"") ? u : k.Text, i, i);
             }
-            if (dictionary) RefreshDictionary();
-            c.CommandText = string.Join(" ", parts) + (limit != null ? " LIMIT " + limit : "");
+            RefreshDictionary();
+            c.CommandText = sb.ToString() + (limit != null ? " LIMIT " + limit : "");
             return c;
         }
 

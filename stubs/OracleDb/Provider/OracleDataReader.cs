@@ -59,11 +59,27 @@ namespace OracleDb.Provider
             _decl = new string[_r.FieldCount];
             for (int i = 0; i < _kinds.Length; i++)
             {
-                string d = _decl[i] = (_first || !_r.IsDBNull(i) ? _r.GetDataTypeName(i) : "").ToUpperInvariant();
+                string d = _decl[i] = Regex.Replace(Declared(i) ?? (_first ? _r.GetDataTypeName(i) : ""), @"\s*([(),])\s*", "$1").ToUpperInvariant();
+                if (d == "TEXT" && Regex.IsMatch(_r.GetString(i), @"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d$")) d = _decl[i] = "DATE";
                 _kinds[i] = Regex.IsMatch(d, "CHAR|CLOB|TEXT|ROWID") ? Kind.Text : Regex.IsMatch(d, "DATE|TIMESTAMP") ? Kind.Date
                     : Regex.IsMatch(d, "BLOB|RAW") ? Kind.Raw : Regex.IsMatch(d, "NUM|INT|DEC|FLOAT|REAL|DOUBLE") ? Kind.Number : Kind.Text;
             }
         }
+
+        /// <summary>The declared type (with size) of a column read straight from a table.</summary>
+        string Declared(int i)
+        {
+            _schema ??= _r.GetSchemaTable();
+            var row = _schema.Rows[i];
+            if (row["BaseTableName"] is not string table || row["BaseColumnName"] is not string column) return null;
+            using var c = new SqliteCommand("SELECT type FROM pragma_table_info($t, $s) WHERE name = $c", _cmd.Connection);
+            c.Parameters.AddWithValue("$t", table);
+            c.Parameters.AddWithValue("$s", row["BaseCatalogName"] as string ?? "main");
+            c.Parameters.AddWithValue("$c", column);
+            return c.ExecuteScalar() as string;
+        }
+
+        DataTable _schema;
 
         public long FetchSize { get; set; }
         public override int FieldCount => _kinds.Length;
