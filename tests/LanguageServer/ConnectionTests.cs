@@ -72,6 +72,7 @@ namespace Tests.LanguageServer
             Assert.Equal("HRDB", (string)complete["connectionSummary"]["dataSource"]);
             Assert.Equal(ConnectionSource.Editor, await FramedClient.Within(connected.Task));
             Assert.Equal("HR", service.GetCurrentUser("file:///a.sql"));
+            Assert.Same(ConnectionServiceProvider.GetProvider(Oracle.Management.Omo.OracleDBProviderType.DotNetCore), ConnectionServiceProvider.GetProvider(Oracle.Management.Omo.OracleDBProviderType.ODP));
 
             await SendAsync("connection/cancelConnect", "{\"uri\":\"file:///a.sql\",\"type\":\"Default\"}");
             Assert.True((bool)await NextAsync());
@@ -132,6 +133,7 @@ namespace Tests.LanguageServer
             service.OnDbDisconnect("file:///d.sql", true);
             JToken gone = await NextAsync("connection/dbConnectDisconnect");
             Assert.False((bool)gone["connected"]);
+            Assert.True((bool)gone["showMessage"]);
             Assert.Equal("file:///d.sql", (string)gone["ownerUri"]);
         }
     }

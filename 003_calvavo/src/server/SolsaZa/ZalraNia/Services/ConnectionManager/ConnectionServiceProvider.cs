@@ -775,7 +775,7 @@ namespace ZalraNia.Services.ConnectionManager
                     Logger.Log(ex);
                 }
             }
-            return _providers[providerType];
+            return _providers.TryGetValue(providerType, out DbProvider provider) ? provider : _providers[OracleDBProviderType.DotNetCore];
         }
 
         /// <summary>
@@ -1210,14 +1210,14 @@ namespace ZalraNia.Services.ConnectionManager
 
         internal void OnDbDisconnect(string ownerUri, bool showMessage)
         {
-            //Remove the associated connections
-            RemoveConnectionsForDoc(ownerUri);
-
             //Notify js side to update UI.
             var param = new dbConnectDisconnectEventParams();
             param.OwnerUri = ownerUri;
             param.Connected = false;
             param.ShowMessage = showMessage && mapOwnerToConnectionPerssitDetails.TryGetValue(ownerUri, out ConnectionInfo outValue) && (string.IsNullOrEmpty(m_currentDisconnectingDoc) || !string.Equals(m_currentDisconnectingDoc, ownerUri, StringComparison.Ordinal));
+
+            //Remove the associated connections
+            RemoveConnectionsForDoc(ownerUri);
             HostingProviderService.SendEventToChannelAsync<dbConnectDisconnectEventParams>(dbConnectDisconnectEvent.Event, param);
         }
 
