@@ -90,13 +90,20 @@ namespace Oracle.Management.Omo
     }
 
     /// <summary>
-    /// A parameter of a stored procedure, function or package method, as read from ALL_ARGUMENTS.
+    /// An object of the database as the explorer lists it: its schema and name.
     /// </summary>
-    public class CodeObjectParameterBase
+    public class DatabaseObject
     {
         public string Schema { get; set; }
-        public string Parent { get; set; }
         public string Name { get; set; }
+    }
+
+    /// <summary>
+    /// A parameter of a stored procedure, function or package method, as read from ALL_ARGUMENTS.
+    /// </summary>
+    public class CodeObjectParameterBase : DatabaseObject
+    {
+        public string Parent { get; set; }
         public int Ordinal { get; set; }
         /// <summary>IN, OUT or IN/OUT</summary>
         public string Direction { get; set; }
