@@ -31,6 +31,11 @@ namespace OracleDb.Provider
             "ALL_ARGUMENTS: OWNER, OBJECT_NAME, PACKAGE_NAME, OBJECT_ID N, OVERLOAD, SUBPROGRAM_ID N, ARGUMENT_NAME, POSITION N, SEQUENCE N, DATA_LEVEL N, DATA_TYPE, DEFAULTED, DEFAULT_VALUE, IN_OUT, DATA_LENGTH N, DATA_PRECISION N, DATA_SCALE N, TYPE_OWNER, TYPE_NAME, TYPE_SUBNAME, PLS_TYPE, CHAR_LENGTH N",
             "ALL_PROCEDURES: OWNER, OBJECT_NAME, PROCEDURE_NAME, OBJECT_ID N, SUBPROGRAM_ID N, OVERLOAD, OBJECT_TYPE, AGGREGATE, PIPELINED",
             "ALL_PLSQL_OBJECT_SETTINGS: OWNER, NAME, TYPE, PLSQL_OPTIMIZE_LEVEL N, PLSQL_CODE_TYPE, PLSQL_DEBUG, PLSQL_WARNINGS, NLS_LENGTH_SEMANTICS, PLSQL_CCFLAGS, PLSCOPE_SETTINGS",
+            "ALL_INDEXES: OWNER, INDEX_NAME, INDEX_TYPE, TABLE_OWNER, TABLE_NAME, TABLE_TYPE, UNIQUENESS, STATUS, GENERATED",
+            "ALL_IND_COLUMNS: INDEX_OWNER, INDEX_NAME, TABLE_OWNER, TABLE_NAME, COLUMN_NAME, COLUMN_POSITION N, DESCEND",
+            "ALL_TRIGGERS: OWNER, TRIGGER_NAME, TRIGGER_TYPE, TRIGGERING_EVENT, TABLE_OWNER, BASE_OBJECT_TYPE, TABLE_NAME, STATUS, DESCRIPTION, TRIGGER_BODY",
+            "ALL_TYPES: OWNER, TYPE_NAME, TYPECODE, ATTRIBUTES N, METHODS N, PREDEFINED, INCOMPLETE, FINAL, INSTANTIABLE, SUPERTYPE_OWNER, SUPERTYPE_NAME",
+            "ALL_MVIEWS: OWNER, MVIEW_NAME, CONTAINER_NAME, QUERY",
         };
 
         void RefreshDictionary()
@@ -92,6 +97,15 @@ namespace OracleDb.Provider
             for (int i = 0; i < lines.Length; i++) Add("ALL_SOURCE", owner, name, type, i + 1, lines[i] + "\n", 0);
             for (int i = 0; i < errors.Count; i++)
                 Add("ALL_ERRORS", owner, name, type, i + 1, errors[i].Line, errors[i].Position, errors[i].Text, "ERROR", int.TryParse(Regex.Match(errors[i].Text, @"\d+").Value, out int n) ? n : 0);
+            var trigger = Regex.Match(source, @"^TRIGGER\s+\S+\s+(BEFORE|AFTER|INSTEAD\s+OF)\s+(.+?)\s+ON\s+(?:""?(\w+)""?\s*\.\s*)?""?(\w+)""?(.*?)\b(DECLARE|BEGIN)\b", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (type == "TRIGGER" && trigger.Success)
+                Add("ALL_TRIGGERS", owner, name, trigger.Groups[1].Value.ToUpperInvariant() + (Regex.IsMatch(trigger.Groups[5].Value, @"FOR\s+EACH\s+ROW", RegexOptions.IgnoreCase) ? " EACH ROW" : " STATEMENT"),
+                    Regex.Replace(trigger.Groups[2].Value.ToUpperInvariant(), @"\s+", " "), trigger.Groups[3].Success ? Name(trigger.Groups[3].Value) : owner, "TABLE", Name(trigger.Groups[4].Value),
+                    "ENABLED", source.Substring(7, trigger.Groups[6].Index - 7).Trim(), source.Substring(trigger.Groups[6].Index));
+            if (type == "TYPE")
+                Add("ALL_TYPES", owner, name, Regex.IsMatch(source, @"\b(TABLE|VARRAY|VARYING\s+ARRAY)\s+OF\b", RegexOptions.IgnoreCase) ? "COLLECTION" : "OBJECT",
+                    Regex.Matches(Regex.Match(source, @"\((.*)\)", RegexOptions.Singleline).Groups[1].Value, @"(^|,)\s*\w+\s+\w").Count, Regex.Matches(source, @"\bMEMBER\s+(PROCEDURE|FUNCTION)\b", RegexOptions.IgnoreCase).Count,
+                    "NO", "NO", "YES", "YES", null, null);
             if (type == "PROCEDURE" || type == "FUNCTION")
             {
                 Add("ALL_PROCEDURES", owner, name, null, id, 1, null, type, "NO", "NO");
@@ -147,6 +161,20 @@ namespace OracleDb.Provider
                 if (Convert.ToInt64(c[5]) > 0) pk.Add((string)c[1]);
             }
             if (createSql == null) return;
+            foreach (var ix in Rows($"SELECT name, \"unique\", origin FROM pragma_index_list('{table.Replace("'", "''")}', '{owner}')"))
+            {
+                string origin = (string)ix[2], ixName = ((string)ix[0]).StartsWith("sqlite_") ? null : ((string)ix[0]).ToUpperInvariant();
+                var cols = Rows($"SELECT name FROM pragma_index_info('{((string)ix[0]).Replace("'", "''")}', '{owner}') ORDER BY seqno").Select(r => ((string)r[0]).ToUpperInvariant()).ToList();
+                if (origin == "u")
+                {
+                    ixName ??= $"SYS_C_{table}_U{cols.FirstOrDefault()}";
+                    Add("ALL_CONSTRAINTS", owner, ixName, "U", table, null, null, null, null, "ENABLED");
+                    for (int i = 0; i < cols.Count; i++) Add("ALL_CONS_COLUMNS", owner, ixName, table, cols[i], i + 1);
+                }
+                if (origin == "pk") continue;
+                Add("ALL_INDEXES", owner, ixName, "NORMAL", owner, table, "TABLE", Convert.ToInt64(ix[1]) != 0 ? "UNIQUE" : "NONUNIQUE", "VALID", origin == "c" ? "N" : "Y");
+                for (int i = 0; i < cols.Count; i++) Add("ALL_IND_COLUMNS", owner, ixName, owner, table, cols[i], i + 1, "ASC");
+            }
             string pkName = null;
             if (pk.Count > 0)
             {
@@ -154,12 +182,14 @@ namespace OracleDb.Provider
                 pkName = named.Success ? named.Groups[1].Value.ToUpperInvariant() : $"SYS_C_{table}_PK";
                 Add("ALL_CONSTRAINTS", owner, pkName, "P", table, null, null, null, null, "ENABLED");
                 for (int i = 0; i < pk.Count; i++) Add("ALL_CONS_COLUMNS", owner, pkName, table, pk[i], i + 1);
+                Add("ALL_INDEXES", owner, pkName, "NORMAL", owner, table, "TABLE", "UNIQUE", "VALID", "N");
+                for (int i = 0; i < pk.Count; i++) Add("ALL_IND_COLUMNS", owner, pkName, owner, table, pk[i], i + 1, "ASC");
             }
             foreach (var fk in Rows($"SELECT id, seq, \"table\", \"from\", on_delete FROM pragma_foreign_key_list('{table.Replace("'", "''")}', '{owner}') ORDER BY id, seq").GroupBy(r => r[0]))
             {
                 string from = (string)fk.First()[3], target = ((string)fk.First()[2]).ToUpperInvariant();
-                var named = Regex.Match(createSql, $@"CONSTRAINT\s+""?(\w+)""?\s+FOREIGN\s+KEY\s*\(\s*""?{Regex.Escape(from)}\b", RegexOptions.IgnoreCase);
-                string fkName = named.Success ? named.Groups[1].Value.ToUpperInvariant() : $"SYS_C_{table}_FK{fk.Key}";
+                var named = Regex.Match(createSql, $@"CONSTRAINT\s+""?(\w+)""?\s+FOREIGN\s+KEY\s*\(\s*""?{Regex.Escape(from)}\b|\b{Regex.Escape(from)}\b[^,]*?\bCONSTRAINT\s+""?(\w+)""?\s+REFERENCES\b", RegexOptions.IgnoreCase);
+                string fkName = named.Success ? (named.Groups[1].Success ? named.Groups[1] : named.Groups[2]).Value.ToUpperInvariant() : $"SYS_C_{table}_FK{fk.Key}";
                 var targetSql = Rows($"SELECT sql FROM \"{owner}\".sqlite_master WHERE name = '{target}'").FirstOrDefault()?[0] as string ?? "";
                 var targetPk = Regex.Match(targetSql, @"CONSTRAINT\s+""?(\w+)""?\s+PRIMARY\s+KEY", RegexOptions.IgnoreCase);
                 Add("ALL_CONSTRAINTS", owner, fkName, "R", table, null, owner, targetPk.Success ? targetPk.Groups[1].Value.ToUpperInvariant() : $"SYS_C_{target}_PK",

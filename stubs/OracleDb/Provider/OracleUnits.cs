@@ -194,7 +194,7 @@ namespace OracleDb.Provider
         }
 
         /// <summary>
-        /// An anonymous block: input binds become literals; DBMS_OUTPUT.ENABLE/DISABLE switch the session's buffer;
+        /// An anonymous block (one with binds runs as a procedure with an IN OUT parameter per bind); DBMS_OUTPUT.ENABLE/DISABLE switch the session's buffer;
         /// DBMS_DEBUG_JDWP.CONNECT_TCP(host, port) dials the debugger, which then follows the next run of this session.
         /// </summary>
         void RunBlock(string text, OracleCommand cmd)
@@ -211,20 +211,24 @@ namespace OracleDb.Provider
             if (Regex.IsMatch(text, @"DBMS_OUTPUT\s*\.\s*ENABLE", RegexOptions.IgnoreCase)) _outputEnabled = true;
             if (Regex.IsMatch(text, @"DBMS_OUTPUT\s*\.\s*DISABLE", RegexOptions.IgnoreCase)) _outputEnabled = false;
             var binds = cmd.Binds.ToList();
-            int position = 0;
+            var toks = Tokens(text);
+            var names = toks.Where(x => x.Kind == TokKind.Bind).Select(x => Name(x.Text)).Distinct().ToList();
+            if (names.Count == 0) { Run(PlsqlUnit.Parse(text, CurrentSchema), new Dictionary<string, object>()); return; }
+            var bound = names.Select((n, i) => binds.FirstOrDefault(x => Name(x.ParameterName) == n) ?? (i < binds.Count ? binds[i] : null)
+                ?? throw new OracleException(1008, "not all variables bound")).ToList();
             var sb = new StringBuilder();
             int last = 0;
-            foreach (var k in Tokens(text).Where(x => x.Kind == TokKind.Bind))
+            foreach (var k in toks.Where(x => x.Kind == TokKind.Bind || x == toks[0]))
             {
-                var p = binds.FirstOrDefault(x => Name(x.ParameterName) == Name(k.Text)) ?? (position < binds.Count ? binds[position] : null);
-                position++;
-                if (p == null) throw new OracleException(1008, "not all variables bound");
-                object v = ToRunner(p.Value);
-                sb.Append(text, last, k.Start - last).Append(v == null ? "NULL" : v is string s ? Quote(s) : Convert.ToString(v, CultureInfo.InvariantCulture));
+                string rep = k.Kind == TokKind.Bind ? "B$" + Name(k.Text)
+                    : "PROCEDURE ANONYMOUS_BLOCK (" + string.Join(", ", names.Select((n, i) => $"B${n} IN OUT {(bound[i].OracleDbType switch { OracleDbType.Decimal or OracleDbType.Int32 or OracleDbType.Int64 or OracleDbType.BinaryDouble or OracleDbType.BinaryFloat => "NUMBER", OracleDbType.Date or OracleDbType.TimeStamp => "DATE", _ => "VARCHAR2" })}")) + ") IS" + (k.Is("DECLARE") ? "" : " " + k.Text);
+                sb.Append(text, last, k.Start - last).Append(rep);
                 last = k.End;
             }
             sb.Append(text, last, text.Length - last);
-            Run(PlsqlUnit.Parse(sb.ToString(), CurrentSchema), new Dictionary<string, object>());
+            var res = Run(PlsqlUnit.Parse(sb.ToString(), CurrentSchema), names.Select((n, i) => (n, i)).ToDictionary(x => "B$" + x.n, x => ToRunner(bound[x.i].Value)));
+            for (int i = 0; i < names.Count; i++)
+                if (bound[i].Direction != ParameterDirection.Input && res.OutValues.TryGetValue("B$" + names[i], out var v)) bound[i].Value = FromRunner(v, bound[i].OracleDbType);
         }
 
         PlsqlResult Run(PlsqlUnit unit, IDictionary<string, object> args)
