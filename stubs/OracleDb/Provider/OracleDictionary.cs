@@ -20,9 +20,11 @@ namespace OracleDb.Provider
             "ALL_USERS: USERNAME, USER_ID N, CREATED D, COMMON, ORACLE_MAINTAINED",
             "ALL_OBJECTS: OWNER, OBJECT_NAME, SUBOBJECT_NAME, OBJECT_ID N, DATA_OBJECT_ID N, OBJECT_TYPE, CREATED D, LAST_DDL_TIME D, TIMESTAMP, STATUS, TEMPORARY, GENERATED, SECONDARY, EDITION_NAME",
             "ALL_TABLES: OWNER, TABLE_NAME, TABLESPACE_NAME, NUM_ROWS N, TEMPORARY, NESTED, PARTITIONED, IOT_TYPE, DROPPED, EXTERNAL",
+            "ALL_ALL_TABLES: OWNER, TABLE_NAME, TABLESPACE_NAME, TABLE_TYPE_OWNER, TABLE_TYPE, TEMPORARY, NESTED",
+            "ALL_EXTERNAL_TABLES: OWNER, TABLE_NAME, TYPE_OWNER, TYPE_NAME, DEFAULT_DIRECTORY_OWNER, DEFAULT_DIRECTORY_NAME",
             "ALL_VIEWS: OWNER, VIEW_NAME, TEXT_LENGTH N, TEXT, TYPE_TEXT, OID_TEXT, VIEW_TYPE_OWNER, VIEW_TYPE, EDITIONING_VIEW, READ_ONLY",
-            "ALL_TAB_COLUMNS: OWNER, TABLE_NAME, COLUMN_NAME, DATA_TYPE, DATA_TYPE_MOD, DATA_TYPE_OWNER, DATA_LENGTH N, DATA_PRECISION N, DATA_SCALE N, NULLABLE, COLUMN_ID N, DATA_DEFAULT, CHAR_LENGTH N, CHAR_USED",
-            "ALL_CONSTRAINTS: OWNER, CONSTRAINT_NAME, CONSTRAINT_TYPE, TABLE_NAME, SEARCH_CONDITION, R_OWNER, R_CONSTRAINT_NAME, DELETE_RULE, STATUS",
+            "ALL_TAB_COLUMNS: OWNER, TABLE_NAME, COLUMN_NAME, DATA_TYPE, DATA_TYPE_MOD, DATA_TYPE_OWNER, DATA_LENGTH N, DATA_PRECISION N, DATA_SCALE N, NULLABLE, COLUMN_ID N, DATA_DEFAULT, CHAR_LENGTH N, CHAR_USED, IDENTITY_COLUMN",
+            "ALL_CONSTRAINTS: OWNER, CONSTRAINT_NAME, CONSTRAINT_TYPE, TABLE_NAME, SEARCH_CONDITION, R_OWNER, R_CONSTRAINT_NAME, DELETE_RULE, STATUS, INDEX_OWNER, INDEX_NAME",
             "ALL_CONS_COLUMNS: OWNER, CONSTRAINT_NAME, TABLE_NAME, COLUMN_NAME, POSITION N",
             "ALL_SEQUENCES: SEQUENCE_OWNER, SEQUENCE_NAME, MIN_VALUE N, MAX_VALUE N, INCREMENT_BY N, CYCLE_FLAG, ORDER_FLAG, CACHE_SIZE N, LAST_NUMBER N",
             "ALL_SYNONYMS: OWNER, SYNONYM_NAME, TABLE_OWNER, TABLE_NAME, DB_LINK",
@@ -31,7 +33,7 @@ namespace OracleDb.Provider
             "ALL_ARGUMENTS: OWNER, OBJECT_NAME, PACKAGE_NAME, OBJECT_ID N, OVERLOAD, SUBPROGRAM_ID N, ARGUMENT_NAME, POSITION N, SEQUENCE N, DATA_LEVEL N, DATA_TYPE, DEFAULTED, DEFAULT_VALUE, IN_OUT, DATA_LENGTH N, DATA_PRECISION N, DATA_SCALE N, TYPE_OWNER, TYPE_NAME, TYPE_SUBNAME, PLS_TYPE, CHAR_LENGTH N",
             "ALL_PROCEDURES: OWNER, OBJECT_NAME, PROCEDURE_NAME, OBJECT_ID N, SUBPROGRAM_ID N, OVERLOAD, OBJECT_TYPE, AGGREGATE, PIPELINED",
             "ALL_PLSQL_OBJECT_SETTINGS: OWNER, NAME, TYPE, PLSQL_OPTIMIZE_LEVEL N, PLSQL_CODE_TYPE, PLSQL_DEBUG, PLSQL_WARNINGS, NLS_LENGTH_SEMANTICS, PLSQL_CCFLAGS, PLSCOPE_SETTINGS",
-            "ALL_INDEXES: OWNER, INDEX_NAME, INDEX_TYPE, TABLE_OWNER, TABLE_NAME, TABLE_TYPE, UNIQUENESS, STATUS, GENERATED",
+            "ALL_INDEXES: OWNER, INDEX_NAME, INDEX_TYPE, TABLE_OWNER, TABLE_NAME, TABLE_TYPE, UNIQUENESS, STATUS, GENERATED, DOMIDX_STATUS",
             "ALL_IND_COLUMNS: INDEX_OWNER, INDEX_NAME, TABLE_OWNER, TABLE_NAME, COLUMN_NAME, COLUMN_POSITION N, DESCEND",
             "ALL_TRIGGERS: OWNER, TRIGGER_NAME, TRIGGER_TYPE, TRIGGERING_EVENT, TABLE_OWNER, BASE_OBJECT_TYPE, TABLE_NAME, STATUS, DESCRIPTION, TRIGGER_BODY",
             "ALL_TYPES: OWNER, TYPE_NAME, TYPECODE, ATTRIBUTES N, METHODS N, PREDEFINED, INCOMPLETE, FINAL, INSTANTIABLE, SUPERTYPE_OWNER, SUPERTYPE_NAME",
@@ -61,7 +63,7 @@ namespace OracleDb.Provider
                     string type = ((string)m[0]).ToUpperInvariant(), n = (string)m[1], sql = m[2] as string ?? "";
                     var times = Times(n, type);
                     Add("ALL_OBJECTS", s, n, null, ++id, id, type, times[0], times[1], times[1], "VALID", "N", "N", "N", null);
-                    if (type == "TABLE") { Add("ALL_TABLES", s, n, "USERS", null, "N", "NO", "NO", null, "NO", "NO"); Columns(s, n, sql); }
+                    if (type == "TABLE") { Add("ALL_TABLES", s, n, "USERS", null, "N", "NO", "NO", null, "NO", "NO"); Add("ALL_ALL_TABLES", s, n, "USERS", null, null, "N", "NO"); Columns(s, n, sql); }
                     if (type == "VIEW")
                     {
                         string text = Regex.Replace(sql, @"^.*?\bAS\s+", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
@@ -157,7 +159,7 @@ namespace OracleDb.Provider
                 bool number = type == "NUMBER" || type == "INTEGER";
                 long length = number ? 22 : type == "DATE" ? 7 : p is long l ? l : 4000;
                 Add("ALL_TAB_COLUMNS", owner, table, c[1], type, null, null, length, number ? p : null, number ? (sc ?? (p != null ? 0L : null)) : null,
-                    Convert.ToInt64(c[3]) != 0 || Convert.ToInt64(c[5]) != 0 ? "N" : "Y", Convert.ToInt64(c[0]) + 1, c[4], number || type == "DATE" ? 0 : length, number || type == "DATE" ? null : "B");
+                    Convert.ToInt64(c[3]) != 0 || Convert.ToInt64(c[5]) != 0 ? "N" : "Y", Convert.ToInt64(c[0]) + 1, c[4], number || type == "DATE" ? 0 : length, number || type == "DATE" ? null : "B", "NO");
                 if (Convert.ToInt64(c[5]) > 0) pk.Add((string)c[1]);
             }
             if (createSql == null) return;
@@ -168,11 +170,11 @@ namespace OracleDb.Provider
                 if (origin == "u")
                 {
                     ixName ??= $"SYS_C_{table}_U{cols.FirstOrDefault()}";
-                    Add("ALL_CONSTRAINTS", owner, ixName, "U", table, null, null, null, null, "ENABLED");
+                    Add("ALL_CONSTRAINTS", owner, ixName, "U", table, null, null, null, null, "ENABLED", owner, ixName);
                     for (int i = 0; i < cols.Count; i++) Add("ALL_CONS_COLUMNS", owner, ixName, table, cols[i], i + 1);
                 }
                 if (origin == "pk") continue;
-                Add("ALL_INDEXES", owner, ixName, "NORMAL", owner, table, "TABLE", Convert.ToInt64(ix[1]) != 0 ? "UNIQUE" : "NONUNIQUE", "VALID", origin == "c" ? "N" : "Y");
+                Add("ALL_INDEXES", owner, ixName, "NORMAL", owner, table, "TABLE", Convert.ToInt64(ix[1]) != 0 ? "UNIQUE" : "NONUNIQUE", "VALID", origin == "c" ? "N" : "Y", null);
                 for (int i = 0; i < cols.Count; i++) Add("ALL_IND_COLUMNS", owner, ixName, owner, table, cols[i], i + 1, "ASC");
             }
             string pkName = null;
@@ -180,9 +182,9 @@ namespace OracleDb.Provider
             {
                 var named = Regex.Match(createSql, @"CONSTRAINT\s+""?(\w+)""?\s+PRIMARY\s+KEY", RegexOptions.IgnoreCase);
                 pkName = named.Success ? named.Groups[1].Value.ToUpperInvariant() : $"SYS_C_{table}_PK";
-                Add("ALL_CONSTRAINTS", owner, pkName, "P", table, null, null, null, null, "ENABLED");
+                Add("ALL_CONSTRAINTS", owner, pkName, "P", table, null, null, null, null, "ENABLED", owner, pkName);
                 for (int i = 0; i < pk.Count; i++) Add("ALL_CONS_COLUMNS", owner, pkName, table, pk[i], i + 1);
-                Add("ALL_INDEXES", owner, pkName, "NORMAL", owner, table, "TABLE", "UNIQUE", "VALID", "N");
+                Add("ALL_INDEXES", owner, pkName, "NORMAL", owner, table, "TABLE", "UNIQUE", "VALID", "N", null);
                 for (int i = 0; i < pk.Count; i++) Add("ALL_IND_COLUMNS", owner, pkName, owner, table, pk[i], i + 1, "ASC");
             }
             foreach (var fk in Rows($"SELECT id, seq, \"table\", \"from\", on_delete FROM pragma_foreign_key_list('{table.Replace("'", "''")}', '{owner}') ORDER BY id, seq").GroupBy(r => r[0]))
@@ -193,7 +195,7 @@ namespace OracleDb.Provider
                 var targetSql = Rows($"SELECT sql FROM \"{owner}\".sqlite_master WHERE name = '{target}'").FirstOrDefault()?[0] as string ?? "";
                 var targetPk = Regex.Match(targetSql, @"CONSTRAINT\s+""?(\w+)""?\s+PRIMARY\s+KEY", RegexOptions.IgnoreCase);
                 Add("ALL_CONSTRAINTS", owner, fkName, "R", table, null, owner, targetPk.Success ? targetPk.Groups[1].Value.ToUpperInvariant() : $"SYS_C_{target}_PK",
-                    (string)fk.First()[4] == "CASCADE" ? "CASCADE" : "NO ACTION", "ENABLED");
+                    (string)fk.First()[4] == "CASCADE" ? "CASCADE" : "NO ACTION", "ENABLED", null, null);
                 int pos = 0;
                 foreach (var col in fk) Add("ALL_CONS_COLUMNS", owner, fkName, table, ((string)col[3]).ToUpperInvariant(), ++pos);
             }
