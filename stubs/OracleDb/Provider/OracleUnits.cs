@@ -180,6 +180,7 @@ namespace OracleDb.Provider
         /// <summary>A stored procedure or function called with the command's parameters (by name); OUT values and the return value come back.</summary>
         void CallUnit(OracleCommand cmd)
         {
+            if (CallBuiltIn(cmd.CommandText, cmd.Binds.Select(p => p.Value).ToList())) return;
             string source = GetUnitSource(cmd.CommandText.Trim()) ?? throw new OracleException(6550, $"PLS-00201: identifier '{cmd.CommandText.Trim()}' must be declared");
             var unit = PlsqlUnit.Parse(source, CurrentSchema);
             var args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -199,15 +200,8 @@ namespace OracleDb.Provider
         /// </summary>
         void RunBlock(string text, OracleCommand cmd)
         {
-            var jdwp = Regex.Match(text, @"DBMS_DEBUG_JDWP\s*\.\s*CONNECT_TCP\s*\(\s*'([^']*)'\s*,\s*(\d+)\s*\)", RegexOptions.IgnoreCase);
-            if (jdwp.Success)
-            {
-                _debuggee?.Dispose();
-                try { _debuggee = JdwpDebuggee.Connect(jdwp.Groups[1].Value, int.Parse(jdwp.Groups[2].Value)); }
-                catch (Exception e) when (e is System.Net.Sockets.SocketException || e is System.IO.IOException) { throw new OracleException(30683, "failure establishing connection to debugger: " + e.Message); }
-                return;
-            }
-            if (Regex.IsMatch(text, @"DBMS_DEBUG_JDWP\s*\.\s*DISCONNECT", RegexOptions.IgnoreCase)) { _debuggee?.Dispose(); _debuggee = null; return; }
+            var call = Regex.Match(text, @"^\s*BEGIN\s+((?:DBMS_DEBUG_JDWP|DBMS_OUTPUT)\s*\.\s*\w+)\s*(?:\((.*)\))?\s*;\s*END\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (call.Success && CallBuiltIn(call.Groups[1].Value, call.Groups[2].Value.Split(',').Select(a => (object)a.Trim().Trim('\'')).ToList())) return;
             if (Regex.IsMatch(text, @"DBMS_OUTPUT\s*\.\s*ENABLE", RegexOptions.IgnoreCase)) _outputEnabled = true;
             if (Regex.IsMatch(text, @"DBMS_OUTPUT\s*\.\s*DISABLE", RegexOptions.IgnoreCase)) _outputEnabled = false;
             var binds = cmd.Binds.ToList();
@@ -229,6 +223,38 @@ namespace OracleDb.Provider
             var res = Run(PlsqlUnit.Parse(sb.ToString(), CurrentSchema), names.Select((n, i) => (n, i)).ToDictionary(x => "B$" + x.n, x => ToRunner(bound[x.i].Value)));
             for (int i = 0; i < names.Count; i++)
                 if (bound[i].Direction != ParameterDirection.Input && res.OutValues.TryGetValue("B$" + names[i], out var v)) bound[i].Value = FromRunner(v, bound[i].OracleDbType);
+        }
+
+        /// <summary>
+        /// The packaged procedures the session itself answers: DBMS_DEBUG_JDWP.CONNECT_TCP(host, port) dials the
+        /// debugger, which then follows the session's next run; DISCONNECT; DBMS_OUTPUT.ENABLE/DISABLE.
+        /// </summary>
+        bool CallBuiltIn(string name, IList<object> args)
+        {
+            switch (Regex.Replace(name, @"[\s""]", "").ToUpperInvariant())
+            {
+                case "DBMS_DEBUG_JDWP.CONNECT_TCP":
+                    _debuggee?.Dispose();
+                    _debuggee = null;
+                    try { _debuggee = JdwpDebuggee.Connect(Convert.ToString(args[0], CultureInfo.InvariantCulture), Convert.ToInt32(args[1], CultureInfo.InvariantCulture)); }
+                    catch (Exception e) when (e is System.Net.Sockets.SocketException || e is System.IO.IOException || e is FormatException || e is ArgumentOutOfRangeException)
+                    {
+                        throw new OracleException(30683, "failure establishing connection to debugger: " + e.Message);
+                    }
+                    return true;
+                case "DBMS_DEBUG_JDWP.DISCONNECT":
+                    _debuggee?.Dispose();
+                    _debuggee = null;
+                    return true;
+                case "DBMS_OUTPUT.ENABLE":
+                    _outputEnabled = true;
+                    return true;
+                case "DBMS_OUTPUT.DISABLE":
+                    _outputEnabled = false;
+                    return true;
+                default:
+                    return false;
+            }
         }
 
         PlsqlResult Run(PlsqlUnit unit, IDictionary<string, object> args)
