@@ -27,6 +27,7 @@ namespace OracleDb.Provider
         readonly List<string> _output = new();
         readonly Dictionary<string, string> _schemas = new(StringComparer.OrdinalIgnoreCase);
         bool _outputEnabled, _plsqlDebug, _dictionaryStale = true;
+        int _optimizeLevel = 2;
         JdwpDebuggee _debuggee;
 
         public OracleConnection() { }
@@ -104,7 +105,7 @@ namespace OracleDb.Provider
             foreach (string s in _schemas.Keys.OrderBy(s => s == CurrentSchema ? 0 : 1).ThenBy(s => s))
             {
                 using (var c = new SqliteCommand($"ATTACH DATABASE $f AS \"{s}\"", _db)) { c.Parameters.AddWithValue("$f", _schemas[s]); c.ExecuteNonQuery(); }
-                Sqlite($"CREATE TABLE IF NOT EXISTS \"{s}\"._ORA_OBJECTS (NAME TEXT, TYPE TEXT, SOURCE TEXT, CREATED TEXT, LAST_DDL_TIME TEXT, DEBUG INTEGER, PRIMARY KEY (NAME, TYPE))");
+                Sqlite($"CREATE TABLE IF NOT EXISTS \"{s}\"._ORA_OBJECTS (NAME TEXT, TYPE TEXT, SOURCE TEXT, CREATED TEXT, LAST_DDL_TIME TEXT, DEBUG INTEGER, OPTIMIZE_LEVEL INTEGER DEFAULT 2, PRIMARY KEY (NAME, TYPE))");
                 Sqlite($"CREATE TABLE IF NOT EXISTS \"{s}\"._ORA_SEQUENCES (NAME TEXT PRIMARY KEY, LAST_NUMBER INTEGER, INCREMENT_BY INTEGER, MIN_VALUE INTEGER)");
                 Sqlite($"CREATE TABLE IF NOT EXISTS \"{s}\"._ORA_SYNONYMS (NAME TEXT PRIMARY KEY, TABLE_OWNER TEXT, TABLE_NAME TEXT)");
             }
@@ -208,12 +209,12 @@ namespace OracleDb.Provider
 
         static OracleException Ora(SqliteException e) =>
             e.Message.Contains("no such table") ? new OracleException(942, "table or view does not exist")
-            : e.Message.Contains("no such column") ? new OracleException(904, "invalid identifier: " + e.Message.Split(':').Last().Trim())
+            : e.Message.Contains("no such column") ? new OracleException(904, $"\"{Regex.Match(e.Message, @"no such column: ([^']+)").Groups[1].Value.Trim()}\": invalid identifier")
             : e.Message.Contains("UNIQUE") || e.Message.Contains("PRIMARY KEY") ? new OracleException(1, "unique constraint violated")
             : e.Message.Contains("already exists") ? new OracleException(955, "name is already used by an existing object")
             : e.Message.Contains("FOREIGN KEY") ? new OracleException(2291, "integrity constraint violated - parent key not found")
             : e.Message.Contains("NOT NULL") ? new OracleException(1400, "cannot insert NULL")
-            : new OracleException(900, "invalid SQL statement: " + e.Message.Replace("SQLite Error ", ""));
+            : new OracleException(900, "invalid SQL statement: " + Regex.Replace(e.Message, @"^SQLite Error \d+: '(.*)'\.$", "$1"));
 
         /// <summary>
         /// Oracle SQL to SQLite: unquoted names in upper case, DUAL, SYSDATE, USER, SYS_CONTEXT('USERENV', ...),
@@ -307,6 +308,7 @@ namespace OracleDb.Provider
                 {
                     case "CURRENT_SCHEMA": SetCurrentSchema(t[i + 2].Text); break;
                     case "PLSQL_DEBUG": _plsqlDebug = value.Equals("TRUE", StringComparison.OrdinalIgnoreCase); break;
+                    case "PLSQL_OPTIMIZE_LEVEL": _optimizeLevel = int.Parse(value, CultureInfo.InvariantCulture); break;
                     case "CONTAINER":
                         if (!string.Equals(Name(value), Path.GetFileName(Folder), StringComparison.OrdinalIgnoreCase)) throw new OracleException(65011, "Pluggable database does not exist.");
                         break;

@@ -56,7 +56,7 @@ namespace OracleDb.Provider
             {
                 string fileTime = File.GetCreationTime(_schemas[s]).ToString(DateFormat, CultureInfo.InvariantCulture);
                 Add("ALL_USERS", s, ++id, fileTime, "NO", "N");
-                var made = Rows($"SELECT NAME, TYPE, SOURCE, CREATED, LAST_DDL_TIME, DEBUG FROM \"{s}\"._ORA_OBJECTS").ToDictionary(r => (string)r[0] + "|" + r[1]);
+                var made = Rows($"SELECT NAME, TYPE, SOURCE, CREATED, LAST_DDL_TIME, DEBUG, OPTIMIZE_LEVEL FROM \"{s}\"._ORA_OBJECTS").ToDictionary(r => (string)r[0] + "|" + r[1]);
                 object[] Times(string n, string type) => made.TryGetValue(n + "|" + type, out var r) ? new[] { r[3], r[4] } : new object[] { fileTime, fileTime };
                 foreach (var m in Rows($"SELECT type, name, sql, tbl_name FROM \"{s}\".sqlite_master WHERE name NOT LIKE '\\_ORA\\_%' ESCAPE '\\' AND name NOT LIKE 'sqlite_%'"))
                 {
@@ -86,15 +86,15 @@ namespace OracleDb.Provider
                     Sqlite($"CREATE TEMP VIEW \"{y[0]}\" AS SELECT * FROM \"{y[1]}\".\"{y[2]}\"");
                 }
                 foreach (var u in made.Values.Where(r => r[2] is string))
-                    Unit(s, (string)u[0], (string)u[1], (string)u[2], u[3], u[4], Convert.ToInt64(u[5]) != 0, ++id);
+                    Unit(s, (string)u[0], (string)u[1], (string)u[2], u[3], u[4], Convert.ToInt64(u[5]) != 0, Convert.ToInt64(u[6] ?? 2L), ++id);
             }
         }
 
-        void Unit(string owner, string name, string type, string source, object created, object ddlTime, bool debug, long id)
+        void Unit(string owner, string name, string type, string source, object created, object ddlTime, bool debug, long optimizeLevel, long id)
         {
             var errors = CompileErrors(type, source);
             Add("ALL_OBJECTS", owner, name, null, id, null, type, created, ddlTime, ddlTime, errors.Count == 0 ? "VALID" : "INVALID", "N", "N", "N", "ORA$BASE");
-            Add("ALL_PLSQL_OBJECT_SETTINGS", owner, name, type, 2, "INTERPRETED", debug ? "TRUE" : "FALSE", "DISABLE:ALL", "BYTE", null, "IDENTIFIERS:NONE");
+            Add("ALL_PLSQL_OBJECT_SETTINGS", owner, name, type, optimizeLevel, "INTERPRETED", debug ? "TRUE" : "FALSE", "DISABLE:ALL", "BYTE", null, "IDENTIFIERS:NONE");
             string[] lines = source.Replace("\r", "").Split('\n');
             for (int i = 0; i < lines.Length; i++) Add("ALL_SOURCE", owner, name, type, i + 1, lines[i] + "\n", 0);
             for (int i = 0; i < errors.Count; i++)

@@ -39,21 +39,31 @@ namespace OracleDb.Provider
             string source = Regex.Replace(text.Substring(t[k].Start), @"\s*/\s*$", "");
             if (!source.TrimEnd().EndsWith(";")) source += ";";
             string now = DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture);
-            Sqlite($"INSERT INTO \"{owner}\"._ORA_OBJECTS (NAME, TYPE, SOURCE, CREATED, LAST_DDL_TIME, DEBUG) VALUES (:N, :T, :S, :C, :C, :D) " +
-                "ON CONFLICT (NAME, TYPE) DO UPDATE SET SOURCE = excluded.SOURCE, LAST_DDL_TIME = excluded.LAST_DDL_TIME, DEBUG = excluded.DEBUG",
-                new Dictionary<string, object> { ["N"] = name, ["T"] = kind, ["S"] = source, ["C"] = now, ["D"] = _plsqlDebug ? 1 : 0 });
+            Sqlite($"INSERT INTO \"{owner}\"._ORA_OBJECTS (NAME, TYPE, SOURCE, CREATED, LAST_DDL_TIME, DEBUG, OPTIMIZE_LEVEL) VALUES (:N, :T, :S, :C, :C, :D, :O) " +
+                "ON CONFLICT (NAME, TYPE) DO UPDATE SET SOURCE = excluded.SOURCE, LAST_DDL_TIME = excluded.LAST_DDL_TIME, DEBUG = excluded.DEBUG, OPTIMIZE_LEVEL = excluded.OPTIMIZE_LEVEL",
+                new Dictionary<string, object> { ["N"] = name, ["T"] = kind, ["S"] = source, ["C"] = now, ["D"] = _plsqlDebug ? 1 : 0, ["O"] = _optimizeLevel });
             _dictionaryStale = true;
             if (CompileErrors(kind, source).Count > 0)
                 Notify?.SetWarningMessage($"Warning: {char.ToUpper(kind[0]) + kind.Substring(1).ToLowerInvariant()} created with compilation errors.");
         }
 
-        /// <summary>ALTER PROCEDURE|FUNCTION|PACKAGE|TRIGGER|TYPE name COMPILE [BODY] [DEBUG]: recompiles the unit.</summary>
+        /// <summary>
+        /// ALTER PROCEDURE|FUNCTION|PACKAGE|TRIGGER|TYPE name COMPILE [PACKAGE|BODY] [DEBUG] [PLSQL_OPTIMIZE_LEVEL = n] [PLSQL_DEBUG = TRUE|FALSE] ...:
+        /// recompiles the unit (a package with its body unless BODY) with the settings given, else the session's.
+        /// </summary>
         void AlterUnit(List<Tok> t)
         {
             var (owner, name) = QualifiedName(t, 2);
-            string kind = t.Any(x => x.Is("BODY")) ? t[1].Upper + " BODY" : t[1].Upper;
-            int n = Sqlite($"UPDATE \"{owner}\"._ORA_OBJECTS SET LAST_DDL_TIME = :C, DEBUG = :D WHERE NAME = :N AND TYPE = :T",
-                new Dictionary<string, object> { ["N"] = name, ["T"] = kind, ["C"] = DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture), ["D"] = _plsqlDebug || t.Any(x => x.Is("DEBUG")) ? 1 : 0 });
+            bool bodyOnly = t.Any(x => x.Is("BODY"));
+            string Setting(string key) { int i = t.FindIndex(x => x.Is(key)); return i >= 0 && i + 2 < t.Count ? t[i + 2].Text.Trim('\'') : null; }
+            string debug = Setting("PLSQL_DEBUG"), level = Setting("PLSQL_OPTIMIZE_LEVEL");
+            int n = Sqlite($"UPDATE \"{owner}\"._ORA_OBJECTS SET LAST_DDL_TIME = :C, DEBUG = :D, OPTIMIZE_LEVEL = :O WHERE NAME = :N AND (TYPE = :T OR (:B = 0 AND TYPE = :T || ' BODY'))",
+                new Dictionary<string, object>
+                {
+                    ["N"] = name, ["T"] = bodyOnly ? t[1].Upper + " BODY" : t[1].Upper, ["B"] = bodyOnly ? 1 : 0, ["C"] = DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture),
+                    ["D"] = t.Any(x => x.Is("DEBUG")) || (debug ?? (_plsqlDebug ? "TRUE" : "FALSE")).Equals("TRUE", StringComparison.OrdinalIgnoreCase) ? 1 : 0,
+                    ["O"] = level != null ? int.Parse(level, CultureInfo.InvariantCulture) : _optimizeLevel
+                });
             if (n == 0) throw new OracleException(4043, $"object {name} does not exist");
             _dictionaryStale = true;
         }
