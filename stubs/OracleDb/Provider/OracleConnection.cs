@@ -195,8 +195,8 @@ namespace OracleDb.Provider
             var t = Tokens(cmd.CommandText);
             if (cmd.CommandType == CommandType.StoredProcedure || t.Count == 0 || !(t[0].Is("SELECT") || t[0].Is("WITH") || t[0].Is("(")))
             {
-                ExecuteNonQuery(cmd);
-                return new OracleDataReader(new SqliteCommand("SELECT 1 WHERE 0", _db));
+                int affected = ExecuteNonQuery(cmd);
+                return new OracleDataReader(new SqliteCommand("SELECT 1 WHERE 0", _db), affected);
             }
             try { return new OracleDataReader(Translate(cmd.CommandText.Trim().TrimEnd(';'), cmd.Binds, cmd.BindByName, false)); }
             catch (SqliteException e) { throw Ora(e); }

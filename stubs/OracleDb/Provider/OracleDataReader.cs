@@ -50,9 +50,12 @@ namespace OracleDb.Provider
         readonly string[] _decl;
         bool _first, _started, _closed;
 
-        internal OracleDataReader(SqliteCommand cmd)
+        readonly int? _affected;
+
+        internal OracleDataReader(SqliteCommand cmd, int? recordsAffected = null)
         {
             _cmd = cmd;
+            _affected = recordsAffected;
             _r = cmd.ExecuteReader();
             _first = _r.Read();
             _kinds = new Kind[_r.FieldCount];
@@ -85,7 +88,7 @@ namespace OracleDb.Provider
         public override int FieldCount => _kinds.Length;
         public override bool HasRows => _first;
         public override bool IsClosed => _closed;
-        public override int RecordsAffected => _r.RecordsAffected;
+        public override int RecordsAffected => _affected ?? _r.RecordsAffected;
         public override int Depth => 0;
         public override object this[int ordinal] => GetValue(ordinal);
         public override object this[string name] => GetValue(GetOrdinal(name));
