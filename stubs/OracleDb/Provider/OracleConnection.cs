@@ -137,6 +137,15 @@ namespace OracleDb.Provider
             _db.CreateFunction("TO_DATE", (string a, string f) => DateTime.ParseExact(a, NetFormat(f), CultureInfo.InvariantCulture).ToString(DateFormat));
             _db.CreateFunction("TRUNC", (double a) => Math.Truncate(a));
             _db.CreateFunction("MOD", (double a, double b) => b == 0 ? a : a - b * Math.Floor(a / b));
+            _db.CreateFunction("DECODE", (object[] a) => { for (int i = 1; i + 1 < a.Length; i += 2) if (Equals(a[0], a[i]) || a[0] is IConvertible && a[i] is IConvertible && Convert.ToString(a[0], CultureInfo.InvariantCulture) == Convert.ToString(a[i], CultureInfo.InvariantCulture)) return a[i + 1]; return a.Length % 2 == 0 ? a[^1] : null; });
+            _db.CreateFunction("LPAD", (string s, long n, string p) => s == null ? null : s.Length >= n ? s[..(int)n] : (string.Concat(Enumerable.Repeat(p ?? " ", (int)n)) + s)[^(int)n..]);
+            _db.CreateFunction("LPAD", (string s, long n) => s == null ? null : s.Length >= n ? s[..(int)n] : s.PadLeft((int)n));
+            _db.CreateFunction("RPAD", (string s, long n, string p) => s == null ? null : s.Length >= n ? s[..(int)n] : (s + string.Concat(Enumerable.Repeat(p ?? " ", (int)n)))[..(int)n]);
+            _db.CreateFunction("RPAD", (string s, long n) => s == null ? null : s.Length >= n ? s[..(int)n] : s.PadRight((int)n));
+            _db.CreateFunction("INITCAP", (string s) => s == null ? null : Regex.Replace(s.ToLowerInvariant(), @"\b\w", m => m.Value.ToUpperInvariant()));
+            _db.CreateFunction("CEIL", (double a) => Math.Ceiling(a));
+            _db.CreateFunction("FLOOR", (double a) => Math.Floor(a));
+            _db.CreateFunction("POWER", (double a, double b) => Math.Pow(a, b));
             _db.CreateFunction("ORA_NEXTVAL", (string owner, string name) => NextVal(owner, name));
             _db.CreateFunction("ORA_CURRVAL", (string owner, string name) => _currval.TryGetValue(owner + "." + name, out var v) ? v : throw new OracleException(8002, $"sequence {name}.CURRVAL is not yet defined in this session"));
         }
@@ -170,7 +179,7 @@ namespace OracleDb.Provider
             t = Tokens(text);
             switch (w0)
             {
-                case "COMMIT": case "ROLLBACK": case "SAVEPOINT": return 0;
+                case "COMMIT": case "ROLLBACK": case "SAVEPOINT": case "GRANT": case "REVOKE": case "COMMENT": case "ANALYZE": return 0;
                 case "ALTER" when w1 == "SESSION": AlterSession(t); return 0;
                 case "ALTER" when UnitKinds.Contains(w1): AlterUnit(t); return 0;
                 case "CREATE" when UnitKind(t) != null: CreateUnit(cmd.CommandText.Trim(), t); return 0;
@@ -240,6 +249,8 @@ namespace OracleDb.Provider
                 else if (k.Is("SYSDATE") || k.Is("SYSTIMESTAMP")) Emit("(strftime('%Y-%m-%d %H:%M:%S', 'now', 'localtime'))", i, i);
                 else if (k.Is("USER") && !dot) Emit(Quote(User), i, i);
                 else if (k.Is("MINUS")) Emit("EXCEPT", i, i);
+                else if ((k.Is("GREATEST") || k.Is("LEAST")) && Next(1, "(")) Emit(k.Is("GREATEST") ? "MAX" : "MIN", i, i);
+                else if (k.Is("FETCH") && (Next(1, "FIRST") || Next(1, "NEXT")) && i + 4 < t.Count && t[i + 2].Kind == TokKind.Number && t[i + 4].Is("ONLY")) { limit = t[i + 2].Text; Emit("", i, i + 4); i += 4; }
                 else if (k.Is("DATE") && i + 1 < t.Count && t[i + 1].Kind == TokKind.String) { Emit(Quote(t[i + 1].Text.Trim('\'') + " 00:00:00"), i, i + 1); i++; }
                 else if (k.Is("SYS_CONTEXT") && Next(5, ")")) { Emit(Quote(UserEnv(t[i + 4].Text.Trim('\'').ToUpperInvariant())), i, i + 5); i += 5; }
                 else if (Next(1, ".") && (Next(2, "NEXTVAL") || Next(2, "CURRVAL"))) { Emit($"ORA_{t[i + 2].Upper}({Quote(CurrentSchema)}, {Quote(Name(k.Text))})", i, i + 2); i += 2; }
