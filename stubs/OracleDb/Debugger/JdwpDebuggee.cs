@@ -494,7 +494,7 @@ namespace OracleDb.Debugger
                 case 0x107: w.I(IdSize).I(IdSize).I(IdSize).I(IdSize).I(IdSize); return 0;
                 case 0x108: _suspend++; return 0;
                 case 0x109: if (_suspend > 0) _suspend--; Monitor.PulseAll(_gate); return 0;
-                case 0x10A: r.I(); _exitRequested = true; _suspend = 0; Monitor.PulseAll(_gate); return 0;
+                case 0x10A: r.I(); _exitRequested = _detached = true; _suspend = 0; Monitor.PulseAll(_gate); return 0;
                 case 0x10B: w.Id(ObjectId(r.S())); return 0;
                 case 0x10C: for (int i = 0; i < 7; i++) w.B(0); return 0;
                 case 0x10F: case 0x110: return 0;
