@@ -105,10 +105,10 @@ namespace Tests.DebugAdapter
         /// <summary>
         /// initialize + launch; returns the JDWP port the client learns from the calvavo event
         /// </summary>
-        internal int Launch(bool stopOnEntry = false)
+        internal int Launch(bool stopOnEntry = false, string command = "launch")
         {
             Body("initialize", new { adapterID = "plsql", linesStartAt1 = true });
-            Body("launch", new { jdwp_address = "127.0.0.1", jdwp_startPort = 47100, jdwp_endPort = 47199, stopOnEntry });
+            Body(command, new { jdwp_address = "127.0.0.1", jdwp_startPort = 47100, jdwp_endPort = 47199, stopOnEntry });
             JObject listenerEvent = WaitEvent("calvavo");
             Assert.Equal("jdwpListener", (string)listenerEvent["body"]["type"]);
             return (int)listenerEvent["body"]["port"];
@@ -145,7 +145,7 @@ namespace Tests.DebugAdapter
             {
                 Request("disconnect");
                 SessionTask.Wait(10000);
-                Database?.Wait(10000);
+                Database?.Wait(2000);
             }
             catch (Exception)
             {

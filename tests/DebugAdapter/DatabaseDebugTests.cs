@@ -126,7 +126,7 @@ namespace Tests.DebugAdapter
         {
             using (DapSessionHarness h = new DapSessionHarness())
             {
-                int port = h.Launch();
+                int port = h.Launch(command: "attach");
                 h.Body("setFunctionBreakpoints", new { breakpoints = new[] { new { name = "HR.INNER_PROC" } } });
                 h.Body("setExceptionBreakpoints", new { filters = new[] { "all" } });
                 Assert.False((bool)h.Request("setExceptionBreakpoints", new { filters = new[] { "nonsense" } })["success"]);
@@ -142,6 +142,38 @@ namespace Tests.DebugAdapter
                 Assert.Equal(7, (int)h.TopFrame()["line"]);
                 JObject info = h.Body("exceptionInfo", new { threadId = 1 });
                 Assert.Equal("ORA-20001: too big", (string)info["description"]);
+            }
+        }
+    
+        [Fact]
+        public void Pause_StopsTheRunningLoop_SetVariableEndsIt()
+        {
+            const string loop =
+                "CREATE OR REPLACE PROCEDURE spin(p_n IN NUMBER) IS\n" +
+                "  v_i NUMBER := 0;\n" +
+                "BEGIN\n" +
+                "  WHILE v_i < 1000000 LOOP\n" +
+                "    v_i := v_i + 1;\n" +
+                "  END LOOP;\n" +
+                "END;\n";
+            using (DapSessionHarness h = new DapSessionHarness())
+            {
+                int port = h.Launch();
+                h.Run(port, loop);
+                h.WaitEvent("thread");
+                System.Threading.Thread.Sleep(300);
+                h.Body("pause", new { threadId = 1 });
+                Assert.Equal("pause", (string)h.WaitEvent("stopped")["body"]["reason"]);
+                JObject frame = h.TopFrame();
+                Assert.InRange((int)frame["line"], 4, 5);
+                Assert.True(double.Parse((string)h.Body("evaluate", new { expression = "v_i", frameId = (int)frame["id"] })["result"]) > 0);
+
+                JArray scopes = (JArray)h.Body("scopes", new { frameId = (int)frame["id"] })["scopes"];
+                h.Body("setVariable", new { variablesReference = (int)scopes[1]["variablesReference"], name = "V_I", value = "1000000" });
+                h.Body("continue", new { threadId = 1 });
+                h.WaitEvent("terminated");
+                Assert.True(h.Database.Wait(15000));
+                Assert.Null(h.Database.Result.Error);
             }
         }
     }

@@ -132,6 +132,8 @@ namespace VelreNia.JDWP
                                             try
                                             {
                                                 _sListener = new TcpListener(ipAddress, port);
+                                                // the accepted connections too: the listener is started again on the port for a later session
+                                                _sListener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                                                 _sListener.Start();
                                                 iPort = port;
                                                 Port = port;
@@ -189,6 +191,13 @@ namespace VelreNia.JDWP
                         if (!IsAcceptingConnections)
                         {
                             IsAcceptingConnections = true;
+                            // listen again at once (a later session): the database may connect as soon as it learns the port
+                            if (_listenerStopped)
+                            {
+                                _sListener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                                _sListener.Start();
+                                _listenerStopped = false;
+                            }
 
                             // start an async task.
                             Task.Run(async () =>
