@@ -142,5 +142,6 @@ namespace Oracle.Tools.Shared.DataModel
     }
 }
 
-// named by OracleDDEXRestriction.cs
+// named by the using lines of OracleDDEXRestriction.cs, Error.cs and CodeObjectUtilities.cs
 namespace Oracle.Tools.Shared.Nodes { }
+namespace Oracle.Tools.Shared.ManagedSqlPlus { }
