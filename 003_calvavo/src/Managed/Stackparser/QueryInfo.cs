@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+
+namespace Oracle.Tools.Shared.Stackparser
+{
+    /// <summary>
+    /// Kind of a query run by the script execution service.
+    /// </summary>
+    public enum QueryType
+    {
+        Normal,
+        Select,
+        Insert,
+        Update,
+        Delete,
+        Merge,
+        DDL,
+        DCL,
+        DBMS,
+        Declarative,
+        PLSQLFunction,
+        PLSQLOther,
+        PLSQLDebug,
+        Desc,
+        Describe,
+        Browse,
+        CodeObject,
+        ObjectData,
+        ObjectDebug,
+        RunCommand,
+        Raw,
+        Error
+    }
+
+    /// <summary>
+    /// Kind of a symbol declared in a script.
+    /// </summary>
+    public enum LocalSymbolType
+    {
+        None,
+        Unknown,
+        Function,
+        Procedure,
+        Variable,
+        Constant,
+        Cursor,
+        Exception,
+        Parameter,
+        Pragma,
+        Subtype,
+        Type,
+        TableAlias,
+        ColumnAlias
+    }
+
+    /// <summary>
+    /// A bind variable of a query.
+    /// </summary>
+    public partial class BindVariable
+    {
+        public string Name { get; set; }
+
+        /// <summary>IN, OUT or IN/OUT</summary>
+        public string Direction { get; set; }
+
+        public string DataType { get; set; }
+
+        public object Value { get; set; }
+
+        public bool HasDefault { get; set; }
+
+        public bool UseDefaultValueForBinding { get; set; }
+
+        public bool UseNullValueForBinding { get; set; }
+
+        /// <summary>true for a result set returned through DBMS_SQL.RETURN_RESULT; Value holds its result id</summary>
+        public bool IsImplicitRefCursor { get; set; }
+    }
+
+    /// <summary>
+    /// A query of a script execution with its kind and bind variables.
+    /// </summary>
+    public partial class QueryInfo
+    {
+        public string Id { get; set; }
+
+        public string QueryString { get; set; }
+
+        public QueryType QueryType { get; set; }
+
+        public Dictionary<string, BindVariable> BindVariables { get; set; } = new Dictionary<string, BindVariable>();
+
+        public string DebugHostIP { get; set; }
+
+        public int DebugPort { get; set; }
+    }
+}
