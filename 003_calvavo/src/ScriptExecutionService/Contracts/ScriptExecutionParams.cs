@@ -352,20 +352,6 @@ namespace ZalraNia.Services.ScriptExecutionService.Contracts
     {
     }
 
-    public class RunBookmarkQueryParams
-    {
-        public string OwnerUri { get; set; }
-        public string ExecutionId { get; set; }
-        public string SqlQuery { get; set; }
-        public bool ExecuteWithoutConnection { get; set; }
-        public string bookMarkFolderName { get; set; }
-        public string bookMarkItemName { get; set; }
-    }
-
-    public class RunBookmarkQueryResponse
-    {
-    }
-
     public class ValidationRequestResponse
     {
         public bool IsValid { get; set; }
