@@ -1,0 +1,11 @@
+namespace ZalraNia.Services.DataExplorer.Contracts
+{
+    /// <summary>
+    /// Outcome of a script/consumeUserInput request.
+    /// </summary>
+    public enum ConsumeUserInputResponseMessageType
+    {
+        Success,
+        Error
+    }
+}
