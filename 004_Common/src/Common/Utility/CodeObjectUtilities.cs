@@ -9,6 +9,7 @@ using Oracle.Management.Omo;
 
 using Oracle.Tools.Shared.QueryContainer;
 using Oracle.Tools.Shared.ManagedSqlPlus;
+using Oracle.VsDevTools.ManagedSqlPlus;
 
 namespace Oracle.Tools.Shared.DataModel
 {
@@ -35,7 +36,7 @@ namespace Oracle.Tools.Shared.DataModel
     /// <param name="conn"></param>
     /// <returns></returns>
     public static string GetSourceFromDB(OracleDDEXObjectTypes objType, string objectName, string objectSchema,
-                                       DbConnection conn, DbProvider provider, string connectionSchema, bool appendSchema)
+                                       DbConnection conn, DbProvider provider, string connectionSchema, bool appendSchema = false)
     {
       if (objType == OracleDDEXObjectTypes.OraDDEX_Table || objType == OracleDDEXObjectTypes.OraDDEX_View
             || objType == OracleDDEXObjectTypes.OraDDEX_MaterializedView)

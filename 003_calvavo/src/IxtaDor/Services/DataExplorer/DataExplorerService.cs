@@ -8,7 +8,7 @@ using ZalraNia.Services.DataExplorer.Contracts;
 
 namespace ZalraNia.Services.DataExplorer {
   partial class DataExplorerService : IHostedService, IOracleDbProviderNotify {
-    private object CreateChildObject(DataRowView dv, OracleDDEXObjectTypes type, List<string> excludeSchemas) {
+    private object CreateChildObject(DataRowView dv, OracleDDEXObjectTypes type, List<string> excludeSchemas = null) {
       object result = null;
       DataRow row = dv.Row;
       switch (type) {

@@ -65,8 +65,8 @@ namespace ZalraNia.Services.CodeNavigation
                             requestParams.ObjectSchema, connection, dbProvider, connectedSchema);
 
                         // Parser for source text
-                        OracleSQLPlusIntegrator integrator = new OracleSQLPlusIntegrator(HostingProviderService);
-                        integrator.InitializeSQLPlusSession(connection, dbProvider);
+                        OracleSQLPlusIntegrator integrator = new OracleSQLPlusIntegrator(HostingProviderService, new ScriptExecutionRequestParams() { OwnerUri = requestParams.OwnerUri });
+                        integrator.InitializeSQLPlusSession(connection, dbProvider, null, null, null, null, null, true, null);
                         OracleSQLPlusIScriptParser sqlPlusParser = new OracleSQLPlusScriptParser(source, integrator.session, WorkingMode.Parse, ScriptSourceType.Text);
                         sourceSymbols = sqlPlusParser.SymbolParse(source);
                     }
@@ -121,7 +121,7 @@ namespace ZalraNia.Services.CodeNavigation
                     DbProvider dbProvider = ConnectionServiceProvider.GetProvider(OracleDBProviderType.ODPNET);
                     ScriptPathResolvedAttributes pathAttributes = PathUtils.SimplifyFileURItoPath(symbolParam.OwnerUri);
                     string scriptDir = Path.GetDirectoryName(pathAttributes.LocalFilePath);
-                    integrator.InitializeSQLPlusSession(null, dbProvider, null, null, null, scriptDir, pathAttributes.LocalFilePath);
+                    integrator.InitializeSQLPlusSession(null, dbProvider, null, null, null, scriptDir, pathAttributes.LocalFilePath, true, null);
                     OracleSQLPlusIScriptParser sqlPlusParser = new OracleSQLPlusScriptParser(source, integrator.session, WorkingMode.Parse, ScriptSourceType.Text);
                     List<SymbolInformationResponse> sourceSymbols = sqlPlusParser.SymbolParse(source);
 

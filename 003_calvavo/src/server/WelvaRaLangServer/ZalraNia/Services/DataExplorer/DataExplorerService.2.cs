@@ -23,6 +23,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using DataColumnMapping = Oracle.Tools.Shared.DataModel.DataColumnMapping;
 
 namespace ZalraNia.Services.DataExplorer
 {

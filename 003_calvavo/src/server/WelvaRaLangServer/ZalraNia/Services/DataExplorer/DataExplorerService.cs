@@ -43,7 +43,7 @@ namespace ZalraNia.Services.DataExplorer
                 try
                 {
                     connectionService = LanguageServerHost.Instance.ServiceRegistry.GetService<ConnectionServiceProvider>();
-                    connection = await connectionService.GetOrOpenConnectionAsync(runParams.ConnectionUri);
+                    connection = await connectionService.GetOrOpenConnectionAsync(runParams.ConnectionUri, "Default");
                 }
                 catch (Exception exConnection)
                 {             
@@ -353,7 +353,17 @@ namespace ZalraNia.Services.DataExplorer
 
         public void Cancel(string ownerURI)
         {
-
+            // a debug run waiting for its start signal is released and cancelled
+            if (m_debugSessions.TryRemove(ownerURI, out DebugSessionProps debugSession))
+            {
+                debugSession.CancelTokenSource.Cancel();
+                debugSession.BlockExecutionStartSignal.Set();
+            }
+            // the running explorer statements share one token: cancel them and take a fresh one
+            if (m_dataExplorerTasksInProgress.ContainsKey(ownerURI))
+            {
+                System.Threading.Interlocked.Exchange(ref QueryCancelTokenSrc, new System.Threading.CancellationTokenSource()).Cancel();
+            }
         }
 
         /// <summary>

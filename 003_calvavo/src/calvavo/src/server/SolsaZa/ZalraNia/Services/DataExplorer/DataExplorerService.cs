@@ -88,7 +88,7 @@ namespace ZalraNia.Services.DataExplorer
             var ipAddressesList = new List<string>();
             try
             {
-                ipAddressesList = Utils.GetHostIPAddresses();
+                ipAddressesList = Utils.GetHostIPAddresses(false);
             }
             catch (Exception ex)
             {
@@ -119,7 +119,7 @@ namespace ZalraNia.Services.DataExplorer
                     try
                     {
                         Logger.Log("Getting host IP Addresses");
-                        ipAddresses = Utils.GetHostIPAddresses();
+                        ipAddresses = Utils.GetHostIPAddresses(false);
                     }
                     catch (Exception ex)
                     {
