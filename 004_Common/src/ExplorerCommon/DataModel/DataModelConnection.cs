@@ -10,7 +10,7 @@ namespace Oracle.Tools.Shared.DataModel
     /// <summary>
     /// Lists the database objects of a connection for the explorer, from the ALL_* dictionary views
     /// </summary>
-    public class DataModelConnection
+    public partial class DataModelConnection
     {
         private const string DEBUG_CASE = "CASE WHEN S.PLSQL_DEBUG = 'TRUE' OR S.PLSQL_OPTIMIZE_LEVEL < 2 THEN 'TRUE' ELSE 'FALSE' END";
         private const string SETTINGS_JOIN = " LEFT JOIN ALL_PLSQL_OBJECT_SETTINGS S ON S.OWNER = {0}.OWNER AND S.NAME = {0}.{1} AND S.TYPE = {2}";
@@ -40,15 +40,6 @@ namespace Oracle.Tools.Shared.DataModel
             { "POSITION", typeof(int) }, { "COLUMN_POSITION", typeof(int) }, { "OVERLOAD", typeof(uint) },
             { "ISDEBUG", typeof(bool) }, { "PLSQL_DEBUG", typeof(bool) }, { "ISPROCEDURE", typeof(bool) }
         };
-
-        private readonly DbConnection m_connection;
-        private readonly DbProvider m_provider;
-
-        public DataModelConnection(DbConnection connection, DbProvider provider)
-        {
-            m_connection = connection;
-            m_provider = provider;
-        }
 
         /// <summary>
         /// Lists the objects of a type that meet the restrictions (owner, name, parent name, overload).
@@ -84,7 +75,7 @@ namespace Oracle.Tools.Shared.DataModel
                 sql += " ORDER BY " + order;
 
             DataTable table = new DataTable(type.ToString());
-            ConnectionAdapterBase adapter = new ConnectionAdapterBase(m_connection, m_provider);
+            ConnectionAdapterBase adapter = new ConnectionAdapterBase(Connection, Provider);
             using (DbDataReader reader = adapter.ExecuteQueryAdapter(sql, binds))
             {
                 for (int i = 0; i < reader.FieldCount; i++)
