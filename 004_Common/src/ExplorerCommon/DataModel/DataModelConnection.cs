@@ -30,7 +30,7 @@ namespace Oracle.Tools.Shared.DataModel
         private const string PARAMETERS = "SELECT A.OWNER, A.OBJECT_NAME, CASE WHEN A.ARGUMENT_NAME IS NULL THEN '\"ReturnValue\"' ELSE A.ARGUMENT_NAME END ARGUMENT_NAME, A.POSITION, A.IN_OUT, A.DATA_TYPE, " +
             "CASE WHEN A.TYPE_NAME IS NULL THEN COALESCE(A.PLS_TYPE, A.DATA_TYPE) WHEN A.TYPE_SUBNAME IS NULL THEN A.TYPE_OWNER || '.' || A.TYPE_NAME ELSE A.TYPE_OWNER || '.' || A.TYPE_NAME || '.' || A.TYPE_SUBNAME END DATA_TYPE_NAME, " +
             "A.TYPE_OWNER, A.DATA_LENGTH, A.DATA_PRECISION, A.DATA_SCALE, A.TYPE_NAME, A.TYPE_SUBNAME, A.PLS_TYPE, A.PACKAGE_NAME PACKNAME, A.OVERLOAD, " +
-            "'\"' || A.OWNER || '\".\"' || COALESCE(A.PACKAGE_NAME, A.OBJECT_NAME) || '\".\"' || A.OBJECT_NAME || '\"' QUALIFIEDNAME " +
+            "'\"' || A.OWNER || '\".\"' || CASE WHEN A.PACKAGE_NAME IS NULL THEN A.OBJECT_NAME ELSE A.PACKAGE_NAME || '\".\"' || A.OBJECT_NAME END || '\"' QUALIFIEDNAME " +
             "FROM ALL_ARGUMENTS A WHERE A.DATA_LEVEL = 0 AND (A.ARGUMENT_NAME IS NOT NULL OR A.POSITION = 0)";
 
         // columns the explorer reads as numbers or flags rather than text
@@ -125,6 +125,20 @@ namespace Oracle.Tools.Shared.DataModel
         {
             switch (type)
             {
+                // folder and trigger kinds list as the kinds they hold
+                case OracleDDEXObjectTypes.ORACLE_SCHEMA_TABLES: type = OracleDDEXObjectTypes.TABLE; break;
+                case OracleDDEXObjectTypes.ORACLE_SCHEMA_VIEWS: type = OracleDDEXObjectTypes.VIEW; break;
+                case OracleDDEXObjectTypes.ORACLE_SCHEMA_MVIEWS: type = OracleDDEXObjectTypes.MATERIALIZED_VIEW; break;
+                case OracleDDEXObjectTypes.ORACLE_USERS: type = OracleDDEXObjectTypes.USER; break;
+                case OracleDDEXObjectTypes.OraDDEX_RelationalTableTrigger:
+                case OracleDDEXObjectTypes.OraDDEX_XMLTableTrigger:
+                case OracleDDEXObjectTypes.OraDDEX_ObjectTableTrigger: type = OracleDDEXObjectTypes.TRIGGER; break;
+                case OracleDDEXObjectTypes.OraDDEX_RelationalViewTrigger:
+                case OracleDDEXObjectTypes.OraDDEX_XMLViewTrigger:
+                case OracleDDEXObjectTypes.OraDDEX_ObjectViewTrigger: type = OracleDDEXObjectTypes.VIEW_TRIGGER; break;
+            }
+            switch (type)
+            {
                 case OracleDDEXObjectTypes.TABLE:
                 case OracleDDEXObjectTypes.GLOBAL_TEMPORARY_TABLE:
                     order = "T.TABLE_NAME";
@@ -216,7 +230,7 @@ namespace Oracle.Tools.Shared.DataModel
                 case OracleDDEXObjectTypes.PROCEDURE_PARAMETER:
                 case OracleDDEXObjectTypes.FUNCTION_PARAMETER:
                     order = "A.POSITION";
-                    return PARAMETERS + " AND A.PACKAGE_NAME IS NULL" + Filter(binds, "A.OWNER", "OWNER", owner) + Filter(binds, "A.OBJECT_NAME", "NAME", name);
+                    return PARAMETERS + " AND A.PACKAGE_NAME IS NULL" + Filter(binds, "A.OWNER", "OWNER", owner) + Filter(binds, "A.OBJECT_NAME", "NAME", parent);
                 case OracleDDEXObjectTypes.PACKAGE_PROCEDURE_PARAMETER:
                     order = "A.POSITION";
                     return PARAMETERS + Filter(binds, "A.OWNER", "OWNER", owner) + Filter(binds, "A.PACKAGE_NAME", "PARENT", parent == name ? null : parent)
