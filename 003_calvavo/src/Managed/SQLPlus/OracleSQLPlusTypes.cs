@@ -5,7 +5,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
     /// <summary>
     /// Statement class of a parsed command.
     /// </summary>
-    internal enum OracleSQLPlusStmtType
+    public enum OracleSQLPlusStmtType
     {
         G_C_UNKNOWN,
         G_C_SQL,
@@ -16,13 +16,13 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         G_C_OLDCOMMENT,
         G_C_USERDEFINED,
         /// <summary>SQL*Plus command standing for an embedded SQL statement</summary>
-        SPTESQL
+        SPTESQL = G_C_SQL
     }
 
     /// <summary>
     /// Statement subclass (identity) of a parsed command.
     /// </summary>
-    internal enum OracleSQLPlusStmtSubType
+    public enum OracleSQLPlusStmtSubType
     {
         G_S_UNKNOWN,
         // SQL
@@ -47,7 +47,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         G_S_SET_INSTANCE, G_S_SET_WORKSHEETNAME, G_S_SET_SERVEROUTPUT, G_S_SET_ECHO, G_S_SET_TERMOUT, G_S_SET_VERIFY,
         G_S_SET_PAGESIZE, G_S_SET_TIMING,
         /// <summary>embedded SQL DML run by a SQL*Plus command</summary>
-        SSPcESQLDML
+        SSPcESQLDML = G_S_SELECT
     }
 
     /// <summary>

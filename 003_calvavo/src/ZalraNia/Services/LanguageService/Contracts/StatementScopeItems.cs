@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using OracleInternal.StatementsInfo;
 
 
 namespace ZalraNia.Services.LanguageService.Contracts

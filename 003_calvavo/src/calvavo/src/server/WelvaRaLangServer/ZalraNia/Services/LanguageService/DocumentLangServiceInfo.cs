@@ -1172,14 +1172,14 @@ namespace ZalraNia.Services.LanguageService
                         activeScope.DmlScopeType != DmlScopeType.DMLST_OTHERS_CLAUSE)
                     {
                         // ---- INSERT STATEMENT CASE
-                        List<AliasedItem> inScopeDmlItems = parseContext.GetInScopeDmlItems(
+                        var inScopeDmlItems = parseContext.GetInScopeDmlItems(
                             req.Line - cmd.StartLine,
                             req.Column - cmd.StartColumn,
                             ParsedObjectType.POT_TABLE);
                         if (inScopeDmlItems != null)
                         {
                             scopeItems.Tables = new List<ParsedTable>();
-                            foreach (AliasedItem dmlItem in inScopeDmlItems)
+                            foreach (var dmlItem in inScopeDmlItems)
                             {
                                 ParsedTable table = ParserUtils.getParsedTable(dmlItem.ParsedObject as OracleInternal.StatementsInfo.ParsedTable, null);
                                 if (table.TableReferenceExpression is null)
@@ -1201,7 +1201,7 @@ namespace ZalraNia.Services.LanguageService
                     } // if (activeScope is null == false)
 
                     // ---- QUERY SPECIFICATION
-                    List<AliasedItem> inScopeItems = parseContext.GetInScopeAliasedItems(
+                    var inScopeItems = parseContext.GetInScopeAliasedItems(
                         req.Line - cmd.StartLine,
                         req.Column - cmd.StartColumn,
                         ParsedObjectType.POT_ALIAS);
@@ -1214,7 +1214,7 @@ namespace ZalraNia.Services.LanguageService
                             scopeItems.Tables = new List<ParsedTable>();
                         }
 
-                        foreach (AliasedItem parsedItem in inScopeItems)
+                        foreach (var parsedItem in inScopeItems)
                         {
                             switch (parsedItem.ParsedObject.ParsedObjectType)
                             {
@@ -1257,7 +1257,7 @@ namespace ZalraNia.Services.LanguageService
                                     break;
 
                                 case ParsedObjectType.POT_COLUMN:
-                                    ParsedColumn col = parsedItem.ParsedObject as ParsedColumn;
+                                    var col = parsedItem.ParsedObject as OracleInternal.StatementsInfo.ParsedColumn;
                                     if (!string.IsNullOrEmpty(parsedItem.Alias) &&
                                         ParserUtils.tokenEquals(tokenInfo.DBFormattedToken2, parsedItem.Alias))
                                     {

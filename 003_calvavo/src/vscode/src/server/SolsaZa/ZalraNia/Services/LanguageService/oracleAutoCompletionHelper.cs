@@ -170,11 +170,11 @@ namespace ZalraNia.Services.LanguageService
 
                                 // if its column alias, add to column aliases
                                 case ParsedObjectType.Column:
-                                    OracleInternal.StatementsInfo.ParsedColumn column = aliasedItem.ParsedObject as OracleInternal.StatementsInfo.ParsedColumn;
+                                    OracleInternal.StatementsInfo.ParsedColumn col = aliasedItem.ParsedObject as OracleInternal.StatementsInfo.ParsedColumn;
                                     ParsedColumn parsedColumn = null;
-                                    if (column != null && column.ColumnExpression == null)
+                                    if (col != null && col.ColumnExpression == null)
                                     {
-                                        parsedColumn = ParserUtils.getParsedColumn(column);
+                                        parsedColumn = ParserUtils.getParsedColumn(col);
                                     }
                                     aliasInfo.ColumnAliases.Add(ParserUtils.getAliasedItem(aliasedItem, parsedColumn));
                                     break;

@@ -95,6 +95,15 @@ namespace ZalraNia.Services.LanguageService.Contracts
         /// </summary>
         LeftParen = 5,
 
+        /// <summary>
+        /// the text before the caret ends with '.'.
+        /// </summary>
+        EndWithDOT = 6,
+
+        /// <summary>
+        /// no method name before the open parenthesis.
+        /// </summary>
+        EndForSignatureProvider = 7,
     };
 
 
