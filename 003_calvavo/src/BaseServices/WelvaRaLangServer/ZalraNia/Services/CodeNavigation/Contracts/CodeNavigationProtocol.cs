@@ -4,6 +4,7 @@ using ZalraNia.ManagedSqlPlus;
 using ZalraNia.Services.LanguageService;
 using ZalraNia.Services.ScriptExecutionService.Contracts;
 using Oracle.Tools.Shared.DataModel;
+using Oracle.Tools.Shared.Stackparser;
 using Oracle.VsDevTools.ManagedSqlPlus;
 using ZalraNia.ManagedSqlPlus;
 
