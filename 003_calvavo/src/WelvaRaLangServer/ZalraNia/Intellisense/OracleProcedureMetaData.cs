@@ -35,7 +35,7 @@ namespace Oracle.Tools.Shared.Intellisense
 
         /// <summary>
         /// Groups argument rows (ordered by SUBPROGRAM_ID, POSITION) into one item per subprogram.
-        /// Position 0 without a name is a function's return; a subprogram without parameters has one row without a name.
+        /// Position 0 without a name is a function's return; a subprogram without parameters has one row without an argument.
         /// </summary>
         protected async Task<List<CompletionItem>> ReadSubprogramsAsync(DbDataReader reader, string owner, string parentName, CancellationToken token)
         {
@@ -65,7 +65,7 @@ namespace Oracle.Tools.Shared.Intellisense
                 string dataType = GetDataType(reader);
                 if (string.IsNullOrEmpty(argumentName))
                 {
-                    if (Convert.ToInt32(reader[POSITION]) == 0)
+                    if (!(reader[POSITION] is DBNull) && Convert.ToInt32(reader[POSITION]) == 0)
                     {
                         current.ObjectType = SchemaObjectType.Function;
                         current.DataType = dataType;
