@@ -89,6 +89,8 @@ namespace ZalraNia.Services.LanguageService
 
             hostingProvider.AddRequestHandler(IntelliSenseTokenRequest.Request, GetIntelliSenseTokensAsync);
 
+            hostingProvider.AddRequestHandler(MethodParameterTokenRequest.Request, GetIntelliSenseTokensAsync);
+
             hostingProvider.AddRequestHandler(IntelliSenseFetchSubObjectRequest.Request, GetIntelliSenseSubObjectsAsync);
 
             hostingProvider.AddRequestHandler(IntelliSenseFetchObjectsForSchema.Request, GetIntelliSenseObjectsForSchemaAsync);
