@@ -766,7 +766,7 @@ namespace ZalraNia.Services.LanguageService
                             response.TokenTerminator = TokenTerminator.EndForSignatureProvider;
                         }
 
-                        if (!(string.IsNullOrEmpty(dbObjectName) && currentTerminator != TokenTerminator.None))
+                        if (!(string.IsNullOrEmpty(dbObjectName) && response.TokenTerminator != TokenTerminator.None))
                         {
                             if (dbObjectName.EndsWith("."))
                             {
