@@ -9,6 +9,53 @@ using System.Threading.Tasks;
 namespace Oracle.Tools.Shared.Intellisense
 {
     /// <summary>
+    /// The sub objects intellisense lists for a schema object, from the describe class of its type.
+    /// </summary>
+    internal class OracleObjectMetaData
+    {
+        private readonly DatabaseVersion m_dbVersion;
+        private readonly DbProvider m_provider;
+
+        public OracleObjectMetaData(DatabaseVersion dbVersion, DbProvider provider)
+        {
+            m_dbVersion = dbVersion;
+            m_provider = provider;
+        }
+
+        /// <summary>
+        /// Columns of a table or view (also through a synonym), subprograms with parameters of a package,
+        /// parameters of a procedure or function; an empty list for other types and unknown objects.
+        /// </summary>
+        public async Task<List<CompletionItem>> GetObjectsAsync(string name, string childObjectName, string owner, SchemaObjectType objType, DbConnection connection, CancellationToken token)
+        {
+            OracleMetaData metaData = objType switch
+            {
+                SchemaObjectType.Table => new OracleTableMetaData(),
+                SchemaObjectType.View => new OracleViewMetaData(),
+                SchemaObjectType.Synonym => new OracleSynonymMetaData(),
+                SchemaObjectType.PublicSynonym => new OraclePublicSynonymMetaData(),
+                SchemaObjectType.Procedure or SchemaObjectType.Function => new OracleProcedureMethodMetaData(),
+                SchemaObjectType.Package => new OraclePackageMetaData(),
+                _ => null
+            };
+            return metaData == null ? new List<CompletionItem>() : await metaData.FetchObjectsAsync(name, childObjectName, owner, m_provider, connection, m_dbVersion, token);
+        }
+
+        /// <summary>
+        /// The sub objects of every object of the request, each item naming its owner and parent.
+        /// </summary>
+        public async Task<List<CompletionItem>> GetObjectsAsync(FetchMultipleObjectsRequestParameter reqParameter, DbConnection connection, CancellationToken token)
+        {
+            var objects = new List<CompletionItem>();
+            foreach (AllObjectsData obj in reqParameter.ObjectList ?? new List<AllObjectsData>())
+            {
+                objects.AddRange(await GetObjectsAsync(obj.Name, null, obj.Owner, obj.Type, connection, token));
+            }
+            return objects;
+        }
+    }
+
+    /// <summary>
     /// Describes a standalone procedure or function: one item with its parameters (ALL_ARGUMENTS).
     /// </summary>
     internal class OracleProcedureMethodMetaData : OracleMetaData
