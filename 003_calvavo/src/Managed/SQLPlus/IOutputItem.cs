@@ -19,4 +19,25 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         RunCodeObject,
         PromptConnectionReconnect
     }
+
+    /// <summary>
+    /// Kind of a symbol declared in a script.
+    /// </summary>
+    public enum LocalSymbolType
+    {
+        None,
+        Unknown,
+        Function,
+        Procedure,
+        Variable,
+        Constant,
+        Cursor,
+        Exception,
+        Parameter,
+        Pragma,
+        Subtype,
+        Type,
+        TableAlias,
+        ColumnAlias
+    }
 }

@@ -99,6 +99,12 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
     {
         /// <summary>Keep the continuation hyphen and line break of SQL*Plus lines instead of joining them</summary>
         public bool KeepHyphen { get; set; }
+
+        /// <summary>Ends a statement that has no terminator with ; (SQL) or / (PL/SQL) when it is taken out to run</summary>
+        public bool AppendSemicolon { get; set; }
+
+        /// <summary>The statement at a caret also checks the columns of its first and last lines</summary>
+        public bool CheckColumn { get; set; }
     }
 
     /// <summary>

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using Oracle.Management.Omo;
 
 namespace Oracle.Tools.Shared.Stackparser
 {
@@ -32,31 +34,30 @@ namespace Oracle.Tools.Shared.Stackparser
     }
 
     /// <summary>
-    /// Kind of a symbol declared in a script.
-    /// </summary>
-    public enum LocalSymbolType
-    {
-        None,
-        Unknown,
-        Function,
-        Procedure,
-        Variable,
-        Constant,
-        Cursor,
-        Exception,
-        Parameter,
-        Pragma,
-        Subtype,
-        Type,
-        TableAlias,
-        ColumnAlias
-    }
-
-    /// <summary>
     /// A bind variable of a query.
     /// </summary>
     public partial class BindVariable
     {
+        public BindVariable()
+        {
+        }
+
+        /// <summary>
+        /// The bind of a code object parameter (or its return value).
+        /// </summary>
+        public BindVariable(CodeObjectParameterBase parameter)
+        {
+            Parameter = parameter;
+            Name = parameter.Name;
+            Direction = parameter.Direction;
+            DataType = parameter.DataType;
+            HasDefault = parameter.HasDefault;
+        }
+
+        public CodeObjectParameterBase Parameter { get; set; }
+
+        public PLSQLType PLSQLDataType => string.IsNullOrEmpty(DataType) ? PLSQLType.PLSQLNONE : UtilsBase.GetPLSQLType(DataType);
+
         public string Name { get; set; }
 
         /// <summary>IN, OUT or IN/OUT</summary>
@@ -92,5 +93,13 @@ namespace Oracle.Tools.Shared.Stackparser
         public string DebugHostIP { get; set; }
 
         public int DebugPort { get; set; }
+
+        /// <summary>a function run: one bind is its return value</summary>
+        public bool HasReturnValue => GetReturnValueParameter() != null;
+
+        public BindVariable GetReturnValueParameter()
+        {
+            return BindVariables.Values.FirstOrDefault(b => b.Parameter != null && b.Parameter.IsReturnValue);
+        }
     }
 }

@@ -273,8 +273,25 @@ namespace ZalraNia.Services.ScriptExecutionService.Contracts
     {
         public string OwnerUri { get; set; }
         public string ExecutionId { get; set; }
-        /// <summary>ids of the query results to free</summary>
-        public List<string> ResourceList { get; set; }
+        /// <summary>the queries whose results are freed</summary>
+        public List<ScriptExecutionClearResource> ResourceList { get; set; }
+    }
+
+    public class ScriptExecutionClearResource
+    {
+        public string OwnerUri { get; set; }
+        public string ExecutionId { get; set; }
+        public string QueryId { get; set; }
+    }
+
+    /// <summary>
+    /// The query was cancelled before the operation asked of it.
+    /// </summary>
+    public class QueryAlreadyCancelledException : Exception
+    {
+        public QueryAlreadyCancelledException(string message) : base(message)
+        {
+        }
     }
 
     public class ScriptExecutionResetEventParams
@@ -317,8 +334,9 @@ namespace ZalraNia.Services.ScriptExecutionService.Contracts
         public bool SaveDataToFile { get; set; }
         public string FileName { get; set; }
         public SaveQueryResultMessageType MessageType { get; set; }
-        /// <summary>the formatted text when not saved to a file, else the outcome</summary>
         public string Message { get; set; }
+        /// <summary>the formatted rows when they are not saved to a file</summary>
+        public string FormattedResult { get; set; }
     }
 
     public class SaveQueryResultCancelRequestParams

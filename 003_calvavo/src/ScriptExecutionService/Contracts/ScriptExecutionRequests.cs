@@ -98,6 +98,15 @@ namespace ZalraNia.Services.ScriptExecutionService.Contracts
             EventStronglyTyped<ScriptExecutionCancelledEventParams>.GetInstance("script/executionCancelled");
     }
 
+    /// <summary>
+    /// The values of the OUT parameters and result sets of a code object run.
+    /// </summary>
+    public class CodeObjectOutputEvent
+    {
+        public static readonly EventStronglyTyped<ZalraNia.Services.DataExplorer.Contracts.UserInputParams> Event =
+            EventStronglyTyped<ZalraNia.Services.DataExplorer.Contracts.UserInputParams>.GetInstance("script/codeObjectOutput");
+    }
+
     public class SaveQueryResultFinishedEvent
     {
         public static readonly EventStronglyTyped<SaveQueryResultFinishedEventParams> Event =
@@ -114,4 +123,31 @@ namespace ZalraNia.Services.ScriptExecutionService.Contracts
         public bool DebugConnectionCreated { get; set; }
     }
 
+}
+
+namespace ZalraNia.Scripting.Contracts
+{
+    using ZalraNia.Services.DataExplorer.Contracts;
+    using ZalraNia.Services.ScriptExecutionService.Contracts;
+
+    /// <summary>
+    /// Checks a value the user gives for a prompted variable before the run takes it.
+    /// </summary>
+    public class ValidationRequest
+    {
+        public static readonly RequestStronglyTyped<ValidationRequestRequestParams, ValidationRequestResponse> Type =
+            RequestStronglyTyped<ValidationRequestRequestParams, ValidationRequestResponse>.GetInstance("script/validationRequest");
+
+        public static ValidationRequestResponse CreateResponse(ValidationRequestRequestParams requestParams)
+        {
+            return new ValidationRequestResponse { IsValid = false, Message = string.Empty };
+        }
+    }
+
+    public class ValidationRequestRequestParams
+    {
+        public string OwnerUri { get; set; }
+        public string ExecutionId { get; set; }
+        public InputVariable Variable { get; set; }
+    }
 }

@@ -9,7 +9,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using ZalraNia.Contract.ServerConfig;
+using static ZalraNia.Contract.ServerConfig;
 using ZalraNia.Contract.ServerLifecycle;
 using ZalraNia.Infrastructure;
 using ZalraNia.Localization;
@@ -469,7 +469,7 @@ namespace ZalraNia.Services.ScriptExecutionService
                     }
                     if (connectionService != null && connectionURI != null)
                     {
-                        ZalraNia.Services.ConnectionManager.Contracts.OracleConnectionInfoStorage cm = null;
+                        Oracle.Tools.Shared.Connection.Contracts.OracleConnectionInfoStorage cm = null;
                         connectionService.TryFindConnection(connectionURI, out cm);
                         if (cm != null)
                         {

@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using Oracle.Tools.Shared.Stackparser;
 
 using ZalraNia.Infrastructure;
-using ZalraNia.Contracts.ConnectionService;
 using ZalraNia.Services.ScriptExecutionService;
 
 using System.Linq;
@@ -111,7 +110,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
             {
                 if (source == ScriptSourceType.File)
                 {
-                    var fileInfo = new FileInfo(path: script);
+                    var fileInfo = new FileInfo(script);
 
                     if (fileInfo != null && (!string.IsNullOrEmpty(fileInfo.FullName)))
                     {
@@ -2271,7 +2270,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
             switch (source)
             {
                 case ScriptSourceType.File:
-                    var fileInfo = new FileInfo(path: script);
+                    var fileInfo = new FileInfo(script);
                     if (fileInfo != null && (!string.IsNullOrEmpty(fileInfo.FullName)))
                     {
                         m_scrName = fileInfo.FullName;

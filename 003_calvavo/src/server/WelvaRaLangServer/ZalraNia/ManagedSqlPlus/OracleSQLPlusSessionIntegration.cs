@@ -80,7 +80,7 @@ namespace ZalraNia.ManagedSqlPlus
         /// <param name="customMessage">welcome message on clear screen command</param>
         /// <param name="connectHandler">connect to database handler</param>
         /// <param name="disconnectHandler">disconnection database handler</param>
-        public void InitializeSQLPlusSession(DbConnection conn, DbProvider provider, string tnsAdmin, string walletLocation, ZalraNia.Services.ScriptExecutionService.Queries queriesDataManager, string sqlPlusStartPath, string ownerScriptPath, bool enableNoLogMode, string customMessage, SqlPlusConnectEventHandler connectHandler = null, SqlPlusDisconnectEventHandler disconnectHandler = null)
+        public void InitializeSQLPlusSession(DbConnection conn, DbProvider provider, string tnsAdmin, string walletLocation, ZalraNia.Services.ScriptExecutionService.Queries queriesDataManager, string sqlPlusStartPath, string ownerScriptPath, bool enableNoLogMode, string customMessage = null, SqlPlusConnectEventHandler connectHandler = null, SqlPlusDisconnectEventHandler disconnectHandler = null)
         {
 
             OracleSQLPlusSession session = new OracleSQLPlusSession(conn, provider, tnsAdmin, walletLocation, queriesDataManager, this, enableNoLogMode, customMessage, ExecutionRequestParams, connectHandler, disconnectHandler);
