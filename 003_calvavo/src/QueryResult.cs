@@ -71,6 +71,7 @@ namespace ZalraNia.Services.ScriptExecutionService
         {
             Type = QueryResultType.Text;
             TextOutput = output;
+            QueryInfo = queryInfo;
         }
         public void Append(string content)
         {

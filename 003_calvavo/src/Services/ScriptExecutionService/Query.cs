@@ -382,7 +382,7 @@ namespace ZalraNia.Services.ScriptExecutionService
                                 objOwner = OracleSQLPlusHelper.ReplaceTabWithSpace(objOwner);
                                 objType = OracleSQLPlusHelper.ReplaceTabWithSpace(objType);
 
-                                Tuple<string, List<Diagnostic>> reulstTuple = Utils.FetchSourceTypeErrorText(connection, dbProvider, objType, objName, objOwner);
+                                Tuple<string, List<Diagnostic>> reulstTuple = Utils.FetchSourceTypeErrorText(connection, dbProvider, objName, objType, objOwner);
                                 message = message + "\r\n" + reulstTuple.Item1;
                             }
                         }

@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Oracle.Tools.Shared.DbProviders.Contracts;
+using Oracle.VsDevTools.ManagedSqlPlus;
+using Xunit;
+using ZalraNia.Contract;
+using ZalraNia.ManagedSqlPlus;
+using ZalraNia.Services.ScriptExecutionService;
+using ZalraNia.Services.ScriptExecutionService.Contracts;
+
+namespace Tests.LanguageServer
+{
+    /// <summary>
+    /// Scripts run by the SQL*Plus session of OracleSQLPlusIntegrator on the database stand-in; the client side
+    /// records the events and acknowledges each message as the client does.
+    /// </summary>
+    public class ScriptExecutionTests
+    {
+        private sealed class RecordingClient : ICommunicationManager
+        {
+            public Queries Queries;
+            public readonly ConcurrentQueue<(string method, object parameters)> Events = new ConcurrentQueue<(string, object)>();
+
+            public Task SendEventToChannelAsync<TParams>(EventStronglyTyped<TParams> eventRaised, TParams parameters)
+            {
+                Events.Enqueue((eventRaised.EventedMethodName, parameters));
+                if (parameters is IAcknowledgableMessage message)
+                {
+                    Queries.GetPendingOracleTask(message.MessageId)?.FinishTask(false);
+                }
+                return Task.CompletedTask;
+            }
+
+            public Task StopAsync() => Task.CompletedTask;
+
+            public void AddRequestHandler<TArguments, TResult>(RequestStronglyTyped<TArguments, TResult> request,
+                Func<IContext<TResult>, TArguments, Task<TResult>> handler, bool replaceRequest = true, bool isParallelProcessingSupported = true)
+            {
+            }
+
+            public void AddEventListenerHandler<TParams>(EventStronglyTyped<TParams> eventtoAdd, Func<IContext, TParams, Task> handler, bool replaceEvent = true)
+            {
+            }
+
+            public IEnumerable<string> Messages => Events.Select(e => e.parameters).OfType<ScriptExecutionBatchedMessageEventParams>()
+                .SelectMany(b => b.MessageList).OfType<ScriptExecutionMessageEventParams>().Select(m => m.Message)
+                .Concat(Events.Select(e => e.parameters).OfType<ScriptExecutionMessageEventParams>().Select(m => m.Message));
+
+            public IEnumerable<ScriptExecutionDataEventParams> Data => Events.Select(e => e.parameters).OfType<ScriptExecutionBatchedMessageEventParams>()
+                .SelectMany(b => b.MessageList).OfType<ScriptExecutionDataEventParams>();
+        }
+
+        private static (OracleSQLPlusIntegrator, RecordingClient) Start()
+        {
+            string stubs = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(stubs, "PlsqlTools.slnx")))
+            {
+                stubs = Path.GetDirectoryName(stubs);
+            }
+            stubs = Path.Combine(stubs, "stubs", "OracleDb");
+            string tnsAdmin = Directory.CreateTempSubdirectory("tns").FullName;
+            File.Copy(Path.Combine(stubs, "tnsnames.ora"), Path.Combine(tnsAdmin, "tnsnames.ora"));
+            Directory.CreateDirectory(Path.Combine(tnsAdmin, "SampleDb"));
+            File.Copy(Path.Combine(stubs, "SampleDb", "HR.sql"), Path.Combine(tnsAdmin, "SampleDb", "HR.sql"));
+
+            var provider = new OracleManagedCoreDataAccessDbProvider();
+            DbConnection connection = provider.CreateDbProviderConnection($"Data Source=HRDB;User Id=hr;Password=hr;TNS_ADMIN={tnsAdmin}", tnsAdmin, null);
+            connection.Open();
+            var requestParams = new ScriptExecutionRequestParams { OwnerUri = "file:///" + tnsAdmin + "/script.sql", ExecutionId = "1" };
+            var client = new RecordingClient();
+            client.Queries = new Queries(requestParams, client);
+            var integrator = new OracleSQLPlusIntegrator(client, requestParams);
+            integrator.InitializeSQLPlusSession(connection, provider, tnsAdmin, null, client.Queries, tnsAdmin, Path.Combine(tnsAdmin, "script.sql"), false);
+            return (integrator, client);
+        }
+
+        [Fact]
+        public void ScriptRunsItsStatementsAndGoesOnAfterAnError()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript(string.Join("\n",
+                "select employee_id, last_name from employees order by employee_id;",
+                "insert into departments values (30, 'Sales', 'Oxford');",
+                "select * from no_such_table;",
+                "begin",
+                "  dbms_output.put_line('hello from the block');",
+                "end;",
+                "/",
+                "update employees set salary = salary + 1 where department_id = 10;"), ScriptExecutionRequestSource.ScriptExecution);
+
+            ScriptExecutionDataEventParams data = client.Data.Single();
+            Assert.Equal(new[] { "100", "101", "201" }, data.QueryResult.Rows.Select(r => r.First().Value));
+            List<string> messages = client.Messages.ToList();
+            Assert.Contains("1 row inserted.", messages);
+            Assert.Contains(messages, m => m.Contains("ORA-00942"));
+            Assert.Contains(messages, m => m.Contains("hello from the block"));
+            Assert.Contains("PL/SQL procedure successfully completed.", messages);
+            Assert.Contains("2 rows updated.", messages);
+        }
+
+        [Fact]
+        public void SubstitutionVariableIsAskedOnceAndKeptByDoubleAmpersand()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            var asked = new List<string>();
+            integrator.session.UIService.RegisterHandler<object, OracleSQLPlusSubstitutionUserInputEventArg>(OracleSQLPlusOperationNames.PopulateSubstitutionVariable,
+                (sender, args) => { asked.Add(args.PayLoad.Variable.Name); args.ResultProcessor("101"); });
+            integrator.ExecuteScript("select last_name from employees where employee_id = &&id;\nselect first_name from employees where employee_id = &id;",
+                ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Equal(new[] { "id" }, asked);
+            Assert.Equal(new[] { "Kochhar", "Neena" }, client.Data.Select(d => d.QueryResult.Rows.Single().First().Value));
+        }
+    }
+}
