@@ -11,6 +11,7 @@ using Oracle.VsDevTools.ManagedSqlPlus;
 using Xunit;
 using ZalraNia.Contract;
 using ZalraNia.ManagedSqlPlus;
+using ZalraNia.Services.DataExplorer.Contracts;
 using ZalraNia.Services.ScriptExecutionService;
 using ZalraNia.Services.ScriptExecutionService.Contracts;
 
@@ -27,10 +28,18 @@ namespace Tests.LanguageServer
             public Queries Queries;
             public readonly ConcurrentQueue<(string method, object parameters)> Events = new ConcurrentQueue<(string, object)>();
 
+            /// <summary>the value the client gives for a prompted variable</summary>
+            public string Answer;
+
             public Task SendEventToChannelAsync<TParams>(EventStronglyTyped<TParams> eventRaised, TParams parameters)
             {
                 Events.Enqueue((eventRaised.EventedMethodName, parameters));
-                if (parameters is IAcknowledgableMessage message)
+                if (parameters is UserInputParams input && eventRaised.EventedMethodName == "script/userinputRequired")
+                {
+                    input.inputVariables[0].Value = Answer;
+                    ((OracleWaitForUserInputTask)Queries.GetPendingOracleTask(input.QueryId)).HandlerToFinishWaitingTask(input);
+                }
+                if (parameters is IAcknowledgableMessage message && message.MessageId != null)
                 {
                     Queries.GetPendingOracleTask(message.MessageId)?.FinishTask(false);
                 }
@@ -105,17 +114,43 @@ namespace Tests.LanguageServer
         }
 
         [Fact]
-        public void SubstitutionVariableIsAskedOnceAndKeptByDoubleAmpersand()
+        public void SubstitutionVariableIsAskedOnceThroughTheClientAndKeptByDoubleAmpersand()
         {
             (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
-            var asked = new List<string>();
-            integrator.session.UIService.RegisterHandler<object, OracleSQLPlusSubstitutionUserInputEventArg>(OracleSQLPlusOperationNames.PopulateSubstitutionVariable,
-                (sender, args) => { asked.Add(args.PayLoad.Variable.Name); args.ResultProcessor("101"); });
+            client.Answer = "101";
             integrator.ExecuteScript("select last_name from employees where employee_id = &&id;\nselect first_name from employees where employee_id = &id;",
                 ScriptExecutionRequestSource.ScriptExecution);
 
-            Assert.Equal(new[] { "id" }, asked);
+            Assert.Single(client.Events, e => e.method == "script/userinputRequired");
             Assert.Equal(new[] { "Kochhar", "Neena" }, client.Data.Select(d => d.QueryResult.Rows.Single().First().Value));
+        }
+
+        [Fact]
+        public async Task RowsArePagedAndSavedAsCsvJsonAndText()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("select employee_id, last_name from employees order by employee_id;", ScriptExecutionRequestSource.ScriptExecution);
+            ScriptExecutionDataEventParams first = client.Data.Single();
+
+            await client.Queries.FetchAndSendQueryResultAsync(new ScriptExecutionDataBatchRequestParams
+            {
+                OwnerUri = first.OwnerUri, ExecutionId = first.ExecutionId, QueryId = first.QueryId, QueryResultId = first.QueryResultId, StartIndex = 2, EndIndex = 3
+            });
+            var page = (ScriptExecutionDataEventParams)client.Events.Last().parameters;
+            Assert.Equal(new[] { "101", "201" }, page.QueryResult.Rows.Select(r => r.First().Value));
+
+            var save = new SaveQueryResultRequestParams
+            {
+                OwnerUri = first.OwnerUri, ExecutionId = first.ExecutionId, QueryId = first.QueryId, QueryResultId = first.QueryResultId, SaveType = SaveType.All
+            };
+            save.FileFormat = FileFormat.Csv;
+            Assert.Equal("EMPLOYEE_ID,LAST_NAME\n100,King\n101,Kochhar\n201,Hartstein\n", (await client.Queries.SaveQueryResultAsync(save)).Replace("\r", ""));
+            save.FileFormat = FileFormat.Json;
+            Assert.Equal("Hartstein", (string)JArray.Parse(await client.Queries.SaveQueryResultAsync(save))[2]["LAST_NAME"]);
+            save.FileFormat = FileFormat.Text;
+            string text = await client.Queries.SaveQueryResultAsync(save);
+            Assert.Matches("LAST_NAME[^\n]*\n-+ -+", text.Replace("\r", ""));
+            Assert.Contains("Kochhar", text);
         }
     }
 }
