@@ -28,12 +28,16 @@ namespace Tests.LanguageServer
             public Queries Queries;
             public readonly ConcurrentQueue<(string method, object parameters)> Events = new ConcurrentQueue<(string, object)>();
 
+            /// <summary>run on each event the client gets</summary>
+            public Action<string> OnEvent = method => { };
+
             /// <summary>the value the client gives for a prompted variable</summary>
             public string Answer;
 
             public Task SendEventToChannelAsync<TParams>(EventStronglyTyped<TParams> eventRaised, TParams parameters)
             {
                 Events.Enqueue((eventRaised.EventedMethodName, parameters));
+                OnEvent(eventRaised.EventedMethodName);
                 if (parameters is UserInputParams input && eventRaised.EventedMethodName == "script/userinputRequired")
                 {
                     input.inputVariables[0].Value = Answer;
@@ -151,6 +155,18 @@ namespace Tests.LanguageServer
             string text = await client.Queries.SaveQueryResultAsync(save);
             Assert.Matches("LAST_NAME[^\n]*\n-+ -+", text.Replace("\r", ""));
             Assert.Contains("Kochhar", text);
+        }
+
+        [Fact]
+        public void CancelStopsTheRunAfterTheStatementInProgress()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            client.OnEvent = method => integrator.CancelScriptRun();
+            integrator.ExecuteScript("insert into departments values (40, 'IT', 'Oslo');\ninsert into departments values (50, 'HR', 'Rome');",
+                ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Equal(new[] { "1 row inserted." }, client.Messages);
+            Assert.True(integrator.session.IsCompleted);
         }
     }
 }
