@@ -168,5 +168,17 @@ namespace Tests.LanguageServer
             Assert.Equal(new[] { "1 row inserted." }, client.Messages);
             Assert.True(integrator.session.IsCompleted);
         }
+
+        [Fact]
+        public void UnitCreatedWithErrorsGivesTheWarningAndItsErrors()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("create or replace procedure broken as\nbegin\n  goto nowhere;\nend;\n/", ScriptExecutionRequestSource.ScriptExecution);
+
+            string message = client.Messages.Single();
+            Assert.StartsWith("Warning: Procedure created with compilation errors.", message);
+            Assert.Contains("3", message);
+            Assert.Contains(client.Events, e => e.method == "textDocument/publishDiagnostics");
+        }
     }
 }

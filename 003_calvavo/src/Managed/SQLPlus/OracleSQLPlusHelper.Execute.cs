@@ -73,7 +73,13 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                 session.SendQueryResult(command, reader);
                 return;
             }
-            if (session.SET_FEEDBACK.IsOn)
+            string warning = session.TakeWarning();
+            if (warning != null)
+            {
+                command.Type = ZalraNia.Services.ScriptExecutionService.Contracts.ScriptExecutionMessageType.Warning;
+                session.WriteToOutputWindow(command, warning + GetCompileErrors(session, command), false, false, false);
+            }
+            else if (session.SET_FEEDBACK.IsOn)
             {
                 string feedback = GetFeedback(command, result?.Payload is int rows ? rows : 0);
                 if (!string.IsNullOrEmpty(feedback))
@@ -81,6 +87,33 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                     session.WriteToOutputWindow(command, feedback, false, false, false);
                 }
             }
+        }
+
+        /// <summary>
+        /// The errors of the PL/SQL unit the command created, which also go to the client as diagnostics.
+        /// </summary>
+        private static string GetCompileErrors(OracleSQLPlusSession session, OracleSQLPlusISQLCommand command)
+        {
+            if (command.StmtType != OracleSQLPlusStmtType.G_C_PLSQL || !IsCreateStatement(command))
+            {
+                return string.Empty;
+            }
+            Tuple<string, string, string> created = ParseCreate(command.ModifiedSQL);
+            string owner = PreProcessName(created.Item2);
+            if (string.IsNullOrEmpty(owner))
+            {
+                using (DbCommand current = session.UilConn.CreateCommand())
+                {
+                    current.CommandText = "SELECT SYS_CONTEXT('USERENV', 'CURRENT_SCHEMA') FROM DUAL";
+                    owner = Convert.ToString(current.ExecuteScalar());
+                }
+            }
+            var errors = ZalraNia.Utilities.Utils.FetchSourceTypeErrorText(session.UilConn, session.Provider, PreProcessName(created.Item1), created.Item3, owner);
+            if (errors.Item2.Count > 0)
+            {
+                session.Integrator?.PublishDiagnostics(errors.Item2);
+            }
+            return Environment.NewLine + errors.Item1;
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
     /// <summary>
     /// A SQL*Plus session: its connection, its SET options and variables, and the loop running scripts.
     /// </summary>
-    internal partial class OracleSQLPlusSession : IEnviornmentProvider, IDisposable
+    internal partial class OracleSQLPlusSession : IEnviornmentProvider, IOracleDbProviderNotify, IDisposable
     {
         private readonly SqlPlusConnectEventHandler m_connectHandler;
         private readonly SqlPlusDisconnectEventHandler m_disconnectHandler;
@@ -61,6 +61,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
             m_connectHandler = connectHandler;
             m_disconnectHandler = disconnectHandler;
             BindVariableManager = new OracleSQLPlusBindVariableManager(UIService);
+            WatchWarnings();
         }
 
         #region Properties
@@ -181,6 +182,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         internal void Update(DbConnection connection, ScriptExecutionRequestParams executeParams, Queries queries, string tnsAdmin, string walletLocation)
         {
             UilConn = connection ?? UilConn;
+            WatchWarnings();
             ExecutionRequestParams = executeParams;
             QueryResultsManager = queries;
             TnsAdmin = tnsAdmin;
@@ -256,11 +258,40 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
 
         #region Connection
 
+        private string m_warning;
+
+        /// <summary>
+        /// Keeps the warning the database gives with a statement (a unit created with compilation errors).
+        /// </summary>
+        public void SetWarningMessage(string msg)
+        {
+            m_warning = msg;
+        }
+
+        /// <summary>
+        /// The warning of the last statement, once.
+        /// </summary>
+        internal string TakeWarning()
+        {
+            string warning = m_warning;
+            m_warning = null;
+            return warning;
+        }
+
+        private void WatchWarnings()
+        {
+            if (UilConn != null && Provider != null)
+            {
+                Provider.SetDbProviderConnectionInfoMessageHandler(UilConn, this);
+            }
+        }
+
         internal void InitializeConnection(string connectionString, string tnsAdmin, string walletLocation, OracleSQLPlusISQLCommand command, string edition)
         {
             DbConnection connection = Provider.CreateDbProviderConnection(connectionString, tnsAdmin, walletLocation);
             connection.Open();
             UilConn = connection;
+            WatchWarnings();
             TnsAdmin = tnsAdmin;
             WalletLocation = walletLocation;
             var connectionInfo = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
