@@ -180,5 +180,17 @@ namespace Tests.LanguageServer
             Assert.Contains("3", message);
             Assert.Contains(client.Events, e => e.method == "textDocument/publishDiagnostics");
         }
+
+        [Fact]
+        public void UndefinedBindIsAskedForAndBound()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            client.Answer = "201";
+            integrator.ExecuteScript("select last_name from employees where employee_id = :emp;", ScriptExecutionRequestSource.ScriptExecution);
+
+            var asked = (UserInputParams)client.Events.Single(e => e.method == "script/userinputRequired").parameters;
+            Assert.Equal(OperationName.BindVariableInput, asked.OperationName);
+            Assert.Equal("Hartstein", client.Data.Single().QueryResult.Rows.Single().First().Value);
+        }
     }
 }
