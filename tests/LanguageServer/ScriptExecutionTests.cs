@@ -192,5 +192,27 @@ namespace Tests.LanguageServer
             Assert.Equal(OperationName.BindVariableInput, asked.OperationName);
             Assert.Equal("Hartstein", client.Data.Single().QueryResult.Rows.Single().First().Value);
         }
+
+        [Fact]
+        public void PromptDefineExecuteRunAndWheneverSqlErrorExit()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript(string.Join("\n",
+                "define dept = 10",
+                "prompt Department &dept",
+                "exec dbms_output.put_line('from exec')",
+                "select count(*) from employees where department_id = &dept;",
+                "/",
+                "whenever sqlerror exit rollback",
+                "insert into departments values (60, 'Temp', 'Lima');",
+                "select * from nope;",
+                "prompt not reached"), ScriptExecutionRequestSource.ScriptExecution);
+
+            List<string> messages = client.Messages.ToList();
+            Assert.Equal(new[] { "Department 10", "from exec", "PL/SQL procedure successfully completed.", "1 row inserted." }, messages.Take(4));
+            Assert.Contains("ORA-00942", messages[4]);
+            Assert.Equal(5, messages.Count);
+            Assert.Equal(new[] { "2", "2" }, client.Data.Select(d => d.QueryResult.Rows.Single().First().Value));
+        }
     }
 }

@@ -12,9 +12,21 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         internal static OracleSQLPlusISQLPlusCommand GetSQLPlusCommand(OracleSQLPlusISQLCommand command)
         {
             OracleSQLPlusISQLPlusCommand logic = null;
-            if (command.StmtSubType == OracleSQLPlusStmtSubType.G_S_SET || command.StmtSubType.ToString().StartsWith("G_S_SET_"))
+            switch (command.StmtSubType)
             {
-                logic = new OracleSQLPlusSetOptionsCommand();
+                case OracleSQLPlusStmtSubType.G_S_PROMPT: logic = new OracleSQLPlusPromptCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_DEFINE: logic = new OracleSQLPlusDefineCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_UNDEFINE: logic = new OracleSQLPlusUndefineCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_EXECUTE: logic = new OracleSQLPlusExecuteCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_RUN: logic = new OracleSQLPlusRunCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_EXIT: logic = new OracleSQLPlusExitCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_WHENEVER: logic = new OracleSQLPlusWheneverCommand(); break;
+                default:
+                    if (command.StmtSubType == OracleSQLPlusStmtSubType.G_S_SET || command.StmtSubType.ToString().StartsWith("G_S_SET_"))
+                    {
+                        logic = new OracleSQLPlusSetOptionsCommand();
+                    }
+                    break;
             }
             logic?.SetInternalCommand(command);
             return logic;

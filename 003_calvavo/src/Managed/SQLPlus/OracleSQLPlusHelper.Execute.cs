@@ -62,9 +62,10 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         /// <summary>
         /// After a SQL or PL/SQL command ran: its rows go to the client as a result, the others give their SQL*Plus feedback line.
         /// </summary>
-        internal static void PostExecute(OracleSQLPlusSession session, OracleSQLPlusISQLCommand command, OracleSQLPlusIResultContainer result)
+        /// <param name="feedbackAs">the statement kind the feedback is given for, when a SQL*Plus command ran the statement</param>
+        internal static void PostExecute(OracleSQLPlusSession session, OracleSQLPlusISQLCommand command, OracleSQLPlusIResultContainer result, OracleSQLPlusStmtSubType? feedbackAs = null)
         {
-            if (command.StmtType != OracleSQLPlusStmtType.G_C_SQL && command.StmtType != OracleSQLPlusStmtType.G_C_PLSQL)
+            if (feedbackAs == null && command.StmtType != OracleSQLPlusStmtType.G_C_SQL && command.StmtType != OracleSQLPlusStmtType.G_C_PLSQL)
             {
                 return;
             }
@@ -81,7 +82,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
             }
             else if (session.SET_FEEDBACK.IsOn)
             {
-                string feedback = GetFeedback(command, result?.Payload is int rows ? rows : 0);
+                string feedback = GetFeedback(command, result?.Payload is int rows ? rows : 0, feedbackAs ?? command.StmtSubType);
                 if (!string.IsNullOrEmpty(feedback))
                 {
                     session.WriteToOutputWindow(command, feedback, false, false, false);
@@ -119,10 +120,10 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         /// <summary>
         /// The line SQL*Plus prints after a statement that is not a query.
         /// </summary>
-        internal static string GetFeedback(OracleSQLPlusISQLCommand command, int rowsAffected)
+        internal static string GetFeedback(OracleSQLPlusISQLCommand command, int rowsAffected, OracleSQLPlusStmtSubType subType)
         {
             string rows = rowsAffected + (rowsAffected == 1 ? " row " : " rows ");
-            switch (command.StmtSubType)
+            switch (subType)
             {
                 case OracleSQLPlusStmtSubType.G_S_INSERT: return rows + "inserted.";
                 case OracleSQLPlusStmtSubType.G_S_UPDATE: return rows + "updated.";

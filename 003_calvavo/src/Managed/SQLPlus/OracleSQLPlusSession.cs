@@ -101,6 +101,15 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
 
         public bool CancelScriptExecution { get; private set; }
 
+        /// <summary>the last SQL statement or PL/SQL block run: the SQL buffer / and RUN run again</summary>
+        public OracleSQLPlusSQLCommand LastSqlCommand { get; private set; }
+
+        /// <summary>what WHENEVER SQLERROR set; null goes on</summary>
+        public IErrorHandlingCommand SqlErrorHandler { get; set; }
+
+        /// <summary>what WHENEVER OSERROR set</summary>
+        public IErrorHandlingCommand OsErrorHandler { get; set; }
+
         public bool IsCompleted { get; private set; } = true;
 
         public bool IsAborting => m_aborting;
@@ -316,6 +325,18 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
             }
         }
 
+        internal void RollbackChanges()
+        {
+            if (UilConn != null && UilConn.State == ConnectionState.Open)
+            {
+                using (DbCommand rollback = UilConn.CreateCommand())
+                {
+                    rollback.CommandText = "ROLLBACK";
+                    rollback.ExecuteNonQuery();
+                }
+            }
+        }
+
         internal void CloseConnection()
         {
             if (UilConn == null)
@@ -387,6 +408,10 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                 command.PreExecute(this);
                 if (command.CanExecute && !CancelScriptExecution)
                 {
+                    if (command.StmtType == OracleSQLPlusStmtType.G_C_SQL || command.StmtType == OracleSQLPlusStmtType.G_C_PLSQL)
+                    {
+                        LastSqlCommand = command as OracleSQLPlusSQLCommand;
+                    }
                     OracleSQLPlusIResultContainer result = command.Execute(this);
                     if (result != null)
                     {
@@ -400,6 +425,10 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                 Logger.Log(e);
                 command.Type = ScriptExecutionMessageType.Error;
                 WriteToOutputWindow(command, OracleSQLPlusHelper.GetErrorMessage(this, e), false, false, false);
+                if (!(e is OracleSQLPlusException))
+                {
+                    SqlErrorHandler?.Handle();
+                }
             }
             finally
             {

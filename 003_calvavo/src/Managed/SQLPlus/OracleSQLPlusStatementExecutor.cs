@@ -16,29 +16,36 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
     {
         private readonly OracleSQLPlusISQLCommand m_command;
         private readonly OracleSQLPlusSession m_session;
+        private readonly string m_text;
 
         public OracleSQLPlusStatementExecutor(OracleSQLPlusISQLCommand command, OracleSQLPlusSession session)
         {
             m_command = command;
             m_session = session;
-        }
-
-        private bool IsQuery => m_command.StmtSubType == OracleSQLPlusStmtSubType.G_S_SELECT || m_command.StmtSubType == OracleSQLPlusStmtSubType.G_S_WITH;
-
-        private bool IsPlsql => m_command.StmtType == OracleSQLPlusStmtType.G_C_PLSQL;
-
-        /// <summary>
-        /// The text sent to the database: SQL without its terminator, PL/SQL as written.
-        /// </summary>
-        internal string GetStatementText()
-        {
-            string text = (m_command.ModifiedSQL ?? string.Empty).Trim();
+            IsPlsql = command.StmtType == OracleSQLPlusStmtType.G_C_PLSQL;
+            IsQuery = command.StmtSubType == OracleSQLPlusStmtSubType.G_S_SELECT || command.StmtSubType == OracleSQLPlusStmtSubType.G_S_WITH;
+            m_text = (command.ModifiedSQL ?? string.Empty).Trim();
             if (!IsPlsql)
             {
-                text = text.TrimEnd(';', '/').TrimEnd();
+                // SQL without its terminator, PL/SQL as written
+                m_text = m_text.TrimEnd(';', '/').TrimEnd();
             }
-            return text;
         }
+
+        /// <summary>
+        /// Runs a PL/SQL block for a SQL*Plus command (EXECUTE) with the command's binds and output.
+        /// </summary>
+        public OracleSQLPlusStatementExecutor(OracleSQLPlusISQLCommand command, OracleSQLPlusSession session, string plsqlBlock)
+        {
+            m_command = command;
+            m_session = session;
+            IsPlsql = true;
+            m_text = plsqlBlock;
+        }
+
+        private bool IsQuery { get; }
+
+        private bool IsPlsql { get; }
 
         public OracleSQLPlusIResultContainer Execute()
         {
@@ -53,7 +60,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                 m_session.EnableServerOutput();
             }
             DbCommand dbCommand = connection.CreateCommand();
-            dbCommand.CommandText = GetStatementText();
+            dbCommand.CommandText = m_text;
             List<(BindVar bind, DbParameter parameter)> binds = AddBindParameters(dbCommand);
             try
             {

@@ -108,13 +108,13 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
     }
 
     /// <summary>
-    /// Action of WHENEVER SQLERROR/OSERROR.
+    /// What WHENEVER SQLERROR/OSERROR and EXIT do with the transaction.
     /// </summary>
     internal enum OracleSQLPlusWheneverCommandAction
     {
         NONE,
-        CONTINUE,
-        EXIT
+        COMMIT,
+        ROLLBACK
     }
 
     internal static class OracleSQLPlusConstants

@@ -1,0 +1,205 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
+{
+    /// <summary>
+    /// What a WHENEVER handler does when an error happens.
+    /// </summary>
+    internal interface IErrorHandlingCommand
+    {
+        string Handle();
+    }
+
+    /// <summary>
+    /// The text of a SQL*Plus command after its first word.
+    /// </summary>
+    internal static class OracleSQLPlusCommandText
+    {
+        internal static string Arguments(OracleSQLPlusISQLCommand command)
+        {
+            string text = OracleSQLPlusHelper.RemoveContinuationChar(command.ModifiedSQL ?? string.Empty).Trim();
+            Match match = Regex.Match(text, @"^\S+\s*(?<args>.*)$", RegexOptions.Singleline);
+            return match.Success ? match.Groups["args"].Value.Trim() : string.Empty;
+        }
+    }
+
+    /// <summary>PRO[MPT] [text]: writes the text.</summary>
+    internal class OracleSQLPlusPromptCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            sQLPLUSSession.WriteToOutputWindow(iSQLCommand, OracleSQLPlusCommandText.Arguments(iSQLCommand), false, false, false);
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+
+    /// <summary>DEF[INE] [name [= text]]: sets a substitution variable, shows one or lists them all.</summary>
+    internal class OracleSQLPlusDefineCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string args = OracleSQLPlusCommandText.Arguments(iSQLCommand);
+            Match match = Regex.Match(args, @"^(?<name>\w+)\s*(=\s*(?<value>.*))?$", RegexOptions.Singleline);
+            if (args.Length == 0)
+            {
+                sQLPLUSSession.WriteToOutputWindow(iSQLCommand, string.Join(Environment.NewLine, sQLPLUSSession.Defines.Select(Show)), false, false, false);
+            }
+            else if (!match.Success)
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, "SP2-0136: DEFINE requires an equal sign (=)");
+            }
+            else if (match.Groups["value"].Success)
+            {
+                sQLPLUSSession.Define(match.Groups["name"].Value, OracleSQLPlusHelper.RemoveQuotesFromStringIfQuoted(match.Groups["value"].Value.Trim()));
+            }
+            else
+            {
+                OracleSQLPlusSubstitutionVariable variable = sQLPLUSSession.GetDefine(match.Groups["name"].Value);
+                sQLPLUSSession.WriteToOutputWindow(iSQLCommand, variable != null ? Show(variable)
+                    : string.Format("SP2-0135: symbol {0} is UNDEFINED", match.Groups["name"].Value.ToLowerInvariant()), false, false, false);
+            }
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+
+        private static string Show(OracleSQLPlusSubstitutionVariable variable)
+        {
+            return string.Format("DEFINE {0,-15} = \"{1}\" ({2})", variable.Name, variable.Value, variable.SQLPlusDataType);
+        }
+    }
+
+    /// <summary>UNDEF[INE] name ...: removes substitution variables.</summary>
+    internal class OracleSQLPlusUndefineCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            foreach (string name in OracleSQLPlusCommandText.Arguments(iSQLCommand).Split(OracleSQLPlusConstants.SEPRATOR_CHARS, StringSplitOptions.RemoveEmptyEntries))
+            {
+                sQLPLUSSession.Undefine(name);
+            }
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+
+    /// <summary>EXEC[UTE] statement: runs the statement as the anonymous block BEGIN statement; END;.</summary>
+    internal class OracleSQLPlusExecuteCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string statement = OracleSQLPlusCommandText.Arguments(iSQLCommand).TrimEnd(';');
+            OracleSQLPlusIResultContainer result = new OracleSQLPlusStatementExecutor(iSQLCommand, sQLPLUSSession, "BEGIN " + statement + "; END;").Execute();
+            OracleSQLPlusHelper.PostExecute(sQLPLUSSession, iSQLCommand, result, OracleSQLPlusStmtSubType.G_S_BEGIN);
+            return result;
+        }
+    }
+
+    /// <summary>/ and R[UN]: runs the last SQL statement or PL/SQL block again (RUN lists it first).</summary>
+    internal class OracleSQLPlusRunCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            OracleSQLPlusSQLCommand last = sQLPLUSSession.LastSqlCommand;
+            if (last == null)
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, "SP2-0103: Nothing in SQL buffer to run.");
+            }
+            if (iSQLCommand.StmtSubType == OracleSQLPlusStmtSubType.G_S_RUN && !iSQLCommand.ModifiedSQL.Trim().Equals("/"))
+            {
+                sQLPLUSSession.WriteToOutputWindow(iSQLCommand, last.ModifiedSQL.TrimEnd(), false, false, false);
+            }
+            var again = new OracleSQLPlusSQLCommand(last) { ModifiedSQL = last.ModifiedSQL, DisplaySQL = last.DisplaySQL, Binds = last.Binds, ObjectType = last.ObjectType };
+            sQLPLUSSession.RunCommand(again);
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// EXIT|QUIT [SUCCESS|FAILURE|WARNING|n] [COMMIT|ROLLBACK]: ends the script; also the handler of WHENEVER ... EXIT.
+    /// </summary>
+    internal class OracleSQLPlusExitCommand : OracleSQLPlusISQLPlusCommand, IErrorHandlingCommand
+    {
+        public OracleSQLPlusExitCommand()
+        {
+        }
+
+        public OracleSQLPlusExitCommand(OracleSQLPlusSession session, OracleSQLPlusWheneverCommandAction action)
+        {
+            Session = session;
+            Action = action;
+        }
+
+        public OracleSQLPlusWheneverCommandAction Action { get; set; } = OracleSQLPlusWheneverCommandAction.COMMIT;
+
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            Session = sQLPLUSSession;
+            Action = Regex.IsMatch(OracleSQLPlusCommandText.Arguments(iSQLCommand), @"\bROLLBACK\b", RegexOptions.IgnoreCase)
+                ? OracleSQLPlusWheneverCommandAction.ROLLBACK : OracleSQLPlusWheneverCommandAction.COMMIT;
+            Handle();
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+
+        public string Handle()
+        {
+            string done = PerformAction(Session, Action);
+            Session.StartAborting();
+            return done;
+        }
+
+        /// <summary>
+        /// Commits or rolls back the session's transaction as the action says.
+        /// </summary>
+        internal static string PerformAction(OracleSQLPlusSession session, OracleSQLPlusWheneverCommandAction action)
+        {
+            switch (action)
+            {
+                case OracleSQLPlusWheneverCommandAction.COMMIT:
+                    session.CommitChanges();
+                    return "COMMIT";
+                case OracleSQLPlusWheneverCommandAction.ROLLBACK:
+                    session.RollbackChanges();
+                    return "ROLLBACK";
+                default:
+                    return string.Empty;
+            }
+        }
+
+        public override string ToString()
+        {
+            return "EXIT";
+        }
+    }
+
+    /// <summary>
+    /// WHENEVER {SQLERROR|OSERROR} {EXIT [...] [COMMIT|ROLLBACK] | CONTINUE [COMMIT|ROLLBACK|NONE]}: what the session does on an error.
+    /// </summary>
+    internal class OracleSQLPlusWheneverCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            Match match = Regex.Match(OracleSQLPlusCommandText.Arguments(iSQLCommand),
+                @"^(?<kind>SQLERROR|OSERROR)\s+(?<what>EXIT|CONTINUE)\b(?<rest>.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (!match.Success)
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, "SP2-0591: Unable to allocate dynamic space needed (WHENEVER {OSERROR|SQLERROR} {EXIT|CONTINUE})");
+            }
+            string rest = match.Groups["rest"].Value;
+            bool exit = match.Groups["what"].Value.Equals("EXIT", StringComparison.OrdinalIgnoreCase);
+            OracleSQLPlusWheneverCommandAction action = Regex.IsMatch(rest, @"\bROLLBACK\b", RegexOptions.IgnoreCase) ? OracleSQLPlusWheneverCommandAction.ROLLBACK
+                : Regex.IsMatch(rest, @"\bCOMMIT\b", RegexOptions.IgnoreCase) || (exit && !Regex.IsMatch(rest, @"\bNONE\b", RegexOptions.IgnoreCase))
+                    ? OracleSQLPlusWheneverCommandAction.COMMIT : OracleSQLPlusWheneverCommandAction.NONE;
+            IErrorHandlingCommand handler = exit ? new OracleSQLPlusExitCommand(sQLPLUSSession, action) : (IErrorHandlingCommand)new OracleSQLPlusContinueCommand(sQLPLUSSession, action);
+            if (match.Groups["kind"].Value.Equals("SQLERROR", StringComparison.OrdinalIgnoreCase))
+            {
+                sQLPLUSSession.SqlErrorHandler = handler;
+            }
+            else
+            {
+                sQLPLUSSession.OsErrorHandler = handler;
+            }
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+}
