@@ -214,5 +214,16 @@ namespace Tests.LanguageServer
             Assert.Equal(5, messages.Count);
             Assert.Equal(new[] { "2", "2" }, client.Data.Select(d => d.QueryResult.Rows.Single().First().Value));
         }
+
+        [Fact]
+        public void BindSetByExecuteIsShownByPrint()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("variable n number\nexec :n := 40 + 2\nprint n\nprint nothere", ScriptExecutionRequestSource.ScriptExecution);
+
+            List<string> messages = client.Messages.ToList();
+            Assert.Equal("         N\n----------\n        42", messages[1].Replace("\r", ""));
+            Assert.Equal("SP2-0552: Bind variable \"NOTHERE\" not declared.", messages[2]);
+        }
     }
 }

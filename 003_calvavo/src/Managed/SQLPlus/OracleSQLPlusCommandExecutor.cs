@@ -21,6 +21,8 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                 case OracleSQLPlusStmtSubType.G_S_RUN: logic = new OracleSQLPlusRunCommand(); break;
                 case OracleSQLPlusStmtSubType.G_S_EXIT: logic = new OracleSQLPlusExitCommand(); break;
                 case OracleSQLPlusStmtSubType.G_S_WHENEVER: logic = new OracleSQLPlusWheneverCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_VARIABLE: logic = new OracleSQLPlusVariableCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_PRINT: logic = new OracleSQLPlusPrintCommand(); break;
                 default:
                     if (command.StmtSubType == OracleSQLPlusStmtSubType.G_S_SET || command.StmtSubType.ToString().StartsWith("G_S_SET_"))
                     {

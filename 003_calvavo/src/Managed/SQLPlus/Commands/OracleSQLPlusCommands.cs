@@ -203,3 +203,69 @@ namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
         }
     }
 }
+
+namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
+{
+    /// <summary>VAR[IABLE] [name [type [= value]]]: declares a bind variable, shows one or lists them all.</summary>
+    internal class OracleSQLPlusVariableCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string args = OracleSQLPlusCommandText.Arguments(iSQLCommand).TrimEnd(';');
+            Match match = Regex.Match(args, @"^(?<name>\w+)(\s+(?<type>[^=]+?))?(\s*=\s*(?<value>.+))?$", RegexOptions.Singleline);
+            OracleSQLPlusBindVariableManager variables = sQLPLUSSession.BindVariableManager;
+            if (args.Length == 0 || (match.Success && !match.Groups["type"].Success))
+            {
+                var shown = args.Length == 0 ? variables.GetVariables() : new[] { variables.GetVariable(match.Groups["name"].Value) }.Where(v => v != null);
+                string text = string.Join(Environment.NewLine + Environment.NewLine, shown.Select(v => "variable " + v.Name + Environment.NewLine + "datatype " + v.DataType));
+                sQLPLUSSession.WriteToOutputWindow(iSQLCommand, text.Length > 0 || args.Length == 0 ? text
+                    : string.Format("SP2-0552: Bind variable \"{0}\" not declared.", match.Groups["name"].Value.ToUpperInvariant()), false, false, false);
+                return new OracleSQLPlusResultContainer(iSQLCommand);
+            }
+            string type = Regex.Replace(match.Groups["type"].Value.Trim().ToUpperInvariant(), @"\s+", string.Empty);
+            if (!match.Success || !Regex.IsMatch(type, @"^(NUMBER|BINARY_FLOAT|BINARY_DOUBLE|REFCURSOR|CLOB|NCLOB|BLOB|BFILE|(N?VARCHAR2|N?CHAR)(\(\d+(CHAR|BYTE)?\))?)$"))
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, "SP2-0553: Illegal variable name \"" + args + "\".");
+            }
+            var variable = new OracleSQLPlusBindVariable(sQLPLUSSession, match.Groups["name"].Value.ToUpperInvariant(), type, iSQLCommand) { Value = DBNull.Value };
+            if (match.Groups["value"].Success)
+            {
+                variable.Value = OracleSQLPlusHelper.RemoveQuotesFromStringIfQuoted(match.Groups["value"].Value.Trim());
+            }
+            variables.SetVariableValue(variable);
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+
+    /// <summary>PRI[NT] [name ...]: shows the values of bind variables, each under its name.</summary>
+    internal class OracleSQLPlusPrintCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            OracleSQLPlusBindVariableManager variables = sQLPLUSSession.BindVariableManager;
+            string[] names = OracleSQLPlusCommandText.Arguments(iSQLCommand).TrimEnd(';').Split(OracleSQLPlusConstants.SEPRATOR_CHARS, StringSplitOptions.RemoveEmptyEntries)
+                .Select(n => n.TrimStart(':')).ToArray();
+            var text = new StringBuilder();
+            foreach (string name in names.Length > 0 ? names : variables.GetVariables().Select(v => v.Name).ToArray())
+            {
+                OracleSQLPlusBindVariable variable = variables.GetVariable(name);
+                if (text.Length > 0)
+                {
+                    text.AppendLine().AppendLine();
+                }
+                if (variable == null)
+                {
+                    text.Append(string.Format("SP2-0552: Bind variable \"{0}\" not declared.", name.ToUpperInvariant()));
+                    continue;
+                }
+                string value = variable.Value == null || variable.Value is DBNull ? sQLPLUSSession.SET_NULL.NullText : Convert.ToString(variable.Value, System.Globalization.CultureInfo.InvariantCulture);
+                bool number = variable.DataType.StartsWith("NUMBER") || variable.DataType.StartsWith("BINARY_");
+                int width = Math.Max(number ? 10 : 1, Math.Max(variable.Name.Length, value.Length));
+                string format = "{0," + (number ? string.Empty : "-") + width + "}";
+                text.AppendLine(string.Format(format, variable.Name)).AppendLine(new string('-', width)).Append(string.Format(format, value));
+            }
+            sQLPLUSSession.WriteToOutputWindow(iSQLCommand, text.ToString(), false, false, false);
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+}
