@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Oracle.Tools.Shared.DbProviders.Contracts;
+using Oracle.VsDevTools.ManagedSqlPlus;
+using Xunit;
+using ZalraNia.Contract;
+using ZalraNia.ManagedSqlPlus;
+using ZalraNia.Services.DataExplorer.Contracts;
+using ZalraNia.Services.ScriptExecutionService;
+using ZalraNia.Services.ScriptExecutionService.Contracts;
+
+namespace Tests.LanguageServer
+{
+    /// <summary>
+    /// Scripts run by the SQL*Plus session of OracleSQLPlusIntegrator on the database stand-in; the client side
+    /// records the events and acknowledges each message as the client does.
+    /// </summary>
+    public class ScriptExecutionTests
+    {
+        private sealed class RecordingClient : ICommunicationManager
+        {
+            public Queries Queries;
+            public readonly ConcurrentQueue<(string method, object parameters)> Events = new ConcurrentQueue<(string, object)>();
+
+            /// <summary>run on each event the client gets</summary>
+            public Action<string> OnEvent = method => { };
+
+            /// <summary>the value the client gives for a prompted variable</summary>
+            public string Answer;
+
+            public Task SendEventToChannelAsync<TParams>(EventStronglyTyped<TParams> eventRaised, TParams parameters)
+            {
+                Events.Enqueue((eventRaised.EventedMethodName, parameters));
+                OnEvent(eventRaised.EventedMethodName);
+                if (parameters is UserInputParams input && eventRaised.EventedMethodName == "script/userinputRequired")
+                {
+                    input.inputVariables[0].Value = Answer;
+                    ((OracleWaitForUserInputTask)Queries.GetPendingOracleTask(input.QueryId)).HandlerToFinishWaitingTask(input);
+                }
+                if (parameters is IAcknowledgableMessage message && message.MessageId != null)
+                {
+                    Queries.GetPendingOracleTask(message.MessageId)?.FinishTask(false);
+                }
+                return Task.CompletedTask;
+            }
+
+            public Task StopAsync() => Task.CompletedTask;
+
+            public void AddRequestHandler<TArguments, TResult>(RequestStronglyTyped<TArguments, TResult> request,
+                Func<IContext<TResult>, TArguments, Task<TResult>> handler, bool replaceRequest = true, bool isParallelProcessingSupported = true)
+            {
+            }
+
+            public void AddEventListenerHandler<TParams>(EventStronglyTyped<TParams> eventtoAdd, Func<IContext, TParams, Task> handler, bool replaceEvent = true)
+            {
+            }
+
+            public IEnumerable<string> Messages => Events.Select(e => e.parameters).OfType<ScriptExecutionBatchedMessageEventParams>()
+                .SelectMany(b => b.MessageList).OfType<ScriptExecutionMessageEventParams>().Select(m => m.Message)
+                .Concat(Events.Select(e => e.parameters).OfType<ScriptExecutionMessageEventParams>().Select(m => m.Message));
+
+            public IEnumerable<ScriptExecutionDataEventParams> Data => Events.Select(e => e.parameters).OfType<ScriptExecutionBatchedMessageEventParams>()
+                .SelectMany(b => b.MessageList).OfType<ScriptExecutionDataEventParams>();
+        }
+
+        private static (OracleSQLPlusIntegrator, RecordingClient) Start()
+        {
+            string stubs = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(stubs, "PlsqlTools.slnx")))
+            {
+                stubs = Path.GetDirectoryName(stubs);
+            }
+            stubs = Path.Combine(stubs, "stubs", "OracleDb");
+            string tnsAdmin = Directory.CreateTempSubdirectory("tns").FullName;
+            File.Copy(Path.Combine(stubs, "tnsnames.ora"), Path.Combine(tnsAdmin, "tnsnames.ora"));
+            Directory.CreateDirectory(Path.Combine(tnsAdmin, "SampleDb"));
+            File.Copy(Path.Combine(stubs, "SampleDb", "HR.sql"), Path.Combine(tnsAdmin, "SampleDb", "HR.sql"));
+
+            var provider = new OracleManagedCoreDataAccessDbProvider();
+            DbConnection connection = provider.CreateDbProviderConnection($"Data Source=HRDB;User Id=hr;Password=hr;TNS_ADMIN={tnsAdmin}", tnsAdmin, null);
+            connection.Open();
+            var requestParams = new ScriptExecutionRequestParams { OwnerUri = "file:///" + tnsAdmin + "/script.sql", ExecutionId = "1" };
+            var client = new RecordingClient();
+            client.Queries = new Queries(requestParams, client);
+            var integrator = new OracleSQLPlusIntegrator(client, requestParams);
+            integrator.InitializeSQLPlusSession(connection, provider, tnsAdmin, null, client.Queries, tnsAdmin, Path.Combine(tnsAdmin, "script.sql"), false);
+            return (integrator, client);
+        }
+
+        [Fact]
+        public void ScriptRunsItsStatementsAndGoesOnAfterAnError()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript(string.Join("\n",
+                "select employee_id, last_name from employees order by employee_id;",
+                "insert into departments values (30, 'Sales', 'Oxford');",
+                "select * from no_such_table;",
+                "begin",
+                "  dbms_output.put_line('hello from the block');",
+                "end;",
+                "/",
+                "update employees set salary = salary + 1 where department_id = 10;"), ScriptExecutionRequestSource.ScriptExecution);
+
+            ScriptExecutionDataEventParams data = client.Data.Single();
+            Assert.Equal(new[] { "100", "101", "201" }, data.QueryResult.Rows.Select(r => r.First().Value));
+            List<string> messages = client.Messages.ToList();
+            Assert.Contains("1 row inserted.", messages);
+            Assert.Contains(messages, m => m.Contains("ORA-00942"));
+            Assert.Contains(messages, m => m.Contains("hello from the block"));
+            Assert.Contains("PL/SQL procedure successfully completed.", messages);
+            Assert.Contains("2 rows updated.", messages);
+        }
+
+        [Fact]
+        public void SubstitutionVariableIsAskedOnceThroughTheClientAndKeptByDoubleAmpersand()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            client.Answer = "101";
+            integrator.ExecuteScript("select last_name from employees where employee_id = &&id;\nselect first_name from employees where employee_id = &id;",
+                ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Single(client.Events, e => e.method == "script/userinputRequired");
+            Assert.Equal(new[] { "Kochhar", "Neena" }, client.Data.Select(d => d.QueryResult.Rows.Single().First().Value));
+        }
+
+        [Fact]
+        public async Task RowsArePagedAndSavedAsCsvJsonAndText()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("select employee_id, last_name from employees order by employee_id;", ScriptExecutionRequestSource.ScriptExecution);
+            ScriptExecutionDataEventParams first = client.Data.Single();
+
+            await client.Queries.FetchAndSendQueryResultAsync(new ScriptExecutionDataBatchRequestParams
+            {
+                OwnerUri = first.OwnerUri, ExecutionId = first.ExecutionId, QueryId = first.QueryId, QueryResultId = first.QueryResultId, StartIndex = 2, EndIndex = 3
+            });
+            var page = (ScriptExecutionDataEventParams)client.Events.Last().parameters;
+            Assert.Equal(new[] { "101", "201" }, page.QueryResult.Rows.Select(r => r.First().Value));
+
+            var save = new SaveQueryResultRequestParams
+            {
+                OwnerUri = first.OwnerUri, ExecutionId = first.ExecutionId, QueryId = first.QueryId, QueryResultId = first.QueryResultId, SaveType = SaveType.All
+            };
+            save.FileFormat = FileFormat.Csv;
+            Assert.Equal("EMPLOYEE_ID,LAST_NAME\n100,King\n101,Kochhar\n201,Hartstein\n", (await client.Queries.SaveQueryResultAsync(save)).Replace("\r", ""));
+            save.FileFormat = FileFormat.Json;
+            Assert.Equal("Hartstein", (string)JArray.Parse(await client.Queries.SaveQueryResultAsync(save))[2]["LAST_NAME"]);
+            save.FileFormat = FileFormat.Text;
+            string text = await client.Queries.SaveQueryResultAsync(save);
+            Assert.Matches("LAST_NAME[^\n]*\n-+ -+", text.Replace("\r", ""));
+            Assert.Contains("Kochhar", text);
+        }
+
+        [Fact]
+        public void CancelStopsTheRunAfterTheStatementInProgress()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            client.OnEvent = method => integrator.CancelScriptRun();
+            integrator.ExecuteScript("insert into departments values (40, 'IT', 'Oslo');\ninsert into departments values (50, 'HR', 'Rome');",
+                ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Equal(new[] { "1 row inserted." }, client.Messages);
+            Assert.True(integrator.session.IsCompleted);
+        }
+
+        [Fact]
+        public void UnitCreatedWithErrorsGivesTheWarningAndItsErrors()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("create or replace procedure broken as\nbegin\n  goto nowhere;\nend;\n/", ScriptExecutionRequestSource.ScriptExecution);
+
+            string message = client.Messages.Single();
+            Assert.StartsWith("Warning: Procedure created with compilation errors.", message);
+            Assert.Contains("3", message);
+            Assert.Contains(client.Events, e => e.method == "textDocument/publishDiagnostics");
+        }
+
+        [Fact]
+        public void UndefinedBindIsAskedForAndBound()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            client.Answer = "201";
+            integrator.ExecuteScript("select last_name from employees where employee_id = :emp;", ScriptExecutionRequestSource.ScriptExecution);
+
+            var asked = (UserInputParams)client.Events.Single(e => e.method == "script/userinputRequired").parameters;
+            Assert.Equal(OperationName.BindVariableInput, asked.OperationName);
+            Assert.Equal("Hartstein", client.Data.Single().QueryResult.Rows.Single().First().Value);
+        }
+
+        [Fact]
+        public void PromptDefineExecuteRunAndWheneverSqlErrorExit()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript(string.Join("\n",
+                "define dept = 10",
+                "prompt Department &dept",
+                "exec dbms_output.put_line('from exec')",
+                "select count(*) from employees where department_id = &dept;",
+                "/",
+                "whenever sqlerror exit rollback",
+                "insert into departments values (60, 'Temp', 'Lima');",
+                "select * from nope;",
+                "prompt not reached"), ScriptExecutionRequestSource.ScriptExecution);
+
+            List<string> messages = client.Messages.ToList();
+            Assert.Equal(new[] { "Department 10", "from exec", "PL/SQL procedure successfully completed.", "1 row inserted." }, messages.Take(4));
+            Assert.Contains("ORA-00942", messages[4]);
+            Assert.Equal(5, messages.Count);
+            Assert.Equal(new[] { "2", "2" }, client.Data.Select(d => d.QueryResult.Rows.Single().First().Value));
+        }
+
+        [Fact]
+        public void BindSetByExecuteIsShownByPrint()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("variable n number\nexec :n := 40 + 2\nprint n\nprint nothere", ScriptExecutionRequestSource.ScriptExecution);
+
+            List<string> messages = client.Messages.ToList();
+            Assert.Equal("         N\n----------\n        42", messages[1].Replace("\r", ""));
+            Assert.Equal("SP2-0552: Bind variable \"NOTHERE\" not declared.", messages[2]);
+        }
+    }
+}
