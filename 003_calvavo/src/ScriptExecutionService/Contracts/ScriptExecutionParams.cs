@@ -98,6 +98,12 @@ namespace ZalraNia.Services.ScriptExecutionService.Contracts
         {
             return $"({StartLine},{StartColumn})-({EndLine},{EndColumn})";
         }
+
+        /// <summary>Whether the lines of this range lie within those of another range object (same lines included).</summary>
+        public bool IsNestedOf(ScriptSelection other)
+        {
+            return other != null && !ReferenceEquals(this, other) && other.StartLine <= StartLine && EndLine <= other.EndLine;
+        }
     }
 
     public class CSVOptions

@@ -29,6 +29,17 @@ namespace Oracle.Management.Omo
         /// </summary>
         public bool IsCancellationRequested { get; private set; }
 
+        private DbCommand m_runningCommand;
+
+        /// <summary>
+        /// Cancels the statement running through the adapter, if any.
+        /// </summary>
+        public void Cancel()
+        {
+            IsCancellationRequested = true;
+            try { m_runningCommand?.Cancel(); } catch (Exception) { }
+        }
+
         #region Statements on the adapter's connection
 
         public DbDataReader ExecuteQueryAdapter(string sql, ArrayList parameters)
@@ -139,11 +150,19 @@ namespace Oracle.Management.Omo
         private async Task<T> RunAsync<T>(DbCommand cmd, CancellationToken token, Func<Task<T>> run)
         {
             IsCancellationRequested = false;
+            m_runningCommand = cmd;
             using (token.Register(() => { IsCancellationRequested = true; try { cmd.Cancel(); } catch (Exception) { } }))
             {
-                T result = await run();
-                token.ThrowIfCancellationRequested();
-                return result;
+                try
+                {
+                    T result = await run();
+                    token.ThrowIfCancellationRequested();
+                    return result;
+                }
+                finally
+                {
+                    m_runningCommand = null;
+                }
             }
         }
 
