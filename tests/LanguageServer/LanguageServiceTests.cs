@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Oracle.Tools.Shared.DbProviders.Contracts;
+using Oracle.Tools.Shared.Intellisense;
+using Xunit;
+using ZalraNia.Services.LanguageService;
+using ZalraNia.Services.LanguageService.Contracts;
+using ZalraNia.Services.Workspace.Contracts;
+
+namespace Tests.LanguageServer
+{
+    /// <summary>
+    /// The language service: tokens at the caret, and the intellisense metadata built from the database stand-in's sample HR schema.
+    /// </summary>
+    public class LanguageServiceTests
+    {
+        private static TokenRequestResponse Tokens(string line, TokenSource source) =>
+            DocumentLangServiceInfo.GetTokens(new PLSQLScriptFile(null, "file:///t.sql", line, false),
+                new TokenRequestParameter { URI = "file:///t.sql", Line = 0, Column = line.Length, Source = source });
+
+        [Fact]
+        public void GetTokensAfterSchemaTableDot()
+        {
+            TokenRequestResponse r = Tokens("SELECT * FROM hr.employees.", TokenSource.AutoComplete);
+            Assert.Equal(("hr", "employees", "HR", "EMPLOYEES", (string)null), (r.Token3, r.Token2, r.DBFormattedToken3, r.DBFormattedToken2, r.Token1));
+            Assert.Equal(TokenTerminator.EndWithDOT, r.TokenTerminator);
+        }
+
+        [Fact]
+        public void MethodParameterTokensCountTheCommasBeforeTheCaret()
+        {
+            TokenRequestResponse r = Tokens("BEGIN hr.emp_pkg.raise_salary(f(1, 2), 'a,b',", TokenSource.MethodParameter);
+            Assert.Equal(2, r.CommaCount);
+            Assert.Equal(("HR", "EMP_PKG", "RAISE_SALARY"), (r.DBFormattedToken3, r.DBFormattedToken2, r.DBFormattedToken1));
+            Assert.Equal(TokenTerminator.EndForSignatureProvider, Tokens("(1,", TokenSource.MethodParameter).TokenTerminator);
+        }
+
+        [Fact]
+        public void AliasesAndStatementContextAtTheCaret()
+        {
+            string line = "SELECT e.last_name n FROM hr.employees e JOIN departments d ON d.department_id = e.department_id WHERE ";
+            string statement = line + "e.salary > 1;";
+            var request = new TokenRequestParameter { Line = 3, Column = line.Length + 1, Source = TokenSource.AutoComplete };
+            (AliasInfo aliases, OracleInternal.StatementsInfo.StatementContext context) =
+                oracleAutoCompletionHelper.getAliasesAndStamentContext(statement, request, statement, 3);
+            Assert.Equal(new[] { "d", "e" }, aliases.TableAliases.Select(a => a.Alias).OrderBy(a => a));
+            Assert.Equal("EMPLOYEES", ((ParsedTable)aliases.TableAliases.First(a => a.Alias == "e").ParsedObject).DBFormatedName);
+            Assert.Equal("n", aliases.ColumnAliases.Single().Alias);
+            Assert.Equal(OracleInternal.StatementsInfo.StatementContext.where_clause, context);
+        }
+    }
+
+    /// <summary>
+    /// The intellisense metadata of the sample HR schema of the database stand-in (stubs/OracleDb), on a copy of it.
+    /// </summary>
+    public sealed class LanguageServiceDbTests : IDisposable
+    {
+        private readonly OracleManagedCoreDataAccessDbProvider provider = new OracleManagedCoreDataAccessDbProvider();
+        private readonly DbConnection connection;
+
+        public LanguageServiceDbTests()
+        {
+            string stubs = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(stubs, "PlsqlTools.slnx")))
+                stubs = Path.GetDirectoryName(stubs);
+            stubs = Path.Combine(stubs, "stubs", "OracleDb");
+            string tnsAdmin = Directory.CreateTempSubdirectory("ls").FullName;
+            File.Copy(Path.Combine(stubs, "tnsnames.ora"), Path.Combine(tnsAdmin, "tnsnames.ora"));
+            Directory.CreateDirectory(Path.Combine(tnsAdmin, "SampleDb"));
+            File.Copy(Path.Combine(stubs, "SampleDb", "HR.sql"), Path.Combine(tnsAdmin, "SampleDb", "HR.sql"));
+            connection = provider.CreateDbProviderConnection("DATA SOURCE=HRDB;USER ID=hr;PASSWORD=hr", tnsAdmin, null);
+            connection.Open();
+        }
+
+        public void Dispose() => connection.Dispose();
+
+        [Fact]
+        public async Task MetadataBuildSendsSchemasObjectsAndColumnsThenReady()
+        {
+            var client = new FramedClient();
+            await client.Manager.StartAsync();
+            await new ScriptMetadataCache().BuildMetaDataForScriptFileAsync(connection, provider, "HR", "file:///t.sql", client.Manager);
+
+            var events = new List<(string, JToken)>();
+            while (events.Count == 0 || events[^1].Item1 != "textDocument/intelliSenseReady")
+            {
+                JObject message = await client.ReceiveAsync();
+                events.Add(((string)message["method"], message["params"]));
+            }
+            Assert.Equal(new[] { "textDocument/intelliSenseSchemaList", "textDocument/intelliSenseAllObjectsData", "textDocument/intelliSenseColumnsData", "textDocument/intelliSenseReady" },
+                events.Select(e => e.Item1));
+            Assert.Contains("HR", events[0].Item2["schemaList"].Values<string>());
+            var objects = events[1].Item2["objectList"].ToDictionary(o => (string)o["name"], o => (SchemaObjectType)(int)o["type"]);
+            Assert.Equal(SchemaObjectType.Table, objects["EMPLOYEES"]);
+            Assert.Equal(SchemaObjectType.Package, objects["EMP_PKG"]);
+            Assert.Equal(SchemaObjectType.Synonym, objects["EMP"]);
+            Assert.Equal(SchemaObjectType.Procedure, objects["ADD_DEPARTMENT"]);
+            JToken lastName = events[2].Item2["columnList"].Single(c => (string)c["tableName"] == "EMPLOYEES" && (string)c["name"] == "LAST_NAME");
+            Assert.Equal(("VARCHAR2", "NOT NULL", "HR"), ((string)lastName["dataType"], (string)lastName["nullable"], (string)lastName["owner"]));
+            Assert.Equal("HR", (string)events[3].Item2["schema"]);
+        }
+
+        [Fact]
+        public async Task SubObjectsOfTablesPackagesProceduresAndSynonyms()
+        {
+            var metadata = new IntellisenseMetadata(provider, "HR", "file:///t.sql", Oracle.Management.Omo.DatabaseVersion.V19c);
+            Task<List<CompletionItem>> Of(string name, SchemaObjectType type, string child = null) => metadata.GetObjectsAsync(name, child, "HR", type, connection);
+
+            List<CompletionItem> columns = await Of("EMPLOYEES", SchemaObjectType.Table);
+            Assert.Equal(new[] { "EMPLOYEE_ID", "FIRST_NAME", "LAST_NAME", "EMAIL", "HIRE_DATE", "SALARY", "DEPARTMENT_ID" }, columns.Select(c => c.Name));
+            Assert.Equal((SchemaObjectType.Column, "NOT NULL", "EMPLOYEES"), (columns[2].ObjectType, columns[2].Nullable, columns[2].ParentName));
+            Assert.Equal(columns.Select(c => c.Name), (await Of("EMP", SchemaObjectType.Synonym)).Select(c => c.Name));
+
+            List<CompletionItem> methods = await Of("EMP_PKG", SchemaObjectType.Package);
+            Assert.Equal(new[] { ("GET_SALARY", SchemaObjectType.Function, "NUMBER"), ("RAISE_SALARY", SchemaObjectType.Procedure, null) },
+                methods.Select(m => (m.Name, m.ObjectType, m.DataType)));
+            Assert.Equal(new[] { ("P_EMPLOYEE_ID", "IN", false), ("P_PERCENT", "IN", true) }, methods[1].Parameters.Select(p => (p.Name, p.Direction, p.Defaulted)));
+            Assert.Equal("RAISE_SALARY", (await Of("EMP_PKG", SchemaObjectType.Package, "RAISE_SALARY")).Single().Name);
+            CompletionItem procedure = (await Of("ADD_DEPARTMENT", SchemaObjectType.Procedure)).Single();
+            Assert.Equal(new[] { ("P_NAME", "IN", "VARCHAR2"), ("P_LOCATION", "IN", "VARCHAR2"), ("P_ID", "OUT", "NUMBER") },
+                procedure.Parameters.Select(p => (p.Name, p.Direction, p.DataType)));
+
+            Assert.Empty(await Of("NO_SUCH_TABLE", SchemaObjectType.Table));
+            List<CompletionItem> both = await metadata.GetObjectsAsync(new FetchMultipleObjectsRequestParameter
+            {
+                ObjectList = new List<AllObjectsData> { new AllObjectsData { Name = "DEPARTMENTS", Owner = "HR", Type = SchemaObjectType.Table }, new AllObjectsData { Name = "EMP_DETAILS_VIEW", Owner = "HR", Type = SchemaObjectType.View } }
+            }, connection);
+            Assert.Equal(new[] { "DEPARTMENTS", "EMP_DETAILS_VIEW" }, both.Select(c => c.ParentName).Distinct());
+        }
+    }
+}
