@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Oracle.Tools.Shared.DbProviders.Contracts;
 using Oracle.Tools.Shared.Intellisense;
+using Oracle.VsDevTools.ManagedSqlPlus;
 using Xunit;
 using ZalraNia.Services.LanguageService;
 using ZalraNia.Services.LanguageService.Contracts;
@@ -52,6 +53,32 @@ namespace Tests.LanguageServer
             Assert.Equal("EMPLOYEES", ((ParsedTable)aliases.TableAliases.First(a => a.Alias == "e").ParsedObject).DBFormatedName);
             Assert.Equal("n", aliases.ColumnAliases.Single().Alias);
             Assert.Equal(OracleInternal.StatementsInfo.StatementContext.where_clause, context);
+        }
+
+        /// <summary>The steps of statementContextRequest: parse, offset, hover tokens, items in scope.</summary>
+        private static (StatementScopeItems, AliasInfo) ScopeAt(string statement, string hovered)
+        {
+            var script = new PLSQLScriptFile(null, "file:///t.sql", statement, false);
+            var cmd = new OracleSQLPlusSession(null, null, null, null, null, null, false, null, null, null, null).FetchParsedQueries(statement, ScriptSourceType.Text).Single();
+            var parseContext = oracleAutoCompletionHelper.getParseContext(statement);
+            var request = new StatementContextRequestParams { FileUri = script.FileUri, Line = 0, Column = statement.IndexOf(hovered) };
+            request.Offset = ParserUtils.GetPositionFromLineAndColumn(parseContext, script, 0, request.Column, cmd.StartLine, cmd.StartColumn);
+            var tokens = DocumentLangServiceInfo.GetTokens(script, new TokenRequestParameter { Line = 0, Column = request.Column, Source = TokenSource.Hover }, statement, request.Offset);
+            (StatementScopeItems items, AliasInfo aliases, bool isIdentifier) = DocumentLangServiceInfo.GetItemsinScope(tokens, parseContext, request, cmd, true);
+            return (items, aliases);
+        }
+
+        [Fact]
+        public void StatementContextResolvesATableAliasAndTheTableOfAQualifiedColumn()
+        {
+            string statement = "SELECT e.last_name FROM hr.employees e WHERE e.salary > 1;";
+            ParsedAlias alias = (ParsedAlias)ScopeAt(statement, "e.salary").Item1.MatchedObjects.Single();
+            Assert.Equal(("e", "employees", LocalSymbolType.TableAlias), (alias.Alias, alias.AliasedSymbol, alias.ObjectType));
+
+            (StatementScopeItems items, AliasInfo aliases) = ScopeAt(statement, "salary >");
+            Assert.Empty(items.MatchedObjects);
+            Assert.Equal(("hr", "employees"), (items.Tables.Single().Schema, items.Tables.Single().Name));
+            Assert.Equal("e", aliases.TableAliases.Single().Alias);
         }
     }
 
