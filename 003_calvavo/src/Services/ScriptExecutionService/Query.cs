@@ -469,7 +469,7 @@ namespace ZalraNia.Services.ScriptExecutionService
                     }
                     if (connectionService != null && connectionURI != null)
                     {
-                        Oracle.Tools.Shared.Connection.Contracts.OracleConnectionInfoStorage cm = null;
+                        ZalraNia.Services.ConnectionManager.Contracts.OracleConnectionInfoStorage cm = null;
                         connectionService.TryFindConnection(connectionURI, out cm);
                         if (cm != null)
                         {

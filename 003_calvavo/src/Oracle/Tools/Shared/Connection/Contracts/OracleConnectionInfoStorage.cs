@@ -4,7 +4,7 @@ using System.Data.Common;
 using System.Net;
 using ZalraNia.Services.ConnectionManager.Contracts;
 
-namespace Oracle.Tools.Shared.Connection.Contracts
+namespace ZalraNia.Services.ConnectionManager.Contracts
 {
     /// <summary>
     /// The connections opened for one document, by connection type, with the attributes they were opened with.
@@ -98,3 +98,6 @@ namespace Oracle.Tools.Shared.Connection.Contracts
         }
     }
 }
+
+// The library area the connection files import; the storage above is named in ZalraNia.Services.ConnectionManager.Contracts (Query.cs).
+namespace Oracle.Tools.Shared.Connection.Contracts { }
