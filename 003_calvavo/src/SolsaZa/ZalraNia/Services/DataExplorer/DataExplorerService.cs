@@ -201,6 +201,63 @@ namespace ZalraNia.Services.DataExplorer
             Utils.AddToTasksInProgress(m_dataExplorerTasksInProgress, fetchParams.OwnerUri, t, tasksInProgressLockObj);
         }
 
+        /// <summary>
+        /// Lists the objects of the requested type and restrictions and sends them as explorer nodes
+        /// </summary>
+        private async Task StartGetObjectsRequestProcessorContinue(IContext<DataExplorerGetObjectsResponse> context,
+            DataExplorerGetObjectsRequestParams fetchParams)
+        {
+            Infrastructure.Logger.Log("DataExplorer get objects request processing continue - Start");
+            DbConnection connection = null;
+            DbProvider dbProvider = null;
+            bool connectionLost = true;
+            DataExplorerGetObjectsResponse response = new DataExplorerGetObjectsResponse() { Objects = new object[0] };
+            try
+            {
+                dbProvider = ConnectionServiceProvider.GetProvider(OracleDBProviderType.ODPNET);
+                ConnectionServiceProvider connectionService = LanguageServerHost.Instance.ServiceRegistry.GetService<ConnectionServiceProvider>();
+                connection = await connectionService.GetOrOpenConnectionAsync(fetchParams.OwnerUri, "Default");
+                if (connection != null && connection.State == ConnectionState.Open)
+                {
+                    connectionLost = false;
+                    Oracle.Tools.Shared.DataModel.QueryResult rows;
+                    try
+                    {
+                        await ExplorerConnSemaphore.WaitAsync();
+                        connectionService.GetDataModelConnection(fetchParams.OwnerUri).GetObjects(fetchParams.Type, fetchParams.Restrictions, string.Empty, true, out rows, out int _);
+                    }
+                    finally
+                    {
+                        ExplorerConnSemaphore.Release();
+                    }
+                    List<object> objects = new List<object>();
+                    foreach (DataRowView row in rows)
+                    {
+                        object child = CreateChildObject(row, fetchParams.Type);
+                        if (child != null)
+                            objects.Add(child);
+                    }
+                    response.Objects = objects.ToArray();
+                    response.MessageType = DataExplorerGetObjectsMessageType.Data;
+                }
+            }
+            catch (Exception ex)
+            {
+                Infrastructure.Logger.Log("DataExplorer get objects request processing continue - Failed");
+                Infrastructure.Logger.Log(ex);
+                connectionLost = Utils.IsConnectionLost(connection, dbProvider, ex);
+                response.MessageType = DataExplorerGetObjectsMessageType.Error;
+                response.Message = ex.Message;
+            }
+
+            if (connectionLost)
+            {
+                throw new DataExplorerException(DataExplorerExceptionCodes.Error_NotConnectedToOracle, LocalizedResources.CouldnotFindConnection);
+            }
+            await context.SendResultAsync(response);
+            Infrastructure.Logger.Log("DataExplorer get objects request processing continue - Done");
+        }
+
         #region Common Request handler functions for DataExplorer
 
         /// <summary>
