@@ -117,7 +117,7 @@ namespace ZalraNia.Services.ScriptExecutionService.Contracts
     {
         public string OwnerUri { get; set; }
         public string ExecutionId { get; set; }
-        public ZalraNia.Contract.MessageType MessageType { get; set; }
+        public ZalraNia.Services.MessageType MessageType { get; set; }
         public string Message { get; set; }
         public string DebugSessionId { get; set; }
         public bool DebugConnectionCreated { get; set; }

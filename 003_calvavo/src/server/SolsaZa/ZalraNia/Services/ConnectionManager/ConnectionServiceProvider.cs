@@ -100,7 +100,7 @@ namespace ZalraNia.Services.ConnectionManager
             hostingProvider.AddRequestHandler<CancelConnectRequestParameters, bool>(CancelOnGoingConnectRequests.Request, CancelConnectRequestProcessorAsync, true);
             hostingProvider.AddRequestHandler<DisconnectRequestParameters, bool>(DisconnectConnectionRequest.Request, DisConnectRequestProcessorAsync, true);
 
-            WorkspaceService workspaceService = LanguageServerHost.Instance.ServiceRegistry.GetService<WorkspaceService>();
+            WorkspaceService workspaceService = Factory.GetServiceRegistry().GetService<WorkspaceService>();
             if (workspaceService != null)
             {
                 workspaceService.RegisterConfigChangeCallback(new WorkspaceService.WorkSpaceConfigChangeCallbackDelegate(ConfigurationChangedNotificationProcessorAsync));
