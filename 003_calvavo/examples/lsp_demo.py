@@ -2,7 +2,7 @@
 """A client run of the language server (and, with --debug, of the debug adapter): writes the framed JSON-RPC
 messages an editor sends, prints what comes back. Run after `dotnet build PlsqlTools.slnx` from the checkout root:
     python3 003_calvavo/examples/lsp_demo.py [--debug] [server arguments, e.g. -EnableLogging true -LogFile ls.log]"""
-import json, os, queue, shutil, subprocess, sys, tempfile, threading
+import atexit, json, os, queue, shutil, subprocess, sys, tempfile, threading
 
 ROOT = os.path.dirname(os.path.dirname(os.path.dirname(os.path.abspath(__file__))))
 DEBUG = "--debug" in sys.argv
@@ -16,6 +16,7 @@ class Endpoint:
     def __init__(self, name, dll, args=()):
         self.name, self.seq, self.inbox = name, 0, queue.Queue()
         self.proc = subprocess.Popen(["dotnet", os.path.join(ROOT, dll), *args], stdin=subprocess.PIPE, stdout=subprocess.PIPE)
+        atexit.register(lambda: self.proc.poll() is None and self.proc.kill())
         threading.Thread(target=self.read, daemon=True).start()
 
     def read(self):
@@ -101,8 +102,8 @@ if DEBUG:
     da.request("setBreakpoints", {"source": {"path": "L$Oracle/Procedure/HR/ADD_DEPARTMENT;"}, "breakpoints": [{"line": 7}]})
     ls.request("dataExplorer/runCodeObject", {"ownerUri": uri, "connectionUri": uri, "executionId": "2", "schemaName": "HR",
                "objectName": "ADD_DEPARTMENT", "objectType": "PROCEDURE", "isDebug": True, "debugHostIP": "127.0.0.1", "debugPort": port})
-    da.event("thread")  # the stand-in has dialled the adapter
     da.request("configurationDone")
+    da.wait(lambda m: m.get("body", {}).get("type") == "configComplete")  # the stand-in has dialled the adapter
     ls.request("plsqlDebug/startBlockExecution", {"connectionUri": uri})
     frame_thread = da.event("stopped")["body"]["threadId"]
     da.request("stackTrace", {"threadId": frame_thread})

@@ -26,11 +26,13 @@ namespace Oracle.Tools.Shared.Stackparser
         Describe,
         Browse,
         CodeObject,
-        ObjectData,
-        ObjectDebug,
         RunCommand,
         Raw,
-        Error
+        Error,
+
+        // the data explorer's run and debug of a code object: a stored call with binds (Query.cs runs them as these)
+        ObjectData = Declarative,
+        ObjectDebug = PLSQLDebug
     }
 
     /// <summary>
