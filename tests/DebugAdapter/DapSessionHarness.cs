@@ -32,6 +32,9 @@ namespace Tests.DebugAdapter
             "  p_result := v_total * 2;\n" +
             "END;\n";
 
+        // the JDWP listener's range; random so that test runs of other checkouts on this machine do not meet
+        private static readonly int s_startPort = 20000 + new Random().Next(0, 20000);
+
         private readonly TcpClient _tcp;
         private readonly DapTestClient _client;
         private readonly List<JObject> _events = new List<JObject>();
@@ -108,7 +111,7 @@ namespace Tests.DebugAdapter
         internal int Launch(bool stopOnEntry = false, string command = "launch")
         {
             Body("initialize", new { adapterID = "plsql", linesStartAt1 = true });
-            Body(command, new { jdwp_address = "127.0.0.1", jdwp_startPort = 47100, jdwp_endPort = 47199, stopOnEntry });
+            Body(command, new { jdwp_address = "127.0.0.1", jdwp_startPort = s_startPort, jdwp_endPort = s_startPort + 50, stopOnEntry });
             JObject listenerEvent = WaitEvent("calvavo");
             Assert.Equal("jdwpListener", (string)listenerEvent["body"]["type"]);
             return (int)listenerEvent["body"]["port"];

@@ -132,8 +132,6 @@ namespace VelreNia.JDWP
                                             try
                                             {
                                                 _sListener = new TcpListener(ipAddress, port);
-                                                // the accepted connections too: the listener is started again on the port for a later session
-                                                _sListener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                                                 _sListener.Start();
                                                 iPort = port;
                                                 Port = port;
