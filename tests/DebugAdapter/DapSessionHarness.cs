@@ -108,10 +108,10 @@ namespace Tests.DebugAdapter
         /// <summary>
         /// initialize + launch; returns the JDWP port the client learns from the calvavo event
         /// </summary>
-        internal int Launch(bool stopOnEntry = false, string command = "launch")
+        internal int Launch(bool stopOnEntry = false, string command = "launch", string entryScript = null)
         {
             Body("initialize", new { adapterID = "plsql", linesStartAt1 = true });
-            Body(command, new { jdwp_address = "127.0.0.1", jdwp_startPort = s_startPort, jdwp_endPort = s_startPort + 50, stopOnEntry });
+            Body(command, new { jdwp_address = "127.0.0.1", jdwp_startPort = s_startPort, jdwp_endPort = s_startPort + 50, stopOnEntry, entryScript });
             JObject listenerEvent = WaitEvent("calvavo");
             Assert.Equal("jdwpListener", (string)listenerEvent["body"]["type"]);
             return (int)listenerEvent["body"]["port"];

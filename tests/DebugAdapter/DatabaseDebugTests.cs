@@ -100,14 +100,17 @@ namespace Tests.DebugAdapter
         }
 
         [Fact]
-        public void StopOnEntry_Next_StepIn_StepOut_RestartFrame()
+        public void StopOnEntryOfEntryScript_Next_StepIn_StepOut_RestartFrame()
         {
             using (DapSessionHarness h = new DapSessionHarness())
             {
-                int port = h.Launch(stopOnEntry: true);
+                const string entryScript = "oracle:///conn/Procedure/HR/OUTER_PROC.plsql?sessionId=7&connectionUri=u1&schemaname=HR&objectname=OUTER_PROC&objectType=2&connectionname=conn";
+                int port = h.Launch(stopOnEntry: true, entryScript: entryScript);
                 h.Run(port, OuterProc, InnerProc);
                 Assert.Equal("entry", (string)h.WaitEvent("stopped")["body"]["reason"]);
-                Assert.Equal(4, (int)h.TopFrame()["line"]);
+                JObject entry = h.TopFrame();
+                Assert.Equal(4, (int)entry["line"]);
+                Assert.Equal(entryScript, (string)entry["source"]["path"]);   // the client's own URI of the unit
 
                 Assert.Equal(5, h.StepAndWait("next"));
                 h.StepAndWait("stepIn");

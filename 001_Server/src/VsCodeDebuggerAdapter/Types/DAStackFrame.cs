@@ -76,15 +76,24 @@ namespace QuaveVel.VsCodeDebuggerAdapter.Types
             }
         }
 
+        private DAT.StackFrame _stackFrame;
+
+        /// <summary>
+        /// The frame as the client sees it (one instance: the session may still adjust its source)
+        /// </summary>
         internal DAT.StackFrame StackFrame
         {
             get
             {
+                if (_stackFrame != null)
+                {
+                    return _stackFrame;
+                }
                 if (!JDWPStackFrame.GetFrameString(out string name) || string.IsNullOrEmpty(name))
                 {
                     name = FrameInfo.Signature;
                 }
-                return new DAT.StackFrame()
+                return _stackFrame = new DAT.StackFrame()
                 {
                     id = ReferenceID,
                     name = name,

@@ -116,7 +116,8 @@ namespace QuaveVel.Common
             try
             {
                 string sourceUri = "oracle";
-                if (Enum.TryParse(typeof(ObjectType), dbObjectType, out object objType))
+                // without a connection (attach, a launch without entryScript) there is no URI the client could open
+                if (!string.IsNullOrEmpty(connectionName) && Enum.TryParse(typeof(ObjectType), dbObjectType, out object objType))
                 {
                     ObjectType type = (ObjectType)objType;
                     isBlock = (type == ObjectType.Block);
