@@ -179,5 +179,24 @@ namespace Tests.DebugAdapter
                 Assert.Null(h.Database.Result.Error);
             }
         }
+    
+        [Fact]
+        public void Next_OverCallWithBreakpoint_StopsThereOnly()
+        {
+            using (DapSessionHarness h = new DapSessionHarness())
+            {
+                int port = h.Launch(stopOnEntry: true);
+                h.Body("setBreakpoints", new { source = new { path = "L$Oracle/Procedure/HR/INNER_PROC;" }, breakpoints = new[] { new { line = 4 } } });
+                h.Run(port, OuterProc, InnerProc);
+                h.WaitEvent("stopped");
+                Assert.Equal(5, h.StepAndWait("next"));
+
+                Assert.Equal(4, h.StepAndWait("next"));   // the breakpoint in the called unit
+                Assert.Equal("HR.INNER_PROC", (string)h.TopFrame()["name"]);
+                h.Body("continue", new { threadId = 1 });
+                h.WaitEvent("terminated");                // not stopped again by the interrupted step
+                Assert.Empty(h.Events("stopped"));
+            }
+        }
     }
 }

@@ -53,6 +53,11 @@ namespace QuaveVel.VsCodeDebuggerAdapter.Types
 
         internal virtual void Hit()
         {
+            // a step this stop interrupts is over: its request would stop again later
+            if (VM != null)
+            {
+                VM.EventRequestManager.GetRequests(JDWPEventKind.SINGLE_STEP).ForEach(step => step.Disable());
+            }
             Ctx.Session.SendEvent(new DAE.StoppedEvent(new DAE.StoppedEventBody()
             {
                 reason = StopReason,

@@ -368,6 +368,12 @@ namespace VelreNia.JDWP
             return m_eventMap.TryGetValue(requestID, out request);
         }
 
+        // Registered event requests of a kind
+        internal List<JDWPEventRequest> GetRequests(JDWPEventKind eventKind)
+        {
+            return m_eventMap.Values.Where(r => r.EventKind == eventKind).ToList();
+        }
+
         // Check if any ClassPrepareRequest that has ClassMatch modifier with the same pattern.
         internal bool HasClassPrepareRequestForBP(string strSignagure)
         {
