@@ -70,7 +70,12 @@ namespace OracleDb.Debugger
         public static JdwpDebuggee Connect(string host, int port)
         {
             var s = new Socket(SocketType.Stream, ProtocolType.Tcp) { NoDelay = true };
-            s.Connect(host, port);
+            // the adapter may be a moment late in (re)opening its listener
+            for (int attempt = 0; ; attempt++)
+            {
+                try { s.Connect(host, port); break; }
+                catch (SocketException e) when (e.SocketErrorCode == SocketError.ConnectionRefused && attempt < 50) { Thread.Sleep(100); }
+            }
             var hs = Encoding.ASCII.GetBytes("JDWP-Handshake");
             var got = ReadExact(s, hs.Length);
             if (got == null || Encoding.ASCII.GetString(got) != "JDWP-Handshake") { s.Close(); throw new IOException("JDWP handshake failed"); }
@@ -663,10 +668,9 @@ namespace OracleDb.Debugger
                         return 0;
                     }
 
-                // PL/SQL extension: the source of a unit (refTypeID, flag) -> (tag, refTypeID, signature, source)
-                case >= 0x8000 and < 0x8100:
+                // PL/SQL extension set, program info (27): the source of a unit (refTypeID, flag) -> (tag, refTypeID, signature, source)
+                case 0x801B:
                     {
-                        if (r.Left != IdSize + 1) return ErrNotImplemented;
                         var t = Type(r); if (t?.Unit == null) return ErrInvalidClass;
                         w.B(TagClass).Id(t.Id).S(t.Signature).S(t.Unit.Source);
                         return 0;
