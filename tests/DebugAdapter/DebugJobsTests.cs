@@ -1,3 +1,5 @@
+using System.Linq;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Tests.DebugAdapter
@@ -11,7 +13,7 @@ namespace Tests.DebugAdapter
     }
 
     /// <summary>
-    /// DAP jobs (the uncaught exception filter) through the adapter against the JDWP stand-in
+    /// DAP jobs (the uncaught exception filter, collections in variables) through the adapter against the JDWP stand-in
     /// </summary>
     [Collection("DebugJobs")]
     public class DebugJobsTests
@@ -39,6 +41,34 @@ namespace Tests.DebugAdapter
                 Assert.Equal("exception", (string)h.WaitEvent("stopped")["body"]["reason"]);
                 Assert.Equal(9, (int)h.TopFrame()["line"]);
                 Assert.StartsWith("ORA-06502", (string)h.Body("exceptionInfo", new { threadId = 1 })["description"]);
+            }
+        }
+
+        [Fact]
+        public void Variables_ShowCollectionsWithTheirElements()
+        {
+            const string unit =
+                "CREATE OR REPLACE PROCEDURE fill(p_n IN NUMBER) IS\n" +
+                "  TYPE t_nums IS TABLE OF NUMBER;\n" +
+                "  v_nums t_nums := t_nums(10, 20);\n" +
+                "BEGIN\n" +
+                "  v_nums.EXTEND;\n" +
+                "  v_nums(3) := v_nums(1) + v_nums(2);\n" +
+                "  DBMS_OUTPUT.PUT_LINE(v_nums.COUNT);\n" +
+                "END;\n";
+            using (DapSessionHarness h = new DapSessionHarness())
+            {
+                int port = h.Launch();
+                h.Body("setBreakpoints", new { source = new { path = "L$Oracle/Procedure/HR/FILL;" }, breakpoints = new[] { new { line = 7 } } });
+                h.Run(port, unit);
+                h.WaitEvent("stopped");
+
+                JArray scopes = (JArray)h.Body("scopes", new { frameId = (int)h.TopFrame()["id"] })["scopes"];
+                JArray locals = (JArray)h.Body("variables", new { variablesReference = (int)scopes[1]["variablesReference"] })["variables"];
+                JObject nums = (JObject)locals.Single(v => (string)v["name"] == "V_NUMS");
+                Assert.Equal(3, (int)nums["indexedVariables"]);
+                JArray elements = (JArray)h.Body("variables", new { variablesReference = (int)nums["variablesReference"] })["variables"];
+                Assert.Equal("(1)=10 (2)=20 (3)=30", string.Join(" ", elements.Select(v => v["name"] + "=" + v["value"])));
             }
         }
     }

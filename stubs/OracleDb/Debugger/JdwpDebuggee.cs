@@ -22,7 +22,7 @@ namespace OracleDb.Debugger
         const byte TagObject = (byte)'L', TagString = (byte)'s', TagInt = (byte)'I', TagBool = (byte)'Z', TagClass = 1;
         const byte EvSingleStep = 1, EvBreakpoint = 2, EvException = 4, EvThreadDeath = 7, EvClassPrepare = 8, EvMethodEntry = 40, EvVmStart = 90, EvVmDeath = 99;
         const byte ModCount = 1, ModThreadOnly = 3, ModClassOnly = 4, ModClassMatch = 5, ModClassExclude = 6, ModLocationOnly = 7, ModExceptionOnly = 8, ModFieldOnly = 9, ModStep = 10, ModInstanceOnly = 11;
-        const short ErrInvalidThread = 10, ErrInvalidObject = 20, ErrInvalidClass = 21, ErrInvalidMethod = 23, ErrInvalidField = 25, ErrInvalidFrame = 30, ErrTypeMismatch = 34, ErrInvalidSlot = 35, ErrNotImplemented = 99, ErrAbsentInformation = 101;
+        const short ErrInvalidThread = 10, ErrInvalidObject = 20, ErrInvalidClass = 21, ErrInvalidMethod = 23, ErrInvalidField = 25, ErrInvalidFrame = 30, ErrTypeMismatch = 34, ErrInvalidSlot = 35, ErrInvalidLength = 504, ErrNotImplemented = 99, ErrAbsentInformation = 101;
         const int StatusPrepared = 7;
         const long ThreadId = 1, ThreadGroupId = 2;
         #endregion
@@ -30,7 +30,7 @@ namespace OracleDb.Debugger
         #region Model
         sealed class RefType
         {
-            public long Id; public string Signature; public List<Field> Fields = new();
+            public long Id; public string Signature; public List<Field> Fields = new(); public byte Tag = 1;
             public PlsqlUnit Unit; public long MethodId;       // unit classes
             public PlsqlType Builtin;                          // L$Oracle/Builtin/<TYPE>;
             public PlsqlType Record;                           // record types
@@ -48,6 +48,9 @@ namespace OracleDb.Debugger
         }
 
         sealed class Loc { public long Class, Method, Index; }
+
+        /// <summary>The _values array of a collection variable.</summary>
+        sealed class ElementsView { public PlsqlVariable Collection; }
         #endregion
 
         readonly Socket _socket;
@@ -56,6 +59,7 @@ namespace OracleDb.Debugger
         readonly Dictionary<long, RefType> _types = new();
         readonly Dictionary<long, object> _objects = new();
         readonly Dictionary<object, long> _objectIds = new(ReferenceEqualityComparer.Instance);
+        readonly Dictionary<PlsqlVariable, ElementsView> _views = new(ReferenceEqualityComparer.Instance);
         readonly List<Request> _requests = new();
         readonly List<FrameInfo> _stack = new();
         long _nextId = 100;
@@ -282,7 +286,7 @@ namespace OracleDb.Debugger
 
         static string BuiltinSignature(PlsqlType t) => $"L$Oracle/Builtin/{t.Name};";
         string RecordSignature(PlsqlUnit u, PlsqlType rt) => $"L$Oracle/Type/{u.Schema ?? _schema}/{u.Name}.{rt.Name};";
-        string SignatureOf(PlsqlVariable v, PlsqlUnit u) => v.Type.IsRecord ? RecordSignature(u, v.Type) : BuiltinSignature(v.Type);
+        string SignatureOf(PlsqlVariable v, PlsqlUnit u) => v.Type.IsComposite ? RecordSignature(u, v.Type) : BuiltinSignature(v.Type);
 
         /// <summary>The type of a signature: units loaded so far, record types, builtins, exceptions, strings.</summary>
         RefType TypeFor(string sig, PlsqlType record = null)
@@ -301,8 +305,10 @@ namespace OracleDb.Debugger
             {
                 t = new RefType { Signature = sig, Record = record };
                 t.Fields.Add(new Field { Id = _nextId++, Name = "_type", Signature = "Ljava/lang/String;", Static = true });
-                foreach (var (n, ft) in record.Fields) t.Fields.Add(new Field { Id = _nextId++, Name = n, Signature = BuiltinSignature(ft) });
+                if (record.IsCollection) t.Fields.Add(new Field { Id = _nextId++, Name = "_values", Signature = "[" + BuiltinSignature(record.ElementType) });
+                else foreach (var (n, ft) in record.Fields) t.Fields.Add(new Field { Id = _nextId++, Name = n, Signature = BuiltinSignature(ft) });
             }
+            else if (sig.StartsWith("[L$Oracle/Builtin/") && TypeFor(sig[1..]) != null) t = new RefType { Signature = sig, Tag = 3 };
             else if (sig.StartsWith("L$Oracle/Exception/") || sig == "Ljava/lang/String;")
             {
                 t = new RefType { Signature = sig };
@@ -337,8 +343,9 @@ namespace OracleDb.Debugger
             {
                 case string: return TypeFor("Ljava/lang/String;");
                 case PlsqlException e: return TypeFor($"L$Oracle/Exception/ORA-{e.Code:D5};");
-                case PlsqlVariable v when v.Fields != null:
+                case PlsqlVariable v when v.Type.IsComposite:
                     return _types.Values.FirstOrDefault(t => t.Record == v.Type);
+                case ElementsView ev: return TypeFor("[" + BuiltinSignature(ev.Collection.Type.ElementType));
                 case PlsqlVariable v: return TypeFor(BuiltinSignature(v.Type));
             }
             return null;
@@ -350,7 +357,12 @@ namespace OracleDb.Debugger
             var v = o as PlsqlVariable;
             switch (f.Name)
             {
-                case "_type": w.B(TagString).Id(ObjectId("record")); return;
+                case "_type": w.B(TagString).Id(ObjectId(t.Record?.Kind ?? "record")); return;
+                case "_values":
+                    if (v?.Elements == null) { w.B((byte)'[').Id(0); return; }
+                    if (!_views.TryGetValue(v, out var view)) _views[v] = view = new ElementsView { Collection = v };
+                    w.B((byte)'[').Id(ObjectId(view));
+                    return;
                 case "_value": w.B(TagString).Id(ObjectId(v?.Text)); return;
                 case "_message": w.B(TagString).Id(ObjectId((o as PlsqlException)?.Message)); return;
                 case "_code": w.B(TagInt).I((o as PlsqlException)?.Code ?? 0); return;
@@ -483,7 +495,7 @@ namespace OracleDb.Debugger
                         string sig = r.S();
                         var t = TypeFor(sig);
                         if (t == null) { w.I(0); return 0; }
-                        w.I(1).B(TagClass).Id(t.Id).I(StatusPrepared);
+                        w.I(1).B(t.Tag).Id(t.Id).I(StatusPrepared);
                         return 0;
                     }
                 case 0x103:
@@ -572,7 +584,7 @@ namespace OracleDb.Debugger
                     {
                         if (!_objects.TryGetValue(r.Id(), out var o)) return ErrInvalidObject;
                         var t = TypeOfObject(o, out _); if (t == null) return ErrInvalidObject;
-                        w.B(TagClass).Id(t.Id);
+                        w.B(t.Tag).Id(t.Id);
                         return 0;
                     }
                 case 0x902:
@@ -597,7 +609,7 @@ namespace OracleDb.Debugger
                             var f = t.Fields.FirstOrDefault(x => x.Id == fid);
                             if (f == null) return ErrInvalidField;
                             var target = f.Name == "_value" ? v : v.Field(f.Name);
-                            if (target == null || target.Fields != null) return ErrInvalidField;
+                            if (target == null || target.Type.IsComposite) return ErrInvalidField;
                             if (!SetFrom(target, val)) return ErrTypeMismatch;
                         }
                         return 0;
@@ -628,7 +640,17 @@ namespace OracleDb.Debugger
                 case 0xB0C: w.I(_suspend); return 0;
                 case 0xC01: w.S("main"); return 0;
                 case 0xC02: w.Id(0); return 0;
-                case 0xD01: case 0xD02: return ErrInvalidObject;
+                case 0xD01: case 0xD02:
+                    {
+                        if (!_objects.TryGetValue(r.Id(), out var o) || o is not ElementsView ev) return ErrInvalidObject;
+                        var els = ev.Collection.Elements ?? new List<PlsqlVariable>();
+                        if (cmd == 1) { w.I(els.Count); return 0; }
+                        int first = r.I(), len = r.I();
+                        if (first < 0 || len < 0 || first + len > els.Count) return ErrInvalidLength;
+                        w.B(TagString).I(len);     // scalar elements: their text
+                        foreach (var e in els.Skip(first).Take(len)) w.B(TagString).Id(ObjectId(e.Text));
+                        return 0;
+                    }
 
                 // EventRequest
                 case 0xF01: return SetRequest(r, w);
@@ -654,7 +676,7 @@ namespace OracleDb.Debugger
                             if (v == null) return ErrInvalidSlot;
                             if (cmd == 1) { r.B(); w.B(TagObject).Id(ObjectId(v)); continue; }
                             byte tag = r.B(); long val = r.Id();
-                            if (v.Fields != null || !(tag == TagString || tag == TagObject) || !SetFrom(v, val)) return ErrTypeMismatch;
+                            if (v.Type.IsComposite || !(tag == TagString || tag == TagObject) || !SetFrom(v, val)) return ErrTypeMismatch;
                         }
                         return 0;
                     }

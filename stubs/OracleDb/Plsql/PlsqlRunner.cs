@@ -17,12 +17,37 @@ namespace OracleDb.Plsql
         public PlsqlDecl Decl;
         public object Value;                    // null, long, double, string or bool
         public List<PlsqlVariable> Fields;      // record variables
+        public List<PlsqlVariable> Elements;    // collection variables (null: an uninitialized nested table or varray)
         public int Slot;
 
         public PlsqlVariable(string name, PlsqlType type, PlsqlDecl decl = null)
         {
             Name = name; Type = type; Decl = decl;
             if (type.IsRecord) Fields = type.Fields.Select(f => new PlsqlVariable(f.Name, f.Type)).ToList();
+            Reset();
+        }
+
+        internal void Reset()
+        {
+            Value = null;
+            if (Fields != null) foreach (var f in Fields) f.Value = null;
+            Elements = Type.Kind == "associative array" ? new List<PlsqlVariable>() : null;
+        }
+
+        /// <summary>Element n (1-based) of a collection; an associative array grows to take a new index.</summary>
+        public PlsqlVariable Element(long n, bool grow = false)
+        {
+            if (Elements == null) throw new PlsqlException(6531, "Reference to uninitialized collection");
+            if (grow && Type.Kind == "associative array") while (Elements.Count < n) Add(null);
+            if (n < 1 || n > Elements.Count) throw new PlsqlException(6533, "Subscript beyond count") { Name = "SUBSCRIPT_BEYOND_COUNT" };
+            return Elements[(int)n - 1];
+        }
+
+        internal void Add(object value)
+        {
+            var e = new PlsqlVariable($"({Elements.Count + 1})", Type.ElementType);
+            if (value != null) e.Assign(value);
+            Elements.Add(e);
         }
 
         public PlsqlVariable Field(string name) => Fields?.FirstOrDefault(f => f.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
@@ -30,7 +55,7 @@ namespace OracleDb.Plsql
         /// <summary>Stores a value converted to the variable's type (ORA-06502 when it does not fit).</summary>
         public void Assign(object v)
         {
-            if (Fields != null) throw new PlsqlException(6550, $"PLS-00382: expression is of wrong type for record {Name}");
+            if (Type.IsComposite) throw new PlsqlException(6550, $"PLS-00382: expression is of wrong type for {Name}");
             Value = Convert(v, Type);
         }
 
@@ -179,6 +204,8 @@ namespace OracleDb.Plsql
         /// <summary>A call statement: the called unit runs in its own frame; OUT arguments are copied back.</summary>
         void CallUnit(CallStmt c, PlsqlFrame f)
         {
+            var dot = c.Name.LastIndexOf('.');
+            if (dot > 0 && f.Find(c.Name[..dot]) is PlsqlVariable coll && coll.Type.IsCollection) { Method(coll, c.Name[(dot + 1)..], c.Args, f); return; }
             string src = (_sql as IPlsqlUnitResolver)?.GetUnitSource(c.Name);
             if (src == null) throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00201: identifier '{c.Name}' must be declared");
             if (!_units.TryGetValue(src, out var unit)) _units[src] = unit = PlsqlUnit.Parse(src, f.Unit.Schema);
@@ -203,13 +230,13 @@ namespace OracleDb.Plsql
             f.Locals.Clear();
             foreach (var v in f.Variables)
             {
-                if (v.Fields != null) { foreach (var fl in v.Fields) fl.Value = null; continue; }
-                v.Value = null;
+                v.Reset();
                 var d = v.Decl;
-                if (d == null) continue;
+                if (d == null || v.Fields != null) continue;
                 try
                 {
                     if (d.IsParam && d.Mode != ParamMode.Out && args.TryGetValue(d.Name, out var a)) v.Assign(a);
+                    else if (d.Init != null && v.Type.IsCollection) Construct(v, d.Init, f);
                     else if (d.Init != null && !(d.IsParam && d.Mode == ParamMode.Out)) v.Assign(Eval(d.Init, f));
                 }
                 catch (PlsqlException e) { e.Line = d.Line; throw; }
@@ -241,7 +268,14 @@ namespace OracleDb.Plsql
             {
                 case NullStmt: break;
                 case BlockStmt b: ExecBlock(b, f); break;
-                case AssignStmt a: Target(a.Target, f).Assign(Eval(a.Expr, f)); break;
+                case AssignStmt a:
+                    {
+                        var t = Target(a.Target, f, true);
+                        if (t.Type.IsCollection) Construct(t, a.Expr, f);
+                        else if (t.Fields != null) throw new PlsqlException(6550, $"PLS-00382: expression is of wrong type");
+                        else t.Assign(Eval(a.Expr, f));
+                        break;
+                    }
                 case PutStmt p:
                     _partLine.Append(ToText(Eval(p.Expr, f)));
                     if (p.NewLine) { _res.Output.Add(_partLine.ToString()); _partLine.Clear(); }
@@ -321,13 +355,63 @@ namespace OracleDb.Plsql
             if (rows.Count == 0) throw new PlsqlException(1403, "no data found") { Name = "NO_DATA_FOUND" };
             if (rows.Count > 1) throw new PlsqlException(1422, "exact fetch returns more than requested number of rows") { Name = "TOO_MANY_ROWS" };
             var targets = q.Into.Select(t => Target(t, f, true)).ToList();
+            if (targets.Any(t => t.Type.IsCollection)) throw new PlsqlException(6550, "PLS-00382: expression is of wrong type");
             if (targets.Count == 1 && targets[0].Fields != null) targets = targets[0].Fields;
             for (int i = 0; i < targets.Count && i < rows[0].Length; i++) targets[i].Assign(rows[0][i]);
             f.RowCount = 1;
         }
 
-        static PlsqlVariable Target(string name, PlsqlFrame f, bool allowRecord = false)
+        /// <summary>A collection from a constructor TYPE(a, b, ...) or another collection variable.</summary>
+        void Construct(PlsqlVariable v, string expr, PlsqlFrame f)
         {
+            var toks = PlsqlLexer.Tokenize(expr);
+            if (toks.Count == 1 && f.Find(toks[0].Text) is PlsqlVariable src && src.Type == v.Type)
+            {
+                v.Elements = src.Elements == null ? null : new List<PlsqlVariable>();
+                foreach (var e in src.Elements ?? new List<PlsqlVariable>()) v.Add(e.Value);
+                return;
+            }
+            if (toks.Count < 3 || !toks[0].Is(v.Type.Name) || !toks[1].Is("(") || !toks[^1].Is(")"))
+                throw new PlsqlException(6550, $"PLS-00382: expression is of wrong type for {v.Name}");
+            v.Elements = new List<PlsqlVariable>();
+            int depth = 0, a = toks[2].Start;
+            for (int i = 2; i < toks.Count; i++)
+            {
+                if (toks[i].Is("(")) depth++;
+                else if ((toks[i].Is(")") && depth-- == 0) || (toks[i].Is(",") && depth == 0))
+                {
+                    if (toks[i].Start > a) v.Add(Eval(expr[a..toks[i].Start], f));
+                    a = toks[i].End;
+                }
+            }
+            if (v.Type.Kind == "varray" && v.Type.MaxLength > 0 && v.Elements.Count > v.Type.MaxLength) throw new PlsqlException(6532, "Subscript outside of limit");
+        }
+
+        /// <summary>Collection methods used as statements: EXTEND, DELETE, TRIM.</summary>
+        void Method(PlsqlVariable c, string name, List<string> args, PlsqlFrame f)
+        {
+            long n = args.Count > 0 ? System.Convert.ToInt64(Eval(args[0], f), CultureInfo.InvariantCulture) : 1;
+            switch (name)
+            {
+                case "EXTEND":
+                    if (c.Elements == null) throw new PlsqlException(6531, "Reference to uninitialized collection");
+                    if (c.Type.Kind == "varray" && c.Type.MaxLength > 0 && c.Elements.Count + n > c.Type.MaxLength) throw new PlsqlException(6532, "Subscript outside of limit");
+                    for (long i = 0; i < n; i++) c.Add(null);
+                    break;
+                case "DELETE": if (c.Elements != null) c.Elements.Clear(); break;
+                case "TRIM":
+                    if (c.Elements == null || c.Elements.Count < n) throw new PlsqlException(6533, "Subscript beyond count");
+                    c.Elements.RemoveRange(c.Elements.Count - (int)n, (int)n);
+                    break;
+                default: throw new PlsqlException(6550, $"PLS-00302: component '{name}' must be declared");
+            }
+        }
+
+        PlsqlVariable Target(string name, PlsqlFrame f, bool allowRecord = false)
+        {
+            int paren = name.IndexOf('(');
+            if (paren > 0 && name.EndsWith(")") && f.Find(name[..paren]) is PlsqlVariable coll && coll.Type.IsCollection)
+                return coll.Element(System.Convert.ToInt64(Eval(name[(paren + 1)..^1], f), CultureInfo.InvariantCulture), true);
             var parts = name.Split('.');
             var v = f.Find(parts[0]);
             if (v != null && parts.Length == 2) v = v.Field(parts[1]);
@@ -352,7 +436,7 @@ namespace OracleDb.Plsql
         }
 
         /// <summary>Replaces the variables of an expression or statement by :bN binds.</summary>
-        static string Bind(string text, PlsqlFrame f, Dictionary<string, object> binds)
+        string Bind(string text, PlsqlFrame f, Dictionary<string, object> binds)
         {
             var toks = PlsqlLexer.Tokenize(text);
             var sb = new StringBuilder();
@@ -363,8 +447,23 @@ namespace OracleDb.Plsql
                 if (t.Kind != TokKind.Word || (i > 0 && toks[i - 1].Is("."))) continue;
                 object value = null; int last = i; bool hit = true;
                 PlsqlVariable v = f.Find(t.Text.Trim('"'));
-                if (v != null && v.Fields != null && i + 2 < toks.Count && toks[i + 1].Is(".") && v.Field(toks[i + 2].Text) is PlsqlVariable fld) { value = fld.Value; last = i + 2; }
-                else if (v != null && v.Fields == null && !(i + 1 < toks.Count && toks[i + 1].Is("("))) value = v.Value;
+                if (v != null && v.Type.IsCollection && i + 1 < toks.Count && toks[i + 1].Is("("))
+                {
+                    int depth = 0, k = i + 1;
+                    for (; k < toks.Count; k++) if (toks[k].Is("(")) depth++; else if (toks[k].Is(")") && --depth == 0) break;
+                    if (k >= toks.Count) continue;
+                    value = v.Element(System.Convert.ToInt64(Eval(text[toks[i + 2].Start..toks[k].Start], f), CultureInfo.InvariantCulture)).Value;
+                    last = k;
+                }
+                else if (v != null && v.Type.IsCollection && i + 2 < toks.Count && toks[i + 1].Is("."))
+                {
+                    int count = v.Elements?.Count ?? throw new PlsqlException(6531, "Reference to uninitialized collection");
+                    value = toks[i + 2].Upper switch { "COUNT" or "LAST" => (object)(long)count, "FIRST" => count > 0 ? 1L : null, "LIMIT" => v.Type.MaxLength > 0 ? (long)v.Type.MaxLength : null, _ => throw new PlsqlException(6550, $"PLS-00302: component '{toks[i + 2].Text}' must be declared") };
+                    if (count == 0 && toks[i + 2].Is("LAST")) value = null;
+                    last = i + 2;
+                }
+                else if (v != null && v.Fields != null && i + 2 < toks.Count && toks[i + 1].Is(".") && v.Field(toks[i + 2].Text) is PlsqlVariable fld) { value = fld.Value; last = i + 2; }
+                else if (v != null && !v.Type.IsComposite && !(i + 1 < toks.Count && toks[i + 1].Is("("))) value = v.Value;
                 else if (t.Is("TRUE") || t.Is("FALSE")) value = t.Is("TRUE");
                 else if (t.Is("SQLERRM")) value = f.Error?.Message ?? "ORA-0000: normal, successful completion";
                 else if (t.Is("SQLCODE")) value = f.Error == null ? 0L : (f.Error.Code >= 20000 ? -(long)f.Error.Code : f.Error.Code == 1403 ? 100L : -(long)f.Error.Code);

@@ -14,7 +14,11 @@ namespace OracleDb.Plsql
         public string Name;            // builtin name as in L$Oracle/Builtin/NAME; or the record type name
         public int Precision, Scale = -1, MaxLength;
         public List<(string Name, PlsqlType Type)> Fields;   // record types only
+        public PlsqlType ElementType;                        // collection types only
+        public string Kind;                                  // record, nested table, varray, associative array
         public bool IsRecord => Fields != null;
+        public bool IsCollection => ElementType != null;
+        public bool IsComposite => Fields != null || ElementType != null;
         public bool IsNumeric => Name == "NUMBER" || Name == "PLS_INTEGER" || Name == "BINARY_DOUBLE";
         public override string ToString() => Name;
     }
@@ -164,9 +168,21 @@ namespace OracleDb.Plsql
                     _p++;
                     var name = Ident(Next());
                     Expect("IS");
-                    if (!Cur.Is("RECORD")) { SkipTo(";", line, "only RECORD types are supported"); continue; }
+                    if (Cur.Is("TABLE") || Cur.Is("VARRAY") || Cur.Is("VARYING"))
+                    {
+                        var ct = new PlsqlType { Name = name, Kind = Cur.Is("TABLE") ? "nested table" : "varray" };
+                        while (!Cur.Is("OF")) { if (Cur.Kind == TokKind.Number) ct.MaxLength = int.Parse(Cur.Text); _p++; }
+                        _p++;
+                        ct.ElementType = ParseType();
+                        if (Cur.Is("NOT")) _p += 2;
+                        if (Cur.Is("INDEX")) { ct.Kind = "associative array"; while (!Cur.Is(";")) _p++; }
+                        Expect(";");
+                        Types[name] = ct;
+                        continue;
+                    }
+                    if (!Cur.Is("RECORD")) { SkipTo(";", line, "only RECORD and collection types are supported"); continue; }
                     _p++; Expect("(");
-                    var rt = new PlsqlType { Name = name, Fields = new() };
+                    var rt = new PlsqlType { Name = name, Fields = new(), Kind = "record" };
                     while (true)
                     {
                         var fn = Ident(Next());
