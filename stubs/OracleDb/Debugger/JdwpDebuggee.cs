@@ -686,6 +686,7 @@ namespace OracleDb.Debugger
                         if (r.Id() != ThreadId) return ErrInvalidThread;
                         var fi = Frame(r.Id()); if (fi == null) return ErrInvalidFrame;
                         fi.Frame.RestartRequested = true;
+                        _stack.RemoveRange(_stack.IndexOf(fi) + 1, _stack.Count - _stack.IndexOf(fi) - 1);   // the frames it called are popped too
                         fi.Frame.Line = fi.Frame.Unit.Body.Body.FirstOrDefault()?.Line ?? fi.Frame.Line;
                         return 0;
                     }

@@ -112,7 +112,8 @@ namespace OracleDb.Plsql
         public PlsqlUnit Unit;
         public List<PlsqlVariable> Variables = new();
         public int Line;
-        public bool RestartRequested;
+        public bool RestartRequested;           // set by a debugger (pop frame): the unit starts again
+        public PlsqlFrame Caller;
         internal List<PlsqlVariable> Locals = new();     // loop indexes
         internal PlsqlException Error;                  // SQLERRM / SQLCODE inside a handler
         internal long RowCount;
@@ -141,7 +142,14 @@ namespace OracleDb.Plsql
 
         sealed class ExitSignal : Exception { }
         sealed class ReturnSignal : Exception { }
-        sealed class RestartSignal : Exception { }
+        sealed class RestartSignal : Exception { public PlsqlFrame Frame; }
+
+        /// <summary>Unwinds to the frame (this one or a caller) a debugger asked to start again.</summary>
+        static void CheckRestart(PlsqlFrame f)
+        {
+            for (var g = f; g != null; g = g.Caller)
+                if (g.RestartRequested) throw new RestartSignal { Frame = g };
+        }
 
         static readonly Dictionary<string, int> s_named = new(StringComparer.OrdinalIgnoreCase)
         {
@@ -190,12 +198,12 @@ namespace OracleDb.Plsql
                         Init(frame, args);
                         frame.Line = unit.Body.Body.Count > 0 ? unit.Body.Body[0].Line : unit.Body.Line;
                         _hook?.Enter(frame);
-                        if (frame.RestartRequested) throw new RestartSignal();
+                        CheckRestart(frame);
                         try { ExecBlock(unit.Body, frame); }
                         catch (ReturnSignal) { }
                         break;
                     }
-                    catch (RestartSignal) { frame.RestartRequested = false; }
+                    catch (RestartSignal r) when (r.Frame == frame) { frame.RestartRequested = false; }
                 }
             }
             finally { _hook?.Exit(frame); }
@@ -210,6 +218,7 @@ namespace OracleDb.Plsql
             if (src == null) throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00201: identifier '{c.Name}' must be declared");
             if (!_units.TryGetValue(src, out var unit)) _units[src] = unit = PlsqlUnit.Parse(src, f.Unit.Schema);
             var frame = CreateFrame(unit);
+            frame.Caller = f;
             var args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             var outs = new List<(PlsqlVariable Target, string Param)>();
             for (int i = 0; i < c.Args.Count; i++)
@@ -249,14 +258,14 @@ namespace OracleDb.Plsql
             {
                 f.Line = s.Line;
                 _hook?.Statement(f);
-                if (f.RestartRequested) throw new RestartSignal();
+                CheckRestart(f);
                 try { Exec(s, f); }
                 catch (PlsqlException e) when (!e.Reported)
                 {
                     e.Reported = true; e.Line = s.Line;
                     e.Caught = _handlers.Any(b => Handler(b, e).Body != null);
                     _hook?.Error(f, e);
-                    if (f.RestartRequested) throw new RestartSignal();
+                    CheckRestart(f);
                     throw;
                 }
             }
