@@ -29,9 +29,18 @@ namespace OracleDb.Debugger
                 else host.AddUnit(File.ReadAllText(rest[i]), schema);
             }
             string source = File.ReadAllText(rest[first - 1]);
-            PlsqlResult res = debug
-                ? JdwpDebuggee.Start(rest[1], int.Parse(rest[2]), source, args, host, schema).Result
-                : new PlsqlRunner(host).Run(PlsqlUnit.Parse(source, schema), args);
+            PlsqlResult res;
+            try
+            {
+                res = debug
+                    ? JdwpDebuggee.Start(rest[1], int.Parse(rest[2]), source, args, host, schema).Result
+                    : new PlsqlRunner(host).Run(PlsqlUnit.Parse(source, schema), args);
+            }
+            catch (Exception e) when (e is PlsqlException || e is System.Net.Sockets.SocketException || e is IOException || e is FormatException)
+            {
+                Console.Error.WriteLine(e is PlsqlException ? e.Message : "ORA-30683: failure establishing connection to debugger: " + e.Message);
+                return 2;
+            }
             foreach (var line in res.Output) Console.WriteLine(line);
             foreach (var kv in res.OutValues) Console.WriteLine($"{kv.Key} = {PlsqlRunner.ToText(kv.Value) ?? "NULL"}");
             if (res.ReturnValue != null) Console.WriteLine($"RETURN = {PlsqlRunner.ToText(res.ReturnValue)}");
