@@ -157,14 +157,18 @@ namespace Tests.DebugAdapter
         }
 
         [Fact]
-        public void RequestWithoutLogic_GetsNotSupportedError()
+        public void RequestWithoutLogic_AndUnknownCommand_GetErrorResponses()
         {
-            JObject[] replies = RunSession(DapTestClient.Frame("{\"seq\":5,\"type\":\"request\",\"command\":\"stepBack\",\"arguments\":{\"threadId\":1}}"));
+            JObject[] replies = RunSession(
+                DapTestClient.Frame("{\"seq\":5,\"type\":\"request\",\"command\":\"stepBack\",\"arguments\":{\"threadId\":1}}"),
+                DapTestClient.Frame("{\"seq\":6,\"type\":\"request\",\"command\":\"noSuchCommand\"}"));
 
-            Assert.Single(replies);
+            Assert.Equal(2, replies.Length);
             Assert.False((bool)replies[0]["success"]);
             Assert.Equal(5, (int)replies[0]["request_seq"]);
             Assert.Contains("not supported", (string)replies[0]["message"]);
+            Assert.False((bool)replies[1]["success"]);
+            Assert.Equal("noSuchCommand", (string)replies[1]["command"]);
         }
 
         [Fact]

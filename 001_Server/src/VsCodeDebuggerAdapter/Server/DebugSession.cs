@@ -123,7 +123,7 @@ namespace QuaveVel.VsCodeDebuggerAdapter.Server
 
         private void SendUnsupported(JObject json)
         {
-            Response response = new Response(new ThreadsRequest((int?)json["seq"] ?? 0)) { command = (string)json["command"] };
+            Response response = new Response((int?)json["seq"] ?? 0, (string)json["command"]);
             response.Fail($"Unknown request '{json["command"]}'", new DAT.Message() { id = (int)ErrorCodes.UnknownRequest, format = $"Unknown request '{json["command"]}'" });
             _writer.Write(response);
         }

@@ -99,11 +99,15 @@ namespace QuaveVel.DebugAdapterProtocol.Protocol
         // Contains request result if success is true and optional error details if success is false.
         public object body;
 
-        public Response(Request req) : base("response")
+        public Response(Request req) : this(req.seq, req.command)
+        {
+        }
+
+        public Response(int requestSeq, string cmd) : base("response")
         {
             success = true;
-            request_seq = req.seq;
-            command = req.command;
+            request_seq = requestSeq;
+            command = cmd;
         }
 
         public void Succeed(ResponseBody bdy = null)
