@@ -31,14 +31,14 @@ namespace OracleDb.Debugger
         sealed class RefType
         {
             public long Id; public string Signature; public List<Field> Fields = new(); public byte Tag = 1;
-            public PlsqlUnit Unit; public long MethodId;       // unit classes
+            public PlsqlUnit Unit; public List<(long Id, PlsqlUnit Code)> Methods;   // unit classes: a package body has one method per subprogram
             public PlsqlType Builtin;                          // L$Oracle/Builtin/<TYPE>;
             public PlsqlType Record;                           // record types
         }
 
         sealed class Field { public long Id; public string Name, Signature; public bool Static; }
 
-        sealed class FrameInfo { public long Id; public PlsqlFrame Frame; public RefType Class; public bool EntryPending; }
+        sealed class FrameInfo { public long Id, MethodId; public PlsqlFrame Frame; public RefType Class; public bool EntryPending; }
 
         sealed class Request
         {
@@ -131,8 +131,8 @@ namespace OracleDb.Debugger
                 var top = _stack.LastOrDefault();
                 if (top != null && top.Frame == frame) { top.EntryPending = true; return; }
             }
-            var cls = LoadUnit(frame.Unit);
-            lock (_gate) _stack.Add(new FrameInfo { Id = _nextId++, Frame = frame, Class = cls, EntryPending = true });
+            var cls = LoadUnit(frame.Unit.Package ?? frame.Unit);
+            lock (_gate) _stack.Add(new FrameInfo { Id = _nextId++, MethodId = cls.Methods.First(m => m.Code == frame.Unit).Id, Frame = frame, Class = cls, EntryPending = true });
         }
 
         void IPlsqlDebugHook.Statement(PlsqlFrame frame)
@@ -143,7 +143,7 @@ namespace OracleDb.Debugger
             {
                 if (_exitRequested) throw new PlsqlException(1013, "user requested cancel of current operation");
                 var fi = _stack.Last();
-                var loc = new Loc { Class = fi.Class.Id, Method = fi.Class.MethodId, Index = frame.Line };
+                var loc = new Loc { Class = fi.Class.Id, Method = fi.MethodId, Index = frame.Line };
                 string cls = ClassName(fi.Class.Signature);
                 if (fi.EntryPending)
                 {
@@ -167,7 +167,7 @@ namespace OracleDb.Debugger
             lock (_gate)
             {
                 var fi = _stack.Last();
-                var loc = new Loc { Class = fi.Class.Id, Method = fi.Class.MethodId, Index = frame.Line };
+                var loc = new Loc { Class = fi.Class.Id, Method = fi.MethodId, Index = frame.Line };
                 var exType = TypeFor($"L$Oracle/Exception/ORA-{error.Code:D5};");
                 long exId = ObjectId(error);
                 foreach (var r in Matching(EvException, ClassName(fi.Class.Signature), loc, exType, error.Caught))
@@ -202,9 +202,10 @@ namespace OracleDb.Debugger
                 string sig = $"L$Oracle/{unit.Kind}/{unit.Schema ?? _schema}/{unit.Name};";
                 cls = _types.Values.FirstOrDefault(t => t.Unit == unit);
                 if (cls != null) return cls;
-                cls = new RefType { Id = _nextId++, Signature = sig, Unit = unit, MethodId = _nextId++ };
+                var code = unit.Kind == "PackageBody" ? unit.Subprograms : new List<PlsqlUnit> { unit };
+                cls = new RefType { Id = _nextId++, Signature = sig, Unit = unit, Methods = code.Select(c => (_nextId++, c)).ToList() };
                 _types[cls.Id] = cls;
-                foreach (var rt in unit.Types.Values) TypeFor(RecordSignature(unit, rt), rt);
+                foreach (var rt in code.Append(unit).SelectMany(c => c.Types.Values).Distinct()) TypeFor(RecordSignature(unit, rt), rt);
                 foreach (var r in Matching(EvClassPrepare, ClassName(sig), null, cls))
                 {
                     evs.Add((EvClassPrepare, r.Id, w => w.Id(ThreadId).B(TagClass).Id(cls.Id).S(sig).I(StatusPrepared)));
@@ -285,7 +286,7 @@ namespace OracleDb.Debugger
         };
 
         static string BuiltinSignature(PlsqlType t) => $"L$Oracle/Builtin/{t.Name};";
-        string RecordSignature(PlsqlUnit u, PlsqlType rt) => $"L$Oracle/Type/{u.Schema ?? _schema}/{u.Name}.{rt.Name};";
+        string RecordSignature(PlsqlUnit u, PlsqlType rt) => $"L$Oracle/Type/{u.Schema ?? _schema}/{(u.Package ?? u).Name}.{rt.Name};";
         string SignatureOf(PlsqlVariable v, PlsqlUnit u) => v.Type.IsComposite ? RecordSignature(u, v.Type) : BuiltinSignature(v.Type);
 
         /// <summary>The type of a signature: units loaded so far, record types, builtins, exceptions, strings.</summary>
@@ -533,7 +534,8 @@ namespace OracleDb.Debugger
                     {
                         var t = Type(r); if (t == null) return ErrInvalidClass;
                         if (t.Unit == null) { w.I(0); return 0; }
-                        w.I(1).Id(t.MethodId).S(t.Unit.Name).S("()V").I(9);
+                        w.I(t.Methods.Count);
+                        foreach (var (mid, code) in t.Methods) w.Id(mid).S(code.Name).S("()V").I(9);
                         return 0;
                     }
                 case 0x206:
@@ -556,25 +558,25 @@ namespace OracleDb.Debugger
                 // Method
                 case 0x601:
                     {
-                        var t = Type(r); long m = r.Id();
-                        if (t?.Unit == null || m != t.MethodId) return ErrInvalidMethod;
+                        var code = Method(Type(r), r.Id());
+                        if (code == null) return ErrInvalidMethod;
                         var lines = new SortedSet<int>();
-                        Lines(t.Unit.Body.Body, lines);
-                        w.L(t.Unit.FirstLine).L(t.Unit.LastLine).I(lines.Count);
+                        Lines(code.Body.Body, lines);
+                        w.L(code.FirstLine).L(code.LastLine).I(lines.Count);
                         foreach (int l in lines) w.L(l).I(l);
                         return 0;
                     }
                 case 0x602: case 0x605:
                     {
-                        var t = Type(r); long m = r.Id();
-                        if (t?.Unit == null || m != t.MethodId) return ErrInvalidMethod;
-                        var vars = PlsqlRunner.CreateFrame(t.Unit).Variables;
-                        w.I(t.Unit.Params.Count).I(vars.Count);
+                        var code = Method(Type(r), r.Id());
+                        if (code == null) return ErrInvalidMethod;
+                        var vars = PlsqlRunner.CreateFrame(code).Variables;
+                        w.I(code.Params.Count).I(vars.Count);
                         foreach (var v in vars)
                         {
-                            w.L(0).S(v.Name).S(SignatureOf(v, t.Unit));
+                            w.L(0).S(v.Name).S(SignatureOf(v, code));
                             if (cmd == 5) w.S("");
-                            w.I(t.Unit.LastLine + 1).I(v.Slot);
+                            w.I(code.LastLine + 1).I(v.Slot);
                         }
                         return 0;
                     }
@@ -633,7 +635,7 @@ namespace OracleDb.Debugger
                         var frames = Enumerable.Reverse(_stack).Skip(start).ToList();
                         if (len >= 0) frames = frames.Take(len).ToList();
                         w.I(frames.Count);
-                        foreach (var f in frames) w.Id(f.Id).Location(new Loc { Class = f.Class.Id, Method = f.Class.MethodId, Index = f.Frame.Line });
+                        foreach (var f in frames) w.Id(f.Id).Location(new Loc { Class = f.Class.Id, Method = f.MethodId, Index = f.Frame.Line });
                         return 0;
                     }
                 case 0xB07: w.I(_stack.Count); return 0;
@@ -703,6 +705,8 @@ namespace OracleDb.Debugger
         }
 
         RefType Type(Reader r) => _types.TryGetValue(r.Id(), out var t) ? t : null;
+
+        static PlsqlUnit Method(RefType t, long id) => t?.Methods?.FirstOrDefault(m => m.Id == id).Code;
 
         FrameInfo Frame(long id) => _stack.FirstOrDefault(f => f.Id == id);
 

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Microsoft.Data.Sqlite;
 
 namespace OracleDb.Plsql
@@ -59,7 +60,8 @@ namespace OracleDb.Plsql
         public void AddUnit(string source, string schema)
         {
             var u = PlsqlUnit.Parse(source, schema);
-            _units[u.Name] = _units[(u.Schema ?? schema) + "." + u.Name] = source;
+            foreach (var name in u.Kind == "PackageBody" ? u.Subprograms.Select(x => u.Name + "." + x.Name) : new[] { u.Name })
+                _units[name] = _units[(u.Schema ?? schema) + "." + name] = source;
         }
 
         public string GetUnitSource(string name) => _units.TryGetValue(name, out var s) ? s : null;

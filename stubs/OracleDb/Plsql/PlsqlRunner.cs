@@ -118,9 +118,12 @@ namespace OracleDb.Plsql
         internal PlsqlException Error;                  // SQLERRM / SQLCODE inside a handler
         internal long RowCount;
 
+        public PlsqlFrame Globals;              // the package variables of a package subprogram
+
         public PlsqlVariable Find(string name) =>
             Locals.LastOrDefault(v => v.Name.Equals(name, StringComparison.OrdinalIgnoreCase))
-            ?? Variables.FirstOrDefault(v => v.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+            ?? Variables.FirstOrDefault(v => v.Name.Equals(name, StringComparison.OrdinalIgnoreCase))
+            ?? Globals?.Find(name);
     }
 
     public sealed class PlsqlResult
@@ -139,6 +142,7 @@ namespace OracleDb.Plsql
         PlsqlResult _res;
         readonly Dictionary<string, PlsqlUnit> _units = new();
         readonly List<BlockStmt> _handlers = new();      // blocks with handlers being run
+        readonly Dictionary<PlsqlUnit, PlsqlFrame> _packages = new();
 
         sealed class ExitSignal : Exception { }
         sealed class ReturnSignal : Exception { }
@@ -175,6 +179,7 @@ namespace OracleDb.Plsql
             frame ??= CreateFrame(unit);
             try
             {
+                frame.Globals = PackageState(unit.Package);
                 Call(frame, args);
                 foreach (var v in frame.Variables)
                     if (v.Decl != null && v.Decl.IsParam && v.Decl.Mode != ParamMode.In) _res.OutValues[v.Name] = v.Value;
@@ -217,8 +222,11 @@ namespace OracleDb.Plsql
             string src = (_sql as IPlsqlUnitResolver)?.GetUnitSource(c.Name);
             if (src == null) throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00201: identifier '{c.Name}' must be declared");
             if (!_units.TryGetValue(src, out var unit)) _units[src] = unit = PlsqlUnit.Parse(src, f.Unit.Schema);
+            if (unit.Kind == "PackageBody")
+                unit = unit.Subprograms.FirstOrDefault(x => x.Name == c.Name[(dot + 1)..]) ?? throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00302: component '{c.Name[(dot + 1)..]}' must be declared");
             var frame = CreateFrame(unit);
             frame.Caller = f;
+            frame.Globals = PackageState(unit.Package);
             var args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             var outs = new List<(PlsqlVariable Target, string Param)>();
             for (int i = 0; i < c.Args.Count; i++)
@@ -368,6 +376,18 @@ namespace OracleDb.Plsql
             if (targets.Count == 1 && targets[0].Fields != null) targets = targets[0].Fields;
             for (int i = 0; i < targets.Count && i < rows[0].Length; i++) targets[i].Assign(rows[0][i]);
             f.RowCount = 1;
+        }
+
+        /// <summary>The variables of a package, set up at its first use in the run.</summary>
+        PlsqlFrame PackageState(PlsqlUnit package)
+        {
+            if (package == null) return null;
+            if (!_packages.TryGetValue(package, out var g))
+            {
+                _packages[package] = g = CreateFrame(package);
+                Init(g, new Dictionary<string, object>());
+            }
+            return g;
         }
 
         /// <summary>A collection from a constructor TYPE(a, b, ...) or another collection variable.</summary>

@@ -79,25 +79,53 @@ namespace OracleDb.Plsql
                 textStart = u.Cur.Start;
             }
             u.Source = source.Substring(0, u._t[0].Start) + source.Substring(textStart);
-            if (u.Cur.Is("PROCEDURE") || u.Cur.Is("FUNCTION"))
+            if (u.Cur.Is("PACKAGE") && u._t.Count > u._p + 1 && u._t[u._p + 1].Is("BODY"))
             {
-                u.Kind = u.Cur.Is("PROCEDURE") ? "Procedure" : "Function";
-                u._p++;
-                u.Name = Ident(u.Next());
-                if (u.Cur.Is(".")) { u._p++; u.Schema = u.Name; u.Name = Ident(u.Next()); }
-                if (u.Cur.Is("(")) u.ParseParams();
-                if (u.Kind == "Function") { u.Expect("RETURN"); u.ReturnType = u.ParseType(); }
+                u.Kind = "PackageBody";
+                u._p += 2;
+                u.ParseName();
                 while (!u.Cur.Is("IS") && !u.Cur.Is("AS")) u.Next();
                 u._p++;
                 u.ParseDecls();
+                if (u.Cur.Is("BEGIN")) u.Body = u.ParseBlock();
+                else { u.Body = new BlockStmt { Line = u.Cur.Line, Body = new List<Stmt>() }; u.Expect("END"); }
             }
+            else if (u.Cur.Is("PROCEDURE") || u.Cur.Is("FUNCTION")) u.ParseSubprogram();
             else
             {
                 u.Kind = "Block"; u.Name = "ANONYMOUS_BLOCK";
                 if (u.Cur.Is("DECLARE")) { u._p++; u.ParseDecls(); }
+                u.Body = u.ParseBlock();
             }
-            u.Body = u.ParseBlock();
             return u;
+        }
+
+        /// <summary>A package body's procedures and functions (they run in frames of the package's class).</summary>
+        public List<PlsqlUnit> Subprograms = new();
+        /// <summary>The package body a subprogram belongs to.</summary>
+        public PlsqlUnit Package;
+
+        void ParseName()
+        {
+            Name = Ident(Next());
+            if (Cur.Is(".")) { _p++; Schema = Name; Name = Ident(Next()); }
+        }
+
+        /// <summary>PROCEDURE|FUNCTION name [(params)] [RETURN type] IS|AS decls block; false for a forward declaration.</summary>
+        bool ParseSubprogram()
+        {
+            Kind = Cur.Is("PROCEDURE") ? "Procedure" : "Function";
+            FirstLine = Cur.Line;
+            _p++;
+            ParseName();
+            if (Cur.Is("(")) ParseParams();
+            if (Kind == "Function") { Expect("RETURN"); ReturnType = ParseType(); }
+            while (!Cur.Is("IS") && !Cur.Is("AS") && !Cur.Is(";")) Next();
+            if (Next().Is(";")) return false;
+            ParseDecls();
+            Body = ParseBlock();
+            LastLine = _t[_p - 1].Line;
+            return true;
         }
 
         Tok Cur => _p < _t.Count ? _t[_p] : throw Err(_t[^1].Line, "unexpected end of unit");
@@ -160,7 +188,7 @@ namespace OracleDb.Plsql
 
         void ParseDecls()
         {
-            while (!Cur.Is("BEGIN"))
+            while (!Cur.Is("BEGIN") && !(Kind == "PackageBody" && Cur.Is("END")))
             {
                 int line = Cur.Line;
                 if (Cur.Is("TYPE"))
@@ -194,6 +222,15 @@ namespace OracleDb.Plsql
                     }
                     Expect(";");
                     Types[name] = rt;
+                    continue;
+                }
+                if (Kind == "PackageBody" && (Cur.Is("PROCEDURE") || Cur.Is("FUNCTION")))
+                {
+                    var sub = new PlsqlUnit { Schema = Schema, Package = this, Source = Source, _t = _t, _src = _src, _p = _p, Types = new(Types, StringComparer.OrdinalIgnoreCase) };
+                    bool body = sub.ParseSubprogram();
+                    _p = sub._p;
+                    Unsupported.AddRange(sub.Unsupported);
+                    if (body) Subprograms.Add(sub);
                     continue;
                 }
                 if (Cur.Is("PROCEDURE") || Cur.Is("FUNCTION") || Cur.Is("CURSOR") || Cur.Is("PRAGMA")) { SkipDecl(line); continue; }
