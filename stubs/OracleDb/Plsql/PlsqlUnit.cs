@@ -63,10 +63,12 @@ namespace OracleDb.Plsql
         public List<Stmt> Unsupported = new();
 
         List<Tok> _t; int _p;
+        Func<string, string> _columnType;
 
-        public static PlsqlUnit Parse(string source, string defaultSchema = null)
+        /// <param name="columnType">Optional: the declared type (e.g. "NUMBER(8,2)") of TABLE.COLUMN for %TYPE, or null.</param>
+        public static PlsqlUnit Parse(string source, string defaultSchema = null, Func<string, string> columnType = null)
         {
-            var u = new PlsqlUnit { Schema = defaultSchema, _src = source };
+            var u = new PlsqlUnit { Schema = defaultSchema, _src = source, _columnType = columnType };
             u._t = PlsqlLexer.Tokenize(source);
             if (u._t.Count == 0) throw Err(1, "empty unit");
             u.FirstLine = u._t[0].Line; u.LastLine = u._t[^1].Line;
@@ -154,6 +156,21 @@ namespace OracleDb.Plsql
 
         PlsqlType ParseType()
         {
+            // name%TYPE of a parameter or variable declared before, TABLE.COLUMN%TYPE through the host
+            int q = _p;
+            while (q + 1 < _t.Count && (_t[q].Kind == TokKind.Word || _t[q].Is(".")) && !_t[q + 1].Is("%")) q++;
+            if (q + 2 < _t.Count && _t[q + 1].Is("%") && (_t[q + 2].Is("TYPE") || _t[q + 2].Is("ROWTYPE")))
+            {
+                int line = Cur.Line;
+                string name = Text(_p, q + 1).ToUpperInvariant();
+                _p = q + 3;
+                var decl = Params.Concat(Decls).FirstOrDefault(d => d.Name == name);
+                if (_t[q + 2].Is("TYPE") && decl != null) return decl.Type;
+                string text = _t[q + 2].Is("TYPE") ? _columnType?.Invoke(name) : null;
+                if (text == null) throw Err(line, $"PLS-00201: identifier '{name}' must be declared (%{_t[q + 2].Upper} is resolved only for variables and columns)");
+                var sub = new PlsqlUnit { _src = text, _t = PlsqlLexer.Tokenize(text), Types = Types };
+                return sub.ParseType();
+            }
             var t = Next();
             if (Types.TryGetValue(t.Text, out var rec)) return rec;
             string n = t.Upper;
@@ -226,7 +243,7 @@ namespace OracleDb.Plsql
                 }
                 if (Kind == "PackageBody" && (Cur.Is("PROCEDURE") || Cur.Is("FUNCTION")))
                 {
-                    var sub = new PlsqlUnit { Schema = Schema, Package = this, Source = Source, _t = _t, _src = _src, _p = _p, Types = new(Types, StringComparer.OrdinalIgnoreCase) };
+                    var sub = new PlsqlUnit { Schema = Schema, Package = this, Source = Source, _t = _t, _src = _src, _p = _p, _columnType = _columnType, Types = new(Types, StringComparer.OrdinalIgnoreCase) };
                     bool body = sub.ParseSubprogram();
                     _p = sub._p;
                     Unsupported.AddRange(sub.Unsupported);
@@ -237,7 +254,7 @@ namespace OracleDb.Plsql
                 var d = new PlsqlDecl { Line = line, Name = Ident(Next()) };
                 if (Cur.Is("CONSTANT")) { _p++; d.IsConstant = true; }
                 try { d.Type = ParseType(); }
-                catch (PlsqlException) { SkipTo(";", line, null); continue; }
+                catch (PlsqlException e) { _p = Math.Min(_p, _t.Count - 1); SkipTo(";", line, e.Message[11..]); continue; }
                 if (Cur.Is("NOT")) _p += 2;
                 if (Cur.Is(":=") || Cur.Is("DEFAULT")) { _p++; d.Init = ExprUntil(";"); }
                 Expect(";");
