@@ -107,6 +107,7 @@ namespace OracleDb.Plsql
         static PlsqlException Ora(SqliteException e) =>
             e.Message.Contains("no such table") ? new PlsqlException(942, "table or view does not exist")
             : e.Message.Contains("UNIQUE") ? new PlsqlException(1, "unique constraint violated")
+            : System.Text.RegularExpressions.Regex.Match(e.Message, @"no such (?:function|column): ([\w$#]+(?:\.[\w$#]+)?)") is { Success: true } m ? new PlsqlException(904, $"\"{m.Groups[1].Value.ToUpperInvariant()}\": invalid identifier")
             : new PlsqlException(900, e.Message.Replace("SQLite Error ", ""));
 
         public object EvaluateScalar(string expression, IReadOnlyDictionary<string, object> binds)

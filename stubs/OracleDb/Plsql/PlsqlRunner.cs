@@ -119,6 +119,7 @@ namespace OracleDb.Plsql
         internal long RowCount;
 
         public PlsqlFrame Globals;              // the package variables of a package subprogram
+        internal bool ReturnedValue;
 
         public PlsqlVariable Find(string name) =>
             Locals.LastOrDefault(v => v.Name.Equals(name, StringComparison.OrdinalIgnoreCase))
@@ -200,9 +201,9 @@ namespace OracleDb.Plsql
                 {
                     try
                     {
-                        Init(frame, args);
                         frame.Line = unit.Body.Body.Count > 0 ? unit.Body.Body[0].Line : unit.Body.Line;
                         _hook?.Enter(frame);
+                        Init(frame, args);
                         CheckRestart(frame);
                         try { ExecBlock(unit.Body, frame); }
                         catch (ReturnSignal) { }
@@ -219,27 +220,51 @@ namespace OracleDb.Plsql
         {
             var dot = c.Name.LastIndexOf('.');
             if (dot > 0 && f.Find(c.Name[..dot]) is PlsqlVariable coll && coll.Type.IsCollection) { Method(coll, c.Name[(dot + 1)..], c.Args, f); return; }
-            string src = (_sql as IPlsqlUnitResolver)?.GetUnitSource(c.Name);
-            if (src == null) throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00201: identifier '{c.Name}' must be declared");
-            if (!_units.TryGetValue(src, out var unit)) _units[src] = unit = PlsqlUnit.Parse(src, f.Unit.Schema);
-            if (unit.Kind == "PackageBody")
-                unit = unit.Subprograms.FirstOrDefault(x => x.Name == c.Name[(dot + 1)..]) ?? throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00302: component '{c.Name[(dot + 1)..]}' must be declared");
+            Invoke(Resolve(c.Name) ?? throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00201: identifier '{c.Name}' must be declared"), c.Name, c.Args, f);
+        }
+
+        /// <summary>The stored unit (or package subprogram) a name calls, or null.</summary>
+        PlsqlUnit Resolve(string name)
+        {
+            string src = (_sql as IPlsqlUnitResolver)?.GetUnitSource(name);
+            if (src == null) return null;
+            if (!_units.TryGetValue(src, out var unit)) _units[src] = unit = PlsqlUnit.Parse(src);
+            string last = name[(name.LastIndexOf('.') + 1)..];
+            return unit.Kind != "PackageBody" ? unit
+                : unit.Subprograms.FirstOrDefault(x => x.Name == last) ?? throw new PlsqlException(6550, $"PLS-00302: component '{last}' must be declared");
+        }
+
+        /// <summary>Runs a called unit in its own frame; OUT arguments are copied back. Returns the frame.</summary>
+        PlsqlFrame Invoke(PlsqlUnit unit, string name, List<string> callArgs, PlsqlFrame f)
+        {
+            unit.Schema ??= f.Unit.Schema;
             var frame = CreateFrame(unit);
             frame.Caller = f;
             frame.Globals = PackageState(unit.Package);
             var args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             var outs = new List<(PlsqlVariable Target, string Param)>();
-            for (int i = 0; i < c.Args.Count; i++)
+            for (int i = 0; i < callArgs.Count; i++)
             {
-                var m = System.Text.RegularExpressions.Regex.Match(c.Args[i], @"^\s*(\w+)\s*=>(.*)$", System.Text.RegularExpressions.RegexOptions.Singleline);
+                var m = System.Text.RegularExpressions.Regex.Match(callArgs[i], @"^\s*(\w+)\s*=>(.*)$", System.Text.RegularExpressions.RegexOptions.Singleline);
                 var p = m.Success ? unit.Params.FirstOrDefault(x => x.Name.Equals(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase)) : i < unit.Params.Count ? unit.Params[i] : null;
-                if (p == null) throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00306: wrong number or types of arguments in call to '{c.Name}'");
-                string expr = m.Success ? m.Groups[2].Value : c.Args[i];
+                if (p == null) throw new PlsqlException(6550, $"PLS-00306: wrong number or types of arguments in call to '{name}'");
+                string expr = m.Success ? m.Groups[2].Value : callArgs[i];
                 if (p.Mode != ParamMode.In) outs.Add((Target(expr.Trim(), f), p.Name));
                 if (p.Mode != ParamMode.Out) args[p.Name] = Eval(expr, f);
             }
             Call(frame, args);
             foreach (var (target, param) in outs) target.Assign(frame.Find(param).Value);
+            return frame;
+        }
+
+        /// <summary>A stored function called in an expression: its RETURN value.</summary>
+        object CallFunction(PlsqlUnit unit, string name, List<string> args, PlsqlFrame f)
+        {
+            if (unit.ReturnType == null) throw new PlsqlException(6550, $"PLS-00222: no function with name '{name}' exists in this scope");
+            var callee = Invoke(unit, name, args, f);
+            var ret = callee.Find("_return");
+            if (ret.Value == null && !callee.ReturnedValue) throw new PlsqlException(6503, "PL/SQL: Function returned without value");
+            return ret.Value;
         }
 
         void Init(PlsqlFrame f, IDictionary<string, object> args)
@@ -305,7 +330,7 @@ namespace OracleDb.Plsql
                 case LoopStmt l: Loop(l, f); break;
                 case ExitStmt x: if (x.When == null || Cond(x.When, f)) throw new ExitSignal(); break;
                 case ReturnStmt r:
-                    if (r.Expr != null) (f.Find("_return") ?? throw new PlsqlException(6550, "PLS-00372: RETURN with a value in a procedure")).Assign(Eval(r.Expr, f));
+                    if (r.Expr != null) { (f.Find("_return") ?? throw new PlsqlException(6550, "PLS-00372: RETURN with a value in a procedure")).Assign(Eval(r.Expr, f)); f.ReturnedValue = true; }
                     throw new ReturnSignal();
                 case RaiseStmt r:
                     if (r.Code != null)
@@ -366,7 +391,7 @@ namespace OracleDb.Plsql
         void Sql(SqlStmt q, PlsqlFrame f)
         {
             var binds = new Dictionary<string, object>();
-            string sql = Bind(q.Sql, f, binds);
+            string sql = Bind(q.Sql, f, binds, false);
             if (q.Into == null) { f.RowCount = _sql.Execute(sql, binds); return; }
             var rows = _sql.Query(sql, binds);
             if (rows.Count == 0) throw new PlsqlException(1403, "no data found") { Name = "NO_DATA_FOUND" };
@@ -465,7 +490,7 @@ namespace OracleDb.Plsql
         }
 
         /// <summary>Replaces the variables of an expression or statement by :bN binds.</summary>
-        string Bind(string text, PlsqlFrame f, Dictionary<string, object> binds)
+        string Bind(string text, PlsqlFrame f, Dictionary<string, object> binds, bool plsql = true)
         {
             var toks = PlsqlLexer.Tokenize(text);
             var sb = new StringBuilder();
@@ -497,6 +522,7 @@ namespace OracleDb.Plsql
                 else if (t.Is("SQLERRM")) value = f.Error?.Message ?? "ORA-0000: normal, successful completion";
                 else if (t.Is("SQLCODE")) value = f.Error == null ? 0L : (f.Error.Code >= 20000 ? -(long)f.Error.Code : f.Error.Code == 1403 ? 100L : -(long)f.Error.Code);
                 else if (t.Is("SQL") && i + 2 < toks.Count && toks[i + 1].Is("%") && toks[i + 2].Is("ROWCOUNT")) { value = f.RowCount; last = i + 2; }
+                else if (plsql && v == null && Function(toks, i, text, f, out value, out last)) { }
                 else hit = false;
                 if (!hit) continue;
                 string name = "b" + binds.Count;
@@ -506,6 +532,37 @@ namespace OracleDb.Plsql
                 i = last;
             }
             return sb.Append(text, pos, text.Length - pos).ToString();
+        }
+
+        /// <summary>A call of a stored function (NAME(args), PKG.NAME(args) or PKG.NAME) at token i of an expression.</summary>
+        bool Function(List<Tok> toks, int i, string text, PlsqlFrame f, out object value, out int last)
+        {
+            value = null; last = i;
+            int k = i;
+            while (k + 2 < toks.Count && toks[k + 1].Is(".") && toks[k + 2].Kind == TokKind.Word) k += 2;
+            bool call = k + 1 < toks.Count && toks[k + 1].Is("(");
+            if (!call && k == i) return false;
+            string name = string.Concat(toks.Skip(i).Take(k - i + 1).Select(x => x.Text)).ToUpperInvariant();
+            var unit = Resolve(name);
+            if (unit == null) return false;
+            var args = new List<string>();
+            last = k;
+            if (call)
+            {
+                int depth = 0, a = toks[k + 1].End;
+                for (last = k + 1; last < toks.Count; last++)
+                {
+                    if (toks[last].Is("(")) depth++;
+                    else if ((toks[last].Is(")") && --depth == 0) || (toks[last].Is(",") && depth == 1))
+                    {
+                        if (toks[last].Start > a) args.Add(text[a..toks[last].Start]);
+                        a = toks[last].End;
+                        if (depth == 0) break;
+                    }
+                }
+            }
+            value = CallFunction(unit, name, args, f);
+            return true;
         }
 
         /// <summary>Text of a value as PL/SQL's TO_CHAR gives it.</summary>
