@@ -159,7 +159,8 @@ namespace OracleDb.Plsql
         static readonly Dictionary<string, int> s_named = new(StringComparer.OrdinalIgnoreCase)
         {
             ["NO_DATA_FOUND"] = 1403, ["TOO_MANY_ROWS"] = 1422, ["ZERO_DIVIDE"] = 1476, ["VALUE_ERROR"] = 6502,
-            ["DUP_VAL_ON_INDEX"] = 1, ["INVALID_NUMBER"] = 1722,
+            ["DUP_VAL_ON_INDEX"] = 1, ["INVALID_NUMBER"] = 1722, ["CASE_NOT_FOUND"] = 6592, ["COLLECTION_IS_NULL"] = 6531,
+            ["SUBSCRIPT_OUTSIDE_LIMIT"] = 6532, ["SUBSCRIPT_BEYOND_COUNT"] = 6533,
         };
 
         public PlsqlRunner(IPlsqlSqlHost sql, IPlsqlDebugHook hook = null) { _sql = sql; _hook = hook; }
@@ -326,6 +327,7 @@ namespace OracleDb.Plsql
                     foreach (var (cond, body) in i.Branches)
                         if (Cond(cond, f)) { ExecStmts(body, f); return; }
                     if (i.Else != null) ExecStmts(i.Else, f);
+                    else if (i.IsCase) throw new PlsqlException(6592, "CASE not found while executing CASE statement") { Name = "CASE_NOT_FOUND" };
                     break;
                 case LoopStmt l: Loop(l, f); break;
                 case ExitStmt x: if (x.When == null || Cond(x.When, f)) throw new ExitSignal(); break;

@@ -37,7 +37,7 @@ namespace OracleDb.Plsql
     public sealed class AssignStmt : Stmt { public string Target, Expr; }
     public sealed class PutStmt : Stmt { public string Expr; public bool NewLine; }
     public sealed class NullStmt : Stmt { }
-    public sealed class IfStmt : Stmt { public List<(string Cond, List<Stmt> Body)> Branches = new(); public List<Stmt> Else; }
+    public sealed class IfStmt : Stmt { public List<(string Cond, List<Stmt> Body)> Branches = new(); public List<Stmt> Else; public bool IsCase; }
     public sealed class LoopStmt : Stmt { public string While, Var, From, To; public bool Reverse; public List<Stmt> Body; }
     public sealed class ExitStmt : Stmt { public string When; }
     public sealed class ReturnStmt : Stmt { public string Expr; }
@@ -354,6 +354,21 @@ namespace OracleDb.Plsql
                         if (Cur.Is("ELSE")) { _p++; f.Else = ParseStmts("END"); }
                         Expect("END"); Expect("IF"); Expect(";");
                         st = f; break;
+                    }
+                case "CASE":
+                    {
+                        var c = new IfStmt { IsCase = true };
+                        _p++;
+                        string selector = Cur.Is("WHEN") ? null : ExprUntil("WHEN");
+                        while (Cur.Is("WHEN"))
+                        {
+                            _p++;
+                            var cond = ExprUntil("THEN"); Expect("THEN");
+                            c.Branches.Add((selector == null ? cond : $"({selector}) = ({cond})", ParseStmts("WHEN", "ELSE", "END")));
+                        }
+                        if (Cur.Is("ELSE")) { _p++; c.Else = ParseStmts("END"); }
+                        Expect("END"); Expect("CASE"); Expect(";");
+                        st = c; break;
                     }
                 case "LOOP": case "WHILE": case "FOR":
                     {
