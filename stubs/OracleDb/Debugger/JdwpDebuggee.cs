@@ -131,7 +131,9 @@ namespace OracleDb.Debugger
                 var top = _stack.LastOrDefault();
                 if (top != null && top.Frame == frame) { top.EntryPending = true; return; }
             }
-            var cls = LoadUnit(frame.Unit.Package ?? frame.Unit);
+            var outer = frame.Unit;
+            while (outer.Package != null) outer = outer.Package;
+            var cls = LoadUnit(outer);
             lock (_gate) _stack.Add(new FrameInfo { Id = _nextId++, MethodId = cls.Methods.First(m => m.Code == frame.Unit).Id, Frame = frame, Class = cls, EntryPending = true });
         }
 
@@ -202,7 +204,9 @@ namespace OracleDb.Debugger
                 string sig = $"L$Oracle/{unit.Kind}/{unit.Schema ?? _schema}/{unit.Name};";
                 cls = _types.Values.FirstOrDefault(t => t.Unit == unit);
                 if (cls != null) return cls;
-                var code = unit.Kind == "PackageBody" ? unit.Subprograms : new List<PlsqlUnit> { unit };
+                var code = new List<PlsqlUnit>();
+                void Add(PlsqlUnit u) { if (u.Kind != "PackageBody") code.Add(u); u.Subprograms.ForEach(Add); }
+                Add(unit);
                 cls = new RefType { Id = _nextId++, Signature = sig, Unit = unit, Methods = code.Select(c => (_nextId++, c)).ToList() };
                 _types[cls.Id] = cls;
                 foreach (var rt in code.Append(unit).SelectMany(c => c.Types.Values).Distinct()) TypeFor(RecordSignature(unit, rt), rt);
@@ -286,7 +290,11 @@ namespace OracleDb.Debugger
         };
 
         static string BuiltinSignature(PlsqlType t) => $"L$Oracle/Builtin/{t.Name};";
-        string RecordSignature(PlsqlUnit u, PlsqlType rt) => $"L$Oracle/Type/{u.Schema ?? _schema}/{(u.Package ?? u).Name}.{rt.Name};";
+        string RecordSignature(PlsqlUnit u, PlsqlType rt)
+        {
+            while (u.Package != null) u = u.Package;
+            return $"L$Oracle/Type/{u.Schema ?? _schema}/{u.Name}.{rt.Name};";
+        }
         string SignatureOf(PlsqlVariable v, PlsqlUnit u) => v.Type.IsComposite ? RecordSignature(u, v.Type) : BuiltinSignature(v.Type);
 
         /// <summary>The type of a signature: units loaded so far, record types, builtins, exceptions, strings.</summary>

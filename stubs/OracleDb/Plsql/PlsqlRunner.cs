@@ -181,7 +181,7 @@ namespace OracleDb.Plsql
             frame ??= CreateFrame(unit);
             try
             {
-                frame.Globals = PackageState(unit.Package);
+                if (unit.Package?.Kind == "PackageBody") frame.Globals = PackageState(unit.Package);
                 Call(frame, args);
                 foreach (var v in frame.Variables)
                     if (v.Decl != null && v.Decl.IsParam && v.Decl.Mode != ParamMode.In) _res.OutValues[v.Name] = v.Value;
@@ -221,12 +221,14 @@ namespace OracleDb.Plsql
         {
             var dot = c.Name.LastIndexOf('.');
             if (dot > 0 && f.Find(c.Name[..dot]) is PlsqlVariable coll && coll.Type.IsCollection) { Method(coll, c.Name[(dot + 1)..], c.Args, f); return; }
-            Invoke(Resolve(c.Name) ?? throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00201: identifier '{c.Name}' must be declared"), c.Name, c.Args, f);
+            Invoke(Resolve(c.Name, f) ?? throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00201: identifier '{c.Name}' must be declared"), c.Name, c.Args, f);
         }
 
-        /// <summary>The stored unit (or package subprogram) a name calls, or null.</summary>
-        PlsqlUnit Resolve(string name)
+        /// <summary>The unit a name calls: a subprogram declared in the running unit (or beside it), a stored unit, a package subprogram; or null.</summary>
+        PlsqlUnit Resolve(string name, PlsqlFrame f)
         {
+            for (var u = f.Unit; u != null; u = u.Package)
+                if (u.Subprograms.FirstOrDefault(x => x.Name == name || (u.Kind == "PackageBody" && u.Name + "." + x.Name == name)) is PlsqlUnit local) return local;
             string src = (_sql as IPlsqlUnitResolver)?.GetUnitSource(name);
             if (src == null) return null;
             if (!_units.TryGetValue(src, out var unit)) _units[src] = unit = PlsqlUnit.Parse(src);
@@ -241,7 +243,13 @@ namespace OracleDb.Plsql
             unit.Schema ??= f.Unit.Schema;
             var frame = CreateFrame(unit);
             frame.Caller = f;
-            frame.Globals = PackageState(unit.Package);
+            if (unit.Package?.Kind == "PackageBody") frame.Globals = PackageState(unit.Package);
+            else if (unit.Package != null)
+            {
+                // a local subprogram sees the variables of the running frame of the unit it is declared in
+                for (var g = f; g != null; g = g.Globals ?? g.Caller)
+                    if (g.Unit == unit.Package) { frame.Globals = g; break; }
+            }
             var args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             var outs = new List<(PlsqlVariable Target, string Param)>();
             for (int i = 0; i < callArgs.Count; i++)
@@ -545,7 +553,7 @@ namespace OracleDb.Plsql
             bool call = k + 1 < toks.Count && toks[k + 1].Is("(");
             if (!call && k == i) return false;
             string name = string.Concat(toks.Skip(i).Take(k - i + 1).Select(x => x.Text)).ToUpperInvariant();
-            var unit = Resolve(name);
+            var unit = Resolve(name, f);
             if (unit == null) return false;
             var args = new List<string>();
             last = k;

@@ -102,9 +102,9 @@ namespace OracleDb.Plsql
             return u;
         }
 
-        /// <summary>A package body's procedures and functions (they run in frames of the package's class).</summary>
+        /// <summary>The procedures and functions of a package body, or declared in a unit (they run in frames of its class).</summary>
         public List<PlsqlUnit> Subprograms = new();
-        /// <summary>The package body a subprogram belongs to.</summary>
+        /// <summary>The package body or unit a subprogram is declared in.</summary>
         public PlsqlUnit Package;
 
         void ParseName()
@@ -241,7 +241,7 @@ namespace OracleDb.Plsql
                     Types[name] = rt;
                     continue;
                 }
-                if (Kind == "PackageBody" && (Cur.Is("PROCEDURE") || Cur.Is("FUNCTION")))
+                if (Cur.Is("PROCEDURE") || Cur.Is("FUNCTION"))
                 {
                     var sub = new PlsqlUnit { Schema = Schema, Package = this, Source = Source, _t = _t, _src = _src, _p = _p, _columnType = _columnType, Types = new(Types, StringComparer.OrdinalIgnoreCase) };
                     bool body = sub.ParseSubprogram();
@@ -250,7 +250,7 @@ namespace OracleDb.Plsql
                     if (body) Subprograms.Add(sub);
                     continue;
                 }
-                if (Cur.Is("PROCEDURE") || Cur.Is("FUNCTION") || Cur.Is("CURSOR") || Cur.Is("PRAGMA")) { SkipDecl(line); continue; }
+                if (Cur.Is("CURSOR") || Cur.Is("PRAGMA")) { SkipDecl(line); continue; }
                 var d = new PlsqlDecl { Line = line, Name = Ident(Next()) };
                 if (Cur.Is("CONSTANT")) { _p++; d.IsConstant = true; }
                 try { d.Type = ParseType(); }
@@ -266,16 +266,7 @@ namespace OracleDb.Plsql
         {
             int start = _p;
             SkipTo(";", line, null);
-            if (_t[start].Is("PRAGMA")) return;
-            if (_t[start].Is("PROCEDURE") || _t[start].Is("FUNCTION"))
-            {
-                // a local subprogram with a body: skip to its END ...;
-                _p = start;
-                while (!Cur.Is(";") && !Cur.Is("IS") && !Cur.Is("AS")) _p++;
-                if (Cur.Is(";")) { _p++; }
-                else { int depth = 0; while (true) { var t = Next(); if (t.Is("BEGIN") || (t.Is("CASE") && depth > 0)) depth++; else if (t.Is("END") && !Cur.Is("IF") && !Cur.Is("LOOP") && --depth <= 0) { SkipTo(";", line, null); break; } } }
-            }
-            Unsupported.Add(new UnsupportedStmt { Line = line, Column = _t[start].Column, Text = _t[start].Text + " " + _t[start + 1].Text });
+            if (!_t[start].Is("PRAGMA")) Unsupported.Add(new UnsupportedStmt { Line = line, Column = _t[start].Column, Text = _t[start].Text + " " + _t[start + 1].Text });
         }
 
         void SkipTo(string sym, int line, string why)
