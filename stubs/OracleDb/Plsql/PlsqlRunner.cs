@@ -530,7 +530,7 @@ namespace OracleDb.Plsql
                 else if (v != null && !v.Type.IsComposite && !(i + 1 < toks.Count && toks[i + 1].Is("("))) value = v.Value;
                 else if (t.Is("TRUE") || t.Is("FALSE")) value = t.Is("TRUE");
                 else if (t.Is("SQLERRM")) value = f.Error?.Message ?? "ORA-0000: normal, successful completion";
-                else if (t.Is("SQLCODE")) value = f.Error == null ? 0L : (f.Error.Code >= 20000 ? -(long)f.Error.Code : f.Error.Code == 1403 ? 100L : -(long)f.Error.Code);
+                else if (t.Is("SQLCODE")) value = f.Error == null ? 0L : f.Error.Code == 1403 ? 100L : f.Error.Code == 6510 ? 1L : -(long)f.Error.Code;
                 else if (t.Is("SQL") && i + 2 < toks.Count && toks[i + 1].Is("%") && toks[i + 2].Is("ROWCOUNT")) { value = f.RowCount; last = i + 2; }
                 else if (plsql && v == null && Function(toks, i, text, f, out value, out last)) { }
                 else hit = false;

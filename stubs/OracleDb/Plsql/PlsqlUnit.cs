@@ -252,6 +252,7 @@ namespace OracleDb.Plsql
                 }
                 if (Cur.Is("CURSOR") || Cur.Is("PRAGMA")) { SkipDecl(line); continue; }
                 var d = new PlsqlDecl { Line = line, Name = Ident(Next()) };
+                if (Cur.Is("EXCEPTION")) { _p++; Expect(";"); continue; }     // a user exception: RAISE and handlers take it by name
                 if (Cur.Is("CONSTANT")) { _p++; d.IsConstant = true; }
                 try { d.Type = ParseType(); }
                 catch (PlsqlException e) { _p = Math.Min(_p, _t.Count - 1); SkipTo(";", line, e.Message[11..]); continue; }
