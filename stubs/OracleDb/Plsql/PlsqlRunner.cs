@@ -350,6 +350,7 @@ namespace OracleDb.Plsql
                     }
                     if (r.Name == null) throw f.Error != null ? new PlsqlException(f.Error.Code, f.Error.Message[11..]) { Name = f.Error.Name } : new PlsqlException(6550, "PLS-00367: a RAISE statement with no exception name must be inside an exception handler");
                     throw s_named.TryGetValue(r.Name, out int c) ? new PlsqlException(c, r.Name.ToLowerInvariant().Replace('_', ' ')) { Name = r.Name }
+                        : f.Unit.ExceptionCodes.TryGetValue(r.Name, out int uc) ? new PlsqlException(uc, "user-defined exception") { Name = r.Name }
                         : new PlsqlException(6510, "PL/SQL: unhandled user-defined exception") { Name = r.Name };
                 case SqlStmt q: Sql(q, f); break;
                 case CallStmt call: CallUnit(call, f); break;
@@ -358,7 +359,7 @@ namespace OracleDb.Plsql
         }
 
         static (List<string> Names, List<Stmt> Body) Handler(BlockStmt b, PlsqlException e) =>
-            b.Handlers.FirstOrDefault(x => x.Names.Any(n => n == "OTHERS" || n == e.Name || (s_named.TryGetValue(n, out int c) && c == e.Code)));
+            b.Handlers.FirstOrDefault(x => x.Names.Any(n => n == "OTHERS" || n == e.Name || (s_named.TryGetValue(n, out int c) && c == e.Code) || (b.Codes.TryGetValue(n, out int u) && u == e.Code)));
 
         void ExecBlock(BlockStmt b, PlsqlFrame f)
         {

@@ -43,7 +43,7 @@ namespace OracleDb.Plsql
     public sealed class ReturnStmt : Stmt { public string Expr; }
     public sealed class SqlStmt : Stmt { public string Sql; public List<string> Into; }
     public sealed class RaiseStmt : Stmt { public string Code, Message, Name; }
-    public sealed class BlockStmt : Stmt { public List<Stmt> Body; public List<(List<string> Names, List<Stmt> Body)> Handlers; }
+    public sealed class BlockStmt : Stmt { public List<Stmt> Body; public List<(List<string> Names, List<Stmt> Body)> Handlers; public Dictionary<string, int> Codes; }
     public sealed class CallStmt : Stmt { public string Name; public List<string> Args; }
     public sealed class UnsupportedStmt : Stmt { }
 
@@ -57,6 +57,8 @@ namespace OracleDb.Plsql
         public List<PlsqlDecl> Params = new();
         public List<PlsqlDecl> Decls = new();
         public Dictionary<string, PlsqlType> Types = new(StringComparer.OrdinalIgnoreCase);
+        /// <summary>User exceptions bound to an ORA- number by PRAGMA EXCEPTION_INIT.</summary>
+        public Dictionary<string, int> ExceptionCodes = new(StringComparer.OrdinalIgnoreCase);
         public BlockStmt Body;
         public int FirstLine, LastLine;
         /// <summary>Statements the plain runner cannot take (what a compile reports): line, column, text.</summary>
@@ -250,6 +252,12 @@ namespace OracleDb.Plsql
                     if (body) Subprograms.Add(sub);
                     continue;
                 }
+                if (Cur.Is("PRAGMA") && _t[_p + 1].Is("EXCEPTION_INIT") && _t[_p + 5].Is("-"))
+                {
+                    ExceptionCodes[Ident(_t[_p + 3])] = int.Parse(_t[_p + 6].Text);     // PRAGMA EXCEPTION_INIT(name, -code);
+                    SkipTo(";", line, null);
+                    continue;
+                }
                 if (Cur.Is("CURSOR") || Cur.Is("PRAGMA")) { SkipDecl(line); continue; }
                 var d = new PlsqlDecl { Line = line, Name = Ident(Next()) };
                 if (Cur.Is("EXCEPTION")) { _p++; Expect(";"); continue; }     // a user exception: RAISE and handlers take it by name
@@ -298,7 +306,7 @@ namespace OracleDb.Plsql
 
         BlockStmt ParseBlock()
         {
-            var b = new BlockStmt { Line = Cur.Line, Column = Cur.Column, Text = "BEGIN" };
+            var b = new BlockStmt { Line = Cur.Line, Column = Cur.Column, Text = "BEGIN", Codes = ExceptionCodes };
             Expect("BEGIN");
             b.Body = ParseStmts("END", "EXCEPTION");
             if (Cur.Is("EXCEPTION"))
