@@ -150,7 +150,8 @@ namespace OracleDb.Debugger
                 if (fi.EntryPending)
                 {
                     fi.EntryPending = false;
-                    foreach (var r in Matching(EvMethodEntry, cls, loc)) { evs.Add((EvMethodEntry, r.Id, w => w.Id(ThreadId).Location(loc))); policy = Math.Max(policy, r.Policy); }
+                    // a subprogram of a package (or declared in a unit) also matches by CLASS.SUBPROGRAM
+                    foreach (var r in Matching(EvMethodEntry, cls, loc, method: frame.Unit.Package != null ? frame.Unit.Name : null)) { evs.Add((EvMethodEntry, r.Id, w => w.Id(ThreadId).Location(loc))); policy = Math.Max(policy, r.Policy); }
                 }
                 foreach (var r in Matching(EvSingleStep, cls, loc).Where(r => StepDone(r, fi)))
                 { evs.Add((EvSingleStep, r.Id, w => w.Id(ThreadId).Location(loc))); policy = Math.Max(policy, r.Policy); }
@@ -235,7 +236,7 @@ namespace OracleDb.Debugger
         }
 
         /// <summary>Requests of a kind whose modifiers let the event through (Count modifiers are consumed).</summary>
-        List<Request> Matching(byte kind, string cls, Loc loc, RefType type = null, bool caught = false)
+        List<Request> Matching(byte kind, string cls, Loc loc, RefType type = null, bool caught = false, string method = null)
         {
             var res = new List<Request>();
             foreach (var r in _requests.Where(r => r.Kind == kind).ToList())
@@ -247,7 +248,7 @@ namespace OracleDb.Debugger
                     {
                         ModThreadOnly => (long)v == ThreadId,
                         ModClassOnly => type != null ? (long)v == type.Id : loc != null && (long)v == loc.Class,
-                        ModClassMatch => cls != null && Like(cls, (string)v),
+                        ModClassMatch => cls != null && (Like(cls, (string)v) || (method != null && Like(cls + "." + method, (string)v))),
                         ModClassExclude => cls == null || !Like(cls, (string)v),
                         ModLocationOnly => loc != null && v is Loc l && l.Class == loc.Class && l.Method == loc.Method && l.Index == loc.Index,
                         ModExceptionOnly => v is (long ex, bool c, bool u) && (ex == 0 || (type != null && ex == type.Id)) && (caught ? c : u),
