@@ -346,9 +346,8 @@ namespace OracleDb.Debugger
             return id;
         }
 
-        RefType TypeOfObject(object o, out PlsqlUnit unit)
+        RefType TypeOfObject(object o)
         {
-            unit = null;
             switch (o)
             {
                 case string: return TypeFor("Ljava/lang/String;");
@@ -594,14 +593,14 @@ namespace OracleDb.Debugger
                 case 0x901:
                     {
                         if (!_objects.TryGetValue(r.Id(), out var o)) return ErrInvalidObject;
-                        var t = TypeOfObject(o, out _); if (t == null) return ErrInvalidObject;
+                        var t = TypeOfObject(o); if (t == null) return ErrInvalidObject;
                         w.B(t.Tag).Id(t.Id);
                         return 0;
                     }
                 case 0x902:
                     {
                         if (!_objects.TryGetValue(r.Id(), out var o)) return ErrInvalidObject;
-                        var t = TypeOfObject(o, out _);
+                        var t = TypeOfObject(o);
                         int n = r.I();
                         var fs = Enumerable.Range(0, n).Select(_ => r.Id()).Select(fid => t?.Fields.FirstOrDefault(f => f.Id == fid)).ToList();
                         if (fs.Any(f => f == null)) return ErrInvalidField;
@@ -612,7 +611,7 @@ namespace OracleDb.Debugger
                 case 0x903:
                     {
                         if (!_objects.TryGetValue(r.Id(), out var o) || o is not PlsqlVariable v) return ErrInvalidObject;
-                        var t = TypeOfObject(o, out _);
+                        var t = TypeOfObject(o);
                         int n = r.I();
                         for (int i = 0; i < n; i++)
                         {
