@@ -31,14 +31,14 @@ namespace OracleDb.Debugger
         sealed class RefType
         {
             public long Id; public string Signature; public List<Field> Fields = new(); public byte Tag = 1;
-            public PlsqlUnit Unit; public long MethodId;       // unit classes
+            public PlsqlUnit Unit; public List<(long Id, PlsqlUnit Code)> Methods;   // unit classes: a package body has one method per subprogram
             public PlsqlType Builtin;                          // L$Oracle/Builtin/<TYPE>;
             public PlsqlType Record;                           // record types
         }
 
         sealed class Field { public long Id; public string Name, Signature; public bool Static; }
 
-        sealed class FrameInfo { public long Id; public PlsqlFrame Frame; public RefType Class; public bool EntryPending; }
+        sealed class FrameInfo { public long Id, MethodId; public PlsqlFrame Frame; public RefType Class; public bool EntryPending; }
 
         sealed class Request
         {
@@ -131,8 +131,10 @@ namespace OracleDb.Debugger
                 var top = _stack.LastOrDefault();
                 if (top != null && top.Frame == frame) { top.EntryPending = true; return; }
             }
-            var cls = LoadUnit(frame.Unit);
-            lock (_gate) _stack.Add(new FrameInfo { Id = _nextId++, Frame = frame, Class = cls, EntryPending = true });
+            var outer = frame.Unit;
+            while (outer.Package != null) outer = outer.Package;
+            var cls = LoadUnit(outer);
+            lock (_gate) _stack.Add(new FrameInfo { Id = _nextId++, MethodId = cls.Methods.First(m => m.Code == frame.Unit).Id, Frame = frame, Class = cls, EntryPending = true });
         }
 
         void IPlsqlDebugHook.Statement(PlsqlFrame frame)
@@ -143,12 +145,13 @@ namespace OracleDb.Debugger
             {
                 if (_exitRequested) throw new PlsqlException(1013, "user requested cancel of current operation");
                 var fi = _stack.Last();
-                var loc = new Loc { Class = fi.Class.Id, Method = fi.Class.MethodId, Index = frame.Line };
+                var loc = new Loc { Class = fi.Class.Id, Method = fi.MethodId, Index = frame.Line };
                 string cls = ClassName(fi.Class.Signature);
                 if (fi.EntryPending)
                 {
                     fi.EntryPending = false;
-                    foreach (var r in Matching(EvMethodEntry, cls, loc)) { evs.Add((EvMethodEntry, r.Id, w => w.Id(ThreadId).Location(loc))); policy = Math.Max(policy, r.Policy); }
+                    // a subprogram of a package (or declared in a unit) also matches by CLASS.SUBPROGRAM
+                    foreach (var r in Matching(EvMethodEntry, cls, loc, method: frame.Unit.Package != null ? frame.Unit.Name : null)) { evs.Add((EvMethodEntry, r.Id, w => w.Id(ThreadId).Location(loc))); policy = Math.Max(policy, r.Policy); }
                 }
                 foreach (var r in Matching(EvSingleStep, cls, loc).Where(r => StepDone(r, fi)))
                 { evs.Add((EvSingleStep, r.Id, w => w.Id(ThreadId).Location(loc))); policy = Math.Max(policy, r.Policy); }
@@ -167,7 +170,7 @@ namespace OracleDb.Debugger
             lock (_gate)
             {
                 var fi = _stack.Last();
-                var loc = new Loc { Class = fi.Class.Id, Method = fi.Class.MethodId, Index = frame.Line };
+                var loc = new Loc { Class = fi.Class.Id, Method = fi.MethodId, Index = frame.Line };
                 var exType = TypeFor($"L$Oracle/Exception/ORA-{error.Code:D5};");
                 long exId = ObjectId(error);
                 foreach (var r in Matching(EvException, ClassName(fi.Class.Signature), loc, exType, error.Caught))
@@ -202,9 +205,12 @@ namespace OracleDb.Debugger
                 string sig = $"L$Oracle/{unit.Kind}/{unit.Schema ?? _schema}/{unit.Name};";
                 cls = _types.Values.FirstOrDefault(t => t.Unit == unit);
                 if (cls != null) return cls;
-                cls = new RefType { Id = _nextId++, Signature = sig, Unit = unit, MethodId = _nextId++ };
+                var code = new List<PlsqlUnit>();
+                void Add(PlsqlUnit u) { if (u.Kind != "PackageBody") code.Add(u); u.Subprograms.ForEach(Add); }
+                Add(unit);
+                cls = new RefType { Id = _nextId++, Signature = sig, Unit = unit, Methods = code.Select(c => (_nextId++, c)).ToList() };
                 _types[cls.Id] = cls;
-                foreach (var rt in unit.Types.Values) TypeFor(RecordSignature(unit, rt), rt);
+                foreach (var rt in code.Append(unit).SelectMany(c => c.Types.Values).Distinct()) TypeFor(RecordSignature(unit, rt), rt);
                 foreach (var r in Matching(EvClassPrepare, ClassName(sig), null, cls))
                 {
                     evs.Add((EvClassPrepare, r.Id, w => w.Id(ThreadId).B(TagClass).Id(cls.Id).S(sig).I(StatusPrepared)));
@@ -230,7 +236,7 @@ namespace OracleDb.Debugger
         }
 
         /// <summary>Requests of a kind whose modifiers let the event through (Count modifiers are consumed).</summary>
-        List<Request> Matching(byte kind, string cls, Loc loc, RefType type = null, bool caught = false)
+        List<Request> Matching(byte kind, string cls, Loc loc, RefType type = null, bool caught = false, string method = null)
         {
             var res = new List<Request>();
             foreach (var r in _requests.Where(r => r.Kind == kind).ToList())
@@ -242,7 +248,7 @@ namespace OracleDb.Debugger
                     {
                         ModThreadOnly => (long)v == ThreadId,
                         ModClassOnly => type != null ? (long)v == type.Id : loc != null && (long)v == loc.Class,
-                        ModClassMatch => cls != null && Like(cls, (string)v),
+                        ModClassMatch => cls != null && (Like(cls, (string)v) || (method != null && Like(cls + "." + method, (string)v))),
                         ModClassExclude => cls == null || !Like(cls, (string)v),
                         ModLocationOnly => loc != null && v is Loc l && l.Class == loc.Class && l.Method == loc.Method && l.Index == loc.Index,
                         ModExceptionOnly => v is (long ex, bool c, bool u) && (ex == 0 || (type != null && ex == type.Id)) && (caught ? c : u),
@@ -285,7 +291,11 @@ namespace OracleDb.Debugger
         };
 
         static string BuiltinSignature(PlsqlType t) => $"L$Oracle/Builtin/{t.Name};";
-        string RecordSignature(PlsqlUnit u, PlsqlType rt) => $"L$Oracle/Type/{u.Schema ?? _schema}/{u.Name}.{rt.Name};";
+        string RecordSignature(PlsqlUnit u, PlsqlType rt)
+        {
+            while (u.Package != null) u = u.Package;
+            return $"L$Oracle/Type/{u.Schema ?? _schema}/{u.Name}.{rt.Name};";
+        }
         string SignatureOf(PlsqlVariable v, PlsqlUnit u) => v.Type.IsComposite ? RecordSignature(u, v.Type) : BuiltinSignature(v.Type);
 
         /// <summary>The type of a signature: units loaded so far, record types, builtins, exceptions, strings.</summary>
@@ -336,9 +346,8 @@ namespace OracleDb.Debugger
             return id;
         }
 
-        RefType TypeOfObject(object o, out PlsqlUnit unit)
+        RefType TypeOfObject(object o)
         {
-            unit = null;
             switch (o)
             {
                 case string: return TypeFor("Ljava/lang/String;");
@@ -533,7 +542,8 @@ namespace OracleDb.Debugger
                     {
                         var t = Type(r); if (t == null) return ErrInvalidClass;
                         if (t.Unit == null) { w.I(0); return 0; }
-                        w.I(1).Id(t.MethodId).S(t.Unit.Name).S("()V").I(9);
+                        w.I(t.Methods.Count);
+                        foreach (var (mid, code) in t.Methods) w.Id(mid).S(code.Name).S("()V").I(9);
                         return 0;
                     }
                 case 0x206:
@@ -556,25 +566,25 @@ namespace OracleDb.Debugger
                 // Method
                 case 0x601:
                     {
-                        var t = Type(r); long m = r.Id();
-                        if (t?.Unit == null || m != t.MethodId) return ErrInvalidMethod;
+                        var code = Method(Type(r), r.Id());
+                        if (code == null) return ErrInvalidMethod;
                         var lines = new SortedSet<int>();
-                        Lines(t.Unit.Body.Body, lines);
-                        w.L(t.Unit.FirstLine).L(t.Unit.LastLine).I(lines.Count);
+                        Lines(code.Body.Body, lines);
+                        w.L(code.FirstLine).L(code.LastLine).I(lines.Count);
                         foreach (int l in lines) w.L(l).I(l);
                         return 0;
                     }
                 case 0x602: case 0x605:
                     {
-                        var t = Type(r); long m = r.Id();
-                        if (t?.Unit == null || m != t.MethodId) return ErrInvalidMethod;
-                        var vars = PlsqlRunner.CreateFrame(t.Unit).Variables;
-                        w.I(t.Unit.Params.Count).I(vars.Count);
+                        var code = Method(Type(r), r.Id());
+                        if (code == null) return ErrInvalidMethod;
+                        var vars = PlsqlRunner.CreateFrame(code).Variables;
+                        w.I(code.Params.Count).I(vars.Count);
                         foreach (var v in vars)
                         {
-                            w.L(0).S(v.Name).S(SignatureOf(v, t.Unit));
+                            w.L(0).S(v.Name).S(SignatureOf(v, code));
                             if (cmd == 5) w.S("");
-                            w.I(t.Unit.LastLine + 1).I(v.Slot);
+                            w.I(code.LastLine + 1).I(v.Slot);
                         }
                         return 0;
                     }
@@ -583,14 +593,14 @@ namespace OracleDb.Debugger
                 case 0x901:
                     {
                         if (!_objects.TryGetValue(r.Id(), out var o)) return ErrInvalidObject;
-                        var t = TypeOfObject(o, out _); if (t == null) return ErrInvalidObject;
+                        var t = TypeOfObject(o); if (t == null) return ErrInvalidObject;
                         w.B(t.Tag).Id(t.Id);
                         return 0;
                     }
                 case 0x902:
                     {
                         if (!_objects.TryGetValue(r.Id(), out var o)) return ErrInvalidObject;
-                        var t = TypeOfObject(o, out _);
+                        var t = TypeOfObject(o);
                         int n = r.I();
                         var fs = Enumerable.Range(0, n).Select(_ => r.Id()).Select(fid => t?.Fields.FirstOrDefault(f => f.Id == fid)).ToList();
                         if (fs.Any(f => f == null)) return ErrInvalidField;
@@ -601,7 +611,7 @@ namespace OracleDb.Debugger
                 case 0x903:
                     {
                         if (!_objects.TryGetValue(r.Id(), out var o) || o is not PlsqlVariable v) return ErrInvalidObject;
-                        var t = TypeOfObject(o, out _);
+                        var t = TypeOfObject(o);
                         int n = r.I();
                         for (int i = 0; i < n; i++)
                         {
@@ -633,7 +643,7 @@ namespace OracleDb.Debugger
                         var frames = Enumerable.Reverse(_stack).Skip(start).ToList();
                         if (len >= 0) frames = frames.Take(len).ToList();
                         w.I(frames.Count);
-                        foreach (var f in frames) w.Id(f.Id).Location(new Loc { Class = f.Class.Id, Method = f.Class.MethodId, Index = f.Frame.Line });
+                        foreach (var f in frames) w.Id(f.Id).Location(new Loc { Class = f.Class.Id, Method = f.MethodId, Index = f.Frame.Line });
                         return 0;
                     }
                 case 0xB07: w.I(_stack.Count); return 0;
@@ -703,6 +713,8 @@ namespace OracleDb.Debugger
         }
 
         RefType Type(Reader r) => _types.TryGetValue(r.Id(), out var t) ? t : null;
+
+        static PlsqlUnit Method(RefType t, long id) => t?.Methods?.FirstOrDefault(m => m.Id == id).Code;
 
         FrameInfo Frame(long id) => _stack.FirstOrDefault(f => f.Id == id);
 

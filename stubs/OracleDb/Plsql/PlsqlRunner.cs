@@ -118,9 +118,13 @@ namespace OracleDb.Plsql
         internal PlsqlException Error;                  // SQLERRM / SQLCODE inside a handler
         internal long RowCount;
 
+        public PlsqlFrame Globals;              // the package variables of a package subprogram
+        internal bool ReturnedValue;
+
         public PlsqlVariable Find(string name) =>
             Locals.LastOrDefault(v => v.Name.Equals(name, StringComparison.OrdinalIgnoreCase))
-            ?? Variables.FirstOrDefault(v => v.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+            ?? Variables.FirstOrDefault(v => v.Name.Equals(name, StringComparison.OrdinalIgnoreCase))
+            ?? Globals?.Find(name);
     }
 
     public sealed class PlsqlResult
@@ -139,6 +143,7 @@ namespace OracleDb.Plsql
         PlsqlResult _res;
         readonly Dictionary<string, PlsqlUnit> _units = new();
         readonly List<BlockStmt> _handlers = new();      // blocks with handlers being run
+        readonly Dictionary<PlsqlUnit, PlsqlFrame> _packages = new();
 
         sealed class ExitSignal : Exception { }
         sealed class ReturnSignal : Exception { }
@@ -154,7 +159,8 @@ namespace OracleDb.Plsql
         static readonly Dictionary<string, int> s_named = new(StringComparer.OrdinalIgnoreCase)
         {
             ["NO_DATA_FOUND"] = 1403, ["TOO_MANY_ROWS"] = 1422, ["ZERO_DIVIDE"] = 1476, ["VALUE_ERROR"] = 6502,
-            ["DUP_VAL_ON_INDEX"] = 1, ["INVALID_NUMBER"] = 1722,
+            ["DUP_VAL_ON_INDEX"] = 1, ["INVALID_NUMBER"] = 1722, ["CASE_NOT_FOUND"] = 6592, ["COLLECTION_IS_NULL"] = 6531,
+            ["SUBSCRIPT_OUTSIDE_LIMIT"] = 6532, ["SUBSCRIPT_BEYOND_COUNT"] = 6533,
         };
 
         public PlsqlRunner(IPlsqlSqlHost sql, IPlsqlDebugHook hook = null) { _sql = sql; _hook = hook; }
@@ -175,6 +181,7 @@ namespace OracleDb.Plsql
             frame ??= CreateFrame(unit);
             try
             {
+                if (unit.Package?.Kind == "PackageBody") frame.Globals = PackageState(unit.Package);
                 Call(frame, args);
                 foreach (var v in frame.Variables)
                     if (v.Decl != null && v.Decl.IsParam && v.Decl.Mode != ParamMode.In) _res.OutValues[v.Name] = v.Value;
@@ -195,9 +202,9 @@ namespace OracleDb.Plsql
                 {
                     try
                     {
-                        Init(frame, args);
                         frame.Line = unit.Body.Body.Count > 0 ? unit.Body.Body[0].Line : unit.Body.Line;
                         _hook?.Enter(frame);
+                        Init(frame, args);
                         CheckRestart(frame);
                         try { ExecBlock(unit.Body, frame); }
                         catch (ReturnSignal) { }
@@ -214,24 +221,59 @@ namespace OracleDb.Plsql
         {
             var dot = c.Name.LastIndexOf('.');
             if (dot > 0 && f.Find(c.Name[..dot]) is PlsqlVariable coll && coll.Type.IsCollection) { Method(coll, c.Name[(dot + 1)..], c.Args, f); return; }
-            string src = (_sql as IPlsqlUnitResolver)?.GetUnitSource(c.Name);
-            if (src == null) throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00201: identifier '{c.Name}' must be declared");
-            if (!_units.TryGetValue(src, out var unit)) _units[src] = unit = PlsqlUnit.Parse(src, f.Unit.Schema);
+            Invoke(Resolve(c.Name, f) ?? throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00201: identifier '{c.Name}' must be declared"), c.Name, c.Args, f);
+        }
+
+        /// <summary>The unit a name calls: a subprogram declared in the running unit (or beside it), a stored unit, a package subprogram; or null.</summary>
+        PlsqlUnit Resolve(string name, PlsqlFrame f)
+        {
+            for (var u = f.Unit; u != null; u = u.Package)
+                if (u.Subprograms.FirstOrDefault(x => x.Name == name || (u.Kind == "PackageBody" && u.Name + "." + x.Name == name)) is PlsqlUnit local) return local;
+            string src = (_sql as IPlsqlUnitResolver)?.GetUnitSource(name);
+            if (src == null) return null;
+            if (!_units.TryGetValue(src, out var unit)) _units[src] = unit = PlsqlUnit.Parse(src);
+            string last = name[(name.LastIndexOf('.') + 1)..];
+            return unit.Kind != "PackageBody" ? unit
+                : unit.Subprograms.FirstOrDefault(x => x.Name == last) ?? throw new PlsqlException(6550, $"PLS-00302: component '{last}' must be declared");
+        }
+
+        /// <summary>Runs a called unit in its own frame; OUT arguments are copied back. Returns the frame.</summary>
+        PlsqlFrame Invoke(PlsqlUnit unit, string name, List<string> callArgs, PlsqlFrame f)
+        {
+            unit.Schema ??= f.Unit.Schema;
             var frame = CreateFrame(unit);
             frame.Caller = f;
+            if (unit.Package?.Kind == "PackageBody") frame.Globals = PackageState(unit.Package);
+            else if (unit.Package != null)
+            {
+                // a local subprogram sees the variables of the running frame of the unit it is declared in
+                for (var g = f; g != null; g = g.Globals ?? g.Caller)
+                    if (g.Unit == unit.Package) { frame.Globals = g; break; }
+            }
             var args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             var outs = new List<(PlsqlVariable Target, string Param)>();
-            for (int i = 0; i < c.Args.Count; i++)
+            for (int i = 0; i < callArgs.Count; i++)
             {
-                var m = System.Text.RegularExpressions.Regex.Match(c.Args[i], @"^\s*(\w+)\s*=>(.*)$", System.Text.RegularExpressions.RegexOptions.Singleline);
+                var m = System.Text.RegularExpressions.Regex.Match(callArgs[i], @"^\s*(\w+)\s*=>(.*)$", System.Text.RegularExpressions.RegexOptions.Singleline);
                 var p = m.Success ? unit.Params.FirstOrDefault(x => x.Name.Equals(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase)) : i < unit.Params.Count ? unit.Params[i] : null;
-                if (p == null) throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00306: wrong number or types of arguments in call to '{c.Name}'");
-                string expr = m.Success ? m.Groups[2].Value : c.Args[i];
+                if (p == null) throw new PlsqlException(6550, $"PLS-00306: wrong number or types of arguments in call to '{name}'");
+                string expr = m.Success ? m.Groups[2].Value : callArgs[i];
                 if (p.Mode != ParamMode.In) outs.Add((Target(expr.Trim(), f), p.Name));
                 if (p.Mode != ParamMode.Out) args[p.Name] = Eval(expr, f);
             }
             Call(frame, args);
             foreach (var (target, param) in outs) target.Assign(frame.Find(param).Value);
+            return frame;
+        }
+
+        /// <summary>A stored function called in an expression: its RETURN value.</summary>
+        object CallFunction(PlsqlUnit unit, string name, List<string> args, PlsqlFrame f)
+        {
+            if (unit.ReturnType == null) throw new PlsqlException(6550, $"PLS-00222: no function with name '{name}' exists in this scope");
+            var callee = Invoke(unit, name, args, f);
+            var ret = callee.Find("_return");
+            if (ret.Value == null && !callee.ReturnedValue) throw new PlsqlException(6503, "PL/SQL: Function returned without value");
+            return ret.Value;
         }
 
         void Init(PlsqlFrame f, IDictionary<string, object> args)
@@ -293,11 +335,12 @@ namespace OracleDb.Plsql
                     foreach (var (cond, body) in i.Branches)
                         if (Cond(cond, f)) { ExecStmts(body, f); return; }
                     if (i.Else != null) ExecStmts(i.Else, f);
+                    else if (i.IsCase) throw new PlsqlException(6592, "CASE not found while executing CASE statement") { Name = "CASE_NOT_FOUND" };
                     break;
                 case LoopStmt l: Loop(l, f); break;
                 case ExitStmt x: if (x.When == null || Cond(x.When, f)) throw new ExitSignal(); break;
                 case ReturnStmt r:
-                    if (r.Expr != null) (f.Find("_return") ?? throw new PlsqlException(6550, "PLS-00372: RETURN with a value in a procedure")).Assign(Eval(r.Expr, f));
+                    if (r.Expr != null) { (f.Find("_return") ?? throw new PlsqlException(6550, "PLS-00372: RETURN with a value in a procedure")).Assign(Eval(r.Expr, f)); f.ReturnedValue = true; }
                     throw new ReturnSignal();
                 case RaiseStmt r:
                     if (r.Code != null)
@@ -307,6 +350,7 @@ namespace OracleDb.Plsql
                     }
                     if (r.Name == null) throw f.Error != null ? new PlsqlException(f.Error.Code, f.Error.Message[11..]) { Name = f.Error.Name } : new PlsqlException(6550, "PLS-00367: a RAISE statement with no exception name must be inside an exception handler");
                     throw s_named.TryGetValue(r.Name, out int c) ? new PlsqlException(c, r.Name.ToLowerInvariant().Replace('_', ' ')) { Name = r.Name }
+                        : f.Unit.ExceptionCodes.TryGetValue(r.Name, out int uc) ? new PlsqlException(uc, "user-defined exception") { Name = r.Name }
                         : new PlsqlException(6510, "PL/SQL: unhandled user-defined exception") { Name = r.Name };
                 case SqlStmt q: Sql(q, f); break;
                 case CallStmt call: CallUnit(call, f); break;
@@ -315,7 +359,7 @@ namespace OracleDb.Plsql
         }
 
         static (List<string> Names, List<Stmt> Body) Handler(BlockStmt b, PlsqlException e) =>
-            b.Handlers.FirstOrDefault(x => x.Names.Any(n => n == "OTHERS" || n == e.Name || (s_named.TryGetValue(n, out int c) && c == e.Code)));
+            b.Handlers.FirstOrDefault(x => x.Names.Any(n => n == "OTHERS" || n == e.Name || (s_named.TryGetValue(n, out int c) && c == e.Code) || (b.Codes.TryGetValue(n, out int u) && u == e.Code)));
 
         void ExecBlock(BlockStmt b, PlsqlFrame f)
         {
@@ -358,7 +402,7 @@ namespace OracleDb.Plsql
         void Sql(SqlStmt q, PlsqlFrame f)
         {
             var binds = new Dictionary<string, object>();
-            string sql = Bind(q.Sql, f, binds);
+            string sql = Bind(q.Sql, f, binds, false);
             if (q.Into == null) { f.RowCount = _sql.Execute(sql, binds); return; }
             var rows = _sql.Query(sql, binds);
             if (rows.Count == 0) throw new PlsqlException(1403, "no data found") { Name = "NO_DATA_FOUND" };
@@ -368,6 +412,18 @@ namespace OracleDb.Plsql
             if (targets.Count == 1 && targets[0].Fields != null) targets = targets[0].Fields;
             for (int i = 0; i < targets.Count && i < rows[0].Length; i++) targets[i].Assign(rows[0][i]);
             f.RowCount = 1;
+        }
+
+        /// <summary>The variables of a package, set up at its first use in the run.</summary>
+        PlsqlFrame PackageState(PlsqlUnit package)
+        {
+            if (package == null) return null;
+            if (!_packages.TryGetValue(package, out var g))
+            {
+                _packages[package] = g = CreateFrame(package);
+                Init(g, new Dictionary<string, object>());
+            }
+            return g;
         }
 
         /// <summary>A collection from a constructor TYPE(a, b, ...) or another collection variable.</summary>
@@ -445,7 +501,7 @@ namespace OracleDb.Plsql
         }
 
         /// <summary>Replaces the variables of an expression or statement by :bN binds.</summary>
-        string Bind(string text, PlsqlFrame f, Dictionary<string, object> binds)
+        string Bind(string text, PlsqlFrame f, Dictionary<string, object> binds, bool plsql = true)
         {
             var toks = PlsqlLexer.Tokenize(text);
             var sb = new StringBuilder();
@@ -475,8 +531,9 @@ namespace OracleDb.Plsql
                 else if (v != null && !v.Type.IsComposite && !(i + 1 < toks.Count && toks[i + 1].Is("("))) value = v.Value;
                 else if (t.Is("TRUE") || t.Is("FALSE")) value = t.Is("TRUE");
                 else if (t.Is("SQLERRM")) value = f.Error?.Message ?? "ORA-0000: normal, successful completion";
-                else if (t.Is("SQLCODE")) value = f.Error == null ? 0L : (f.Error.Code >= 20000 ? -(long)f.Error.Code : f.Error.Code == 1403 ? 100L : -(long)f.Error.Code);
+                else if (t.Is("SQLCODE")) value = f.Error == null ? 0L : f.Error.Code == 1403 ? 100L : f.Error.Code == 6510 ? 1L : -(long)f.Error.Code;
                 else if (t.Is("SQL") && i + 2 < toks.Count && toks[i + 1].Is("%") && toks[i + 2].Is("ROWCOUNT")) { value = f.RowCount; last = i + 2; }
+                else if (plsql && v == null && Function(toks, i, text, f, out value, out last)) { }
                 else hit = false;
                 if (!hit) continue;
                 string name = "b" + binds.Count;
@@ -486,6 +543,37 @@ namespace OracleDb.Plsql
                 i = last;
             }
             return sb.Append(text, pos, text.Length - pos).ToString();
+        }
+
+        /// <summary>A call of a stored function (NAME(args), PKG.NAME(args) or PKG.NAME) at token i of an expression.</summary>
+        bool Function(List<Tok> toks, int i, string text, PlsqlFrame f, out object value, out int last)
+        {
+            value = null; last = i;
+            int k = i;
+            while (k + 2 < toks.Count && toks[k + 1].Is(".") && toks[k + 2].Kind == TokKind.Word) k += 2;
+            bool call = k + 1 < toks.Count && toks[k + 1].Is("(");
+            if (!call && k == i) return false;
+            string name = string.Concat(toks.Skip(i).Take(k - i + 1).Select(x => x.Text)).ToUpperInvariant();
+            var unit = Resolve(name, f);
+            if (unit == null) return false;
+            var args = new List<string>();
+            last = k;
+            if (call)
+            {
+                int depth = 0, a = toks[k + 1].End;
+                for (last = k + 1; last < toks.Count; last++)
+                {
+                    if (toks[last].Is("(")) depth++;
+                    else if ((toks[last].Is(")") && --depth == 0) || (toks[last].Is(",") && depth == 1))
+                    {
+                        if (toks[last].Start > a) args.Add(text[a..toks[last].Start]);
+                        a = toks[last].End;
+                        if (depth == 0) break;
+                    }
+                }
+            }
+            value = CallFunction(unit, name, args, f);
+            return true;
         }
 
         /// <summary>Text of a value as PL/SQL's TO_CHAR gives it.</summary>
