@@ -69,6 +69,8 @@ namespace Tests.LanguageServer
                 .SelectMany(b => b.MessageList).OfType<ScriptExecutionDataEventParams>();
         }
 
+        private static string StartDirectory;
+
         private static (OracleSQLPlusIntegrator, RecordingClient) Start()
         {
             string stubs = AppContext.BaseDirectory;
@@ -82,6 +84,7 @@ namespace Tests.LanguageServer
             Directory.CreateDirectory(Path.Combine(tnsAdmin, "SampleDb"));
             File.Copy(Path.Combine(stubs, "SampleDb", "HR.sql"), Path.Combine(tnsAdmin, "SampleDb", "HR.sql"));
 
+            StartDirectory = tnsAdmin;
             var provider = new OracleManagedCoreDataAccessDbProvider();
             DbConnection connection = provider.CreateDbProviderConnection($"Data Source=HRDB;User Id=hr;Password=hr;TNS_ADMIN={tnsAdmin}", tnsAdmin, null);
             connection.Open();
@@ -224,6 +227,33 @@ namespace Tests.LanguageServer
             List<string> messages = client.Messages.ToList();
             Assert.Equal("         N\n----------\n        42", messages[1].Replace("\r", ""));
             Assert.Equal("SP2-0552: Bind variable \"NOTHERE\" not declared.", messages[2]);
+        }
+
+        [Fact]
+        public void AtRunsAFileWithArgumentsAndSpoolWritesTheOutput()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            File.WriteAllText(Path.Combine(StartDirectory, "second.sql"), "prompt in second &1\nselect last_name from employees where employee_id = &1;\n");
+            integrator.ExecuteScript("spool out.txt\n@second 100\nspool off\nprompt after", ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Equal(new[] { "in second 100", "after" }, client.Messages);
+            Assert.Equal("King", client.Data.Single().QueryResult.Rows.Single().First().Value);
+            string spooled = File.ReadAllText(Path.Combine(StartDirectory, "out.txt"));
+            Assert.Contains("in second 100", spooled);
+            Assert.Contains("King", spooled);
+            Assert.DoesNotContain("after", spooled);
+        }
+
+        [Fact]
+        public void AcceptAsksTheClientAndDefinesTheAnswer()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            client.Answer = "Seattle";
+            integrator.ExecuteScript("accept city char prompt 'City? '\nprompt &city", ScriptExecutionRequestSource.ScriptExecution);
+
+            var asked = (UserInputParams)client.Events.Single(e => e.method == "script/userinputRequired").parameters;
+            Assert.Equal("City? ", asked.inputVariables[0].PromptText);
+            Assert.Equal(new[] { "Seattle" }, client.Messages);
         }
     }
 }

@@ -23,6 +23,12 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                 case OracleSQLPlusStmtSubType.G_S_WHENEVER: logic = new OracleSQLPlusWheneverCommand(); break;
                 case OracleSQLPlusStmtSubType.G_S_VARIABLE: logic = new OracleSQLPlusVariableCommand(); break;
                 case OracleSQLPlusStmtSubType.G_S_PRINT: logic = new OracleSQLPlusPrintCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_AT:
+                case OracleSQLPlusStmtSubType.G_S_ATNESTED:
+                case OracleSQLPlusStmtSubType.G_S_START: logic = new OracleSQLPlusStartCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_SPOOL: logic = new OracleSQLPlusSpoolCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_ACCEPT: logic = new OracleSQLPlusAcceptCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_DISCONNECT: logic = new OracleSQLPlusDisconnectCommand(); break;
                 default:
                     if (command.StmtSubType == OracleSQLPlusStmtSubType.G_S_SET || command.StmtSubType.ToString().StartsWith("G_S_SET_"))
                     {

@@ -107,6 +107,9 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         /// <summary>what WHENEVER SQLERROR set; null goes on</summary>
         public IErrorHandlingCommand SqlErrorHandler { get; set; }
 
+        /// <summary>the file SPOOL copies the output to; null when not spooling</summary>
+        public string SpoolFile { get; set; }
+
         /// <summary>what WHENEVER OSERROR set</summary>
         public IErrorHandlingCommand OsErrorHandler { get; set; }
 
@@ -467,6 +470,10 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         /// </summary>
         internal void WriteToOutputWindow(OracleSQLPlusISQLCommand command, string output, bool statement, bool cancelMessage, bool outputWindow)
         {
+            if (SpoolFile != null)
+            {
+                File.AppendAllText(SpoolFile, output + Environment.NewLine);
+            }
             var queryOutput = new OracleSQLPlusIntegrator.QueryOutput(command, statement, cancelMessage) { Output = output };
             if (outputWindow)
             {
@@ -501,7 +508,11 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
             List<ZalraNia.ManagedSqlPlus.Support.ColumnMetadata> columns = textResult.GetColumnsFromReader(reader, Provider, false, this);
             string header = OracleUILTextQueryResult.GetHeader(columns, this);
             string rowFormat = OracleUILTextQueryResult.GetDataRecordFormat(columns, SET_LINE_SIZE.LINE_SIZE, SET_COLSEP.Seprator, SET_UNDERLINE.SpecialCharacter, SET_MARKUP.PrintInHTMLFormat);
-            QueryResultsManager.AddQueryAndResults(command.LinkQueryInfo, reader, SET_LONG.Value, header, rowFormat, Provider, SET_NULL.NullText);
+            string resultId = QueryResultsManager.AddQueryAndResults(command.LinkQueryInfo, reader, SET_LONG.Value, header, rowFormat, Provider, SET_NULL.NullText);
+            if (SpoolFile != null)
+            {
+                QueryResultsManager.SaveQueryResultAsync(command.LinkQueryInfo.Id, resultId, SpoolFile).Wait();
+            }
             ScriptExecutionDataEventParams data = QueryResultsManager.PrepareDataResultsMessage(command.LinkQueryInfo).Result;
             if (data != null)
             {

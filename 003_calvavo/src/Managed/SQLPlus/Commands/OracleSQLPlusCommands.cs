@@ -269,3 +269,125 @@ namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
         }
     }
 }
+
+namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
+{
+    /// <summary>
+    /// @file, @@file and STA[RT] file [arg ...]: runs a script file (.sql when no extension is given);
+    /// @@ looks beside the running script, @ and START in the start directory; the arguments are DEFINE'd as 1, 2, ...
+    /// </summary>
+    internal class OracleSQLPlusStartCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string text = OracleSQLPlusHelper.RemoveContinuationChar(iSQLCommand.ModifiedSQL).Trim().TrimEnd(';');
+            text = iSQLCommand.StmtSubType == OracleSQLPlusStmtSubType.G_S_START ? OracleSQLPlusCommandText.Arguments(iSQLCommand) : text.TrimStart('@');
+            MatchCollection words = Regex.Matches(text, @"""[^""]*""|'[^']*'|\S+");
+            if (words.Count == 0)
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, "SP2-1506: START, @ or @@ command has no arguments");
+            }
+            string file = OracleSQLPlusHelper.RemoveQuotesFromStringIfQuoted(words[0].Value);
+            if (!System.IO.Path.HasExtension(file))
+            {
+                file += ".sql";
+            }
+            string directory = sQLPLUSSession.BaseDirectory;
+            string running = (iSQLCommand as OracleSQLPlusSQLCommand)?.ScriptPath;
+            if (iSQLCommand.StmtSubType == OracleSQLPlusStmtSubType.G_S_ATNESTED && !string.IsNullOrEmpty(running))
+            {
+                directory = System.IO.Path.GetDirectoryName(running.StartsWith("file:") ? ZalraNia.Utilities.PathUtils.SimplifyFileURItoPath(running).LocalFilePath : running);
+            }
+            string path = System.IO.Path.GetFullPath(file, directory ?? System.IO.Directory.GetCurrentDirectory());
+            if (!System.IO.File.Exists(path))
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, string.Format("SP2-0310: unable to open file \"{0}\"", file));
+            }
+            for (int i = 1; i < words.Count; i++)
+            {
+                sQLPLUSSession.Define(i.ToString(), OracleSQLPlusHelper.RemoveQuotesFromStringIfQuoted(words[i].Value));
+            }
+            sQLPLUSSession.ExecuteScript(path, ScriptSourceType.File, ZalraNia.Services.ScriptExecutionService.Contracts.ScriptExecutionRequestSource.ScriptExecution);
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+
+    /// <summary>SPO[OL] [file [CRE[ATE]|REP[LACE]|APP[END]] | OFF | OUT]: copies the output of the run to a file.</summary>
+    internal class OracleSQLPlusSpoolCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string[] words = OracleSQLPlusCommandText.Arguments(iSQLCommand).TrimEnd(';').Split(OracleSQLPlusConstants.SEPRATOR_CHARS, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+            {
+                sQLPLUSSession.WriteToOutputWindow(iSQLCommand, sQLPLUSSession.SpoolFile == null ? "not spooling currently" : "currently spooling to " + sQLPLUSSession.SpoolFile, false, false, false);
+            }
+            else if (words[0].Equals("OFF", StringComparison.OrdinalIgnoreCase) || words[0].Equals("OUT", StringComparison.OrdinalIgnoreCase))
+            {
+                sQLPLUSSession.SpoolFile = null;
+            }
+            else
+            {
+                string file = OracleSQLPlusHelper.RemoveQuotesFromStringIfQuoted(words[0]);
+                string path = System.IO.Path.GetFullPath(System.IO.Path.HasExtension(file) ? file : file + ".lst", sQLPLUSSession.BaseDirectory ?? System.IO.Directory.GetCurrentDirectory());
+                bool append = words.Length > 1 && words[1].StartsWith("APP", StringComparison.OrdinalIgnoreCase);
+                if (!append)
+                {
+                    System.IO.File.WriteAllText(path, string.Empty);
+                }
+                sQLPLUSSession.SpoolFile = path;
+            }
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+
+    /// <summary>
+    /// ACC[EPT] variable [NUM[BER]|CHAR|DATE|BINARY_FLOAT|BINARY_DOUBLE] [DEF[AULT] default] [PROMPT text|NOPR[OMPT]] [HIDE]:
+    /// asks the client for a value and DEFINEs it.
+    /// </summary>
+    internal class OracleSQLPlusAcceptCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string args = OracleSQLPlusCommandText.Arguments(iSQLCommand);
+            Match match = Regex.Match(args, @"^(?<name>\w+)(\s+(?<type>NUM(BER)?|CHAR|DATE|BINARY_FLOAT|BINARY_DOUBLE)\b)?(\s+FOR(MAT)?\s+(?<format>\S+))?(\s+DEF(AULT)?\s+(?<default>'[^']*'|""[^""]*""|\S+))?(\s+(PROMPT\s+(?<prompt>'[^']*'|""[^""]*""|\S+)|NOPR(OMPT)?))?(\s+(?<hide>HIDE))?\s*$",
+                RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (!match.Success)
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, "SP2-0003: Ill-formed ACCEPT command starting as " + args);
+            }
+            string type = match.Groups["type"].Success ? match.Groups["type"].Value.ToUpperInvariant() : "CHAR";
+            var eventArgs = new OracleSQLPlusVariableUserInputEventArg { Command = iSQLCommand };
+            eventArgs.InputVariable.Name = match.Groups["name"].Value;
+            eventArgs.InputVariable.DataType = type.StartsWith("NUM") ? "NUMBER" : type;
+            eventArgs.InputVariable.PromptText = OracleSQLPlusHelper.RemoveQuotesFromStringIfQuoted(match.Groups["prompt"].Value);
+            eventArgs.InputVariable.IsPassword = match.Groups["hide"].Success;
+            eventArgs.InputVariable.Value = OracleSQLPlusHelper.RemoveQuotesFromStringIfQuoted(match.Groups["default"].Value);
+            string value = sQLPLUSSession.UIService.DoOperation<string, OracleSQLPlusVariableUserInputEventArg>(OracleSQLPlusOperationNames.PromptForUserInput, eventArgs, true);
+            if (string.IsNullOrEmpty(value) && match.Groups["default"].Success)
+            {
+                value = OracleSQLPlusHelper.RemoveQuotesFromStringIfQuoted(match.Groups["default"].Value);
+            }
+            Tuple<bool, string> valid = OracleSQLPlusSubstitutionVariable.Validate(value, OracleSQLPlusSubstitutionVariable.GetDotNetType(eventArgs.InputVariable.DataType), eventArgs.InputVariable.DataType);
+            if (!valid.Item1)
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, valid.Item2);
+            }
+            sQLPLUSSession.Define(match.Groups["name"].Value, value ?? string.Empty);
+            sQLPLUSSession.GetDefine(match.Groups["name"].Value).SQLPlusDataType = eventArgs.InputVariable.DataType;
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+
+    /// <summary>DISC[ONNECT]: commits and closes the session's connection.</summary>
+    internal class OracleSQLPlusDisconnectCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            sQLPLUSSession.CommitChanges();
+            sQLPLUSSession.CloseConnection();
+            sQLPLUSSession.WriteToOutputWindow(iSQLCommand, "Disconnected.", false, false, false);
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+}
