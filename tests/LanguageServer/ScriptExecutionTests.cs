@@ -255,5 +255,18 @@ namespace Tests.LanguageServer
             Assert.Equal("City? ", asked.inputVariables[0].PromptText);
             Assert.Equal(new[] { "Seattle" }, client.Messages);
         }
+
+        [Fact]
+        public void DisconnectThenConnectGivesTheScriptANewConnection()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("disconnect\nselect 1 from dual;\nconnect hr/hr@HRDB\nselect user from dual;", ScriptExecutionRequestSource.ScriptExecution);
+
+            List<string> messages = client.Messages.ToList();
+            Assert.Equal("Disconnected.", messages[0]);
+            Assert.Equal("SP2-0640: Not connected", messages[1]);
+            Assert.Equal("Connected.", messages[2]);
+            Assert.Equal("HR", client.Data.Single().QueryResult.Rows.Single().First().Value);
+        }
     }
 }

@@ -300,6 +300,8 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
 
         internal void InitializeConnection(string connectionString, string tnsAdmin, string walletLocation, OracleSQLPlusISQLCommand command, string edition)
         {
+            tnsAdmin = string.IsNullOrEmpty(tnsAdmin) ? TnsAdmin : tnsAdmin;
+            walletLocation = string.IsNullOrEmpty(walletLocation) ? WalletLocation : walletLocation;
             DbConnection connection = Provider.CreateDbProviderConnection(connectionString, tnsAdmin, walletLocation);
             connection.Open();
             UilConn = connection;
