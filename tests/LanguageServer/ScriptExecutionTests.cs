@@ -268,5 +268,16 @@ namespace Tests.LanguageServer
             Assert.Equal("Connected.", messages[2]);
             Assert.Equal("HR", client.Data.Single().QueryResult.Rows.Single().First().Value);
         }
+
+        [Fact]
+        public void ComputeKeepsItsSpecificationsAndReportsAMissingOn()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("compute sum label total of salary on department_id\ncompute\ncompute avg of salary", ScriptExecutionRequestSource.ScriptExecution);
+
+            List<string> messages = client.Messages.ToList();
+            Assert.Equal("COMPUTE sum LABEL total OF salary ON department_id", messages[0].Trim());
+            Assert.StartsWith("SP2-0085", messages[1]);
+        }
     }
 }

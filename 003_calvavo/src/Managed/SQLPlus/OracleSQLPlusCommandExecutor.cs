@@ -30,6 +30,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                 case OracleSQLPlusStmtSubType.G_S_ACCEPT: logic = new OracleSQLPlusAcceptCommand(); break;
                 case OracleSQLPlusStmtSubType.G_S_DISCONNECT: logic = new OracleSQLPlusDisconnectCommand(); break;
                 case OracleSQLPlusStmtSubType.G_S_CONNECT: logic = new OracleSQLPlusConnectCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_COMPUTE: logic = new OracleSQLPlusComputeCommand(); break;
                 default:
                     if (command.StmtSubType == OracleSQLPlusStmtSubType.G_S_SET || command.StmtSubType.ToString().StartsWith("G_S_SET_"))
                     {

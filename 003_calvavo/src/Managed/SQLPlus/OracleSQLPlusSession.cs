@@ -140,6 +140,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         public OracleSQLPlusSetTextCommand SET_INSTANCE { get; } = new OracleSQLPlusSetTextCommand("INSTANCE", "LOCAL");
         public OracleSQLPlusSetTextCommand SET_WORKSHEETNAME { get; } = new OracleSQLPlusSetTextCommand("WORKSHEETNAME", string.Empty);
         public OracleSQLPlusSetBooleanCommand SET_SERVEROUTPUT { get; } = new OracleSQLPlusSetBooleanCommand("SERVEROUTPUT", true);
+        public OracleSQLPlusComputeCommand COMPUTE { get; } = new OracleSQLPlusComputeCommand();
 
         /// <summary>The SET option a parsed SET command changes, null for options the session does not keep.</summary>
         internal OracleSQLPlusSetCommand GetSetOption(OracleSQLPlusStmtSubType subType)
