@@ -279,5 +279,28 @@ namespace Tests.LanguageServer
             Assert.Equal("COMPUTE sum LABEL total OF salary ON department_id", messages[0].Trim());
             Assert.StartsWith("SP2-0085", messages[1]);
         }
+
+        [Fact]
+        public void SetOptionsShapeFeedbackAndTextResultsAndListShowsTheBuffer()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript(string.Join("\n",
+                "set feedback off",
+                "insert into departments values (70, 'Ops', null);",
+                "set feedback on",
+                "set colsep | heading off null (none)",
+                "select department_id, location from departments",
+                " where department_id = 70;",
+                ";"), ScriptExecutionRequestSource.ScriptExecution);
+
+            List<string> messages = client.Messages.ToList();
+            Assert.Equal("  1  select department_id, location from departments\n  2*  where department_id = 70", messages.Single().Replace("\r", ""));
+            ScriptExecutionDataEventParams data = client.Data.Single();
+            string text = client.Queries.SaveQueryResultAsync(new SaveQueryResultRequestParams
+            {
+                OwnerUri = data.OwnerUri, ExecutionId = data.ExecutionId, QueryId = data.QueryId, QueryResultId = data.QueryResultId, SaveType = SaveType.All, FileFormat = FileFormat.Text
+            }).Result;
+            Assert.Matches(@"^\s+70\|\(none\)", text.Replace("\r", ""));
+        }
     }
 }

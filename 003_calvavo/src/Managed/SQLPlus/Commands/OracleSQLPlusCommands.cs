@@ -391,3 +391,31 @@ namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
         }
     }
 }
+
+namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
+{
+    /// <summary>L[IST] and a line with only the SQL terminator: lists the SQL buffer, the last line marked with *.</summary>
+    internal class OracleSQLPlusListCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            OracleSQLPlusSQLCommand last = sQLPLUSSession.LastSqlCommand;
+            if (last == null)
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, "SP2-0223: No lines in SQL buffer.");
+            }
+            string[] lines = OracleSQLPlusHelper.SplitTextOnNewLine(last.ModifiedSQL.TrimEnd(), false, true);
+            var text = new StringBuilder();
+            for (int i = 0; i < lines.Length; i++)
+            {
+                text.Append(string.Format("{0,3}{1} {2}", i + 1, i == lines.Length - 1 ? "*" : " ", lines[i]));
+                if (i < lines.Length - 1)
+                {
+                    text.AppendLine();
+                }
+            }
+            sQLPLUSSession.WriteToOutputWindow(iSQLCommand, text.ToString(), false, false, false);
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+}
