@@ -302,5 +302,15 @@ namespace Tests.LanguageServer
             }).Result;
             Assert.Matches(@"^\s+70\|\(none\)", text.Replace("\r", ""));
         }
+
+        [Fact]
+        public void CmdsepLinesPrefixedLinesAndUnknownCommands()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("set cmdsep on\nprompt a; prompt b\nselect 1\n#prompt now\nfrom dual;\nfoo bar\nprompt end", ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Equal(new[] { "a", "b", "now", "SP2-0734: unknown command beginning \"foo bar...\" - rest of line ignored.", "end" }, client.Messages);
+            Assert.Single(client.Data);
+        }
     }
 }
