@@ -12,9 +12,31 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         internal static OracleSQLPlusISQLPlusCommand GetSQLPlusCommand(OracleSQLPlusISQLCommand command)
         {
             OracleSQLPlusISQLPlusCommand logic = null;
-            if (command.StmtSubType == OracleSQLPlusStmtSubType.G_S_SET || command.StmtSubType.ToString().StartsWith("G_S_SET_"))
+            switch (command.StmtSubType)
             {
-                logic = new OracleSQLPlusSetOptionsCommand();
+                case OracleSQLPlusStmtSubType.G_S_PROMPT: logic = new OracleSQLPlusPromptCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_DEFINE: logic = new OracleSQLPlusDefineCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_UNDEFINE: logic = new OracleSQLPlusUndefineCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_EXECUTE: logic = new OracleSQLPlusExecuteCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_RUN: logic = new OracleSQLPlusRunCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_EXIT: logic = new OracleSQLPlusExitCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_WHENEVER: logic = new OracleSQLPlusWheneverCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_VARIABLE: logic = new OracleSQLPlusVariableCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_PRINT: logic = new OracleSQLPlusPrintCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_AT:
+                case OracleSQLPlusStmtSubType.G_S_ATNESTED:
+                case OracleSQLPlusStmtSubType.G_S_START: logic = new OracleSQLPlusStartCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_SPOOL: logic = new OracleSQLPlusSpoolCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_ACCEPT: logic = new OracleSQLPlusAcceptCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_DISCONNECT: logic = new OracleSQLPlusDisconnectCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_CONNECT: logic = new OracleSQLPlusConnectCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_COMPUTE: logic = new OracleSQLPlusComputeCommand(); break;
+                default:
+                    if (command.StmtSubType == OracleSQLPlusStmtSubType.G_S_SET || command.StmtSubType.ToString().StartsWith("G_S_SET_"))
+                    {
+                        logic = new OracleSQLPlusSetOptionsCommand();
+                    }
+                    break;
             }
             logic?.SetInternalCommand(command);
             return logic;

@@ -101,6 +101,18 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
 
         public bool CancelScriptExecution { get; private set; }
 
+        /// <summary>the last SQL statement or PL/SQL block run: the SQL buffer / and RUN run again</summary>
+        public OracleSQLPlusSQLCommand LastSqlCommand { get; private set; }
+
+        /// <summary>what WHENEVER SQLERROR set; null goes on</summary>
+        public IErrorHandlingCommand SqlErrorHandler { get; set; }
+
+        /// <summary>the file SPOOL copies the output to; null when not spooling</summary>
+        public string SpoolFile { get; set; }
+
+        /// <summary>what WHENEVER OSERROR set</summary>
+        public IErrorHandlingCommand OsErrorHandler { get; set; }
+
         public bool IsCompleted { get; private set; } = true;
 
         public bool IsAborting => m_aborting;
@@ -128,6 +140,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         public OracleSQLPlusSetTextCommand SET_INSTANCE { get; } = new OracleSQLPlusSetTextCommand("INSTANCE", "LOCAL");
         public OracleSQLPlusSetTextCommand SET_WORKSHEETNAME { get; } = new OracleSQLPlusSetTextCommand("WORKSHEETNAME", string.Empty);
         public OracleSQLPlusSetBooleanCommand SET_SERVEROUTPUT { get; } = new OracleSQLPlusSetBooleanCommand("SERVEROUTPUT", true);
+        public OracleSQLPlusComputeCommand COMPUTE { get; } = new OracleSQLPlusComputeCommand();
 
         /// <summary>The SET option a parsed SET command changes, null for options the session does not keep.</summary>
         internal OracleSQLPlusSetCommand GetSetOption(OracleSQLPlusStmtSubType subType)
@@ -288,6 +301,8 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
 
         internal void InitializeConnection(string connectionString, string tnsAdmin, string walletLocation, OracleSQLPlusISQLCommand command, string edition)
         {
+            tnsAdmin = string.IsNullOrEmpty(tnsAdmin) ? TnsAdmin : tnsAdmin;
+            walletLocation = string.IsNullOrEmpty(walletLocation) ? WalletLocation : walletLocation;
             DbConnection connection = Provider.CreateDbProviderConnection(connectionString, tnsAdmin, walletLocation);
             connection.Open();
             UilConn = connection;
@@ -312,6 +327,18 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                 {
                     commit.CommandText = "COMMIT";
                     commit.ExecuteNonQuery();
+                }
+            }
+        }
+
+        internal void RollbackChanges()
+        {
+            if (UilConn != null && UilConn.State == ConnectionState.Open)
+            {
+                using (DbCommand rollback = UilConn.CreateCommand())
+                {
+                    rollback.CommandText = "ROLLBACK";
+                    rollback.ExecuteNonQuery();
                 }
             }
         }
@@ -387,6 +414,10 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                 command.PreExecute(this);
                 if (command.CanExecute && !CancelScriptExecution)
                 {
+                    if (command.StmtType == OracleSQLPlusStmtType.G_C_SQL || command.StmtType == OracleSQLPlusStmtType.G_C_PLSQL)
+                    {
+                        LastSqlCommand = command as OracleSQLPlusSQLCommand;
+                    }
                     OracleSQLPlusIResultContainer result = command.Execute(this);
                     if (result != null)
                     {
@@ -400,6 +431,10 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                 Logger.Log(e);
                 command.Type = ScriptExecutionMessageType.Error;
                 WriteToOutputWindow(command, OracleSQLPlusHelper.GetErrorMessage(this, e), false, false, false);
+                if (!(e is OracleSQLPlusException))
+                {
+                    SqlErrorHandler?.Handle();
+                }
             }
             finally
             {
@@ -438,6 +473,10 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         /// </summary>
         internal void WriteToOutputWindow(OracleSQLPlusISQLCommand command, string output, bool statement, bool cancelMessage, bool outputWindow)
         {
+            if (SpoolFile != null)
+            {
+                File.AppendAllText(SpoolFile, output + Environment.NewLine);
+            }
             var queryOutput = new OracleSQLPlusIntegrator.QueryOutput(command, statement, cancelMessage) { Output = output };
             if (outputWindow)
             {
@@ -472,7 +511,11 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
             List<ZalraNia.ManagedSqlPlus.Support.ColumnMetadata> columns = textResult.GetColumnsFromReader(reader, Provider, false, this);
             string header = OracleUILTextQueryResult.GetHeader(columns, this);
             string rowFormat = OracleUILTextQueryResult.GetDataRecordFormat(columns, SET_LINE_SIZE.LINE_SIZE, SET_COLSEP.Seprator, SET_UNDERLINE.SpecialCharacter, SET_MARKUP.PrintInHTMLFormat);
-            QueryResultsManager.AddQueryAndResults(command.LinkQueryInfo, reader, SET_LONG.Value, header, rowFormat, Provider, SET_NULL.NullText);
+            string resultId = QueryResultsManager.AddQueryAndResults(command.LinkQueryInfo, reader, SET_LONG.Value, header, rowFormat, Provider, SET_NULL.NullText);
+            if (SpoolFile != null)
+            {
+                QueryResultsManager.SaveQueryResultAsync(command.LinkQueryInfo.Id, resultId, SpoolFile).Wait();
+            }
             ScriptExecutionDataEventParams data = QueryResultsManager.PrepareDataResultsMessage(command.LinkQueryInfo).Result;
             if (data != null)
             {
