@@ -312,5 +312,17 @@ namespace Tests.LanguageServer
             Assert.Equal(new[] { "a", "b", "now", "SP2-0734: unknown command beginning \"foo bar...\" - rest of line ignored.", "end" }, client.Messages);
             Assert.Single(client.Data);
         }
+
+        [Fact]
+        public void DescribeListsTheColumns()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("desc departments\ndesc nosuch", ScriptExecutionRequestSource.ScriptExecution);
+
+            List<string> messages = client.Messages.ToList();
+            Assert.Matches(@"DEPARTMENT_ID\s+NOT NULL NUMBER\(4\)", messages[0]);
+            Assert.Contains("LOCATION", messages[0]);
+            Assert.Contains("ORA-04043: object NOSUCH does not exist", messages[1]);
+        }
     }
 }

@@ -31,6 +31,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                 case OracleSQLPlusStmtSubType.G_S_DISCONNECT: logic = new OracleSQLPlusDisconnectCommand(); break;
                 case OracleSQLPlusStmtSubType.G_S_CONNECT: logic = new OracleSQLPlusConnectCommand(); break;
                 case OracleSQLPlusStmtSubType.G_S_COMPUTE: logic = new OracleSQLPlusComputeCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_DESCRIBE: logic = new OracleSQLPlusDescribeCommand(); break;
                 case OracleSQLPlusStmtSubType.G_S_LIST:
                 case OracleSQLPlusStmtSubType.G_S_SQLTERMINATOR_CHAR: logic = new OracleSQLPlusListCommand(); break;
                 default:

@@ -103,11 +103,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
             string owner = PreProcessName(created.Item2);
             if (string.IsNullOrEmpty(owner))
             {
-                using (DbCommand current = session.UilConn.CreateCommand())
-                {
-                    current.CommandText = "SELECT SYS_CONTEXT('USERENV', 'CURRENT_SCHEMA') FROM DUAL";
-                    owner = Convert.ToString(current.ExecuteScalar());
-                }
+                owner = session.GetCurrentSchema();
             }
             var errors = ZalraNia.Utilities.Utils.FetchSourceTypeErrorText(session.UilConn, session.Provider, PreProcessName(created.Item1), created.Item3, owner);
             if (errors.Item2.Count > 0)

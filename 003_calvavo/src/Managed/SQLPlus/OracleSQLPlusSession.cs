@@ -319,6 +319,18 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
             WriteToOutputWindow(command, OracleSQLPlusConstants.CONNECTED, false, false, false);
         }
 
+        /// <summary>
+        /// The schema unqualified names resolve to.
+        /// </summary>
+        internal string GetCurrentSchema()
+        {
+            using (DbCommand current = UilConn.CreateCommand())
+            {
+                current.CommandText = "SELECT SYS_CONTEXT('USERENV', 'CURRENT_SCHEMA') FROM DUAL";
+                return Convert.ToString(current.ExecuteScalar());
+            }
+        }
+
         internal void CommitChanges()
         {
             if (UilConn != null && UilConn.State == ConnectionState.Open)

@@ -419,3 +419,44 @@ namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
         }
     }
 }
+
+namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
+{
+    /// <summary>DESC[RIBE] [schema.]object: the columns, arguments or methods of the object, through OracleObjectMetaData.</summary>
+    internal class OracleSQLPlusDescribeCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            System.Data.Common.DbConnection connection = sQLPLUSSession.UilConn;
+            if (connection == null || connection.State != System.Data.ConnectionState.Open)
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNSUPPORTED_COMMAND, "SP2-0640: Not connected");
+            }
+            if (!Oracle.Tools.Shared.DescribeCommand.OracleObjectMetaData.CheckValidityOfDescCommand(iSQLCommand.ModifiedSQL.Trim(), out string schema, out string name, out string dbLink, out string usage))
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, usage);
+            }
+            bool showSchema = !string.IsNullOrEmpty(schema);
+            if (!showSchema)
+            {
+                schema = sQLPLUSSession.GetCurrentSchema();
+            }
+            var metaData = new Oracle.Tools.Shared.DescribeCommand.OracleObjectMetaData(sQLPLUSSession.Provider,
+                Oracle.Management.Omo.UtilsBase.GetDBVersion(connection.ServerVersion), schema, false, 1, 1, false, false, -1, false, string.Empty);
+            string status = string.Empty, detail = string.Empty;
+            bool cyclic = false, databaseError = false;
+            string text = metaData.GetObjectMetaData(connection, name, schema, true, !showSchema, showSchema, ref status, ref detail, ref cyclic, ref databaseError,
+                Oracle.Tools.Shared.DescribeCommand.DescribeOutput.Text).GetResult();
+            if (cyclic)
+            {
+                text = string.Format(ZalraNia.Localization.LocalizedResources.CyclicSynonym, name);
+            }
+            if (cyclic || databaseError)
+            {
+                iSQLCommand.Type = ZalraNia.Services.ScriptExecutionService.Contracts.ScriptExecutionMessageType.Error;
+            }
+            sQLPLUSSession.WriteToOutputWindow(iSQLCommand, text, false, false, false);
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+}
