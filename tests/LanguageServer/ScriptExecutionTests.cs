@@ -324,5 +324,15 @@ namespace Tests.LanguageServer
             Assert.Contains("LOCATION", messages[0]);
             Assert.Contains("ORA-04043: object NOSUCH does not exist", messages[1]);
         }
+
+        [Fact]
+        public void InputAddsLinesToTheBufferThatSlashRuns()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("select last_name from employees\n/\ninput where employee_id = 201\n/", ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Equal(3, client.Data.First().QueryResult.Rows.Count);
+            Assert.Equal("Hartstein", client.Data.Last().QueryResult.Rows.Single().First().Value);
+        }
     }
 }

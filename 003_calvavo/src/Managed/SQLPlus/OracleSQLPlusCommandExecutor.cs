@@ -32,6 +32,9 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                 case OracleSQLPlusStmtSubType.G_S_CONNECT: logic = new OracleSQLPlusConnectCommand(); break;
                 case OracleSQLPlusStmtSubType.G_S_COMPUTE: logic = new OracleSQLPlusComputeCommand(); break;
                 case OracleSQLPlusStmtSubType.G_S_DESCRIBE: logic = new OracleSQLPlusDescribeCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_INPUT: logic = new OracleSQLPlusInputCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_XQUERY: logic = new OracleSQLPlusXQueryCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_PWORD: logic = new OracleSQLPlusPasswordCommand(); break;
                 case OracleSQLPlusStmtSubType.G_S_LIST:
                 case OracleSQLPlusStmtSubType.G_S_SQLTERMINATOR_CHAR: logic = new OracleSQLPlusListCommand(); break;
                 default:

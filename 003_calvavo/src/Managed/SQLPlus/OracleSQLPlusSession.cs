@@ -107,6 +107,14 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         /// <summary>what WHENEVER SQLERROR set; null goes on</summary>
         public IErrorHandlingCommand SqlErrorHandler { get; set; }
 
+        /// <summary>
+        /// Makes the command the SQL buffer without running it (INPUT).
+        /// </summary>
+        internal void SetSqlBuffer(OracleSQLPlusSQLCommand command)
+        {
+            LastSqlCommand = command;
+        }
+
         /// <summary>the file SPOOL copies the output to; null when not spooling</summary>
         public string SpoolFile { get; set; }
 

@@ -460,3 +460,89 @@ namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
         }
     }
 }
+
+namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
+{
+    /// <summary>I[NPUT] [text]: adds lines after the SQL buffer; a last line ending with ; runs the buffer.</summary>
+    internal class OracleSQLPlusInputCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string[] lines = OracleSQLPlusHelper.SplitTextOnNewLine(OracleSQLPlusCommandText.Arguments(iSQLCommand).Trim(), true, true);
+            if (lines.Length == 0)
+            {
+                return new OracleSQLPlusResultContainer(iSQLCommand);
+            }
+            OracleSQLPlusSQLCommand last = sQLPLUSSession.LastSqlCommand;
+            bool run = lines[lines.Length - 1].TrimEnd().EndsWith(";");
+            string added = string.Join("\n", lines.Select(l => l.TrimEnd())).TrimEnd(';');
+            string buffer = last == null ? added : last.ModifiedSQL.TrimEnd() + "\n" + added;
+            var command = last != null ? new OracleSQLPlusSQLCommand(last) : new OracleSQLPlusSQLCommand(buffer) { StmtType = OracleSQLPlusStmtType.G_C_SQL };
+            command.ModifiedSQL = buffer;
+            command.DisplaySQL = buffer;
+            if (run)
+            {
+                sQLPLUSSession.RunCommand(command);
+            }
+            else
+            {
+                sQLPLUSSession.SetSqlBuffer(command);
+            }
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+
+    /// <summary>XQUERY expression: runs the XQuery expression through XMLTABLE and shows its result sequence.</summary>
+    internal class OracleSQLPlusXQueryCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string expression = OracleSQLPlusCommandText.Arguments(iSQLCommand).TrimEnd().TrimEnd('/').TrimEnd();
+            var query = new OracleSQLPlusSQLCommand(OracleSQLPlusStmtType.G_C_SQL, OracleSQLPlusStmtSubType.G_S_SELECT, OracleSQLPlusStmtResultType.G_R_QUERY, true)
+            {
+                ModifiedSQL = "SELECT COLUMN_VALUE \"Result Sequence\" FROM XMLTABLE('" + expression.Replace("'", "''") + "')",
+                LinkQueryInfo = iSQLCommand.LinkQueryInfo
+            };
+            OracleSQLPlusIResultContainer result = new OracleSQLPlusStatementExecutor(query, sQLPLUSSession).Execute();
+            if (result.Payload is System.Data.Common.DbDataReader reader)
+            {
+                sQLPLUSSession.SendQueryResult(iSQLCommand, reader);
+            }
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+
+    /// <summary>PASSW[ORD] [user]: asks for the old and the new password and changes it.</summary>
+    internal class OracleSQLPlusPasswordCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string user = OracleSQLPlusCommandText.Arguments(iSQLCommand).TrimEnd(';');
+            if (string.IsNullOrEmpty(user))
+            {
+                user = sQLPLUSSession.GetCurrentSchema();
+            }
+            string Ask(string prompt)
+            {
+                var eventArgs = new OracleSQLPlusVariableUserInputEventArg { Command = iSQLCommand };
+                eventArgs.InputVariable.Name = OracleSQLPlusConstants.PWORD_VARIABLE_NAME;
+                eventArgs.InputVariable.PromptText = prompt;
+                eventArgs.InputVariable.IsPassword = true;
+                return sQLPLUSSession.UIService.DoOperation<string, OracleSQLPlusVariableUserInputEventArg>(OracleSQLPlusOperationNames.GetPassword, eventArgs, true);
+            }
+            string oldPassword = Ask("Old password: ");
+            string newPassword = Ask("New password: ");
+            if (newPassword != Ask("Retype new password: "))
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, "ERROR:\nORA-28008: invalid old password\n\nPassword unchanged");
+            }
+            using (System.Data.Common.DbCommand alter = sQLPLUSSession.UilConn.CreateCommand())
+            {
+                alter.CommandText = string.Format("ALTER USER {0} IDENTIFIED BY \"{1}\" REPLACE \"{2}\"", user, newPassword, oldPassword);
+                alter.ExecuteNonQuery();
+            }
+            sQLPLUSSession.WriteToOutputWindow(iSQLCommand, "Password changed", false, false, false);
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+}
