@@ -258,13 +258,23 @@ namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
                     text.Append(string.Format("SP2-0552: Bind variable \"{0}\" not declared.", name.ToUpperInvariant()));
                     continue;
                 }
+                if (variable.DataType == "REFCURSOR" && variable.Value != null && !(variable.Value is DBNull))
+                {
+                    // the rows of a cursor go to the client as a result
+                    sQLPLUSSession.SendQueryResult(iSQLCommand, sQLPLUSSession.Provider.GetDataReaderFromRefCursor(variable.Value));
+                    variable.Value = null;
+                    continue;
+                }
                 string value = variable.Value == null || variable.Value is DBNull ? sQLPLUSSession.SET_NULL.NullText : Convert.ToString(variable.Value, System.Globalization.CultureInfo.InvariantCulture);
                 bool number = variable.DataType.StartsWith("NUMBER") || variable.DataType.StartsWith("BINARY_");
                 int width = Math.Max(number ? 10 : 1, Math.Max(variable.Name.Length, value.Length));
                 string format = "{0," + (number ? string.Empty : "-") + width + "}";
                 text.AppendLine(string.Format(format, variable.Name)).AppendLine(new string('-', width)).Append(string.Format(format, value));
             }
-            sQLPLUSSession.WriteToOutputWindow(iSQLCommand, text.ToString(), false, false, false);
+            if (text.Length > 0)
+            {
+                sQLPLUSSession.WriteToOutputWindow(iSQLCommand, text.ToString(), false, false, false);
+            }
             return new OracleSQLPlusResultContainer(iSQLCommand);
         }
     }
