@@ -14,7 +14,11 @@ namespace OracleDb.Plsql
         public string Name;            // builtin name as in L$Oracle/Builtin/NAME; or the record type name
         public int Precision, Scale = -1, MaxLength;
         public List<(string Name, PlsqlType Type)> Fields;   // record types only
+        public PlsqlType ElementType;                        // collection types only
+        public string Kind;                                  // record, nested table, varray, associative array
         public bool IsRecord => Fields != null;
+        public bool IsCollection => ElementType != null;
+        public bool IsComposite => Fields != null || ElementType != null;
         public bool IsNumeric => Name == "NUMBER" || Name == "PLS_INTEGER" || Name == "BINARY_DOUBLE";
         public override string ToString() => Name;
     }
@@ -59,10 +63,12 @@ namespace OracleDb.Plsql
         public List<Stmt> Unsupported = new();
 
         List<Tok> _t; int _p;
+        Func<string, string> _columnType;
 
-        public static PlsqlUnit Parse(string source, string defaultSchema = null)
+        /// <param name="columnType">Optional: the declared type (e.g. "NUMBER(8,2)") of TABLE.COLUMN for %TYPE, or null.</param>
+        public static PlsqlUnit Parse(string source, string defaultSchema = null, Func<string, string> columnType = null)
         {
-            var u = new PlsqlUnit { Schema = defaultSchema, _src = source };
+            var u = new PlsqlUnit { Schema = defaultSchema, _src = source, _columnType = columnType };
             u._t = PlsqlLexer.Tokenize(source);
             if (u._t.Count == 0) throw Err(1, "empty unit");
             u.FirstLine = u._t[0].Line; u.LastLine = u._t[^1].Line;
@@ -75,25 +81,53 @@ namespace OracleDb.Plsql
                 textStart = u.Cur.Start;
             }
             u.Source = source.Substring(0, u._t[0].Start) + source.Substring(textStart);
-            if (u.Cur.Is("PROCEDURE") || u.Cur.Is("FUNCTION"))
+            if (u.Cur.Is("PACKAGE") && u._t.Count > u._p + 1 && u._t[u._p + 1].Is("BODY"))
             {
-                u.Kind = u.Cur.Is("PROCEDURE") ? "Procedure" : "Function";
-                u._p++;
-                u.Name = Ident(u.Next());
-                if (u.Cur.Is(".")) { u._p++; u.Schema = u.Name; u.Name = Ident(u.Next()); }
-                if (u.Cur.Is("(")) u.ParseParams();
-                if (u.Kind == "Function") { u.Expect("RETURN"); u.ReturnType = u.ParseType(); }
+                u.Kind = "PackageBody";
+                u._p += 2;
+                u.ParseName();
                 while (!u.Cur.Is("IS") && !u.Cur.Is("AS")) u.Next();
                 u._p++;
                 u.ParseDecls();
+                if (u.Cur.Is("BEGIN")) u.Body = u.ParseBlock();
+                else { u.Body = new BlockStmt { Line = u.Cur.Line, Body = new List<Stmt>() }; u.Expect("END"); }
             }
+            else if (u.Cur.Is("PROCEDURE") || u.Cur.Is("FUNCTION")) u.ParseSubprogram();
             else
             {
                 u.Kind = "Block"; u.Name = "ANONYMOUS_BLOCK";
                 if (u.Cur.Is("DECLARE")) { u._p++; u.ParseDecls(); }
+                u.Body = u.ParseBlock();
             }
-            u.Body = u.ParseBlock();
             return u;
+        }
+
+        /// <summary>A package body's procedures and functions (they run in frames of the package's class).</summary>
+        public List<PlsqlUnit> Subprograms = new();
+        /// <summary>The package body a subprogram belongs to.</summary>
+        public PlsqlUnit Package;
+
+        void ParseName()
+        {
+            Name = Ident(Next());
+            if (Cur.Is(".")) { _p++; Schema = Name; Name = Ident(Next()); }
+        }
+
+        /// <summary>PROCEDURE|FUNCTION name [(params)] [RETURN type] IS|AS decls block; false for a forward declaration.</summary>
+        bool ParseSubprogram()
+        {
+            Kind = Cur.Is("PROCEDURE") ? "Procedure" : "Function";
+            FirstLine = Cur.Line;
+            _p++;
+            ParseName();
+            if (Cur.Is("(")) ParseParams();
+            if (Kind == "Function") { Expect("RETURN"); ReturnType = ParseType(); }
+            while (!Cur.Is("IS") && !Cur.Is("AS") && !Cur.Is(";")) Next();
+            if (Next().Is(";")) return false;
+            ParseDecls();
+            Body = ParseBlock();
+            LastLine = _t[_p - 1].Line;
+            return true;
         }
 
         Tok Cur => _p < _t.Count ? _t[_p] : throw Err(_t[^1].Line, "unexpected end of unit");
@@ -122,6 +156,21 @@ namespace OracleDb.Plsql
 
         PlsqlType ParseType()
         {
+            // name%TYPE of a parameter or variable declared before, TABLE.COLUMN%TYPE through the host
+            int q = _p;
+            while (q + 1 < _t.Count && (_t[q].Kind == TokKind.Word || _t[q].Is(".")) && !_t[q + 1].Is("%")) q++;
+            if (q + 2 < _t.Count && _t[q + 1].Is("%") && (_t[q + 2].Is("TYPE") || _t[q + 2].Is("ROWTYPE")))
+            {
+                int line = Cur.Line;
+                string name = Text(_p, q + 1).ToUpperInvariant();
+                _p = q + 3;
+                var decl = Params.Concat(Decls).FirstOrDefault(d => d.Name == name);
+                if (_t[q + 2].Is("TYPE") && decl != null) return decl.Type;
+                string text = _t[q + 2].Is("TYPE") ? _columnType?.Invoke(name) : null;
+                if (text == null) throw Err(line, $"PLS-00201: identifier '{name}' must be declared (%{_t[q + 2].Upper} is resolved only for variables and columns)");
+                var sub = new PlsqlUnit { _src = text, _t = PlsqlLexer.Tokenize(text), Types = Types };
+                return sub.ParseType();
+            }
             var t = Next();
             if (Types.TryGetValue(t.Text, out var rec)) return rec;
             string n = t.Upper;
@@ -156,7 +205,7 @@ namespace OracleDb.Plsql
 
         void ParseDecls()
         {
-            while (!Cur.Is("BEGIN"))
+            while (!Cur.Is("BEGIN") && !(Kind == "PackageBody" && Cur.Is("END")))
             {
                 int line = Cur.Line;
                 if (Cur.Is("TYPE"))
@@ -164,9 +213,21 @@ namespace OracleDb.Plsql
                     _p++;
                     var name = Ident(Next());
                     Expect("IS");
-                    if (!Cur.Is("RECORD")) { SkipTo(";", line, "only RECORD types are supported"); continue; }
+                    if (Cur.Is("TABLE") || Cur.Is("VARRAY") || Cur.Is("VARYING"))
+                    {
+                        var ct = new PlsqlType { Name = name, Kind = Cur.Is("TABLE") ? "nested table" : "varray" };
+                        while (!Cur.Is("OF")) { if (Cur.Kind == TokKind.Number) ct.MaxLength = int.Parse(Cur.Text); _p++; }
+                        _p++;
+                        ct.ElementType = ParseType();
+                        if (Cur.Is("NOT")) _p += 2;
+                        if (Cur.Is("INDEX")) { ct.Kind = "associative array"; while (!Cur.Is(";")) _p++; }
+                        Expect(";");
+                        Types[name] = ct;
+                        continue;
+                    }
+                    if (!Cur.Is("RECORD")) { SkipTo(";", line, "only RECORD and collection types are supported"); continue; }
                     _p++; Expect("(");
-                    var rt = new PlsqlType { Name = name, Fields = new() };
+                    var rt = new PlsqlType { Name = name, Fields = new(), Kind = "record" };
                     while (true)
                     {
                         var fn = Ident(Next());
@@ -180,11 +241,20 @@ namespace OracleDb.Plsql
                     Types[name] = rt;
                     continue;
                 }
+                if (Kind == "PackageBody" && (Cur.Is("PROCEDURE") || Cur.Is("FUNCTION")))
+                {
+                    var sub = new PlsqlUnit { Schema = Schema, Package = this, Source = Source, _t = _t, _src = _src, _p = _p, _columnType = _columnType, Types = new(Types, StringComparer.OrdinalIgnoreCase) };
+                    bool body = sub.ParseSubprogram();
+                    _p = sub._p;
+                    Unsupported.AddRange(sub.Unsupported);
+                    if (body) Subprograms.Add(sub);
+                    continue;
+                }
                 if (Cur.Is("PROCEDURE") || Cur.Is("FUNCTION") || Cur.Is("CURSOR") || Cur.Is("PRAGMA")) { SkipDecl(line); continue; }
                 var d = new PlsqlDecl { Line = line, Name = Ident(Next()) };
                 if (Cur.Is("CONSTANT")) { _p++; d.IsConstant = true; }
                 try { d.Type = ParseType(); }
-                catch (PlsqlException) { SkipTo(";", line, null); continue; }
+                catch (PlsqlException e) { _p = Math.Min(_p, _t.Count - 1); SkipTo(";", line, e.Message[11..]); continue; }
                 if (Cur.Is("NOT")) _p += 2;
                 if (Cur.Is(":=") || Cur.Is("DEFAULT")) { _p++; d.Init = ExprUntil(";"); }
                 Expect(";");
