@@ -11,7 +11,9 @@ namespace ZalraNia.Contract
         Request,
         Response,
         Event,
-        Error
+        Error,
+        // kinds of the script/executionFinished message (data explorer and script execution)
+        Message, Info, Warning, Success, Cancelled
     }
 
     /// <summary>
