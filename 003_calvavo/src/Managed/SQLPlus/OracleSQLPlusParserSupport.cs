@@ -32,6 +32,8 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         OracleSQLPlusISQLCommand Next();
 
         List<OracleSQLPlusISQLCommand> Parse(string script, ScriptSourceType source);
+
+        List<ZalraNia.Services.CodeNavigation.Contracts.SymbolInformationResponse> SymbolParse(string scriptContents);
     }
 
     /// <summary>
