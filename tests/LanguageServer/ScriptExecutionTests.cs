@@ -279,5 +279,60 @@ namespace Tests.LanguageServer
             Assert.Equal("COMPUTE sum LABEL total OF salary ON department_id", messages[0].Trim());
             Assert.StartsWith("SP2-0085", messages[1]);
         }
+
+        [Fact]
+        public void SetOptionsShapeFeedbackAndTextResultsAndListShowsTheBuffer()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript(string.Join("\n",
+                "set feedback off",
+                "insert into departments values (70, 'Ops', null);",
+                "set feedback on",
+                "set colsep | heading off null (none)",
+                "select department_id, location from departments",
+                " where department_id = 70;",
+                ";"), ScriptExecutionRequestSource.ScriptExecution);
+
+            List<string> messages = client.Messages.ToList();
+            Assert.Equal("  1  select department_id, location from departments\n  2*  where department_id = 70", messages.Single().Replace("\r", ""));
+            ScriptExecutionDataEventParams data = client.Data.Single();
+            string text = client.Queries.SaveQueryResultAsync(new SaveQueryResultRequestParams
+            {
+                OwnerUri = data.OwnerUri, ExecutionId = data.ExecutionId, QueryId = data.QueryId, QueryResultId = data.QueryResultId, SaveType = SaveType.All, FileFormat = FileFormat.Text
+            }).Result;
+            Assert.Matches(@"^\s+70\|\(none\)", text.Replace("\r", ""));
+        }
+
+        [Fact]
+        public void CmdsepLinesPrefixedLinesAndUnknownCommands()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("set cmdsep on\nprompt a; prompt b\nselect 1\n#prompt now\nfrom dual;\nfoo bar\nprompt end", ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Equal(new[] { "a", "b", "now", "SP2-0734: unknown command beginning \"foo bar...\" - rest of line ignored.", "end" }, client.Messages);
+            Assert.Single(client.Data);
+        }
+
+        [Fact]
+        public void DescribeListsTheColumns()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("desc departments\ndesc nosuch", ScriptExecutionRequestSource.ScriptExecution);
+
+            List<string> messages = client.Messages.ToList();
+            Assert.Matches(@"DEPARTMENT_ID\s+NOT NULL NUMBER\(4\)", messages[0]);
+            Assert.Contains("LOCATION", messages[0]);
+            Assert.Contains("ORA-04043: object NOSUCH does not exist", messages[1]);
+        }
+
+        [Fact]
+        public void InputAddsLinesToTheBufferThatSlashRuns()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("select last_name from employees\n/\ninput where employee_id = 201\n/", ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Equal(3, client.Data.First().QueryResult.Rows.Count);
+            Assert.Equal("Hartstein", client.Data.Last().QueryResult.Rows.Single().First().Value);
+        }
     }
 }

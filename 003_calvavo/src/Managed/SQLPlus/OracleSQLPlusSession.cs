@@ -107,6 +107,14 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         /// <summary>what WHENEVER SQLERROR set; null goes on</summary>
         public IErrorHandlingCommand SqlErrorHandler { get; set; }
 
+        /// <summary>
+        /// Makes the command the SQL buffer without running it (INPUT).
+        /// </summary>
+        internal void SetSqlBuffer(OracleSQLPlusSQLCommand command)
+        {
+            LastSqlCommand = command;
+        }
+
         /// <summary>the file SPOOL copies the output to; null when not spooling</summary>
         public string SpoolFile { get; set; }
 
@@ -317,6 +325,18 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
             }
             m_connectHandler?.Invoke(connection, OwnerUri, connectionString, tnsAdmin, walletLocation, connectionInfo);
             WriteToOutputWindow(command, OracleSQLPlusConstants.CONNECTED, false, false, false);
+        }
+
+        /// <summary>
+        /// The schema unqualified names resolve to.
+        /// </summary>
+        internal string GetCurrentSchema()
+        {
+            using (DbCommand current = UilConn.CreateCommand())
+            {
+                current.CommandText = "SELECT SYS_CONTEXT('USERENV', 'CURRENT_SCHEMA') FROM DUAL";
+                return Convert.ToString(current.ExecuteScalar());
+            }
         }
 
         internal void CommitChanges()
