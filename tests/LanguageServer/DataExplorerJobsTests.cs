@@ -125,7 +125,7 @@ namespace Tests.LanguageServer
                 @params = new { textDocument = new { uri = fileUri, languageId = "oraclesql", version = 1, text } } }));
         }
 
-        [Fact(Skip = "waits for OracleSQLPlusHelper.ParseCreate to give (type, schema, name) as ParseJavaSourceOrResource and CodeObjectUtilities.CreatingSameObject take it")]
+        [Fact]
         public async Task SaveUpdatesTheSourceAndABrokenUnitComesBackAsDiagnostics()
         {
             await StartAsync();
@@ -154,7 +154,7 @@ namespace Tests.LanguageServer
             Assert.True((bool)props["object"]["compiledWithDebug"]);
         }
 
-        [Fact(Skip = "waits for QueryType.ObjectData/ObjectDebug to run as CodeObject/PLSQLDebug in Query.cs")]
+        [Fact]
         public async Task RunPromptsForTheParametersAndGivesTheOutValues()
         {
             await StartAsync();

@@ -26,8 +26,9 @@ namespace Oracle.Tools.Shared.Stackparser
         Describe,
         Browse,
         CodeObject,
-        ObjectData,
-        ObjectDebug,
+        // the data explorer runs a code object as CodeObject, or as PLSQLDebug to debug it
+        ObjectData = CodeObject,
+        ObjectDebug = PLSQLDebug,
         RunCommand,
         Raw,
         Error

@@ -185,6 +185,7 @@ namespace ZalraNia.Services.ScriptExecutionService
                     continueExecutingQueries = await ExecuteInternalAsync(QueryExecutionType.NonQuery);
                     break;
                 case QueryType.Declarative:
+                case QueryType.CodeObject:
                 case QueryType.PLSQLDebug:
                     continueExecutingQueries = await ExecuteInternalAsync(QueryExecutionType.CodeObject);
                     break;
