@@ -155,7 +155,7 @@ namespace Tests.LanguageServer
         }
 
         [Fact]
-        public async Task RunPromptsForTheParametersAndGivesTheOutValues()
+        public async Task RunPromptsForTheParametersAndGivesTheOutputLinesAndOutValues()
         {
             await StartAsync();
             await RequestAsync("dataExplorer/runCodeObject", new { ownerUri = Uri, connectionUri = Uri, executionId = "1", objectType = "PROCEDURE", objectName = "ADD_DEPARTMENT", schemaName = "HR" });
@@ -163,6 +163,7 @@ namespace Tests.LanguageServer
             input["inputVariables"][0]["value"] = "Research";
             input["inputVariables"][0]["useNullValueForBinding"] = false;
             await client.SendAsync(JsonConvert.SerializeObject(new { jsonrpc = "2.0", id = "input", method = "script/consumeUserInput", @params = input }));
+            Assert.Contains("Department Research added as 30", (string)(await NextAsync("script/executionMessage"))["message"]);
             JToken output = await NextAsync("script/codeObjectOutput");
             Assert.Equal("30", (string)output["inputVariables"][2]["value"]);
         }

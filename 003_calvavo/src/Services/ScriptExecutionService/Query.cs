@@ -400,7 +400,7 @@ namespace ZalraNia.Services.ScriptExecutionService
                                 }
                             }
                             else if (QueryInfo.QueryType == QueryType.PLSQLOther || QueryInfo.QueryType == QueryType.DDL ||
-                                     QueryInfo.QueryType == QueryType.Declarative ||
+                                     QueryInfo.QueryType == QueryType.Declarative || QueryInfo.QueryType == QueryType.CodeObject ||
                                      QueryInfo.QueryType == QueryType.PLSQLDebug)
                             {
                                 if (QueryInfo.QueryType == QueryType.PLSQLOther || QueryInfo.QueryType == QueryType.DDL)
