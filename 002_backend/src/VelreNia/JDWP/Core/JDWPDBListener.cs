@@ -35,6 +35,15 @@ namespace VelreNia.JDWP
             set;
         }
 
+        /// <summary>
+        /// The port the listener got
+        /// </summary>
+        public static int Port
+        {
+            get;
+            private set;
+        }
+
         public static bool IsStarted
         {
             get;
@@ -123,8 +132,11 @@ namespace VelreNia.JDWP
                                             try
                                             {
                                                 _sListener = new TcpListener(ipAddress, port);
+                                                // the accepted connections too: the listener is started again on the port for a later session
+                                                _sListener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                                                 _sListener.Start();
                                                 iPort = port;
+                                                Port = port;
 
                                                 // it worked. 
                                                 break;
@@ -179,6 +191,13 @@ namespace VelreNia.JDWP
                         if (!IsAcceptingConnections)
                         {
                             IsAcceptingConnections = true;
+                            // listen again at once (a later session): the database may connect as soon as it learns the port
+                            if (_listenerStopped)
+                            {
+                                _sListener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                                _sListener.Start();
+                                _listenerStopped = false;
+                            }
 
                             // start an async task.
                             Task.Run(async () =>
