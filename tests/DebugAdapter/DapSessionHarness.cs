@@ -32,6 +32,9 @@ namespace Tests.DebugAdapter
             "  p_result := v_total * 2;\n" +
             "END;\n";
 
+        // the JDWP listener's range; random so that test runs of other checkouts on this machine do not meet
+        private static readonly int s_startPort = 20000 + new Random().Next(0, 20000);
+
         private readonly TcpClient _tcp;
         private readonly DapTestClient _client;
         private readonly List<JObject> _events = new List<JObject>();
@@ -105,10 +108,10 @@ namespace Tests.DebugAdapter
         /// <summary>
         /// initialize + launch; returns the JDWP port the client learns from the calvavo event
         /// </summary>
-        internal int Launch(bool stopOnEntry = false, string command = "launch")
+        internal int Launch(bool stopOnEntry = false, string command = "launch", string entryScript = null)
         {
             Body("initialize", new { adapterID = "plsql", linesStartAt1 = true });
-            Body(command, new { jdwp_address = "127.0.0.1", jdwp_startPort = 47100, jdwp_endPort = 47199, stopOnEntry });
+            Body(command, new { jdwp_address = "127.0.0.1", jdwp_startPort = s_startPort, jdwp_endPort = s_startPort + 50, stopOnEntry, entryScript });
             JObject listenerEvent = WaitEvent("calvavo");
             Assert.Equal("jdwpListener", (string)listenerEvent["body"]["type"]);
             return (int)listenerEvent["body"]["port"];

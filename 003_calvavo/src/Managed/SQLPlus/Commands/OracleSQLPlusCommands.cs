@@ -258,13 +258,23 @@ namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
                     text.Append(string.Format("SP2-0552: Bind variable \"{0}\" not declared.", name.ToUpperInvariant()));
                     continue;
                 }
+                if (variable.DataType == "REFCURSOR" && variable.Value != null && !(variable.Value is DBNull))
+                {
+                    // the rows of a cursor go to the client as a result
+                    sQLPLUSSession.SendQueryResult(iSQLCommand, sQLPLUSSession.Provider.GetDataReaderFromRefCursor(variable.Value));
+                    variable.Value = null;
+                    continue;
+                }
                 string value = variable.Value == null || variable.Value is DBNull ? sQLPLUSSession.SET_NULL.NullText : Convert.ToString(variable.Value, System.Globalization.CultureInfo.InvariantCulture);
                 bool number = variable.DataType.StartsWith("NUMBER") || variable.DataType.StartsWith("BINARY_");
                 int width = Math.Max(number ? 10 : 1, Math.Max(variable.Name.Length, value.Length));
                 string format = "{0," + (number ? string.Empty : "-") + width + "}";
                 text.AppendLine(string.Format(format, variable.Name)).AppendLine(new string('-', width)).Append(string.Format(format, value));
             }
-            sQLPLUSSession.WriteToOutputWindow(iSQLCommand, text.ToString(), false, false, false);
+            if (text.Length > 0)
+            {
+                sQLPLUSSession.WriteToOutputWindow(iSQLCommand, text.ToString(), false, false, false);
+            }
             return new OracleSQLPlusResultContainer(iSQLCommand);
         }
     }
@@ -415,6 +425,133 @@ namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
                 }
             }
             sQLPLUSSession.WriteToOutputWindow(iSQLCommand, text.ToString(), false, false, false);
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+}
+
+namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
+{
+    /// <summary>DESC[RIBE] [schema.]object: the columns, arguments or methods of the object, through OracleObjectMetaData.</summary>
+    internal class OracleSQLPlusDescribeCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            System.Data.Common.DbConnection connection = sQLPLUSSession.UilConn;
+            if (connection == null || connection.State != System.Data.ConnectionState.Open)
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNSUPPORTED_COMMAND, "SP2-0640: Not connected");
+            }
+            if (!Oracle.Tools.Shared.DescribeCommand.OracleObjectMetaData.CheckValidityOfDescCommand(iSQLCommand.ModifiedSQL.Trim(), out string schema, out string name, out string dbLink, out string usage))
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, usage);
+            }
+            bool showSchema = !string.IsNullOrEmpty(schema);
+            if (!showSchema)
+            {
+                schema = sQLPLUSSession.GetCurrentSchema();
+            }
+            var metaData = new Oracle.Tools.Shared.DescribeCommand.OracleObjectMetaData(sQLPLUSSession.Provider,
+                Oracle.Management.Omo.UtilsBase.GetDBVersion(connection.ServerVersion), schema, false, 1, 1, false, false, -1, false, string.Empty);
+            string status = string.Empty, detail = string.Empty;
+            bool cyclic = false, databaseError = false;
+            string text = metaData.GetObjectMetaData(connection, name, schema, true, !showSchema, showSchema, ref status, ref detail, ref cyclic, ref databaseError,
+                Oracle.Tools.Shared.DescribeCommand.DescribeOutput.Text).GetResult();
+            if (cyclic)
+            {
+                text = string.Format(ZalraNia.Localization.LocalizedResources.CyclicSynonym, name);
+            }
+            if (cyclic || databaseError)
+            {
+                iSQLCommand.Type = ZalraNia.Services.ScriptExecutionService.Contracts.ScriptExecutionMessageType.Error;
+            }
+            sQLPLUSSession.WriteToOutputWindow(iSQLCommand, text, false, false, false);
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+}
+
+namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
+{
+    /// <summary>I[NPUT] [text]: adds lines after the SQL buffer; a last line ending with ; runs the buffer.</summary>
+    internal class OracleSQLPlusInputCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string[] lines = OracleSQLPlusHelper.SplitTextOnNewLine(OracleSQLPlusCommandText.Arguments(iSQLCommand).Trim(), true, true);
+            if (lines.Length == 0)
+            {
+                return new OracleSQLPlusResultContainer(iSQLCommand);
+            }
+            OracleSQLPlusSQLCommand last = sQLPLUSSession.LastSqlCommand;
+            bool run = lines[lines.Length - 1].TrimEnd().EndsWith(";");
+            string added = string.Join("\n", lines.Select(l => l.TrimEnd())).TrimEnd(';');
+            string buffer = last == null ? added : last.ModifiedSQL.TrimEnd() + "\n" + added;
+            var command = last != null ? new OracleSQLPlusSQLCommand(last) : new OracleSQLPlusSQLCommand(buffer) { StmtType = OracleSQLPlusStmtType.G_C_SQL };
+            command.ModifiedSQL = buffer;
+            command.DisplaySQL = buffer;
+            if (run)
+            {
+                sQLPLUSSession.RunCommand(command);
+            }
+            else
+            {
+                sQLPLUSSession.SetSqlBuffer(command);
+            }
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+
+    /// <summary>XQUERY expression: runs the XQuery expression through XMLTABLE and shows its result sequence.</summary>
+    internal class OracleSQLPlusXQueryCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string expression = OracleSQLPlusCommandText.Arguments(iSQLCommand).TrimEnd().TrimEnd('/').TrimEnd();
+            var query = new OracleSQLPlusSQLCommand(OracleSQLPlusStmtType.G_C_SQL, OracleSQLPlusStmtSubType.G_S_SELECT, OracleSQLPlusStmtResultType.G_R_QUERY, true)
+            {
+                ModifiedSQL = "SELECT COLUMN_VALUE \"Result Sequence\" FROM XMLTABLE('" + expression.Replace("'", "''") + "')",
+                LinkQueryInfo = iSQLCommand.LinkQueryInfo
+            };
+            OracleSQLPlusIResultContainer result = new OracleSQLPlusStatementExecutor(query, sQLPLUSSession).Execute();
+            if (result.Payload is System.Data.Common.DbDataReader reader)
+            {
+                sQLPLUSSession.SendQueryResult(iSQLCommand, reader);
+            }
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+
+    /// <summary>PASSW[ORD] [user]: asks for the old and the new password and changes it.</summary>
+    internal class OracleSQLPlusPasswordCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string user = OracleSQLPlusCommandText.Arguments(iSQLCommand).TrimEnd(';');
+            if (string.IsNullOrEmpty(user))
+            {
+                user = sQLPLUSSession.GetCurrentSchema();
+            }
+            string Ask(string prompt)
+            {
+                var eventArgs = new OracleSQLPlusVariableUserInputEventArg { Command = iSQLCommand };
+                eventArgs.InputVariable.Name = OracleSQLPlusConstants.PWORD_VARIABLE_NAME;
+                eventArgs.InputVariable.PromptText = prompt;
+                eventArgs.InputVariable.IsPassword = true;
+                return sQLPLUSSession.UIService.DoOperation<string, OracleSQLPlusVariableUserInputEventArg>(OracleSQLPlusOperationNames.GetPassword, eventArgs, true);
+            }
+            string oldPassword = Ask("Old password: ");
+            string newPassword = Ask("New password: ");
+            if (newPassword != Ask("Retype new password: "))
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, "ERROR:\nORA-28008: invalid old password\n\nPassword unchanged");
+            }
+            using (System.Data.Common.DbCommand alter = sQLPLUSSession.UilConn.CreateCommand())
+            {
+                alter.CommandText = string.Format("ALTER USER {0} IDENTIFIED BY \"{1}\" REPLACE \"{2}\"", user, newPassword, oldPassword);
+                alter.ExecuteNonQuery();
+            }
+            sQLPLUSSession.WriteToOutputWindow(iSQLCommand, "Password changed", false, false, false);
             return new OracleSQLPlusResultContainer(iSQLCommand);
         }
     }
