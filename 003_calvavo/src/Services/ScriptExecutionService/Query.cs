@@ -185,6 +185,7 @@ namespace ZalraNia.Services.ScriptExecutionService
                     continueExecutingQueries = await ExecuteInternalAsync(QueryExecutionType.NonQuery);
                     break;
                 case QueryType.Declarative:
+                case QueryType.CodeObject:
                 case QueryType.PLSQLDebug:
                     continueExecutingQueries = await ExecuteInternalAsync(QueryExecutionType.CodeObject);
                     break;
@@ -399,7 +400,7 @@ namespace ZalraNia.Services.ScriptExecutionService
                                 }
                             }
                             else if (QueryInfo.QueryType == QueryType.PLSQLOther || QueryInfo.QueryType == QueryType.DDL ||
-                                     QueryInfo.QueryType == QueryType.Declarative ||
+                                     QueryInfo.QueryType == QueryType.Declarative || QueryInfo.QueryType == QueryType.CodeObject ||
                                      QueryInfo.QueryType == QueryType.PLSQLDebug)
                             {
                                 if (QueryInfo.QueryType == QueryType.PLSQLOther || QueryInfo.QueryType == QueryType.DDL)
