@@ -25,6 +25,7 @@ namespace Tests.LanguageServer
         private readonly FramedClient client = new FramedClient();
         private readonly List<JObject> events = new List<JObject>();
         private int id;
+        private bool answerPrompts = true;
 
         private string tnsAdmin;
 
@@ -71,7 +72,7 @@ namespace Tests.LanguageServer
                 JToken p = message["params"];
                 if ((string)message["method"] != null)
                     events.Add(message);
-                if ((string)message["method"] == "script/userinputRequired")
+                if ((string)message["method"] == "script/userinputRequired" && answerPrompts)
                 {
                     p["inputVariables"][0]["value"] = "101";
                     await client.SendAsync(JsonConvert.SerializeObject(new { jsonrpc = "2.0", id = "in" + id, method = "script/consumeUserInput", @params = p }));
@@ -132,6 +133,21 @@ namespace Tests.LanguageServer
             await NextAsync("script/executionFinished");
 
             Assert.Equal(new[] { "3", "24000" }, Items("script/executionData").Select(d => (string)((JObject)d["queryResult"]["rows"][0]).Properties().First().Value));
+        }
+
+        [Fact]
+        public async Task ExecutionCancelStopsTheRunWaitingForInput()
+        {
+            await StartAsync("select &x from dual;\nprompt after");
+            answerPrompts = false;
+            await RequestAsync("script/execute", new { ownerUri = Uri, executionId = "c1", executionMode = 0 });
+            await NextAsync("script/userinputRequired");
+            await RequestAsync("script/executionCancel", new { ownerUri = Uri, executionId = "c1" });
+            await NextAsync("script/executionFinished");
+
+            Assert.Contains(events, e => (string)e["method"] == "script/executionCancelled");
+            Assert.DoesNotContain(Items("script/executionMessage"), m => (string)m["message"] == "after");
+            Assert.Empty(Items("script/executionData"));
         }
     }
 }
