@@ -117,6 +117,8 @@ namespace Tests.LanguageServer
             JToken source = await RequestAsync("dataExplorer/fetchSource", new { ownerUri = Uri, objectType = "PACKAGE", objectName = "EMP_PKG", schemaName = "HR" });
             Assert.StartsWith("CREATE OR REPLACE PACKAGE EMP_PKG AS", (string)source["sourceText"]);
             Assert.False(string.IsNullOrEmpty((string)source["modifiedDateTime"]));
+            JToken qualified = await RequestAsync("dataExplorer/fetchSource", new { ownerUri = Uri, objectType = "PACKAGE_BODY", objectName = "EMP_PKG", schemaName = "HR", appendSchema = true });
+            Assert.StartsWith("CREATE OR REPLACE PACKAGE BODY \"HR\".EMP_PKG AS", (string)qualified["sourceText"]);
         }
 
         private async Task OpenAsync(string fileUri, string text)
