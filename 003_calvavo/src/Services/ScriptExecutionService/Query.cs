@@ -9,7 +9,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using ZalraNia.Contract.ServerConfig;
+using static ZalraNia.Contract.ServerConfig;
 using ZalraNia.Contract.ServerLifecycle;
 using ZalraNia.Infrastructure;
 using ZalraNia.Localization;
@@ -382,7 +382,7 @@ namespace ZalraNia.Services.ScriptExecutionService
                                 objOwner = OracleSQLPlusHelper.ReplaceTabWithSpace(objOwner);
                                 objType = OracleSQLPlusHelper.ReplaceTabWithSpace(objType);
 
-                                Tuple<string, List<Diagnostic>> reulstTuple = Utils.FetchSourceTypeErrorText(connection, dbProvider, objType, objName, objOwner);
+                                Tuple<string, List<Diagnostic>> reulstTuple = Utils.FetchSourceTypeErrorText(connection, dbProvider, objName, objType, objOwner);
                                 message = message + "\r\n" + reulstTuple.Item1;
                             }
                         }
