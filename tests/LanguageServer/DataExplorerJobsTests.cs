@@ -187,7 +187,7 @@ namespace Tests.LanguageServer
             await client.SendAsync(JsonConvert.SerializeObject(new { jsonrpc = "2.0", id = ++id, method = "dataExplorer/showObjectData", @params = new { ownerUri = Uri, connectionUri = Uri, schemaName = "HR", objectName = "EMPLOYEES", executionId = "7", showDataFetchSize = 2 } }));
             JToken data = await NextAsync("script/executionData");
             Assert.Equal("100", (string)data["queryResult"]["rows"][0]["EMPLOYEE_ID:0"]);
-            Assert.Equal(7, (int)(await NextAsync("script/executionFinished"))["messageType"]);
+            Assert.Equal((int)ZalraNia.Services.MessageType.Success, (int)(await NextAsync("script/executionFinished"))["messageType"]);
         }
 
         [Fact]

@@ -11,9 +11,7 @@ namespace ZalraNia.Contract
         Request,
         Response,
         Event,
-        Error,
-        // kinds of the script/executionFinished message (data explorer and script execution)
-        Message, Info, Warning, Success, Cancelled
+        Error
     }
 
     /// <summary>
