@@ -100,14 +100,17 @@ namespace Tests.DebugAdapter
         }
 
         [Fact]
-        public void StopOnEntry_Next_StepIn_StepOut_RestartFrame()
+        public void StopOnEntryOfEntryScript_Next_StepIn_StepOut_RestartFrame()
         {
             using (DapSessionHarness h = new DapSessionHarness())
             {
-                int port = h.Launch(stopOnEntry: true);
+                const string entryScript = "oracle:///conn/Procedure/HR/OUTER_PROC.plsql?sessionId=7&connectionUri=u1&schemaname=HR&objectname=OUTER_PROC&objectType=2&connectionname=conn";
+                int port = h.Launch(stopOnEntry: true, entryScript: entryScript);
                 h.Run(port, OuterProc, InnerProc);
                 Assert.Equal("entry", (string)h.WaitEvent("stopped")["body"]["reason"]);
-                Assert.Equal(4, (int)h.TopFrame()["line"]);
+                JObject entry = h.TopFrame();
+                Assert.Equal(4, (int)entry["line"]);
+                Assert.Equal(entryScript, (string)entry["source"]["path"]);   // the client's own URI of the unit
 
                 Assert.Equal(5, h.StepAndWait("next"));
                 h.StepAndWait("stepIn");
@@ -174,6 +177,25 @@ namespace Tests.DebugAdapter
                 h.WaitEvent("terminated");
                 Assert.True(h.Database.Wait(15000));
                 Assert.Null(h.Database.Result.Error);
+            }
+        }
+    
+        [Fact]
+        public void Next_OverCallWithBreakpoint_StopsThereOnly()
+        {
+            using (DapSessionHarness h = new DapSessionHarness())
+            {
+                int port = h.Launch(stopOnEntry: true);
+                h.Body("setBreakpoints", new { source = new { path = "L$Oracle/Procedure/HR/INNER_PROC;" }, breakpoints = new[] { new { line = 4 } } });
+                h.Run(port, OuterProc, InnerProc);
+                h.WaitEvent("stopped");
+                Assert.Equal(5, h.StepAndWait("next"));
+
+                Assert.Equal(4, h.StepAndWait("next"));   // the breakpoint in the called unit
+                Assert.Equal("HR.INNER_PROC", (string)h.TopFrame()["name"]);
+                h.Body("continue", new { threadId = 1 });
+                h.WaitEvent("terminated");                // not stopped again by the interrupted step
+                Assert.Empty(h.Events("stopped"));
             }
         }
     }
