@@ -181,7 +181,7 @@ namespace OracleDb.Plsql
             frame ??= CreateFrame(unit);
             try
             {
-                frame.Globals = PackageState(unit.Package);
+                if (unit.Package?.Kind == "PackageBody") frame.Globals = PackageState(unit.Package);
                 Call(frame, args);
                 foreach (var v in frame.Variables)
                     if (v.Decl != null && v.Decl.IsParam && v.Decl.Mode != ParamMode.In) _res.OutValues[v.Name] = v.Value;
@@ -221,12 +221,14 @@ namespace OracleDb.Plsql
         {
             var dot = c.Name.LastIndexOf('.');
             if (dot > 0 && f.Find(c.Name[..dot]) is PlsqlVariable coll && coll.Type.IsCollection) { Method(coll, c.Name[(dot + 1)..], c.Args, f); return; }
-            Invoke(Resolve(c.Name) ?? throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00201: identifier '{c.Name}' must be declared"), c.Name, c.Args, f);
+            Invoke(Resolve(c.Name, f) ?? throw new PlsqlException(6550, $"line {c.Line}, column {c.Column}: PLS-00201: identifier '{c.Name}' must be declared"), c.Name, c.Args, f);
         }
 
-        /// <summary>The stored unit (or package subprogram) a name calls, or null.</summary>
-        PlsqlUnit Resolve(string name)
+        /// <summary>The unit a name calls: a subprogram declared in the running unit (or beside it), a stored unit, a package subprogram; or null.</summary>
+        PlsqlUnit Resolve(string name, PlsqlFrame f)
         {
+            for (var u = f.Unit; u != null; u = u.Package)
+                if (u.Subprograms.FirstOrDefault(x => x.Name == name || (u.Kind == "PackageBody" && u.Name + "." + x.Name == name)) is PlsqlUnit local) return local;
             string src = (_sql as IPlsqlUnitResolver)?.GetUnitSource(name);
             if (src == null) return null;
             if (!_units.TryGetValue(src, out var unit)) _units[src] = unit = PlsqlUnit.Parse(src);
@@ -241,7 +243,13 @@ namespace OracleDb.Plsql
             unit.Schema ??= f.Unit.Schema;
             var frame = CreateFrame(unit);
             frame.Caller = f;
-            frame.Globals = PackageState(unit.Package);
+            if (unit.Package?.Kind == "PackageBody") frame.Globals = PackageState(unit.Package);
+            else if (unit.Package != null)
+            {
+                // a local subprogram sees the variables of the running frame of the unit it is declared in
+                for (var g = f; g != null; g = g.Globals ?? g.Caller)
+                    if (g.Unit == unit.Package) { frame.Globals = g; break; }
+            }
             var args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             var outs = new List<(PlsqlVariable Target, string Param)>();
             for (int i = 0; i < callArgs.Count; i++)
@@ -342,6 +350,7 @@ namespace OracleDb.Plsql
                     }
                     if (r.Name == null) throw f.Error != null ? new PlsqlException(f.Error.Code, f.Error.Message[11..]) { Name = f.Error.Name } : new PlsqlException(6550, "PLS-00367: a RAISE statement with no exception name must be inside an exception handler");
                     throw s_named.TryGetValue(r.Name, out int c) ? new PlsqlException(c, r.Name.ToLowerInvariant().Replace('_', ' ')) { Name = r.Name }
+                        : f.Unit.ExceptionCodes.TryGetValue(r.Name, out int uc) ? new PlsqlException(uc, "user-defined exception") { Name = r.Name }
                         : new PlsqlException(6510, "PL/SQL: unhandled user-defined exception") { Name = r.Name };
                 case SqlStmt q: Sql(q, f); break;
                 case CallStmt call: CallUnit(call, f); break;
@@ -350,7 +359,7 @@ namespace OracleDb.Plsql
         }
 
         static (List<string> Names, List<Stmt> Body) Handler(BlockStmt b, PlsqlException e) =>
-            b.Handlers.FirstOrDefault(x => x.Names.Any(n => n == "OTHERS" || n == e.Name || (s_named.TryGetValue(n, out int c) && c == e.Code)));
+            b.Handlers.FirstOrDefault(x => x.Names.Any(n => n == "OTHERS" || n == e.Name || (s_named.TryGetValue(n, out int c) && c == e.Code) || (b.Codes.TryGetValue(n, out int u) && u == e.Code)));
 
         void ExecBlock(BlockStmt b, PlsqlFrame f)
         {
@@ -522,7 +531,7 @@ namespace OracleDb.Plsql
                 else if (v != null && !v.Type.IsComposite && !(i + 1 < toks.Count && toks[i + 1].Is("("))) value = v.Value;
                 else if (t.Is("TRUE") || t.Is("FALSE")) value = t.Is("TRUE");
                 else if (t.Is("SQLERRM")) value = f.Error?.Message ?? "ORA-0000: normal, successful completion";
-                else if (t.Is("SQLCODE")) value = f.Error == null ? 0L : (f.Error.Code >= 20000 ? -(long)f.Error.Code : f.Error.Code == 1403 ? 100L : -(long)f.Error.Code);
+                else if (t.Is("SQLCODE")) value = f.Error == null ? 0L : f.Error.Code == 1403 ? 100L : f.Error.Code == 6510 ? 1L : -(long)f.Error.Code;
                 else if (t.Is("SQL") && i + 2 < toks.Count && toks[i + 1].Is("%") && toks[i + 2].Is("ROWCOUNT")) { value = f.RowCount; last = i + 2; }
                 else if (plsql && v == null && Function(toks, i, text, f, out value, out last)) { }
                 else hit = false;
@@ -545,7 +554,7 @@ namespace OracleDb.Plsql
             bool call = k + 1 < toks.Count && toks[k + 1].Is("(");
             if (!call && k == i) return false;
             string name = string.Concat(toks.Skip(i).Take(k - i + 1).Select(x => x.Text)).ToUpperInvariant();
-            var unit = Resolve(name);
+            var unit = Resolve(name, f);
             if (unit == null) return false;
             var args = new List<string>();
             last = k;
