@@ -69,6 +69,8 @@ namespace Tests.LanguageServer
                 .SelectMany(b => b.MessageList).OfType<ScriptExecutionDataEventParams>();
         }
 
+        private static string StartDirectory;
+
         private static (OracleSQLPlusIntegrator, RecordingClient) Start()
         {
             string stubs = AppContext.BaseDirectory;
@@ -82,6 +84,7 @@ namespace Tests.LanguageServer
             Directory.CreateDirectory(Path.Combine(tnsAdmin, "SampleDb"));
             File.Copy(Path.Combine(stubs, "SampleDb", "HR.sql"), Path.Combine(tnsAdmin, "SampleDb", "HR.sql"));
 
+            StartDirectory = tnsAdmin;
             var provider = new OracleManagedCoreDataAccessDbProvider();
             DbConnection connection = provider.CreateDbProviderConnection($"Data Source=HRDB;User Id=hr;Password=hr;TNS_ADMIN={tnsAdmin}", tnsAdmin, null);
             connection.Open();
@@ -224,6 +227,112 @@ namespace Tests.LanguageServer
             List<string> messages = client.Messages.ToList();
             Assert.Equal("         N\n----------\n        42", messages[1].Replace("\r", ""));
             Assert.Equal("SP2-0552: Bind variable \"NOTHERE\" not declared.", messages[2]);
+        }
+
+        [Fact]
+        public void AtRunsAFileWithArgumentsAndSpoolWritesTheOutput()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            File.WriteAllText(Path.Combine(StartDirectory, "second.sql"), "prompt in second &1\nselect last_name from employees where employee_id = &1;\n");
+            integrator.ExecuteScript("spool out.txt\n@second 100\nspool off\nprompt after", ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Equal(new[] { "in second 100", "after" }, client.Messages);
+            Assert.Equal("King", client.Data.Single().QueryResult.Rows.Single().First().Value);
+            string spooled = File.ReadAllText(Path.Combine(StartDirectory, "out.txt"));
+            Assert.Contains("in second 100", spooled);
+            Assert.Contains("King", spooled);
+            Assert.DoesNotContain("after", spooled);
+        }
+
+        [Fact]
+        public void AcceptAsksTheClientAndDefinesTheAnswer()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            client.Answer = "Seattle";
+            integrator.ExecuteScript("accept city char prompt 'City? '\nprompt &city", ScriptExecutionRequestSource.ScriptExecution);
+
+            var asked = (UserInputParams)client.Events.Single(e => e.method == "script/userinputRequired").parameters;
+            Assert.Equal("City? ", asked.inputVariables[0].PromptText);
+            Assert.Equal(new[] { "Seattle" }, client.Messages);
+        }
+
+        [Fact]
+        public void DisconnectThenConnectGivesTheScriptANewConnection()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("disconnect\nselect 1 from dual;\nconnect hr/hr@HRDB\nselect user from dual;", ScriptExecutionRequestSource.ScriptExecution);
+
+            List<string> messages = client.Messages.ToList();
+            Assert.Equal("Disconnected.", messages[0]);
+            Assert.Equal("SP2-0640: Not connected", messages[1]);
+            Assert.Equal("Connected.", messages[2]);
+            Assert.Equal("HR", client.Data.Single().QueryResult.Rows.Single().First().Value);
+        }
+
+        [Fact]
+        public void ComputeKeepsItsSpecificationsAndReportsAMissingOn()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("compute sum label total of salary on department_id\ncompute\ncompute avg of salary", ScriptExecutionRequestSource.ScriptExecution);
+
+            List<string> messages = client.Messages.ToList();
+            Assert.Equal("COMPUTE sum LABEL total OF salary ON department_id", messages[0].Trim());
+            Assert.StartsWith("SP2-0085", messages[1]);
+        }
+
+        [Fact]
+        public void SetOptionsShapeFeedbackAndTextResultsAndListShowsTheBuffer()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript(string.Join("\n",
+                "set feedback off",
+                "insert into departments values (70, 'Ops', null);",
+                "set feedback on",
+                "set colsep | heading off null (none)",
+                "select department_id, location from departments",
+                " where department_id = 70;",
+                ";"), ScriptExecutionRequestSource.ScriptExecution);
+
+            List<string> messages = client.Messages.ToList();
+            Assert.Equal("  1  select department_id, location from departments\n  2*  where department_id = 70", messages.Single().Replace("\r", ""));
+            ScriptExecutionDataEventParams data = client.Data.Single();
+            string text = client.Queries.SaveQueryResultAsync(new SaveQueryResultRequestParams
+            {
+                OwnerUri = data.OwnerUri, ExecutionId = data.ExecutionId, QueryId = data.QueryId, QueryResultId = data.QueryResultId, SaveType = SaveType.All, FileFormat = FileFormat.Text
+            }).Result;
+            Assert.Matches(@"^\s+70\|\(none\)", text.Replace("\r", ""));
+        }
+
+        [Fact]
+        public void CmdsepLinesPrefixedLinesAndUnknownCommands()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("set cmdsep on\nprompt a; prompt b\nselect 1\n#prompt now\nfrom dual;\nfoo bar\nprompt end", ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Equal(new[] { "a", "b", "now", "SP2-0734: unknown command beginning \"foo bar...\" - rest of line ignored.", "end" }, client.Messages);
+            Assert.Single(client.Data);
+        }
+
+        [Fact]
+        public void DescribeListsTheColumns()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("desc departments\ndesc nosuch", ScriptExecutionRequestSource.ScriptExecution);
+
+            List<string> messages = client.Messages.ToList();
+            Assert.Matches(@"DEPARTMENT_ID\s+NOT NULL NUMBER\(4\)", messages[0]);
+            Assert.Contains("LOCATION", messages[0]);
+            Assert.Contains("ORA-04043: object NOSUCH does not exist", messages[1]);
+        }
+
+        [Fact]
+        public void InputAddsLinesToTheBufferThatSlashRuns()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("select last_name from employees\n/\ninput where employee_id = 201\n/", ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Equal(3, client.Data.First().QueryResult.Rows.Count);
+            Assert.Equal("Hartstein", client.Data.Last().QueryResult.Rows.Single().First().Value);
         }
     }
 }

@@ -23,6 +23,20 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                 case OracleSQLPlusStmtSubType.G_S_WHENEVER: logic = new OracleSQLPlusWheneverCommand(); break;
                 case OracleSQLPlusStmtSubType.G_S_VARIABLE: logic = new OracleSQLPlusVariableCommand(); break;
                 case OracleSQLPlusStmtSubType.G_S_PRINT: logic = new OracleSQLPlusPrintCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_AT:
+                case OracleSQLPlusStmtSubType.G_S_ATNESTED:
+                case OracleSQLPlusStmtSubType.G_S_START: logic = new OracleSQLPlusStartCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_SPOOL: logic = new OracleSQLPlusSpoolCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_ACCEPT: logic = new OracleSQLPlusAcceptCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_DISCONNECT: logic = new OracleSQLPlusDisconnectCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_CONNECT: logic = new OracleSQLPlusConnectCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_COMPUTE: logic = new OracleSQLPlusComputeCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_DESCRIBE: logic = new OracleSQLPlusDescribeCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_INPUT: logic = new OracleSQLPlusInputCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_XQUERY: logic = new OracleSQLPlusXQueryCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_PWORD: logic = new OracleSQLPlusPasswordCommand(); break;
+                case OracleSQLPlusStmtSubType.G_S_LIST:
+                case OracleSQLPlusStmtSubType.G_S_SQLTERMINATOR_CHAR: logic = new OracleSQLPlusListCommand(); break;
                 default:
                     if (command.StmtSubType == OracleSQLPlusStmtSubType.G_S_SET || command.StmtSubType.ToString().StartsWith("G_S_SET_"))
                     {

@@ -107,6 +107,17 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         /// <summary>what WHENEVER SQLERROR set; null goes on</summary>
         public IErrorHandlingCommand SqlErrorHandler { get; set; }
 
+        /// <summary>
+        /// Makes the command the SQL buffer without running it (INPUT).
+        /// </summary>
+        internal void SetSqlBuffer(OracleSQLPlusSQLCommand command)
+        {
+            LastSqlCommand = command;
+        }
+
+        /// <summary>the file SPOOL copies the output to; null when not spooling</summary>
+        public string SpoolFile { get; set; }
+
         /// <summary>what WHENEVER OSERROR set</summary>
         public IErrorHandlingCommand OsErrorHandler { get; set; }
 
@@ -137,6 +148,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         public OracleSQLPlusSetTextCommand SET_INSTANCE { get; } = new OracleSQLPlusSetTextCommand("INSTANCE", "LOCAL");
         public OracleSQLPlusSetTextCommand SET_WORKSHEETNAME { get; } = new OracleSQLPlusSetTextCommand("WORKSHEETNAME", string.Empty);
         public OracleSQLPlusSetBooleanCommand SET_SERVEROUTPUT { get; } = new OracleSQLPlusSetBooleanCommand("SERVEROUTPUT", true);
+        public OracleSQLPlusComputeCommand COMPUTE { get; } = new OracleSQLPlusComputeCommand();
 
         /// <summary>The SET option a parsed SET command changes, null for options the session does not keep.</summary>
         internal OracleSQLPlusSetCommand GetSetOption(OracleSQLPlusStmtSubType subType)
@@ -297,6 +309,8 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
 
         internal void InitializeConnection(string connectionString, string tnsAdmin, string walletLocation, OracleSQLPlusISQLCommand command, string edition)
         {
+            tnsAdmin = string.IsNullOrEmpty(tnsAdmin) ? TnsAdmin : tnsAdmin;
+            walletLocation = string.IsNullOrEmpty(walletLocation) ? WalletLocation : walletLocation;
             DbConnection connection = Provider.CreateDbProviderConnection(connectionString, tnsAdmin, walletLocation);
             connection.Open();
             UilConn = connection;
@@ -311,6 +325,18 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
             }
             m_connectHandler?.Invoke(connection, OwnerUri, connectionString, tnsAdmin, walletLocation, connectionInfo);
             WriteToOutputWindow(command, OracleSQLPlusConstants.CONNECTED, false, false, false);
+        }
+
+        /// <summary>
+        /// The schema unqualified names resolve to.
+        /// </summary>
+        internal string GetCurrentSchema()
+        {
+            using (DbCommand current = UilConn.CreateCommand())
+            {
+                current.CommandText = "SELECT SYS_CONTEXT('USERENV', 'CURRENT_SCHEMA') FROM DUAL";
+                return Convert.ToString(current.ExecuteScalar());
+            }
         }
 
         internal void CommitChanges()
@@ -467,6 +493,10 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         /// </summary>
         internal void WriteToOutputWindow(OracleSQLPlusISQLCommand command, string output, bool statement, bool cancelMessage, bool outputWindow)
         {
+            if (SpoolFile != null)
+            {
+                File.AppendAllText(SpoolFile, output + Environment.NewLine);
+            }
             var queryOutput = new OracleSQLPlusIntegrator.QueryOutput(command, statement, cancelMessage) { Output = output };
             if (outputWindow)
             {
@@ -501,7 +531,11 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
             List<ZalraNia.ManagedSqlPlus.Support.ColumnMetadata> columns = textResult.GetColumnsFromReader(reader, Provider, false, this);
             string header = OracleUILTextQueryResult.GetHeader(columns, this);
             string rowFormat = OracleUILTextQueryResult.GetDataRecordFormat(columns, SET_LINE_SIZE.LINE_SIZE, SET_COLSEP.Seprator, SET_UNDERLINE.SpecialCharacter, SET_MARKUP.PrintInHTMLFormat);
-            QueryResultsManager.AddQueryAndResults(command.LinkQueryInfo, reader, SET_LONG.Value, header, rowFormat, Provider, SET_NULL.NullText);
+            string resultId = QueryResultsManager.AddQueryAndResults(command.LinkQueryInfo, reader, SET_LONG.Value, header, rowFormat, Provider, SET_NULL.NullText);
+            if (SpoolFile != null)
+            {
+                QueryResultsManager.SaveQueryResultAsync(command.LinkQueryInfo.Id, resultId, SpoolFile).Wait();
+            }
             ScriptExecutionDataEventParams data = QueryResultsManager.PrepareDataResultsMessage(command.LinkQueryInfo).Result;
             if (data != null)
             {

@@ -30,8 +30,8 @@ namespace Oracle.Tools.Shared.Stackparser
         Raw,
         Error,
 
-        // the data explorer's run and debug of a code object: a stored call with binds (Query.cs runs them as these)
-        ObjectData = Declarative,
+        // the data explorer runs a code object as CodeObject, or as PLSQLDebug to debug it (after the others: no value shifts)
+        ObjectData = CodeObject,
         ObjectDebug = PLSQLDebug
     }
 

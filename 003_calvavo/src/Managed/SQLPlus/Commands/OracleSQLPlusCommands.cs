@@ -258,13 +258,300 @@ namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
                     text.Append(string.Format("SP2-0552: Bind variable \"{0}\" not declared.", name.ToUpperInvariant()));
                     continue;
                 }
+                if (variable.DataType == "REFCURSOR" && variable.Value != null && !(variable.Value is DBNull))
+                {
+                    // the rows of a cursor go to the client as a result
+                    sQLPLUSSession.SendQueryResult(iSQLCommand, sQLPLUSSession.Provider.GetDataReaderFromRefCursor(variable.Value));
+                    variable.Value = null;
+                    continue;
+                }
                 string value = variable.Value == null || variable.Value is DBNull ? sQLPLUSSession.SET_NULL.NullText : Convert.ToString(variable.Value, System.Globalization.CultureInfo.InvariantCulture);
                 bool number = variable.DataType.StartsWith("NUMBER") || variable.DataType.StartsWith("BINARY_");
                 int width = Math.Max(number ? 10 : 1, Math.Max(variable.Name.Length, value.Length));
                 string format = "{0," + (number ? string.Empty : "-") + width + "}";
                 text.AppendLine(string.Format(format, variable.Name)).AppendLine(new string('-', width)).Append(string.Format(format, value));
             }
+            if (text.Length > 0)
+            {
+                sQLPLUSSession.WriteToOutputWindow(iSQLCommand, text.ToString(), false, false, false);
+            }
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+}
+
+namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
+{
+    /// <summary>
+    /// @file, @@file and STA[RT] file [arg ...]: runs a script file (.sql when no extension is given);
+    /// @@ looks beside the running script, @ and START in the start directory; the arguments are DEFINE'd as 1, 2, ...
+    /// </summary>
+    internal class OracleSQLPlusStartCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string text = OracleSQLPlusHelper.RemoveContinuationChar(iSQLCommand.ModifiedSQL).Trim().TrimEnd(';');
+            text = iSQLCommand.StmtSubType == OracleSQLPlusStmtSubType.G_S_START ? OracleSQLPlusCommandText.Arguments(iSQLCommand) : text.TrimStart('@');
+            MatchCollection words = Regex.Matches(text, @"""[^""]*""|'[^']*'|\S+");
+            if (words.Count == 0)
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, "SP2-1506: START, @ or @@ command has no arguments");
+            }
+            string file = OracleSQLPlusHelper.RemoveQuotesFromStringIfQuoted(words[0].Value);
+            if (!System.IO.Path.HasExtension(file))
+            {
+                file += ".sql";
+            }
+            string directory = sQLPLUSSession.BaseDirectory;
+            string running = (iSQLCommand as OracleSQLPlusSQLCommand)?.ScriptPath;
+            if (iSQLCommand.StmtSubType == OracleSQLPlusStmtSubType.G_S_ATNESTED && !string.IsNullOrEmpty(running))
+            {
+                directory = System.IO.Path.GetDirectoryName(running.StartsWith("file:") ? ZalraNia.Utilities.PathUtils.SimplifyFileURItoPath(running).LocalFilePath : running);
+            }
+            string path = System.IO.Path.GetFullPath(file, directory ?? System.IO.Directory.GetCurrentDirectory());
+            if (!System.IO.File.Exists(path))
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, string.Format("SP2-0310: unable to open file \"{0}\"", file));
+            }
+            for (int i = 1; i < words.Count; i++)
+            {
+                sQLPLUSSession.Define(i.ToString(), OracleSQLPlusHelper.RemoveQuotesFromStringIfQuoted(words[i].Value));
+            }
+            sQLPLUSSession.ExecuteScript(path, ScriptSourceType.File, ZalraNia.Services.ScriptExecutionService.Contracts.ScriptExecutionRequestSource.ScriptExecution);
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+
+    /// <summary>SPO[OL] [file [CRE[ATE]|REP[LACE]|APP[END]] | OFF | OUT]: copies the output of the run to a file.</summary>
+    internal class OracleSQLPlusSpoolCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string[] words = OracleSQLPlusCommandText.Arguments(iSQLCommand).TrimEnd(';').Split(OracleSQLPlusConstants.SEPRATOR_CHARS, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+            {
+                sQLPLUSSession.WriteToOutputWindow(iSQLCommand, sQLPLUSSession.SpoolFile == null ? "not spooling currently" : "currently spooling to " + sQLPLUSSession.SpoolFile, false, false, false);
+            }
+            else if (words[0].Equals("OFF", StringComparison.OrdinalIgnoreCase) || words[0].Equals("OUT", StringComparison.OrdinalIgnoreCase))
+            {
+                sQLPLUSSession.SpoolFile = null;
+            }
+            else
+            {
+                string file = OracleSQLPlusHelper.RemoveQuotesFromStringIfQuoted(words[0]);
+                string path = System.IO.Path.GetFullPath(System.IO.Path.HasExtension(file) ? file : file + ".lst", sQLPLUSSession.BaseDirectory ?? System.IO.Directory.GetCurrentDirectory());
+                bool append = words.Length > 1 && words[1].StartsWith("APP", StringComparison.OrdinalIgnoreCase);
+                if (!append)
+                {
+                    System.IO.File.WriteAllText(path, string.Empty);
+                }
+                sQLPLUSSession.SpoolFile = path;
+            }
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+
+    /// <summary>
+    /// ACC[EPT] variable [NUM[BER]|CHAR|DATE|BINARY_FLOAT|BINARY_DOUBLE] [DEF[AULT] default] [PROMPT text|NOPR[OMPT]] [HIDE]:
+    /// asks the client for a value and DEFINEs it.
+    /// </summary>
+    internal class OracleSQLPlusAcceptCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string args = OracleSQLPlusCommandText.Arguments(iSQLCommand);
+            Match match = Regex.Match(args, @"^(?<name>\w+)(\s+(?<type>NUM(BER)?|CHAR|DATE|BINARY_FLOAT|BINARY_DOUBLE)\b)?(\s+FOR(MAT)?\s+(?<format>\S+))?(\s+DEF(AULT)?\s+(?<default>'[^']*'|""[^""]*""|\S+))?(\s+(PROMPT\s+(?<prompt>'[^']*'|""[^""]*""|\S+)|NOPR(OMPT)?))?(\s+(?<hide>HIDE))?\s*$",
+                RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (!match.Success)
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, "SP2-0003: Ill-formed ACCEPT command starting as " + args);
+            }
+            string type = match.Groups["type"].Success ? match.Groups["type"].Value.ToUpperInvariant() : "CHAR";
+            var eventArgs = new OracleSQLPlusVariableUserInputEventArg { Command = iSQLCommand };
+            eventArgs.InputVariable.Name = match.Groups["name"].Value;
+            eventArgs.InputVariable.DataType = type.StartsWith("NUM") ? "NUMBER" : type;
+            eventArgs.InputVariable.PromptText = OracleSQLPlusHelper.RemoveQuotesFromStringIfQuoted(match.Groups["prompt"].Value);
+            eventArgs.InputVariable.IsPassword = match.Groups["hide"].Success;
+            eventArgs.InputVariable.Value = OracleSQLPlusHelper.RemoveQuotesFromStringIfQuoted(match.Groups["default"].Value);
+            string value = sQLPLUSSession.UIService.DoOperation<string, OracleSQLPlusVariableUserInputEventArg>(OracleSQLPlusOperationNames.PromptForUserInput, eventArgs, true);
+            if (string.IsNullOrEmpty(value) && match.Groups["default"].Success)
+            {
+                value = OracleSQLPlusHelper.RemoveQuotesFromStringIfQuoted(match.Groups["default"].Value);
+            }
+            Tuple<bool, string> valid = OracleSQLPlusSubstitutionVariable.Validate(value, OracleSQLPlusSubstitutionVariable.GetDotNetType(eventArgs.InputVariable.DataType), eventArgs.InputVariable.DataType);
+            if (!valid.Item1)
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, valid.Item2);
+            }
+            sQLPLUSSession.Define(match.Groups["name"].Value, value ?? string.Empty);
+            sQLPLUSSession.GetDefine(match.Groups["name"].Value).SQLPlusDataType = eventArgs.InputVariable.DataType;
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+
+    /// <summary>DISC[ONNECT]: commits and closes the session's connection.</summary>
+    internal class OracleSQLPlusDisconnectCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            sQLPLUSSession.CommitChanges();
+            sQLPLUSSession.CloseConnection();
+            sQLPLUSSession.WriteToOutputWindow(iSQLCommand, "Disconnected.", false, false, false);
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+}
+
+namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
+{
+    /// <summary>L[IST] and a line with only the SQL terminator: lists the SQL buffer, the last line marked with *.</summary>
+    internal class OracleSQLPlusListCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            OracleSQLPlusSQLCommand last = sQLPLUSSession.LastSqlCommand;
+            if (last == null)
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, "SP2-0223: No lines in SQL buffer.");
+            }
+            string[] lines = OracleSQLPlusHelper.SplitTextOnNewLine(last.ModifiedSQL.TrimEnd(), false, true);
+            var text = new StringBuilder();
+            for (int i = 0; i < lines.Length; i++)
+            {
+                text.Append(string.Format("{0,3}{1} {2}", i + 1, i == lines.Length - 1 ? "*" : " ", lines[i]));
+                if (i < lines.Length - 1)
+                {
+                    text.AppendLine();
+                }
+            }
             sQLPLUSSession.WriteToOutputWindow(iSQLCommand, text.ToString(), false, false, false);
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+}
+
+namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
+{
+    /// <summary>DESC[RIBE] [schema.]object: the columns, arguments or methods of the object, through OracleObjectMetaData.</summary>
+    internal class OracleSQLPlusDescribeCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            System.Data.Common.DbConnection connection = sQLPLUSSession.UilConn;
+            if (connection == null || connection.State != System.Data.ConnectionState.Open)
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNSUPPORTED_COMMAND, "SP2-0640: Not connected");
+            }
+            if (!Oracle.Tools.Shared.DescribeCommand.OracleObjectMetaData.CheckValidityOfDescCommand(iSQLCommand.ModifiedSQL.Trim(), out string schema, out string name, out string dbLink, out string usage))
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, usage);
+            }
+            bool showSchema = !string.IsNullOrEmpty(schema);
+            if (!showSchema)
+            {
+                schema = sQLPLUSSession.GetCurrentSchema();
+            }
+            var metaData = new Oracle.Tools.Shared.DescribeCommand.OracleObjectMetaData(sQLPLUSSession.Provider,
+                Oracle.Management.Omo.UtilsBase.GetDBVersion(connection.ServerVersion), schema, false, 1, 1, false, false, -1, false, string.Empty);
+            string status = string.Empty, detail = string.Empty;
+            bool cyclic = false, databaseError = false;
+            string text = metaData.GetObjectMetaData(connection, name, schema, true, !showSchema, showSchema, ref status, ref detail, ref cyclic, ref databaseError,
+                Oracle.Tools.Shared.DescribeCommand.DescribeOutput.Text).GetResult();
+            if (cyclic)
+            {
+                text = string.Format(ZalraNia.Localization.LocalizedResources.CyclicSynonym, name);
+            }
+            if (cyclic || databaseError)
+            {
+                iSQLCommand.Type = ZalraNia.Services.ScriptExecutionService.Contracts.ScriptExecutionMessageType.Error;
+            }
+            sQLPLUSSession.WriteToOutputWindow(iSQLCommand, text, false, false, false);
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+}
+
+namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
+{
+    /// <summary>I[NPUT] [text]: adds lines after the SQL buffer; a last line ending with ; runs the buffer.</summary>
+    internal class OracleSQLPlusInputCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string[] lines = OracleSQLPlusHelper.SplitTextOnNewLine(OracleSQLPlusCommandText.Arguments(iSQLCommand).Trim(), true, true);
+            if (lines.Length == 0)
+            {
+                return new OracleSQLPlusResultContainer(iSQLCommand);
+            }
+            OracleSQLPlusSQLCommand last = sQLPLUSSession.LastSqlCommand;
+            bool run = lines[lines.Length - 1].TrimEnd().EndsWith(";");
+            string added = string.Join("\n", lines.Select(l => l.TrimEnd())).TrimEnd(';');
+            string buffer = last == null ? added : last.ModifiedSQL.TrimEnd() + "\n" + added;
+            var command = last != null ? new OracleSQLPlusSQLCommand(last) : new OracleSQLPlusSQLCommand(buffer) { StmtType = OracleSQLPlusStmtType.G_C_SQL };
+            command.ModifiedSQL = buffer;
+            command.DisplaySQL = buffer;
+            if (run)
+            {
+                sQLPLUSSession.RunCommand(command);
+            }
+            else
+            {
+                sQLPLUSSession.SetSqlBuffer(command);
+            }
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+
+    /// <summary>XQUERY expression: runs the XQuery expression through XMLTABLE and shows its result sequence.</summary>
+    internal class OracleSQLPlusXQueryCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string expression = OracleSQLPlusCommandText.Arguments(iSQLCommand).TrimEnd().TrimEnd('/').TrimEnd();
+            var query = new OracleSQLPlusSQLCommand(OracleSQLPlusStmtType.G_C_SQL, OracleSQLPlusStmtSubType.G_S_SELECT, OracleSQLPlusStmtResultType.G_R_QUERY, true)
+            {
+                ModifiedSQL = "SELECT COLUMN_VALUE \"Result Sequence\" FROM XMLTABLE('" + expression.Replace("'", "''") + "')",
+                LinkQueryInfo = iSQLCommand.LinkQueryInfo
+            };
+            OracleSQLPlusIResultContainer result = new OracleSQLPlusStatementExecutor(query, sQLPLUSSession).Execute();
+            if (result.Payload is System.Data.Common.DbDataReader reader)
+            {
+                sQLPLUSSession.SendQueryResult(iSQLCommand, reader);
+            }
+            return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+    }
+
+    /// <summary>PASSW[ORD] [user]: asks for the old and the new password and changes it.</summary>
+    internal class OracleSQLPlusPasswordCommand : OracleSQLPlusISQLPlusCommand
+    {
+        public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
+        {
+            string user = OracleSQLPlusCommandText.Arguments(iSQLCommand).TrimEnd(';');
+            if (string.IsNullOrEmpty(user))
+            {
+                user = sQLPLUSSession.GetCurrentSchema();
+            }
+            string Ask(string prompt)
+            {
+                var eventArgs = new OracleSQLPlusVariableUserInputEventArg { Command = iSQLCommand };
+                eventArgs.InputVariable.Name = OracleSQLPlusConstants.PWORD_VARIABLE_NAME;
+                eventArgs.InputVariable.PromptText = prompt;
+                eventArgs.InputVariable.IsPassword = true;
+                return sQLPLUSSession.UIService.DoOperation<string, OracleSQLPlusVariableUserInputEventArg>(OracleSQLPlusOperationNames.GetPassword, eventArgs, true);
+            }
+            string oldPassword = Ask("Old password: ");
+            string newPassword = Ask("New password: ");
+            if (newPassword != Ask("Retype new password: "))
+            {
+                throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, "ERROR:\nORA-28008: invalid old password\n\nPassword unchanged");
+            }
+            using (System.Data.Common.DbCommand alter = sQLPLUSSession.UilConn.CreateCommand())
+            {
+                alter.CommandText = string.Format("ALTER USER {0} IDENTIFIED BY \"{1}\" REPLACE \"{2}\"", user, newPassword, oldPassword);
+                alter.ExecuteNonQuery();
+            }
+            sQLPLUSSession.WriteToOutputWindow(iSQLCommand, "Password changed", false, false, false);
             return new OracleSQLPlusResultContainer(iSQLCommand);
         }
     }
