@@ -15,9 +15,15 @@ using ZalraNia.Services.Workspace;
 
 namespace Tests.LanguageServer
 {
+    [CollectionDefinition("LanguageServerHost", DisableParallelization = true)]
+    public class LanguageServerHostCollection
+    {
+    }
+
     /// <summary>
     /// The data explorer jobs through DataExplorerService's handlers, the real CommunicationManager and the database
-    /// stand-in on a copy of the sample HR database.
+    /// stand-in on a copy of the sample HR database. The services share LanguageServerHost's registry, so the class
+    /// runs alone.
     /// </summary>
     [Collection("LanguageServerHost")]
     public class DataExplorerJobsTests
@@ -205,6 +211,21 @@ namespace Tests.LanguageServer
             Assert.Equal("A", (string)symbols[0]["symbolParams"][0]["name"]);
             JToken objectSymbols = await RequestAsync("textDocument/codeObjectSymbolInformationRequest", new { ownerUri = Uri, objectType = "PACKAGE_BODY", objectName = "EMP_PKG", objectSchema = "HR", connectedSchema = "HR" });
             Assert.Contains("FUNCTION GET_SALARY", objectSymbols.Select(x => (string)x["displayName"]));
+        }
+
+        [Fact]
+        public async Task RunOfAFunctionGivesItsReturnValue()
+        {
+            await StartAsync();
+            const string file = "file:///TWICE.sql";
+            await OpenAsync(file, "CREATE OR REPLACE FUNCTION HR.TWICE (P_X IN NUMBER) RETURN NUMBER IS\nBEGIN\n  RETURN P_X * 2;\nEND;\n");
+            await RequestAsync("dataExplorer/saveToDatabase", new { fileUri = file, ownerUri = Uri, objectType = "FUNCTION", objectName = "TWICE", schemaName = "HR" });
+            await RequestAsync("dataExplorer/runCodeObject", new { ownerUri = Uri, connectionUri = Uri, executionId = "2", objectType = "FUNCTION", objectName = "TWICE", schemaName = "HR" });
+            JToken input = await NextAsync("script/userinputRequired");
+            input["inputVariables"][1]["value"] = "21";
+            input["inputVariables"][1]["useNullValueForBinding"] = false;
+            await client.SendAsync(JsonConvert.SerializeObject(new { jsonrpc = "2.0", id = "input", method = "script/consumeUserInput", @params = input }));
+            Assert.Equal("42", (string)(await NextAsync("script/codeObjectOutput"))["inputVariables"][0]["value"]);
         }
     }
 }

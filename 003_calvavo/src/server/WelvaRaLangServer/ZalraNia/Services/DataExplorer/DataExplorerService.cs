@@ -178,7 +178,7 @@ namespace ZalraNia.Services.DataExplorer
             bool hasReturnValue = false;
             switch (runParams.ObjectType)
             {
-                case OracleDDEXObjectTypes.Procedure:
+                case OracleDDEXObjectTypes.Function:
                     hasReturnValue = true;
                     break;
                 case OracleDDEXObjectTypes.PackageFunction:
