@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Microsoft.Data.Sqlite;
 
 namespace OracleDb.Plsql
@@ -59,7 +60,8 @@ namespace OracleDb.Plsql
         public void AddUnit(string source, string schema)
         {
             var u = PlsqlUnit.Parse(source, schema);
-            _units[u.Name] = _units[(u.Schema ?? schema) + "." + u.Name] = source;
+            foreach (var name in u.Kind == "PackageBody" ? u.Subprograms.Select(x => u.Name + "." + x.Name) : new[] { u.Name })
+                _units[name] = _units[(u.Schema ?? schema) + "." + name] = source;
         }
 
         public string GetUnitSource(string name) => _units.TryGetValue(name, out var s) ? s : null;
@@ -105,6 +107,7 @@ namespace OracleDb.Plsql
         static PlsqlException Ora(SqliteException e) =>
             e.Message.Contains("no such table") ? new PlsqlException(942, "table or view does not exist")
             : e.Message.Contains("UNIQUE") ? new PlsqlException(1, "unique constraint violated")
+            : System.Text.RegularExpressions.Regex.Match(e.Message, @"no such (?:function|column): ([\w$#]+(?:\.[\w$#]+)?)") is { Success: true } m ? new PlsqlException(904, $"\"{m.Groups[1].Value.ToUpperInvariant()}\": invalid identifier")
             : new PlsqlException(900, e.Message.Replace("SQLite Error ", ""));
 
         public object EvaluateScalar(string expression, IReadOnlyDictionary<string, object> binds)

@@ -37,13 +37,13 @@ namespace OracleDb.Plsql
     public sealed class AssignStmt : Stmt { public string Target, Expr; }
     public sealed class PutStmt : Stmt { public string Expr; public bool NewLine; }
     public sealed class NullStmt : Stmt { }
-    public sealed class IfStmt : Stmt { public List<(string Cond, List<Stmt> Body)> Branches = new(); public List<Stmt> Else; }
+    public sealed class IfStmt : Stmt { public List<(string Cond, List<Stmt> Body)> Branches = new(); public List<Stmt> Else; public bool IsCase; }
     public sealed class LoopStmt : Stmt { public string While, Var, From, To; public bool Reverse; public List<Stmt> Body; }
     public sealed class ExitStmt : Stmt { public string When; }
     public sealed class ReturnStmt : Stmt { public string Expr; }
     public sealed class SqlStmt : Stmt { public string Sql; public List<string> Into; }
     public sealed class RaiseStmt : Stmt { public string Code, Message, Name; }
-    public sealed class BlockStmt : Stmt { public List<Stmt> Body; public List<(List<string> Names, List<Stmt> Body)> Handlers; }
+    public sealed class BlockStmt : Stmt { public List<Stmt> Body; public List<(List<string> Names, List<Stmt> Body)> Handlers; public Dictionary<string, int> Codes; }
     public sealed class CallStmt : Stmt { public string Name; public List<string> Args; }
     public sealed class UnsupportedStmt : Stmt { }
 
@@ -57,16 +57,20 @@ namespace OracleDb.Plsql
         public List<PlsqlDecl> Params = new();
         public List<PlsqlDecl> Decls = new();
         public Dictionary<string, PlsqlType> Types = new(StringComparer.OrdinalIgnoreCase);
+        /// <summary>User exceptions bound to an ORA- number by PRAGMA EXCEPTION_INIT.</summary>
+        public Dictionary<string, int> ExceptionCodes = new(StringComparer.OrdinalIgnoreCase);
         public BlockStmt Body;
         public int FirstLine, LastLine;
         /// <summary>Statements the plain runner cannot take (what a compile reports): line, column, text.</summary>
         public List<Stmt> Unsupported = new();
 
         List<Tok> _t; int _p;
+        Func<string, string> _columnType;
 
-        public static PlsqlUnit Parse(string source, string defaultSchema = null)
+        /// <param name="columnType">Optional: the declared type (e.g. "NUMBER(8,2)") of TABLE.COLUMN for %TYPE, or null.</param>
+        public static PlsqlUnit Parse(string source, string defaultSchema = null, Func<string, string> columnType = null)
         {
-            var u = new PlsqlUnit { Schema = defaultSchema, _src = source };
+            var u = new PlsqlUnit { Schema = defaultSchema, _src = source, _columnType = columnType };
             u._t = PlsqlLexer.Tokenize(source);
             if (u._t.Count == 0) throw Err(1, "empty unit");
             u.FirstLine = u._t[0].Line; u.LastLine = u._t[^1].Line;
@@ -79,25 +83,53 @@ namespace OracleDb.Plsql
                 textStart = u.Cur.Start;
             }
             u.Source = source.Substring(0, u._t[0].Start) + source.Substring(textStart);
-            if (u.Cur.Is("PROCEDURE") || u.Cur.Is("FUNCTION"))
+            if (u.Cur.Is("PACKAGE") && u._t.Count > u._p + 1 && u._t[u._p + 1].Is("BODY"))
             {
-                u.Kind = u.Cur.Is("PROCEDURE") ? "Procedure" : "Function";
-                u._p++;
-                u.Name = Ident(u.Next());
-                if (u.Cur.Is(".")) { u._p++; u.Schema = u.Name; u.Name = Ident(u.Next()); }
-                if (u.Cur.Is("(")) u.ParseParams();
-                if (u.Kind == "Function") { u.Expect("RETURN"); u.ReturnType = u.ParseType(); }
+                u.Kind = "PackageBody";
+                u._p += 2;
+                u.ParseName();
                 while (!u.Cur.Is("IS") && !u.Cur.Is("AS")) u.Next();
                 u._p++;
                 u.ParseDecls();
+                if (u.Cur.Is("BEGIN")) u.Body = u.ParseBlock();
+                else { u.Body = new BlockStmt { Line = u.Cur.Line, Body = new List<Stmt>() }; u.Expect("END"); }
             }
+            else if (u.Cur.Is("PROCEDURE") || u.Cur.Is("FUNCTION")) u.ParseSubprogram();
             else
             {
                 u.Kind = "Block"; u.Name = "ANONYMOUS_BLOCK";
                 if (u.Cur.Is("DECLARE")) { u._p++; u.ParseDecls(); }
+                u.Body = u.ParseBlock();
             }
-            u.Body = u.ParseBlock();
             return u;
+        }
+
+        /// <summary>The procedures and functions of a package body, or declared in a unit (they run in frames of its class).</summary>
+        public List<PlsqlUnit> Subprograms = new();
+        /// <summary>The package body or unit a subprogram is declared in.</summary>
+        public PlsqlUnit Package;
+
+        void ParseName()
+        {
+            Name = Ident(Next());
+            if (Cur.Is(".")) { _p++; Schema = Name; Name = Ident(Next()); }
+        }
+
+        /// <summary>PROCEDURE|FUNCTION name [(params)] [RETURN type] IS|AS decls block; false for a forward declaration.</summary>
+        bool ParseSubprogram()
+        {
+            Kind = Cur.Is("PROCEDURE") ? "Procedure" : "Function";
+            FirstLine = Cur.Line;
+            _p++;
+            ParseName();
+            if (Cur.Is("(")) ParseParams();
+            if (Kind == "Function") { Expect("RETURN"); ReturnType = ParseType(); }
+            while (!Cur.Is("IS") && !Cur.Is("AS") && !Cur.Is(";")) Next();
+            if (Next().Is(";")) return false;
+            ParseDecls();
+            Body = ParseBlock();
+            LastLine = _t[_p - 1].Line;
+            return true;
         }
 
         Tok Cur => _p < _t.Count ? _t[_p] : throw Err(_t[^1].Line, "unexpected end of unit");
@@ -126,6 +158,21 @@ namespace OracleDb.Plsql
 
         PlsqlType ParseType()
         {
+            // name%TYPE of a parameter or variable declared before, TABLE.COLUMN%TYPE through the host
+            int q = _p;
+            while (q + 1 < _t.Count && (_t[q].Kind == TokKind.Word || _t[q].Is(".")) && !_t[q + 1].Is("%")) q++;
+            if (q + 2 < _t.Count && _t[q + 1].Is("%") && (_t[q + 2].Is("TYPE") || _t[q + 2].Is("ROWTYPE")))
+            {
+                int line = Cur.Line;
+                string name = Text(_p, q + 1).ToUpperInvariant();
+                _p = q + 3;
+                var decl = Params.Concat(Decls).FirstOrDefault(d => d.Name == name);
+                if (_t[q + 2].Is("TYPE") && decl != null) return decl.Type;
+                string text = _t[q + 2].Is("TYPE") ? _columnType?.Invoke(name) : null;
+                if (text == null) throw Err(line, $"PLS-00201: identifier '{name}' must be declared (%{_t[q + 2].Upper} is resolved only for variables and columns)");
+                var sub = new PlsqlUnit { _src = text, _t = PlsqlLexer.Tokenize(text), Types = Types };
+                return sub.ParseType();
+            }
             var t = Next();
             if (Types.TryGetValue(t.Text, out var rec)) return rec;
             string n = t.Upper;
@@ -160,7 +207,7 @@ namespace OracleDb.Plsql
 
         void ParseDecls()
         {
-            while (!Cur.Is("BEGIN"))
+            while (!Cur.Is("BEGIN") && !(Kind == "PackageBody" && Cur.Is("END")))
             {
                 int line = Cur.Line;
                 if (Cur.Is("TYPE"))
@@ -196,11 +243,27 @@ namespace OracleDb.Plsql
                     Types[name] = rt;
                     continue;
                 }
-                if (Cur.Is("PROCEDURE") || Cur.Is("FUNCTION") || Cur.Is("CURSOR") || Cur.Is("PRAGMA")) { SkipDecl(line); continue; }
+                if (Cur.Is("PROCEDURE") || Cur.Is("FUNCTION"))
+                {
+                    var sub = new PlsqlUnit { Schema = Schema, Package = this, Source = Source, _t = _t, _src = _src, _p = _p, _columnType = _columnType, Types = new(Types, StringComparer.OrdinalIgnoreCase) };
+                    bool body = sub.ParseSubprogram();
+                    _p = sub._p;
+                    Unsupported.AddRange(sub.Unsupported);
+                    if (body) Subprograms.Add(sub);
+                    continue;
+                }
+                if (Cur.Is("PRAGMA") && _t[_p + 1].Is("EXCEPTION_INIT") && _t[_p + 5].Is("-"))
+                {
+                    ExceptionCodes[Ident(_t[_p + 3])] = int.Parse(_t[_p + 6].Text);     // PRAGMA EXCEPTION_INIT(name, -code);
+                    SkipTo(";", line, null);
+                    continue;
+                }
+                if (Cur.Is("CURSOR") || Cur.Is("PRAGMA")) { SkipDecl(line); continue; }
                 var d = new PlsqlDecl { Line = line, Name = Ident(Next()) };
+                if (Cur.Is("EXCEPTION")) { _p++; Expect(";"); continue; }     // a user exception: RAISE and handlers take it by name
                 if (Cur.Is("CONSTANT")) { _p++; d.IsConstant = true; }
                 try { d.Type = ParseType(); }
-                catch (PlsqlException) { SkipTo(";", line, null); continue; }
+                catch (PlsqlException e) { _p = Math.Min(_p, _t.Count - 1); SkipTo(";", line, e.Message[11..]); continue; }
                 if (Cur.Is("NOT")) _p += 2;
                 if (Cur.Is(":=") || Cur.Is("DEFAULT")) { _p++; d.Init = ExprUntil(";"); }
                 Expect(";");
@@ -212,16 +275,7 @@ namespace OracleDb.Plsql
         {
             int start = _p;
             SkipTo(";", line, null);
-            if (_t[start].Is("PRAGMA")) return;
-            if (_t[start].Is("PROCEDURE") || _t[start].Is("FUNCTION"))
-            {
-                // a local subprogram with a body: skip to its END ...;
-                _p = start;
-                while (!Cur.Is(";") && !Cur.Is("IS") && !Cur.Is("AS")) _p++;
-                if (Cur.Is(";")) { _p++; }
-                else { int depth = 0; while (true) { var t = Next(); if (t.Is("BEGIN") || (t.Is("CASE") && depth > 0)) depth++; else if (t.Is("END") && !Cur.Is("IF") && !Cur.Is("LOOP") && --depth <= 0) { SkipTo(";", line, null); break; } } }
-            }
-            Unsupported.Add(new UnsupportedStmt { Line = line, Column = _t[start].Column, Text = _t[start].Text + " " + _t[start + 1].Text });
+            if (!_t[start].Is("PRAGMA")) Unsupported.Add(new UnsupportedStmt { Line = line, Column = _t[start].Column, Text = _t[start].Text + " " + _t[start + 1].Text });
         }
 
         void SkipTo(string sym, int line, string why)
@@ -252,7 +306,7 @@ namespace OracleDb.Plsql
 
         BlockStmt ParseBlock()
         {
-            var b = new BlockStmt { Line = Cur.Line, Column = Cur.Column, Text = "BEGIN" };
+            var b = new BlockStmt { Line = Cur.Line, Column = Cur.Column, Text = "BEGIN", Codes = ExceptionCodes };
             Expect("BEGIN");
             b.Body = ParseStmts("END", "EXCEPTION");
             if (Cur.Is("EXCEPTION"))
@@ -300,6 +354,21 @@ namespace OracleDb.Plsql
                         if (Cur.Is("ELSE")) { _p++; f.Else = ParseStmts("END"); }
                         Expect("END"); Expect("IF"); Expect(";");
                         st = f; break;
+                    }
+                case "CASE":
+                    {
+                        var c = new IfStmt { IsCase = true };
+                        _p++;
+                        string selector = Cur.Is("WHEN") ? null : ExprUntil("WHEN");
+                        while (Cur.Is("WHEN"))
+                        {
+                            _p++;
+                            var cond = ExprUntil("THEN"); Expect("THEN");
+                            c.Branches.Add((selector == null ? cond : $"({selector}) = ({cond})", ParseStmts("WHEN", "ELSE", "END")));
+                        }
+                        if (Cur.Is("ELSE")) { _p++; c.Else = ParseStmts("END"); }
+                        Expect("END"); Expect("CASE"); Expect(";");
+                        st = c; break;
                     }
                 case "LOOP": case "WHILE": case "FOR":
                     {
