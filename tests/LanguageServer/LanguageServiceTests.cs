@@ -9,6 +9,9 @@ using Oracle.Tools.Shared.DbProviders.Contracts;
 using Oracle.Tools.Shared.Intellisense;
 using Oracle.VsDevTools.ManagedSqlPlus;
 using Xunit;
+using ZalraNia.Infrastructure;
+using ZalraNia.Services.ConnectionManager;
+using ZalraNia.Services.Workspace;
 using ZalraNia.Services.LanguageService;
 using ZalraNia.Services.LanguageService.Contracts;
 using ZalraNia.Services.Workspace.Contracts;
@@ -85,10 +88,12 @@ namespace Tests.LanguageServer
     /// <summary>
     /// The intellisense metadata of the sample HR schema of the database stand-in (stubs/OracleDb), on a copy of it.
     /// </summary>
+    [Collection("LanguageServerHost")]
     public sealed class LanguageServiceDbTests : IDisposable
     {
         private readonly OracleManagedCoreDataAccessDbProvider provider = new OracleManagedCoreDataAccessDbProvider();
         private readonly DbConnection connection;
+        private readonly string tnsAdmin = Directory.CreateTempSubdirectory("ls").FullName;
 
         public LanguageServiceDbTests()
         {
@@ -96,7 +101,6 @@ namespace Tests.LanguageServer
             while (!File.Exists(Path.Combine(stubs, "PlsqlTools.slnx")))
                 stubs = Path.GetDirectoryName(stubs);
             stubs = Path.Combine(stubs, "stubs", "OracleDb");
-            string tnsAdmin = Directory.CreateTempSubdirectory("ls").FullName;
             File.Copy(Path.Combine(stubs, "tnsnames.ora"), Path.Combine(tnsAdmin, "tnsnames.ora"));
             Directory.CreateDirectory(Path.Combine(tnsAdmin, "SampleDb"));
             File.Copy(Path.Combine(stubs, "SampleDb", "HR.sql"), Path.Combine(tnsAdmin, "SampleDb", "HR.sql"));
@@ -105,32 +109,6 @@ namespace Tests.LanguageServer
         }
 
         public void Dispose() => connection.Dispose();
-
-        [Fact]
-        public async Task MetadataBuildSendsSchemasObjectsAndColumnsThenReady()
-        {
-            var client = new FramedClient();
-            await client.Manager.StartAsync();
-            await new ScriptMetadataCache().BuildMetaDataForScriptFileAsync(connection, provider, "HR", "file:///t.sql", client.Manager);
-
-            var events = new List<(string, JToken)>();
-            while (events.Count == 0 || events[^1].Item1 != "textDocument/intelliSenseReady")
-            {
-                JObject message = await client.ReceiveAsync();
-                events.Add(((string)message["method"], message["params"]));
-            }
-            Assert.Equal(new[] { "textDocument/intelliSenseSchemaList", "textDocument/intelliSenseAllObjectsData", "textDocument/intelliSenseColumnsData", "textDocument/intelliSenseReady" },
-                events.Select(e => e.Item1));
-            Assert.Contains("HR", events[0].Item2["schemaList"].Values<string>());
-            var objects = events[1].Item2["objectList"].ToDictionary(o => (string)o["name"], o => (SchemaObjectType)(int)o["type"]);
-            Assert.Equal(SchemaObjectType.Table, objects["EMPLOYEES"]);
-            Assert.Equal(SchemaObjectType.Package, objects["EMP_PKG"]);
-            Assert.Equal(SchemaObjectType.Synonym, objects["EMP"]);
-            Assert.Equal(SchemaObjectType.Procedure, objects["ADD_DEPARTMENT"]);
-            JToken lastName = events[2].Item2["columnList"].Single(c => (string)c["tableName"] == "EMPLOYEES" && (string)c["name"] == "LAST_NAME");
-            Assert.Equal(("VARCHAR2", "NOT NULL", "HR"), ((string)lastName["dataType"], (string)lastName["nullable"], (string)lastName["owner"]));
-            Assert.Equal("HR", (string)events[3].Item2["schema"]);
-        }
 
         [Fact]
         public async Task SubObjectsOfTablesPackagesProceduresAndSynonyms()
@@ -158,6 +136,58 @@ namespace Tests.LanguageServer
                 ObjectList = new List<AllObjectsData> { new AllObjectsData { Name = "DEPARTMENTS", Owner = "HR", Type = SchemaObjectType.Table }, new AllObjectsData { Name = "EMP_DETAILS_VIEW", Owner = "HR", Type = SchemaObjectType.View } }
             }, connection);
             Assert.Equal(new[] { "DEPARTMENTS", "EMP_DETAILS_VIEW" }, both.Select(c => c.ParentName).Distinct());
+        }
+
+        [Fact]
+        public async Task ServiceBuildsOnConnectAnswersRequestsRebuildsAndClearsOnDisconnect()
+        {
+            var client = new FramedClient();
+            var workspace = new WorkspaceService();
+            var connections = new ConnectionServiceProvider();
+            LanguageServerHost.Instance.ServiceRegistry.RegisterService(workspace);
+            LanguageServerHost.Instance.ServiceRegistry.RegisterService(connections);
+            workspace.Initialize(client.Manager);
+            connections.Initialize(client.Manager);
+            new LanguageServiceProvider().Initialize(client.Manager);
+            await client.Manager.StartAsync();
+            int id = 0;
+            // Sends a request (or an event when the method is one) and reads up to its answer or the named event.
+            async Task<List<(string, JToken)>> Send(string method, string parameters, string until, bool isEvent = false)
+            {
+                await client.SendAsync($"{{\"jsonrpc\":\"2.0\",{(isEvent ? "" : $"\"id\":{++id},")}\"method\":\"{method}\",\"params\":{parameters}}}");
+                var messages = new List<(string, JToken)>();
+                while (messages.Count == 0 || (until == null ? messages[^1].Item1 != null : messages[^1].Item1 != until))
+                {
+                    JObject m = await client.ReceiveAsync();
+                    messages.Add(((string)m["method"], m["params"] ?? m["result"]));
+                }
+                return messages;
+            }
+            string uri = "file:///ls.sql";
+            await Send("textDocument/didOpen", $"{{\"textDocument\":{{\"uri\":\"{uri}\",\"languageId\":\"oraclesql\",\"version\":1,\"text\":\"EXEC emp_pkg.raise_salary(100,\"}}}}", "textDocument/publishDiagnostics", true);
+
+            var built = await Send("connection/connect", $"{{\"ownerUri\":\"{uri}\",\"type\":\"Default\",\"connectionAttributes\":{{\"dataSource\":\"HRDB\",\"userID\":\"hr\",\"password\":\"hr\",\"tnsAdmin\":{Newtonsoft.Json.JsonConvert.ToString(tnsAdmin)}}}}}", "textDocument/intelliSenseReady");
+            var events = built.Where(m => m.Item1 != null && m.Item1.StartsWith("textDocument/intelliSense")).ToList();
+            Assert.Equal(new[] { "textDocument/intelliSenseSchemaList", "textDocument/intelliSenseAllObjectsData", "textDocument/intelliSenseColumnsData", "textDocument/intelliSenseReady" },
+                events.Select(e => e.Item1));
+            Assert.Contains("HR", events[0].Item2["schemaList"].Values<string>());
+            var objects = events[1].Item2["objectList"].ToDictionary(o => (string)o["name"], o => (SchemaObjectType)(int)o["type"]);
+            Assert.Equal((SchemaObjectType.Table, SchemaObjectType.Package, SchemaObjectType.Synonym, SchemaObjectType.Procedure),
+                (objects["EMPLOYEES"], objects["EMP_PKG"], objects["EMP"], objects["ADD_DEPARTMENT"]));
+            JToken lastName = events[2].Item2["columnList"].Single(c => (string)c["tableName"] == "EMPLOYEES" && (string)c["name"] == "LAST_NAME");
+            Assert.Equal(("VARCHAR2", "NOT NULL", "HR"), ((string)lastName["dataType"], (string)lastName["nullable"], (string)lastName["owner"]));
+            Assert.Equal("HR", (string)events[3].Item2["schema"]);
+
+            JToken methods = (await Send("intelliSense/fetchSubobjects", $"{{\"objectName\":\"EMP_PKG\",\"schemaName\":\"HR\",\"objectType\":{(int)SchemaObjectType.Package},\"uri\":\"{uri}\"}}", null))[^1].Item2;
+            Assert.Equal(new[] { "GET_SALARY", "RAISE_SALARY" }, methods.Select(m => (string)m["name"]));
+            JToken tokens = (await Send("methodParameter/getTokens", $"{{\"uri\":\"{uri}\",\"line\":0,\"column\":30,\"source\":{(int)TokenSource.MethodParameter}}}", null))[^1].Item2;
+            Assert.Equal((1, "EMP_PKG", "RAISE_SALARY"), ((int)tokens["commaCount"], (string)tokens["dbFormattedToken3"], (string)tokens["dbFormattedToken2"]));
+
+            var rebuilt = await Send("textDocument/rebuildIntelliSense", $"{{\"uri\":\"{uri}\"}}", "textDocument/intelliSenseReady", true);
+            Assert.Equal("textDocument/clearIntelliSenseCache", rebuilt[0].Item1);
+            Assert.Contains(rebuilt, m => m.Item1 == "textDocument/intelliSenseColumnsData");
+            var cleared = await Send("connection/disconnect", $"{{\"uri\":\"{uri}\",\"type\":\"Default\"}}", "textDocument/clearIntelliSenseCache");
+            Assert.Equal(uri, (string)cleared[^1].Item2["uri"]);
         }
     }
 }
