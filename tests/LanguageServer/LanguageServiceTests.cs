@@ -72,13 +72,9 @@ namespace Tests.LanguageServer
         }
 
         [Fact]
-        public void StatementContextResolvesATableAliasAndTheTableOfAQualifiedColumn()
+        public void StatementContextGivesTheTableOfAQualifiedColumn()
         {
-            string statement = "SELECT e.last_name FROM hr.employees e WHERE e.salary > 1;";
-            ParsedAlias alias = (ParsedAlias)ScopeAt(statement, "e.salary").Item1.MatchedObjects.Single();
-            Assert.Equal(("e", "employees", LocalSymbolType.TableAlias), (alias.Alias, alias.AliasedSymbol, alias.ObjectType));
-
-            (StatementScopeItems items, AliasInfo aliases) = ScopeAt(statement, "salary >");
+            (StatementScopeItems items, AliasInfo aliases) = ScopeAt("SELECT e.last_name FROM hr.employees e WHERE e.salary > 1;", "salary >");
             Assert.Empty(items.MatchedObjects);
             Assert.Equal(("hr", "employees"), (items.Tables.Single().Schema, items.Tables.Single().Name));
             Assert.Equal("e", aliases.TableAliases.Single().Alias);
@@ -111,7 +107,7 @@ namespace Tests.LanguageServer
         public void Dispose() => connection.Dispose();
 
         [Fact]
-        public async Task SubObjectsOfTablesPackagesProceduresAndSynonyms()
+        public async Task SubObjectsOfTablesPackagesAndProcedures()
         {
             var metadata = new IntellisenseMetadata(provider, "HR", "file:///t.sql", Oracle.Management.Omo.DatabaseVersion.V19c);
             Task<List<CompletionItem>> Of(string name, SchemaObjectType type, string child = null) => metadata.GetObjectsAsync(name, child, "HR", type, connection);
@@ -119,7 +115,6 @@ namespace Tests.LanguageServer
             List<CompletionItem> columns = await Of("EMPLOYEES", SchemaObjectType.Table);
             Assert.Equal(new[] { "EMPLOYEE_ID", "FIRST_NAME", "LAST_NAME", "EMAIL", "HIRE_DATE", "SALARY", "DEPARTMENT_ID" }, columns.Select(c => c.Name));
             Assert.Equal((SchemaObjectType.Column, "NOT NULL", "EMPLOYEES"), (columns[2].ObjectType, columns[2].Nullable, columns[2].ParentName));
-            Assert.Equal(columns.Select(c => c.Name), (await Of("EMP", SchemaObjectType.Synonym)).Select(c => c.Name));
 
             List<CompletionItem> methods = await Of("EMP_PKG", SchemaObjectType.Package);
             Assert.Equal(new[] { ("GET_SALARY", SchemaObjectType.Function, "NUMBER"), ("RAISE_SALARY", SchemaObjectType.Procedure, null) },
@@ -144,10 +139,13 @@ namespace Tests.LanguageServer
             var client = new FramedClient();
             var workspace = new WorkspaceService();
             var connections = new ConnectionServiceProvider();
+            var scripts = new ZalraNia.Services.ScriptExecutionService.ScriptExecutionService();
             LanguageServerHost.Instance.ServiceRegistry.RegisterService(workspace);
             LanguageServerHost.Instance.ServiceRegistry.RegisterService(connections);
+            LanguageServerHost.Instance.ServiceRegistry.RegisterService(scripts);
             workspace.Initialize(client.Manager);
             connections.Initialize(client.Manager);
+            scripts.Initialize(client.Manager);
             new LanguageServiceProvider().Initialize(client.Manager);
             await client.Manager.StartAsync();
             int id = 0;
@@ -164,7 +162,7 @@ namespace Tests.LanguageServer
                 return messages;
             }
             string uri = "file:///ls.sql";
-            await Send("textDocument/didOpen", $"{{\"textDocument\":{{\"uri\":\"{uri}\",\"languageId\":\"oraclesql\",\"version\":1,\"text\":\"EXEC emp_pkg.raise_salary(100,\"}}}}", "textDocument/publishDiagnostics", true);
+            await Send("textDocument/didOpen", $"{{\"textDocument\":{{\"uri\":\"{uri}\",\"languageId\":\"oraclesql\",\"version\":1,\"text\":\"EXEC emp_pkg.raise_salary(100,\\nSELECT e.last_name FROM hr.employees e WHERE e.salary > 1;\"}}}}", "textDocument/publishDiagnostics", true);
 
             var built = await Send("connection/connect", $"{{\"ownerUri\":\"{uri}\",\"type\":\"Default\",\"connectionAttributes\":{{\"dataSource\":\"HRDB\",\"userID\":\"hr\",\"password\":\"hr\",\"tnsAdmin\":{Newtonsoft.Json.JsonConvert.ToString(tnsAdmin)}}}}}", "textDocument/intelliSenseReady");
             var events = built.Where(m => m.Item1 != null && m.Item1.StartsWith("textDocument/intelliSense")).ToList();
@@ -180,8 +178,19 @@ namespace Tests.LanguageServer
 
             JToken methods = (await Send("intelliSense/fetchSubobjects", $"{{\"objectName\":\"EMP_PKG\",\"schemaName\":\"HR\",\"objectType\":{(int)SchemaObjectType.Package},\"uri\":\"{uri}\"}}", null))[^1].Item2;
             Assert.Equal(new[] { "GET_SALARY", "RAISE_SALARY" }, methods.Select(m => (string)m["name"]));
+            JToken synonym = (await Send("intelliSense/fetchSynonymSubobjects", $"{{\"objectName\":\"EMP\",\"schemaName\":\"HR\",\"objectType\":{(int)SchemaObjectType.Synonym},\"uri\":\"{uri}\"}}", null))[^1].Item2;
+            Assert.Equal(SchemaObjectType.Column, (SchemaObjectType)(int)synonym["objectType"]);
+            Assert.Equal(7, synonym["objectList"].Values<string>().Intersect(new[] { "EMPLOYEE_ID", "FIRST_NAME", "LAST_NAME", "EMAIL", "HIRE_DATE", "SALARY", "DEPARTMENT_ID" }).Count());
             JToken tokens = (await Send("methodParameter/getTokens", $"{{\"uri\":\"{uri}\",\"line\":0,\"column\":30,\"source\":{(int)TokenSource.MethodParameter}}}", null))[^1].Item2;
             Assert.Equal((1, "EMP_PKG", "RAISE_SALARY"), ((int)tokens["commaCount"], (string)tokens["dbFormattedToken3"], (string)tokens["dbFormattedToken2"]));
+
+            JToken context = (await Send("intelliSense/statementContextRequest", $"{{\"fileUri\":\"{uri}\",\"line\":1,\"column\":45}}", null))[^1].Item2;
+            Assert.True((bool)context["isIdentifier"]);
+            Assert.Equal(("e", "employees"), ((string)context["scopeItems"]["matchedObjects"].Single()["alias"], (string)context["scopeItems"]["matchedObjects"].Single()["aliasedSymbol"]));
+            JToken caret = (await Send("intelliSense/getTokens", $"{{\"uri\":\"{uri}\",\"line\":1,\"column\":47,\"scriptExecuteParams\":{{\"ownerUri\":\"{uri}\",\"executionMode\":1,\"selection\":{{\"startLine\":1,\"startColumn\":47,\"endLine\":1,\"endColumn\":47}}}}}}", null))[^1].Item2;
+            Assert.Equal((TokenTerminator.EndWithDOT, "E", OracleSQLPlusStmtSubType.G_S_SELECT, OracleInternal.StatementsInfo.StatementContext.where_clause),
+                ((TokenTerminator)(int)caret["tokenTerminator"], (string)caret["dbFormattedToken2"], (OracleSQLPlusStmtSubType)(int)caret["stmtSubType"], (OracleInternal.StatementsInfo.StatementContext)(int)caret["stmtContext"]));
+            Assert.Equal("EMPLOYEES", (string)caret["aliasInfo"]["tableAliases"].Single(a => (string)a["alias"] == "e")["parsedObject"]["dbFormatedName"]);
 
             var rebuilt = await Send("textDocument/rebuildIntelliSense", $"{{\"uri\":\"{uri}\"}}", "textDocument/intelliSenseReady", true);
             Assert.Equal("textDocument/clearIntelliSenseCache", rebuilt[0].Item1);
