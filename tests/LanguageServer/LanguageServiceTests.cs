@@ -178,6 +178,9 @@ namespace Tests.LanguageServer
 
             JToken methods = (await Send("intelliSense/fetchSubobjects", $"{{\"objectName\":\"EMP_PKG\",\"schemaName\":\"HR\",\"objectType\":{(int)SchemaObjectType.Package},\"uri\":\"{uri}\"}}", null))[^1].Item2;
             Assert.Equal(new[] { "GET_SALARY", "RAISE_SALARY" }, methods.Select(m => (string)m["name"]));
+            var other = await Send("intelliSense/fetchObjectsForSchema", $"{{\"schemaName\":\"HR\",\"uri\":\"{uri}\"}}", null);
+            Assert.Equal(new[] { "textDocument/intelliSenseAllObjectsData", "textDocument/intelliSenseColumnsData", "textDocument/intelliSenseReady" }, other.Where(m => m.Item1 != null).Select(m => m.Item1));
+            Assert.Equal(1, (int)other[^1].Item2);
             JToken synonym = (await Send("intelliSense/fetchSynonymSubobjects", $"{{\"objectName\":\"EMP\",\"schemaName\":\"HR\",\"objectType\":{(int)SchemaObjectType.Synonym},\"uri\":\"{uri}\"}}", null))[^1].Item2;
             Assert.Equal(SchemaObjectType.Column, (SchemaObjectType)(int)synonym["objectType"]);
             Assert.Equal(7, synonym["objectList"].Values<string>().Intersect(new[] { "EMPLOYEE_ID", "FIRST_NAME", "LAST_NAME", "EMAIL", "HIRE_DATE", "SALARY", "DEPARTMENT_ID" }).Count());
