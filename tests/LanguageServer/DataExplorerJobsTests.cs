@@ -117,6 +117,8 @@ namespace Tests.LanguageServer
             JToken source = await RequestAsync("dataExplorer/fetchSource", new { ownerUri = Uri, objectType = "PACKAGE", objectName = "EMP_PKG", schemaName = "HR" });
             Assert.StartsWith("CREATE OR REPLACE PACKAGE EMP_PKG AS", (string)source["sourceText"]);
             Assert.False(string.IsNullOrEmpty((string)source["modifiedDateTime"]));
+            JToken qualified = await RequestAsync("dataExplorer/fetchSource", new { ownerUri = Uri, objectType = "PACKAGE_BODY", objectName = "EMP_PKG", schemaName = "HR", appendSchema = true });
+            Assert.StartsWith("CREATE OR REPLACE PACKAGE BODY \"HR\".EMP_PKG AS", (string)qualified["sourceText"]);
         }
 
         private async Task OpenAsync(string fileUri, string text)
@@ -188,7 +190,7 @@ namespace Tests.LanguageServer
             await client.SendAsync(JsonConvert.SerializeObject(new { jsonrpc = "2.0", id = ++id, method = "dataExplorer/showObjectData", @params = new { ownerUri = Uri, connectionUri = Uri, schemaName = "HR", objectName = "EMPLOYEES", executionId = "7", showDataFetchSize = 2 } }));
             JToken data = await NextAsync("script/executionData");
             Assert.Equal("100", (string)data["queryResult"]["rows"][0]["EMPLOYEE_ID:0"]);
-            Assert.Equal(7, (int)(await NextAsync("script/executionFinished"))["messageType"]);
+            Assert.Equal((int)ZalraNia.Services.MessageType.Success, (int)(await NextAsync("script/executionFinished"))["messageType"]);
         }
 
         [Fact]

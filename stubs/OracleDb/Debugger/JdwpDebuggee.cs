@@ -131,7 +131,9 @@ namespace OracleDb.Debugger
                 var top = _stack.LastOrDefault();
                 if (top != null && top.Frame == frame) { top.EntryPending = true; return; }
             }
-            var cls = LoadUnit(frame.Unit.Package ?? frame.Unit);
+            var outer = frame.Unit;
+            while (outer.Package != null) outer = outer.Package;
+            var cls = LoadUnit(outer);
             lock (_gate) _stack.Add(new FrameInfo { Id = _nextId++, MethodId = cls.Methods.First(m => m.Code == frame.Unit).Id, Frame = frame, Class = cls, EntryPending = true });
         }
 
@@ -148,7 +150,8 @@ namespace OracleDb.Debugger
                 if (fi.EntryPending)
                 {
                     fi.EntryPending = false;
-                    foreach (var r in Matching(EvMethodEntry, cls, loc)) { evs.Add((EvMethodEntry, r.Id, w => w.Id(ThreadId).Location(loc))); policy = Math.Max(policy, r.Policy); }
+                    // a subprogram of a package (or declared in a unit) also matches by CLASS.SUBPROGRAM
+                    foreach (var r in Matching(EvMethodEntry, cls, loc, method: frame.Unit.Package != null ? frame.Unit.Name : null)) { evs.Add((EvMethodEntry, r.Id, w => w.Id(ThreadId).Location(loc))); policy = Math.Max(policy, r.Policy); }
                 }
                 foreach (var r in Matching(EvSingleStep, cls, loc).Where(r => StepDone(r, fi)))
                 { evs.Add((EvSingleStep, r.Id, w => w.Id(ThreadId).Location(loc))); policy = Math.Max(policy, r.Policy); }
@@ -202,7 +205,9 @@ namespace OracleDb.Debugger
                 string sig = $"L$Oracle/{unit.Kind}/{unit.Schema ?? _schema}/{unit.Name};";
                 cls = _types.Values.FirstOrDefault(t => t.Unit == unit);
                 if (cls != null) return cls;
-                var code = unit.Kind == "PackageBody" ? unit.Subprograms : new List<PlsqlUnit> { unit };
+                var code = new List<PlsqlUnit>();
+                void Add(PlsqlUnit u) { if (u.Kind != "PackageBody") code.Add(u); u.Subprograms.ForEach(Add); }
+                Add(unit);
                 cls = new RefType { Id = _nextId++, Signature = sig, Unit = unit, Methods = code.Select(c => (_nextId++, c)).ToList() };
                 _types[cls.Id] = cls;
                 foreach (var rt in code.Append(unit).SelectMany(c => c.Types.Values).Distinct()) TypeFor(RecordSignature(unit, rt), rt);
@@ -231,7 +236,7 @@ namespace OracleDb.Debugger
         }
 
         /// <summary>Requests of a kind whose modifiers let the event through (Count modifiers are consumed).</summary>
-        List<Request> Matching(byte kind, string cls, Loc loc, RefType type = null, bool caught = false)
+        List<Request> Matching(byte kind, string cls, Loc loc, RefType type = null, bool caught = false, string method = null)
         {
             var res = new List<Request>();
             foreach (var r in _requests.Where(r => r.Kind == kind).ToList())
@@ -243,7 +248,7 @@ namespace OracleDb.Debugger
                     {
                         ModThreadOnly => (long)v == ThreadId,
                         ModClassOnly => type != null ? (long)v == type.Id : loc != null && (long)v == loc.Class,
-                        ModClassMatch => cls != null && Like(cls, (string)v),
+                        ModClassMatch => cls != null && (Like(cls, (string)v) || (method != null && Like(cls + "." + method, (string)v))),
                         ModClassExclude => cls == null || !Like(cls, (string)v),
                         ModLocationOnly => loc != null && v is Loc l && l.Class == loc.Class && l.Method == loc.Method && l.Index == loc.Index,
                         ModExceptionOnly => v is (long ex, bool c, bool u) && (ex == 0 || (type != null && ex == type.Id)) && (caught ? c : u),
@@ -286,7 +291,11 @@ namespace OracleDb.Debugger
         };
 
         static string BuiltinSignature(PlsqlType t) => $"L$Oracle/Builtin/{t.Name};";
-        string RecordSignature(PlsqlUnit u, PlsqlType rt) => $"L$Oracle/Type/{u.Schema ?? _schema}/{(u.Package ?? u).Name}.{rt.Name};";
+        string RecordSignature(PlsqlUnit u, PlsqlType rt)
+        {
+            while (u.Package != null) u = u.Package;
+            return $"L$Oracle/Type/{u.Schema ?? _schema}/{u.Name}.{rt.Name};";
+        }
         string SignatureOf(PlsqlVariable v, PlsqlUnit u) => v.Type.IsComposite ? RecordSignature(u, v.Type) : BuiltinSignature(v.Type);
 
         /// <summary>The type of a signature: units loaded so far, record types, builtins, exceptions, strings.</summary>
@@ -337,9 +346,8 @@ namespace OracleDb.Debugger
             return id;
         }
 
-        RefType TypeOfObject(object o, out PlsqlUnit unit)
+        RefType TypeOfObject(object o)
         {
-            unit = null;
             switch (o)
             {
                 case string: return TypeFor("Ljava/lang/String;");
@@ -585,14 +593,14 @@ namespace OracleDb.Debugger
                 case 0x901:
                     {
                         if (!_objects.TryGetValue(r.Id(), out var o)) return ErrInvalidObject;
-                        var t = TypeOfObject(o, out _); if (t == null) return ErrInvalidObject;
+                        var t = TypeOfObject(o); if (t == null) return ErrInvalidObject;
                         w.B(t.Tag).Id(t.Id);
                         return 0;
                     }
                 case 0x902:
                     {
                         if (!_objects.TryGetValue(r.Id(), out var o)) return ErrInvalidObject;
-                        var t = TypeOfObject(o, out _);
+                        var t = TypeOfObject(o);
                         int n = r.I();
                         var fs = Enumerable.Range(0, n).Select(_ => r.Id()).Select(fid => t?.Fields.FirstOrDefault(f => f.Id == fid)).ToList();
                         if (fs.Any(f => f == null)) return ErrInvalidField;
@@ -603,7 +611,7 @@ namespace OracleDb.Debugger
                 case 0x903:
                     {
                         if (!_objects.TryGetValue(r.Id(), out var o) || o is not PlsqlVariable v) return ErrInvalidObject;
-                        var t = TypeOfObject(o, out _);
+                        var t = TypeOfObject(o);
                         int n = r.I();
                         for (int i = 0; i < n; i++)
                         {

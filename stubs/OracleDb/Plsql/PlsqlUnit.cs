@@ -37,13 +37,13 @@ namespace OracleDb.Plsql
     public sealed class AssignStmt : Stmt { public string Target, Expr; }
     public sealed class PutStmt : Stmt { public string Expr; public bool NewLine; }
     public sealed class NullStmt : Stmt { }
-    public sealed class IfStmt : Stmt { public List<(string Cond, List<Stmt> Body)> Branches = new(); public List<Stmt> Else; }
+    public sealed class IfStmt : Stmt { public List<(string Cond, List<Stmt> Body)> Branches = new(); public List<Stmt> Else; public bool IsCase; }
     public sealed class LoopStmt : Stmt { public string While, Var, From, To; public bool Reverse; public List<Stmt> Body; }
     public sealed class ExitStmt : Stmt { public string When; }
     public sealed class ReturnStmt : Stmt { public string Expr; }
     public sealed class SqlStmt : Stmt { public string Sql; public List<string> Into; }
     public sealed class RaiseStmt : Stmt { public string Code, Message, Name; }
-    public sealed class BlockStmt : Stmt { public List<Stmt> Body; public List<(List<string> Names, List<Stmt> Body)> Handlers; }
+    public sealed class BlockStmt : Stmt { public List<Stmt> Body; public List<(List<string> Names, List<Stmt> Body)> Handlers; public Dictionary<string, int> Codes; }
     public sealed class CallStmt : Stmt { public string Name; public List<string> Args; }
     public sealed class UnsupportedStmt : Stmt { }
 
@@ -57,6 +57,8 @@ namespace OracleDb.Plsql
         public List<PlsqlDecl> Params = new();
         public List<PlsqlDecl> Decls = new();
         public Dictionary<string, PlsqlType> Types = new(StringComparer.OrdinalIgnoreCase);
+        /// <summary>User exceptions bound to an ORA- number by PRAGMA EXCEPTION_INIT.</summary>
+        public Dictionary<string, int> ExceptionCodes = new(StringComparer.OrdinalIgnoreCase);
         public BlockStmt Body;
         public int FirstLine, LastLine;
         /// <summary>Statements the plain runner cannot take (what a compile reports): line, column, text.</summary>
@@ -102,9 +104,9 @@ namespace OracleDb.Plsql
             return u;
         }
 
-        /// <summary>A package body's procedures and functions (they run in frames of the package's class).</summary>
+        /// <summary>The procedures and functions of a package body, or declared in a unit (they run in frames of its class).</summary>
         public List<PlsqlUnit> Subprograms = new();
-        /// <summary>The package body a subprogram belongs to.</summary>
+        /// <summary>The package body or unit a subprogram is declared in.</summary>
         public PlsqlUnit Package;
 
         void ParseName()
@@ -241,7 +243,7 @@ namespace OracleDb.Plsql
                     Types[name] = rt;
                     continue;
                 }
-                if (Kind == "PackageBody" && (Cur.Is("PROCEDURE") || Cur.Is("FUNCTION")))
+                if (Cur.Is("PROCEDURE") || Cur.Is("FUNCTION"))
                 {
                     var sub = new PlsqlUnit { Schema = Schema, Package = this, Source = Source, _t = _t, _src = _src, _p = _p, _columnType = _columnType, Types = new(Types, StringComparer.OrdinalIgnoreCase) };
                     bool body = sub.ParseSubprogram();
@@ -250,8 +252,15 @@ namespace OracleDb.Plsql
                     if (body) Subprograms.Add(sub);
                     continue;
                 }
-                if (Cur.Is("PROCEDURE") || Cur.Is("FUNCTION") || Cur.Is("CURSOR") || Cur.Is("PRAGMA")) { SkipDecl(line); continue; }
+                if (Cur.Is("PRAGMA") && _t[_p + 1].Is("EXCEPTION_INIT") && _t[_p + 5].Is("-"))
+                {
+                    ExceptionCodes[Ident(_t[_p + 3])] = int.Parse(_t[_p + 6].Text);     // PRAGMA EXCEPTION_INIT(name, -code);
+                    SkipTo(";", line, null);
+                    continue;
+                }
+                if (Cur.Is("CURSOR") || Cur.Is("PRAGMA")) { SkipDecl(line); continue; }
                 var d = new PlsqlDecl { Line = line, Name = Ident(Next()) };
+                if (Cur.Is("EXCEPTION")) { _p++; Expect(";"); continue; }     // a user exception: RAISE and handlers take it by name
                 if (Cur.Is("CONSTANT")) { _p++; d.IsConstant = true; }
                 try { d.Type = ParseType(); }
                 catch (PlsqlException e) { _p = Math.Min(_p, _t.Count - 1); SkipTo(";", line, e.Message[11..]); continue; }
@@ -266,16 +275,7 @@ namespace OracleDb.Plsql
         {
             int start = _p;
             SkipTo(";", line, null);
-            if (_t[start].Is("PRAGMA")) return;
-            if (_t[start].Is("PROCEDURE") || _t[start].Is("FUNCTION"))
-            {
-                // a local subprogram with a body: skip to its END ...;
-                _p = start;
-                while (!Cur.Is(";") && !Cur.Is("IS") && !Cur.Is("AS")) _p++;
-                if (Cur.Is(";")) { _p++; }
-                else { int depth = 0; while (true) { var t = Next(); if (t.Is("BEGIN") || (t.Is("CASE") && depth > 0)) depth++; else if (t.Is("END") && !Cur.Is("IF") && !Cur.Is("LOOP") && --depth <= 0) { SkipTo(";", line, null); break; } } }
-            }
-            Unsupported.Add(new UnsupportedStmt { Line = line, Column = _t[start].Column, Text = _t[start].Text + " " + _t[start + 1].Text });
+            if (!_t[start].Is("PRAGMA")) Unsupported.Add(new UnsupportedStmt { Line = line, Column = _t[start].Column, Text = _t[start].Text + " " + _t[start + 1].Text });
         }
 
         void SkipTo(string sym, int line, string why)
@@ -306,7 +306,7 @@ namespace OracleDb.Plsql
 
         BlockStmt ParseBlock()
         {
-            var b = new BlockStmt { Line = Cur.Line, Column = Cur.Column, Text = "BEGIN" };
+            var b = new BlockStmt { Line = Cur.Line, Column = Cur.Column, Text = "BEGIN", Codes = ExceptionCodes };
             Expect("BEGIN");
             b.Body = ParseStmts("END", "EXCEPTION");
             if (Cur.Is("EXCEPTION"))
@@ -354,6 +354,21 @@ namespace OracleDb.Plsql
                         if (Cur.Is("ELSE")) { _p++; f.Else = ParseStmts("END"); }
                         Expect("END"); Expect("IF"); Expect(";");
                         st = f; break;
+                    }
+                case "CASE":
+                    {
+                        var c = new IfStmt { IsCase = true };
+                        _p++;
+                        string selector = Cur.Is("WHEN") ? null : ExprUntil("WHEN");
+                        while (Cur.Is("WHEN"))
+                        {
+                            _p++;
+                            var cond = ExprUntil("THEN"); Expect("THEN");
+                            c.Branches.Add((selector == null ? cond : $"({selector}) = ({cond})", ParseStmts("WHEN", "ELSE", "END")));
+                        }
+                        if (Cur.Is("ELSE")) { _p++; c.Else = ParseStmts("END"); }
+                        Expect("END"); Expect("CASE"); Expect(";");
+                        st = c; break;
                     }
                 case "LOOP": case "WHILE": case "FOR":
                     {
