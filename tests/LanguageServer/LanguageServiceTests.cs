@@ -146,7 +146,8 @@ namespace Tests.LanguageServer
             workspace.Initialize(client.Manager);
             connections.Initialize(client.Manager);
             scripts.Initialize(client.Manager);
-            new LanguageServiceProvider().Initialize(client.Manager);
+            var languageService = new LanguageServiceProvider();
+            languageService.Initialize(client.Manager);
             await client.Manager.StartAsync();
             int id = 0;
             // Sends a request (or an event when the method is one) and reads up to its answer or the named event.
@@ -194,6 +195,12 @@ namespace Tests.LanguageServer
             Assert.Equal((TokenTerminator.EndWithDOT, "E", OracleSQLPlusStmtSubType.G_S_SELECT, OracleInternal.StatementsInfo.StatementContext.where_clause),
                 ((TokenTerminator)(int)caret["tokenTerminator"], (string)caret["dbFormattedToken2"], (OracleSQLPlusStmtSubType)(int)caret["stmtSubType"], (OracleInternal.StatementsInfo.StatementContext)(int)caret["stmtContext"]));
             Assert.Equal("EMPLOYEES", (string)caret["aliasInfo"]["tableAliases"].Single(a => (string)a["alias"] == "e")["parsedObject"]["dbFormatedName"]);
+
+            foreach ((string language, string chosen, bool enabled) in new[] { ("sql", "Other", false), ("oraclesql", "Oracle", true) })
+            {
+                await client.SendAsync($"{{\"jsonrpc\":\"2.0\",\"method\":\"connection/languageServicechanged\",\"params\":{{\"uri\":\"{uri}\",\"language\":\"{language}\",\"langServiceChosen\":\"{chosen}\"}}}}");
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => languageService.IsFileLevelLangServEnabled(uri) == enabled, 5000));
+            }
 
             var rebuilt = await Send("textDocument/rebuildIntelliSense", $"{{\"uri\":\"{uri}\"}}", "textDocument/intelliSenseReady", true);
             Assert.Equal("textDocument/clearIntelliSenseCache", rebuilt[0].Item1);
