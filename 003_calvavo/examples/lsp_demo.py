@@ -28,6 +28,9 @@ class Endpoint:
             if not line:
                 return
             message = json.loads(self.proc.stdout.read(length))
+            if not (self.name == "LS" and message.get("result") == {} and "method" not in message):  # acknowledgements
+                text = json.dumps(message)
+                print(f"{self.name} <- {text[:WIDTH]}{' ...' if len(text) > WIDTH else ''}", flush=True)
             self.inbox.put(message)
             if self.name == "LS" and message.get("params", {}).get("messageId") and message.get("method", "").startswith("script/execution"):
                 p = message["params"]  # batched messages and data wait for the client's acknowledgement
@@ -50,14 +53,10 @@ class Endpoint:
         self.send({"jsonrpc": "2.0", "method": method, "params": params})
 
     def wait(self, match, timeout=60):
-        """Prints the messages until one matches; returns it."""
-        while True:
-            m = self.inbox.get(timeout=timeout)
-            if not (self.name == "LS" and m.get("result") == {} and "method" not in m):  # acknowledgements
-                text = json.dumps(m)
-                print(f"{self.name} <- {text[:WIDTH]}{' ...' if len(text) > WIDTH else ''}", flush=True)
-            if match(m):
-                return m
+        """Takes the messages until one matches; returns it."""
+        while not match(m := self.inbox.get(timeout=timeout)):
+            pass
+        return m
 
     def event(self, name, timeout=60):
         return self.wait(lambda m: m.get("method") == name or m.get("event") == name, timeout)
@@ -102,9 +101,12 @@ if DEBUG:
     da.request("setBreakpoints", {"source": {"path": "L$Oracle/Procedure/HR/ADD_DEPARTMENT;"}, "breakpoints": [{"line": 7}]})
     ls.request("dataExplorer/runCodeObject", {"ownerUri": uri, "connectionUri": uri, "executionId": "2", "schemaName": "HR",
                "objectName": "ADD_DEPARTMENT", "objectType": "PROCEDURE", "isDebug": True, "debugHostIP": "127.0.0.1", "debugPort": port})
+    ls.event("script/executionStarted")  # the server has called DBMS_DEBUG_JDWP.CONNECT_TCP and waits for the client
     da.request("configurationDone")
-    da.wait(lambda m: m.get("body", {}).get("type") == "configComplete")  # the stand-in has dialled the adapter
     ls.request("plsqlDebug/startBlockExecution", {"connectionUri": uri})
+    inputs = ls.event("script/userinputRequired")["params"]  # the procedure's parameters: give P_NAME, keep the default of P_LOCATION
+    inputs["inputVariables"][0].update(value="Research", useNullValueForBinding=False)
+    ls.request("script/consumeUserInput", inputs)
     frame_thread = da.event("stopped")["body"]["threadId"]
     da.request("stackTrace", {"threadId": frame_thread})
     da.request("continue", {"threadId": frame_thread})
