@@ -14,7 +14,7 @@ class Endpoint:
     """Content-Length framed JSON over a process's stdin/stdout (LSP and DAP frame alike)."""
 
     def __init__(self, name, dll, args=()):
-        self.name, self.seq, self.inbox = name, 0, queue.Queue()
+        self.name, self.seq, self.inbox, self.lock = name, 0, queue.Queue(), threading.Lock()
         self.proc = subprocess.Popen(["dotnet", os.path.join(ROOT, dll), *args], stdin=subprocess.PIPE, stdout=subprocess.PIPE)
         atexit.register(lambda: self.proc.poll() is None and self.proc.kill())
         threading.Thread(target=self.read, daemon=True).start()
@@ -28,24 +28,36 @@ class Endpoint:
             if not line:
                 return
             message = json.loads(self.proc.stdout.read(length))
-            if not (self.name == "LS" and message.get("result") == {} and "method" not in message):  # acknowledgements
-                text = json.dumps(message)
-                print(f"{self.name} <- {text[:WIDTH]}{' ...' if len(text) > WIDTH else ''}", flush=True)
+            if str(message.get("id", "")).startswith("ack"):
+                continue  # the answers to the acknowledgements below
+            self.show(message)
             self.inbox.put(message)
-            if self.name == "LS" and message.get("params", {}).get("messageId") and message.get("method", "").startswith("script/execution"):
-                p = message["params"]  # batched messages and data wait for the client's acknowledgement
-                self.request("script/acknowledgeMessage", {k: p[k] for k in ("ownerUri", "executionId", "messageId")}, wait=False)
+            p = message.get("params") or {}
+            if p.get("messageId") and message.get("method", "").startswith("script/execution"):
+                # batched messages and data wait for the client's acknowledgement
+                self.send({"jsonrpc": "2.0", "id": "ack" + p["messageId"], "method": "script/acknowledgeMessage",
+                           "params": {k: p[k] for k in ("ownerUri", "executionId", "messageId")}})
+
+    def show(self, message):
+        items = (message.get("params") or {}).get("messageList")
+        if items:  # a script's output: the messages and the rows
+            for item in items:
+                print(f"{self.name} <- {message['method']}: {item.get('message') or item.get('queryResult', {}).get('rows')}", flush=True)
+            return
+        text = json.dumps(message)
+        print(f"{self.name} <- {text[:WIDTH]}{' ...' if len(text) > WIDTH else ''}", flush=True)
 
     def send(self, message):
         body = json.dumps(message).encode()
-        self.proc.stdin.write(b"Content-Length: %d\r\n\r\n%s" % (len(body), body))
-        self.proc.stdin.flush()
+        with self.lock:
+            self.proc.stdin.write(b"Content-Length: %d\r\n\r\n%s" % (len(body), body))
+            self.proc.stdin.flush()
 
-    def request(self, method, params=None, wait=True):
+    def request(self, method, params=None):
         self.seq += 1
         if self.name == "LS":
             self.send({"jsonrpc": "2.0", "id": self.seq, "method": method, "params": params})
-            return self.wait(lambda m, s=str(self.seq): str(m.get("id")) == s and "method" not in m) if wait else None
+            return self.wait(lambda m, s=str(self.seq): str(m.get("id")) == s and "method" not in m)
         self.send({"seq": self.seq, "type": "request", "command": method, "arguments": params or {}})
         return self.wait(lambda m, s=self.seq: m.get("request_seq") == s)
 
