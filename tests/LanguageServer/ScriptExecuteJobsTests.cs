@@ -50,9 +50,9 @@ namespace Tests.LanguageServer
             await ConnectAsync();
         }
 
-        private async Task ConnectAsync()
+        private async Task ConnectAsync(string uri = Uri)
         {
-            await RequestAsync("connection/connect", new { ownerUri = Uri, type = "Default", connectionSource = 0,
+            await RequestAsync("connection/connect", new { ownerUri = uri, type = "Default", connectionSource = 0,
                 connectionAttributes = new { dataSource = "HRDB", userID = "hr", password = "hr", tnsAdmin } });
             await NextAsync("connection/connectionComplete");
         }
@@ -79,7 +79,7 @@ namespace Tests.LanguageServer
                 }
                 else if ((string)p?["messageId"] != null)
                     await client.SendAsync(JsonConvert.SerializeObject(new { jsonrpc = "2.0", id = "ack" + (string)p["messageId"], method = "script/acknowledgeMessage",
-                        @params = new { ownerUri = Uri, executionId = (string)p["executionId"], messageId = (string)p["messageId"] } }));
+                        @params = new { ownerUri = (string)p["ownerUri"], executionId = (string)p["executionId"], messageId = (string)p["messageId"] } }));
                 if (eventName == null ? (string)message["id"] == id.ToString() : (string)message["method"] == eventName)
                     return eventName == null ? (message["result"] ?? message["error"]) : p;
             }
@@ -125,11 +125,11 @@ namespace Tests.LanguageServer
         public async Task HistoryItemAndBookmarkRun()
         {
             await StartAsync("select 1 from dual;");
+            // a history or bookmark run closes the connections of its document when it ends: the bookmark runs in another
+            await ConnectAsync("file:///bookmark.sql");
             await RequestAsync("queryHistoryManager/runHistoryObject", new { ownerUri = Uri, executionId = "h1", sqlQuery = "select count(*) from employees;" });
             await NextAsync("script/executionFinished");
-            // a history or bookmark run closes the document's connections when it ends
-            await ConnectAsync();
-            await RequestAsync("queryBookmarkManager/runBookmarkQuery", new { ownerUri = Uri, executionId = "b1", sqlQuery = "select max(salary) from employees;" });
+            await RequestAsync("queryBookmarkManager/runBookmarkQuery", new { ownerUri = "file:///bookmark.sql", executionId = "b1", sqlQuery = "select max(salary) from employees;" });
             await NextAsync("script/executionFinished");
 
             Assert.Equal(new[] { "3", "24000" }, Items("script/executionData").Select(d => (string)((JObject)d["queryResult"]["rows"][0]).Properties().First().Value));
@@ -143,7 +143,9 @@ namespace Tests.LanguageServer
             await RequestAsync("script/execute", new { ownerUri = Uri, executionId = "c1", executionMode = 0 });
             await NextAsync("script/userinputRequired");
             await RequestAsync("script/executionCancel", new { ownerUri = Uri, executionId = "c1" });
-            await NextAsync("script/executionFinished");
+            // the run may end before the answer to the cancel request comes
+            if (!events.Any(e => (string)e["method"] == "script/executionFinished"))
+                await NextAsync("script/executionFinished");
 
             Assert.Contains(events, e => (string)e["method"] == "script/executionCancelled");
             Assert.DoesNotContain(Items("script/executionMessage"), m => (string)m["message"] == "after");
