@@ -19,7 +19,7 @@ using ZalraNia.Services.Workspace.Contracts;
 namespace Tests.LanguageServer
 {
     /// <summary>
-    /// The language service: tokens at the caret, and the intellisense metadata built from the database stand-in's sample HR schema.
+    /// The language service without a database: tokens at the caret, aliases, statement context and items in scope.
     /// </summary>
     public class LanguageServiceTests
     {
@@ -82,7 +82,7 @@ namespace Tests.LanguageServer
     }
 
     /// <summary>
-    /// The intellisense metadata of the sample HR schema of the database stand-in (stubs/OracleDb), on a copy of it.
+    /// The intellisense metadata and the handlers on the sample HR schema of the database stand-in (stubs/OracleDb), on a copy of it.
     /// </summary>
     [Collection("LanguageServerHost")]
     public sealed class LanguageServiceDbTests : IDisposable
