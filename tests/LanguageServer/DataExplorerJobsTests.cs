@@ -153,6 +153,23 @@ namespace Tests.LanguageServer
         }
 
         [Fact]
+        public async Task SaveRefusesAnotherObjectSeveralObjectsAndAChangedOrMissingOne()
+        {
+            await StartAsync();
+            const string file = "file:///EMP_PKG.sql";
+            await OpenAsync(file, "CREATE OR REPLACE PROCEDURE HR.OTHER IS\nBEGIN\n  NULL;\nEND;\n");
+            object Save(string name, bool check) => new { fileUri = file, ownerUri = Uri, objectType = "PROCEDURE", objectName = name, schemaName = "HR", checkObjectState = check, modifiedDateTime = "01/01/2001 00:00:00" };
+            Assert.Equal("The script creates objects of another schema than ADD_DEPARTMENT.", (string)(await RequestAsync("dataExplorer/saveToDatabase", Save("ADD_DEPARTMENT", false)))["message"]);
+            Assert.Equal(4, (int)(await RequestAsync("dataExplorer/saveToDatabase", Save("OTHER", true)))["messageType"]);
+            await client.SendAsync(JsonConvert.SerializeObject(new { jsonrpc = "2.0", method = "textDocument/didChange",
+                @params = new { textDocument = new { uri = file, version = 2 }, contentChanges = new[] { new { text = "CREATE OR REPLACE PROCEDURE HR.ADD_DEPARTMENT IS\nBEGIN\n  NULL;\nEND;\n/\nCREATE SEQUENCE S2;\n" } } } }));
+            Assert.Equal(1, (int)(await RequestAsync("dataExplorer/saveToDatabase", Save("ADD_DEPARTMENT", false)))["messageType"]);
+            await client.SendAsync(JsonConvert.SerializeObject(new { jsonrpc = "2.0", method = "textDocument/didChange",
+                @params = new { textDocument = new { uri = file, version = 3 }, contentChanges = new[] { new { text = "CREATE OR REPLACE PROCEDURE HR.ADD_DEPARTMENT IS\nBEGIN\n  NULL;\nEND;\n" } } } }));
+            Assert.Equal(5, (int)(await RequestAsync("dataExplorer/saveToDatabase", Save("ADD_DEPARTMENT", true)))["messageType"]);
+        }
+
+        [Fact]
         public async Task CompileWithDebugSetsTheDebugFlag()
         {
             await StartAsync();
