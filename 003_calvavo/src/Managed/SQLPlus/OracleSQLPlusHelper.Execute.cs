@@ -105,7 +105,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
             {
                 owner = session.GetCurrentSchema();
             }
-            var errors = ZalraNia.Utilities.Utils.FetchSourceTypeErrorText(session.UilConn, session.Provider, PreProcessName(created.Item1), created.Item3, owner);
+            var errors = ZalraNia.Utilities.Utils.FetchSourceTypeErrorText(session.UilConn, session.Provider, PreProcessName(created.Item3), created.Item1, owner);
             if (errors.Item2.Count > 0)
             {
                 session.Integrator?.PublishDiagnostics(errors.Item2);

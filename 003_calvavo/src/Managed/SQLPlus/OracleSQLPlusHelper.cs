@@ -178,7 +178,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         }
 
         /// <summary>
-        /// Name, owner and type of the object a CREATE statement makes.
+        /// Type, owner and name of the object a CREATE statement makes (as ParseJavaSourceOrResource gives them).
         /// </summary>
         internal static Tuple<string, string, string> ParseCreate(string text)
         {
@@ -186,7 +186,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         }
 
         /// <summary>
-        /// Name, owner and type of the object an ALTER statement changes.
+        /// Type, owner and name of the object an ALTER statement changes.
         /// </summary>
         internal static Tuple<string, string, string> ParseAlter(string text)
         {
@@ -201,7 +201,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                 return new Tuple<string, string, string>(string.Empty, string.Empty, string.Empty);
             }
             string type = Regex.Replace(RemovePublicFromStartofString(match.Groups["type"].Value), @"\s+", " ").ToUpperInvariant();
-            return new Tuple<string, string, string>(match.Groups["name"].Value, match.Groups["owner"].Value, type);
+            return new Tuple<string, string, string>(type, match.Groups["owner"].Value, match.Groups["name"].Value);
         }
     }
 }

@@ -370,9 +370,9 @@ namespace ZalraNia.Services.ScriptExecutionService
                                         }
                                     }
                                 }
-                                objName = parsedTuple.Item1;
+                                objName = parsedTuple.Item3;
                                 objOwner = parsedTuple.Item2;
-                                objType = parsedTuple.Item3;
+                                objType = parsedTuple.Item1;
                                 if (string.IsNullOrEmpty(objOwner) && connectionService != null)
                                 {
                                     objOwner = connectionService.GetCurrentUser(OwnerUri);

@@ -91,11 +91,11 @@ namespace Oracle.Tools.Shared.DataModel
       objectNameInText = parsedData.Item3;
       if (string.IsNullOrEmpty(objectNameInText))
       {
-        parsedData = TypeSchemaName(OracleSQLPlusHelper.ParseCreate(m_newTextData));
+        parsedData = OracleSQLPlusHelper.ParseCreate(m_newTextData);
         objectNameInText = parsedData.Item3;
         if (string.IsNullOrEmpty(objectNameInText))
         {
-          parsedData = TypeSchemaName(OracleSQLPlusHelper.ParseAlter(m_newTextData));
+          parsedData = OracleSQLPlusHelper.ParseAlter(m_newTextData);
           objectNameInText = parsedData.Item3;
           if (string.IsNullOrEmpty(objectNameInText))
           {
@@ -187,12 +187,6 @@ namespace Oracle.Tools.Shared.DataModel
       }
       return isValidType && IsObjectNameMatch(schemaNameInText, schemaNameInNode) && IsObjectNameMatch(objectNameInText, objectNameInNode);
     }
-    // ParseCreate and ParseAlter give (name, owner, type); this class reads (type, schema, name) as ParseJavaSourceOrResource gives
-    private static Tuple<string, string, string> TypeSchemaName(Tuple<string, string, string> parsed)
-    {
-      return new Tuple<string, string, string>(parsed.Item3, parsed.Item2, parsed.Item1);
-    }
-
     private static bool IsObjectNameMatch(string tokenName, string omoObjectName)
     {
       int lengthToken = tokenName.Length;
