@@ -88,8 +88,12 @@ namespace Tests.LanguageServer
             }
         }
 
-        [Fact]
-        public void InitializeConnectExecuteShutdownExit()
+        private static Func<JObject, bool> Answer(int id) => m => (string)m["id"] == id.ToString() && m["method"] == null;
+
+        private static Func<JObject, bool> Method(string name) => m => (string)m["method"] == name;
+
+        /// <summary>Starts the server and sends initialize, didOpen of the script and connect to a copy of the sample database.</summary>
+        private static (Process, BlockingCollection<JObject>, string uri) StartConnected(string script)
         {
             string folder = Directory.CreateTempSubdirectory("start").FullName;
             string stubs = Path.Combine(Root(), "stubs", "OracleDb");
@@ -97,20 +101,25 @@ namespace Tests.LanguageServer
             Directory.CreateDirectory(Path.Combine(folder, "SampleDb"));
             File.Copy(Path.Combine(stubs, "SampleDb", "HR.sql"), Path.Combine(folder, "SampleDb", "HR.sql"));
             string uri = new Uri(Path.Combine(folder, "run.sql")).AbsoluteUri;
-            string script = "DEFINE dept = 20\nSELECT last_name FROM employees WHERE department_id = &dept;\nBEGIN\n  DBMS_OUTPUT.PUT_LINE('done');\nEND;\n/\n";
 
-            using Process server = StartServer("-EnableLogging", "false");
+            Process server = StartServer("-EnableLogging", "false");
+            BlockingCollection<JObject> messages = Listen(server);
+            Send(server, new { jsonrpc = "2.0", id = 1, method = "initialize", @params = new { processId = 1, capabilities = new { } } });
+            Assert.Equal(2, (int)Next(messages, Answer(1))["result"]["capabilities"]["textDocumentSync"]);
+            Send(server, new { jsonrpc = "2.0", method = "textDocument/didOpen", @params = new { textDocument = new { uri, languageId = "oraclesql", version = 1, text = script } } });
+            Send(server, new { jsonrpc = "2.0", id = 2, method = "connection/connect", @params = new { ownerUri = uri, type = "Default",
+                connectionAttributes = new { dataSource = "HRDB", userID = "hr", password = "hr", tnsAdmin = folder } } });
+            Assert.Equal("HR", (string)Next(messages, Method("connection/connectionComplete"))["params"]["currentSchema"]);
+            return (server, messages, uri);
+        }
+
+        [Fact]
+        public void InitializeConnectExecuteShutdownExit()
+        {
+            string script = "DEFINE dept = 20\nSELECT last_name FROM employees WHERE department_id = &dept;\nBEGIN\n  DBMS_OUTPUT.PUT_LINE('done');\nEND;\n/\n";
+            (Process server, BlockingCollection<JObject> messages, string uri) = StartConnected(script);
             try
             {
-                BlockingCollection<JObject> messages = Listen(server);
-                Func<int, Func<JObject, bool>> answer = id => m => (string)m["id"] == id.ToString() && m["method"] == null;
-                Send(server, new { jsonrpc = "2.0", id = 1, method = "initialize", @params = new { processId = 1, capabilities = new { } } });
-                Assert.Equal(2, (int)Next(messages, answer(1))["result"]["capabilities"]["textDocumentSync"]);
-                Send(server, new { jsonrpc = "2.0", method = "textDocument/didOpen", @params = new { textDocument = new { uri, languageId = "oraclesql", version = 1, text = script } } });
-                Send(server, new { jsonrpc = "2.0", id = 2, method = "connection/connect", @params = new { ownerUri = uri, type = "Default",
-                    connectionAttributes = new { dataSource = "HRDB", userID = "hr", password = "hr", tnsAdmin = folder } } });
-                Assert.Equal("HR", (string)Next(messages, m => (string)m["method"] == "connection/connectionComplete")["params"]["currentSchema"]);
-
                 Send(server, new { jsonrpc = "2.0", id = 3, method = "script/execute", @params = new { ownerUri = uri, executionId = "1", executionMode = "File" } });
                 var output = Enumerable.Range(0, 1000).Select(_ => Next(messages, m => ((string)m["method"] ?? "").StartsWith("script/execution")))
                     .TakeWhile(m => (string)m["method"] != "script/executionFinished")
@@ -119,7 +128,7 @@ namespace Tests.LanguageServer
                 Assert.Equal(new[] { "Hartstein", "done", "PL/SQL procedure successfully completed." }, output.Where(o => o != null));
 
                 Send(server, new { jsonrpc = "2.0", id = 4, method = "shutdown" });
-                Next(messages, answer(4));
+                Next(messages, Answer(4));
                 Send(server, new { jsonrpc = "2.0", method = "exit" });
                 Assert.True(server.WaitForExit((int)Timeout.TotalMilliseconds), "exit did not end the server");
                 Assert.Equal(0, server.ExitCode);
@@ -128,6 +137,60 @@ namespace Tests.LanguageServer
             {
                 if (!server.HasExited)
                     server.Kill();
+                server.Dispose();
+            }
+        }
+
+        [Fact]
+        public void DebugRunOfAProcedureStopsAtItsBreakpointInTheDebugAdapter()
+        {
+            (Process server, BlockingCollection<JObject> messages, string uri) = StartConnected("");
+            using Process adapter = Tests.DebugAdapter.DapTestClient.StartAdapter("-EnableLogging false");
+            try
+            {
+                var dap = new Tests.DebugAdapter.DapTestClient(adapter.StandardInput.BaseStream, adapter.StandardOutput.BaseStream);
+                int seq = 0;
+                Action<string, object> request = (command, args) =>
+                    dap.Send(JsonConvert.SerializeObject(new { seq = ++seq, type = "request", command, arguments = args ?? new { } }));
+                Func<Func<JObject, bool>, JObject> until = match =>
+                {
+                    while (true)
+                    {
+                        JObject m = dap.Read((int)Timeout.TotalMilliseconds);
+                        if (m == null || match(m))
+                            return m;
+                    }
+                };
+                int startPort = 40000 + new Random().Next(0, 20000);
+                request("initialize", new { adapterID = "plsql", linesStartAt1 = true });
+                request("launch", new { jdwp_address = "127.0.0.1", jdwp_startPort = startPort, jdwp_endPort = startPort + 50 });
+                int port = (int)until(m => (string)m["event"] == "calvavo")["body"]["port"];
+                request("setBreakpoints", new { source = new { path = "L$Oracle/Procedure/HR/ADD_DEPARTMENT;" }, breakpoints = new[] { new { line = 7 } } });
+
+                Send(server, new { jsonrpc = "2.0", id = 3, method = "dataExplorer/runCodeObject", @params = new { ownerUri = uri, connectionUri = uri, executionId = "1",
+                    schemaName = "HR", objectName = "ADD_DEPARTMENT", objectType = "PROCEDURE", isDebug = true, debugHostIP = "127.0.0.1", debugPort = port } });
+                Next(messages, Method("script/executionStarted"));
+                request("configurationDone", null);
+                Send(server, new { jsonrpc = "2.0", id = 4, method = "plsqlDebug/startBlockExecution", @params = new { connectionUri = uri } });
+                JObject input = (JObject)Next(messages, Method("script/userinputRequired"))["params"];
+                input["inputVariables"][0]["value"] = "Research";
+                input["inputVariables"][0]["useNullValueForBinding"] = false;
+                Send(server, new { jsonrpc = "2.0", id = 5, method = "script/consumeUserInput", @params = input });
+
+                Assert.Equal("breakpoint", (string)until(m => (string)m["event"] == "stopped")["body"]["reason"]);
+                request("stackTrace", new { threadId = 1 });
+                JToken frame = until(m => (string)m["command"] == "stackTrace")["body"]["stackFrames"][0];
+                Assert.Equal(("HR.ADD_DEPARTMENT", 7), ((string)frame["name"], (int)frame["line"]));
+                request("continue", new { threadId = 1 });
+                Assert.Contains("Department Research added as 30", (string)Next(messages, Method("script/executionMessage"))["params"]["message"]);
+                Assert.True((bool)Next(messages, Method("script/executionFinished"))["params"]["debugConnectionCreated"]);
+            }
+            finally
+            {
+                foreach (Process p in new[] { server, adapter })
+                    if (!p.HasExited)
+                        p.Kill();
+                server.Dispose();
             }
         }
 
