@@ -43,8 +43,14 @@ namespace OracleDb.Provider
                 "ON CONFLICT (NAME, TYPE) DO UPDATE SET SOURCE = excluded.SOURCE, LAST_DDL_TIME = excluded.LAST_DDL_TIME, DEBUG = excluded.DEBUG, OPTIMIZE_LEVEL = excluded.OPTIMIZE_LEVEL",
                 new Dictionary<string, object> { ["N"] = name, ["T"] = kind, ["S"] = source, ["C"] = now, ["D"] = _plsqlDebug ? 1 : 0, ["O"] = _optimizeLevel });
             _dictionaryStale = true;
-            if (CompileErrors(kind, source).Count > 0)
-                Notify?.SetWarningMessage($"Warning: {char.ToUpper(kind[0]) + kind.Substring(1).ToLowerInvariant()} created with compilation errors.");
+            WarnIfErrors(kind, "created", (kind, source));
+        }
+
+        /// <summary>The success-with-compilation-error message an Oracle driver gives when a unit compiled has errors.</summary>
+        void WarnIfErrors(string kind, string verb, params (string Kind, string Source)[] units)
+        {
+            if (units.Any(u => u.Source != null && CompileErrors(u.Kind, u.Source).Count > 0))
+                Notify?.SetWarningMessage($"Warning: {char.ToUpper(kind[0]) + kind.Substring(1).ToLowerInvariant()} {verb} with compilation errors.");
         }
 
         /// <summary>
@@ -56,16 +62,17 @@ namespace OracleDb.Provider
             var (owner, name) = QualifiedName(t, 2);
             bool bodyOnly = t.Any(x => x.Is("BODY"));
             string Setting(string key) { int i = t.FindIndex(x => x.Is(key)); return i >= 0 && i + 2 < t.Count ? t[i + 2].Text.Trim('\'') : null; }
-            string debug = Setting("PLSQL_DEBUG"), level = Setting("PLSQL_OPTIMIZE_LEVEL");
+            string debug = Setting("PLSQL_DEBUG"), level = Setting("PLSQL_OPTIMIZE_LEVEL"), kind = bodyOnly ? t[1].Upper + " BODY" : t[1].Upper;
             int n = Sqlite($"UPDATE \"{owner}\"._ORA_OBJECTS SET LAST_DDL_TIME = :C, DEBUG = :D, OPTIMIZE_LEVEL = :O WHERE NAME = :N AND (TYPE = :T OR (:B = 0 AND TYPE = :T || ' BODY'))",
                 new Dictionary<string, object>
                 {
-                    ["N"] = name, ["T"] = bodyOnly ? t[1].Upper + " BODY" : t[1].Upper, ["B"] = bodyOnly ? 1 : 0, ["C"] = DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture),
+                    ["N"] = name, ["T"] = kind, ["B"] = bodyOnly ? 1 : 0, ["C"] = DateTime.Now.ToString(DateFormat, CultureInfo.InvariantCulture),
                     ["D"] = t.Any(x => x.Is("DEBUG")) || (debug ?? (_plsqlDebug ? "TRUE" : "FALSE")).Equals("TRUE", StringComparison.OrdinalIgnoreCase) ? 1 : 0,
                     ["O"] = level != null ? int.Parse(level, CultureInfo.InvariantCulture) : _optimizeLevel
                 });
             if (n == 0) throw new OracleException(4043, $"object {name} does not exist");
             _dictionaryStale = true;
+            WarnIfErrors(kind, "altered", (kind, Source(owner, name, kind)), (kind + " BODY", bodyOnly ? null : Source(owner, name, kind + " BODY")));
         }
 
         void DropObject(List<Tok> t)
