@@ -167,7 +167,7 @@ namespace Tests.LanguageServer
 
             var built = await Send("connection/connect", $"{{\"ownerUri\":\"{uri}\",\"type\":\"Default\",\"connectionAttributes\":{{\"dataSource\":\"HRDB\",\"userID\":\"hr\",\"password\":\"hr\",\"tnsAdmin\":{Newtonsoft.Json.JsonConvert.ToString(tnsAdmin)}}}}}", "textDocument/intelliSenseReady");
             var events = built.Where(m => m.Item1 != null && m.Item1.StartsWith("textDocument/intelliSense")).ToList();
-            Assert.Equal(new[] { "textDocument/intelliSenseSchemaList", "textDocument/intelliSenseAllObjectsData", "textDocument/intelliSenseColumnsData", "textDocument/intelliSenseReady" },
+            Assert.Equal(new[] { "textDocument/intelliSenseSchemaList", "textDocument/intelliSenseAllObjectsData", "textDocument/intelliSenseColumnsData", "textDocument/intelliSensePublicSynonymsData", "textDocument/intelliSenseReady" },
                 events.Select(e => e.Item1));
             Assert.Contains("HR", events[0].Item2["schemaList"].Values<string>());
             var objects = events[1].Item2["objectList"].ToDictionary(o => (string)o["name"], o => (SchemaObjectType)(int)o["type"]);
@@ -175,7 +175,9 @@ namespace Tests.LanguageServer
                 (objects["EMPLOYEES"], objects["EMP_PKG"], objects["EMP"], objects["ADD_DEPARTMENT"]));
             JToken lastName = events[2].Item2["columnList"].Single(c => (string)c["tableName"] == "EMPLOYEES" && (string)c["name"] == "LAST_NAME");
             Assert.Equal(("VARCHAR2", "NOT NULL", "HR"), ((string)lastName["dataType"], (string)lastName["nullable"], (string)lastName["owner"]));
-            Assert.Equal("HR", (string)events[3].Item2["schema"]);
+            JToken publicSynonym = events[3].Item2["publicSynonymList"].Single();
+            Assert.Equal(("EMP_DETAILS", "HR", "EMP_DETAILS_VIEW"), ((string)publicSynonym["name"], (string)publicSynonym["tableOwner"], (string)publicSynonym["tableName"]));
+            Assert.Equal("HR", (string)events[4].Item2["schema"]);
 
             JToken methods = (await Send("intelliSense/fetchSubobjects", $"{{\"objectName\":\"EMP_PKG\",\"schemaName\":\"HR\",\"objectType\":{(int)SchemaObjectType.Package},\"uri\":\"{uri}\"}}", null))[^1].Item2;
             Assert.Equal(new[] { "GET_SALARY", "RAISE_SALARY" }, methods.Select(m => (string)m["name"]));

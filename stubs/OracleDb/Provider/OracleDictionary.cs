@@ -52,6 +52,7 @@ namespace OracleDb.Provider
                 Sqlite($"CREATE TEMP TABLE {name} ({string.Join(", ", cols)})");
             }
             long id = 0;
+            foreach (var v in Rows("SELECT name FROM sqlite_temp_master WHERE type = 'view'")) Sqlite($"DROP VIEW temp.\"{v[0]}\"");
             foreach (string s in _schemas.Keys.OrderBy(x => x))
             {
                 string fileTime = File.GetCreationTime(_schemas[s]).ToString(DateFormat, CultureInfo.InvariantCulture);
@@ -84,6 +85,15 @@ namespace OracleDb.Provider
                     Add("ALL_SYNONYMS", s, y[0], y[1], y[2], null);
                     Sqlite($"DROP VIEW IF EXISTS temp.\"{y[0]}\"");
                     Sqlite($"CREATE TEMP VIEW \"{y[0]}\" AS SELECT * FROM \"{y[1]}\".\"{y[2]}\"");
+                }
+                // Public synonyms resolve by name in every schema, after the current schema's own objects and the private synonyms.
+                foreach (var y in Rows($"SELECT NAME, TABLE_OWNER, TABLE_NAME FROM \"{s}\"._ORA_PUBLIC_SYNONYMS"))
+                {
+                    var times = Times((string)y[0], "PUBLIC SYNONYM");
+                    Add("ALL_OBJECTS", "PUBLIC", y[0], null, ++id, null, "SYNONYM", times[0], times[1], times[1], "VALID", "N", "N", "N", null);
+                    Add("ALL_SYNONYMS", "PUBLIC", y[0], y[1], y[2], null);
+                    if (Rows($"SELECT 1 FROM \"{CurrentSchema}\".sqlite_master WHERE name = '{((string)y[0]).Replace("'", "''")}'").Count == 0)
+                        Sqlite($"CREATE TEMP VIEW IF NOT EXISTS \"{y[0]}\" AS SELECT * FROM \"{y[1]}\".\"{y[2]}\"");
                 }
                 foreach (var u in made.Values.Where(r => r[2] is string))
                     Unit(s, (string)u[0], (string)u[1], (string)u[2], u[3], u[4], Convert.ToInt64(u[5]) != 0, Convert.ToInt64(u[6] ?? 2L), ++id);

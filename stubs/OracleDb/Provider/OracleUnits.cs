@@ -81,6 +81,7 @@ namespace OracleDb.Provider
             var (owner, name) = QualifiedName(t, k + (t[k + 1].Is("BODY") ? 2 : 1));
             string kind = t[k + 1].Is("BODY") ? t[k].Upper + " BODY" : t[k].Upper;
             int n = kind == "SEQUENCE" ? Sqlite($"DELETE FROM \"{owner}\"._ORA_SEQUENCES WHERE NAME = :N", new Dictionary<string, object> { ["N"] = name })
+                : k == 2 ? _schemas.Keys.Sum(s => Sqlite($"DELETE FROM \"{s}\"._ORA_PUBLIC_SYNONYMS WHERE NAME = :N", new Dictionary<string, object> { ["N"] = name }))
                 : kind == "SYNONYM" ? Sqlite($"DELETE FROM \"{owner}\"._ORA_SYNONYMS WHERE NAME = :N", new Dictionary<string, object> { ["N"] = name })
                 : Sqlite($"DELETE FROM \"{owner}\"._ORA_OBJECTS WHERE NAME = :N AND (TYPE = :T OR TYPE = :T || ' BODY')", new Dictionary<string, object> { ["N"] = name, ["T"] = kind });
             if (kind == "SYNONYM") Sqlite($"DROP VIEW IF EXISTS temp.\"{name}\"");
@@ -88,7 +89,7 @@ namespace OracleDb.Provider
             _dictionaryStale = true;
         }
 
-        /// <summary>CREATE SEQUENCE name [START WITH n] [INCREMENT BY n]; CREATE [PUBLIC] SYNONYM name FOR [owner.]object.</summary>
+        /// <summary>CREATE SEQUENCE name [START WITH n] [INCREMENT BY n]; CREATE [OR REPLACE] [PUBLIC] SYNONYM name FOR [owner.]object (a public one is kept in the creator's file, owned by PUBLIC).</summary>
         void CreateSequenceOrSynonym(List<Tok> t)
         {
             int k = t.FindIndex(x => x.Is("SEQUENCE") || x.Is("SYNONYM"));
@@ -102,12 +103,11 @@ namespace OracleDb.Provider
             }
             else
             {
-                if (t[1].Is("PUBLIC")) owner = CurrentSchema;
                 var (tOwner, tName) = QualifiedName(t, t.FindIndex(x => x.Is("FOR")) + 1);
-                Sqlite($"INSERT OR REPLACE INTO \"{owner}\"._ORA_SYNONYMS (NAME, TABLE_OWNER, TABLE_NAME) VALUES (:N, :O, :T)",
+                Sqlite($"INSERT OR REPLACE INTO \"{owner}\".{(t[k - 1].Is("PUBLIC") ? "_ORA_PUBLIC_SYNONYMS" : "_ORA_SYNONYMS")} (NAME, TABLE_OWNER, TABLE_NAME) VALUES (:N, :O, :T)",
                     new Dictionary<string, object> { ["N"] = name, ["O"] = tOwner, ["T"] = tName });
             }
-            RecordObject(owner, name, t[k].Upper);
+            RecordObject(owner, name, t[k - 1].Is("PUBLIC") ? "PUBLIC SYNONYM" : t[k].Upper);
             _dictionaryStale = true;
         }
 
