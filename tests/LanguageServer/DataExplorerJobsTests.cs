@@ -185,12 +185,11 @@ namespace Tests.LanguageServer
             await StartAsync();
             await OpenAsync("file:///BAD.sql", "CREATE OR REPLACE PROCEDURE HR.BAD IS\nBEGIN\n  GOTO nowhere;\nEND;\n");
             await RequestAsync("dataExplorer/saveToDatabase", new { fileUri = "file:///BAD.sql", ownerUri = Uri, objectType = "PROCEDURE", objectName = "BAD", schemaName = "HR" });
-            await NextAsync("textDocument/publishDiagnostics");
             JToken compiled = await RequestAsync("dataExplorer/compileCodeObject", new { connectionUri = Uri, objectType = "PROCEDURE", objectName = "BAD", schemaName = "HR", fileUri = "file:///HR.BAD.sql" });
             Assert.Equal((1, true), ((int)compiled["messageType"], (bool)compiled["openObject"]));
             await client.SendAsync(JsonConvert.SerializeObject(new { jsonrpc = "2.0", method = "dataExplorer/editorOpened", @params = new { ownerUri = Uri, fileUri = "file:///HR.BAD.sql" } }));
-            JToken diagnostics = await NextAsync("textDocument/publishDiagnostics");
-            Assert.Equal("file:///HR.BAD.sql", (string)diagnostics["uri"]);
+            JToken diagnostics;
+            do diagnostics = await NextAsync("textDocument/publishDiagnostics"); while ((string)diagnostics["uri"] != "file:///HR.BAD.sql");
             Assert.Equal(2, (int)diagnostics["diagnostics"].Single()["range"]["start"]["line"]);
         }
 

@@ -40,7 +40,12 @@ namespace OracleDb.Provider
             "ALL_MVIEWS: OWNER, MVIEW_NAME, CONTAINER_NAME, QUERY",
         };
 
-        void RefreshDictionary()
+        readonly object _dictionaryLock = new();
+
+        /// <summary>Rebuilds the views once when stale; the tools use a session from several threads (the intellisense reads the default one's container).</summary>
+        void RefreshDictionary() { lock (_dictionaryLock) BuildDictionary(); }
+
+        void BuildDictionary()
         {
             if (!_dictionaryStale) return;
             _dictionaryStale = false;
