@@ -107,6 +107,8 @@ namespace Tests.LanguageServer
             await StartAsync();
             string describe = (string)(await RequestAsync("dataExplorer/describeObject", new { connectionUri = Uri, schemaName = "HR", objectName = "EMPLOYEES", objectType = "TABLE" }))["message"];
             Assert.Matches(@"LAST_NAME\s+NOT NULL VARCHAR2\(25\)", describe);
+            string procedure = (string)(await RequestAsync("dataExplorer/describeObject", new { connectionUri = Uri, schemaName = "HR", objectName = "ADD_DEPARTMENT", objectType = "PROCEDURE" }))["message"];
+            Assert.Matches(@"P_LOCATION\s+VARCHAR2\s+IN\s+DEFAULT", procedure);
             string select = (string)(await RequestAsync("dataExplorer/generateStatement", new { connectionUri = Uri, schemaName = "HR", objectName = "EMPLOYEES", objectType = "TABLE", statementType = "Select" }))["message"];
             Assert.Contains("FROM", select);
             Assert.Contains("EMPLOYEE_ID = NUMBER(6);", select.Replace(Environment.NewLine, " "));

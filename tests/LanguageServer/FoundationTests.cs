@@ -164,6 +164,8 @@ namespace Tests.LanguageServer
             await client.SendAsync("{\"jsonrpc\":\"2.0\",\"id\":1,\"method\":\"initialize\",\"params\":{\"rootUri\":null}}");
             Assert.Equal(2, (int)(await client.ReceiveAsync())["result"]["capabilities"]["textDocumentSync"]);
 
+            // another extension's settings leave the server's as they were
+            await client.SendAsync("{\"jsonrpc\":\"2.0\",\"method\":\"workspace/didChangeConfiguration\",\"params\":{\"settings\":{\"otherextension\":{\"enable\":true}}}}");
             await client.SendAsync("{\"jsonrpc\":\"2.0\",\"method\":\"workspace/didChangeConfiguration\",\"params\":{\"settings\":{\"oracledevtools\":"
                 + "{\"connection\":{\"configFilesLocation\":\"/tns\"},\"intellisense\":{\"enable\":false}}}}}");
             (OracleLangServerSettings newConfig, OracleLangServerSettings oldConfig) = await FramedClient.Within(changed.Task);
@@ -175,6 +177,7 @@ namespace Tests.LanguageServer
             JObject shutdown = await client.ReceiveAsync();
             Assert.Equal(JTokenType.Null, shutdown["result"].Type);
             Assert.True(service.ShutdownRequested);
+            Assert.Equal("/tns", service.CurrentSettings.OracleLangServerSettingValues.Connection.ConfigFilesLocation);
 
             await client.SendAsync("{\"jsonrpc\":\"2.0\",\"method\":\"exit\"}");
             await alive.WaitAsync(TimeSpan.FromSeconds(10));

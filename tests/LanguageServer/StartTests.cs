@@ -195,6 +195,15 @@ namespace Tests.LanguageServer
         }
 
         [Fact]
+        public void ExitWithoutShutdownIsAnErrorExit()
+        {
+            using Process server = StartServer("-EnableLogging", "false");
+            Send(server, new { jsonrpc = "2.0", method = "exit" });
+            Assert.True(server.WaitForExit((int)Timeout.TotalMilliseconds), "exit did not end the server");
+            Assert.Equal(1, server.ExitCode);
+        }
+
+        [Fact]
         public void WrongCommandLineValueStopsTheStart()
         {
             using Process server = StartServer("-LogLevel", "Loud");

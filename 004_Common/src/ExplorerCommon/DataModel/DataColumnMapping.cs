@@ -105,6 +105,7 @@ namespace Oracle.Tools.Shared.DataModel
         public const string ParameterTypeName = "TYPE_NAME";
         public const string ParameterTypeSubName = "TYPE_SUBNAME";
         public const string ParameterPlsType = "PLS_TYPE";
+        public const string ParameterDefaulted = "DEFAULTED";
         public const string PackageProcParamPACKNAME = "PACKNAME";
         public const string PackageProcParamOVERLOAD = "OVERLOAD";
         public const string PackageProcParamQUALIFIEDNAME = "QUALIFIEDNAME";

@@ -229,7 +229,8 @@ namespace Oracle.Tools.Shared.DescribeCommand
                 string methodName = (package == null && showSchema ? owner + "." : string.Empty) + (string)method.First()[DataColumnMapping.ParameterParent];
                 text.Append(returnValue == null ? "PROCEDURE " + methodName : "FUNCTION " + methodName + " RETURNS " + TypeOf(returnValue)).Append(Environment.NewLine);
                 List<string[]> rows = method.Where(r => r != returnValue)
-                    .Select(r => new[] { (string)r[DataColumnMapping.ParameterName], TypeOf(r), ((string)r[DataColumnMapping.ParameterDirection]).Replace("/", " "), string.Empty })
+                    .Select(r => new[] { (string)r[DataColumnMapping.ParameterName], TypeOf(r), ((string)r[DataColumnMapping.ParameterDirection]).Replace("/", " "),
+                        r[DataColumnMapping.ParameterDefaulted] as string == "Y" ? "DEFAULT" : string.Empty })
                     .ToList();
                 if (rows.Count > 0)
                     text.Append(Format(new[] { "Argument Name", "Type", "In/Out", "Default?" }, new[] { 30, 23, 6, 8 }, rows, output));

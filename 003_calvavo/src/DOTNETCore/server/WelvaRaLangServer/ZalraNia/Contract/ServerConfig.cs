@@ -9,7 +9,7 @@ namespace ZalraNia.Contract
     /// </summary>
     public static class ServerConfig
     {
-        public static OracleLangServerSettings LanguageServerSettings { get; } = new OracleLangServerSettings();
+        public static OracleLangServerSettings LanguageServerSettings { get; } = new OracleLangServerSettings() { OracleLangServerSettingValues = new OracleLangServerSettingsValues() };
 
         public static IOracleLangServerSettingsValues Instance
         {
@@ -41,7 +41,7 @@ namespace ZalraNia.Contract
     public class OracleLangServerSettings
     {
         [JsonProperty("oracledevtools")]
-        public OracleLangServerSettingsValues OracleLangServerSettingValues { get; set; } = new OracleLangServerSettingsValues();
+        public OracleLangServerSettingsValues OracleLangServerSettingValues { get; set; }
     }
 
     public class OracleLangServerSettingsValues : IOracleLangServerSettingsValues

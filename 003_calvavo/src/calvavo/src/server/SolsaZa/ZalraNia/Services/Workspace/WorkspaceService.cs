@@ -33,7 +33,7 @@ namespace ZalraNia.Services.Workspace
         /// <summary>
         /// The settings last received from the client.
         /// </summary>
-        public OracleLangServerSettings CurrentSettings { get; private set; } = new OracleLangServerSettings();
+        public OracleLangServerSettings CurrentSettings { get; private set; } = new OracleLangServerSettings() { OracleLangServerSettingValues = new OracleLangServerSettingsValues() };
 
         /// <summary>
         /// Set once the client has sent shutdown; an exit without it is an error exit.
@@ -90,6 +90,7 @@ namespace ZalraNia.Services.Workspace
         private async Task ExitEventProcessorAsync(IContext context, object exitParams)
         {
             Logger.Log("Exit requested");
+            Environment.ExitCode = ShutdownRequested ? 0 : 1;
             // leave the reader thread this event came on before stopping it
             await Task.Yield();
             await HostingProviderService.StopAsync();
