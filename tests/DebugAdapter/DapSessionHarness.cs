@@ -60,6 +60,7 @@ namespace Tests.DebugAdapter
                 {
                     await session.Start();
                 }
+                serverStream.Dispose();   // as the TCP server closes the connection after disconnect
             });
             _client = new DapTestClient(_tcp.GetStream(), _tcp.GetStream());
         }

@@ -63,6 +63,23 @@ namespace Tests.DebugAdapter
         }
 
         [Fact]
+        public void Disconnect_TerminateDebuggee_EndsTheRun()
+        {
+            using (DapSessionHarness h = new DapSessionHarness())
+            {
+                int port = h.Launch();
+                h.Body("setBreakpoints", LineBreakpoints(10));
+                h.Run(port, DapSessionHarness.AddBonus);
+                h.WaitEvent("stopped");
+
+                h.Body("disconnect", new { terminateDebuggee = true });
+                Assert.True(h.Database.Wait(15000));
+                Assert.Equal(1013, h.Database.Result.Error?.Code);
+                Assert.Empty(h.Database.Result.Output);   // the stopped line did not run
+            }
+        }
+
+        [Fact]
         public void Variables_Evaluate_SetVariable_Hex_Source()
         {
             using (DapSessionHarness h = new DapSessionHarness())
@@ -130,13 +147,15 @@ namespace Tests.DebugAdapter
             using (DapSessionHarness h = new DapSessionHarness())
             {
                 int port = h.Launch(command: "attach");
-                h.Body("setFunctionBreakpoints", new { breakpoints = new[] { new { name = "HR.INNER_PROC" } } });
+                int id = (int)h.Body("setFunctionBreakpoints", new { breakpoints = new[] { new { name = "HR.INNER_PROC" } } })["breakpoints"][0]["id"];
                 h.Body("setExceptionBreakpoints", new { filters = new[] { "all" } });
                 Assert.False((bool)h.Request("setExceptionBreakpoints", new { filters = new[] { "nonsense" } })["success"]);
                 h.Body("setExceptionBreakpoints", new { filters = new[] { "all" } });
                 h.Run(port, OuterProc, InnerProc);
 
                 Assert.Equal("function breakpoint", (string)h.WaitEvent("stopped")["body"]["reason"]);
+                JObject changed = (JObject)h.Events("breakpoint").Single()["body"]["breakpoint"];
+                Assert.True((bool)changed["verified"] && (int)changed["id"] == id);   // once set in the database
                 Assert.Equal("HR.INNER_PROC", (string)h.TopFrame()["name"]);
                 h.Body("continue", new { threadId = 1 });
 

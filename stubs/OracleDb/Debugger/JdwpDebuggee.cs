@@ -143,7 +143,6 @@ namespace OracleDb.Debugger
             byte policy = 0;
             lock (_gate)
             {
-                if (_exitRequested) throw new PlsqlException(1013, "user requested cancel of current operation");
                 var fi = _stack.Last();
                 var loc = new Loc { Class = fi.Class.Id, Method = fi.MethodId, Index = frame.Line };
                 string cls = ClassName(fi.Class.Signature);
@@ -161,6 +160,8 @@ namespace OracleDb.Debugger
             }
             if (evs.Count > 0) SendEvents(policy, evs);
             WaitWhileSuspended();
+            // VirtualMachine.Exit: the statement stopped at does not run
+            lock (_gate) if (_exitRequested) throw new PlsqlException(1013, "user requested cancel of current operation");
         }
 
         void IPlsqlDebugHook.Error(PlsqlFrame frame, PlsqlException error)

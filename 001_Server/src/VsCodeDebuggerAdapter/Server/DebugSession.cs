@@ -591,6 +591,11 @@ namespace QuaveVel.VsCodeDebuggerAdapter.Server
 
         public Response ProcessRequest(DisconnectRequest req)
         {
+            if (req.TypedArguments?.terminateDebuggee == true)
+            {
+                // the database ends the run
+                Context.DBSession?.VirtualMachine?.Exit(0);
+            }
             EndDatabaseSession();
             return Succeed(new DisconnectResponse(req));
         }

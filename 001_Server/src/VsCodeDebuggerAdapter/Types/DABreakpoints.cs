@@ -336,7 +336,13 @@ namespace QuaveVel.VsCodeDebuggerAdapter.Types
                 sources = new List<DASource>(_sources.Values);
             }
             sources.ForEach(s => s.EnableBreakpoints());
-            _functionBreakpoints.ForEach(bp => bp.Enable());
+            foreach (DAFunctionBreakpoint bp in _functionBreakpoints)
+            {
+                if (bp.Request == null && bp.Enable())
+                {
+                    _ctx.Session.SendEvent(new DAE.BreakpointEvent(new DAE.BreakpointEventBody() { reason = "changed", breakpoint = bp.Breakpoint }));
+                }
+            }
             _exceptionBreakpoints.ForEach(bp => bp.Enable());
         }
     }
