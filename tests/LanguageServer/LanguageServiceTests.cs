@@ -58,6 +58,23 @@ namespace Tests.LanguageServer
             Assert.Equal(OracleInternal.StatementsInfo.StatementContext.where_clause, context);
         }
 
+        [Fact]
+        public void AliasesContextAndDeclarationsInABlockAsTheServerHandsIt()
+        {
+            string block = "DECLARE\n  v_total NUMBER := 0;\n  CURSOR c_emp IS SELECT e.salary FROM employees e WHERE e.department_id = 90;\n" +
+                "BEGIN\n  FOR r IN c_emp LOOP v_total := v_total + r.salary; END LOOP;\nEND;";
+            foreach (string statement in new[] { block + "\n/", block + " /" }) // its own '/' line; the ' /' the server appends
+            {
+                var request = new TokenRequestParameter { Line = 12, Column = 59, Source = TokenSource.AutoComplete };
+                (AliasInfo aliases, OracleInternal.StatementsInfo.StatementContext context) =
+                    oracleAutoCompletionHelper.getAliasesAndStamentContext("", request, statement, 10);
+                Assert.Equal("EMPLOYEES", ((ParsedTable)aliases.TableAliases.Single(a => a.Alias == "e").ParsedObject).DBFormatedName);
+                Assert.Equal(OracleInternal.StatementsInfo.StatementContext.where_clause, context);
+                Assert.Equal(new[] { "c_emp", "v_total" }, oracleAutoCompletionHelper.getParseContext(statement).CodeBlockItems
+                    .Where(i => i.Identifier != null).Select(i => i.Identifier.Name).OrderBy(n => n, StringComparer.Ordinal));
+            }
+        }
+
         /// <summary>The steps of statementContextRequest: parse, offset, hover tokens, items in scope.</summary>
         private static (StatementScopeItems, AliasInfo) ScopeAt(string statement, string hovered)
         {
