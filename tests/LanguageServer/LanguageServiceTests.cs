@@ -215,11 +215,11 @@ namespace Tests.LanguageServer
                 ((TokenTerminator)(int)caret["tokenTerminator"], (string)caret["dbFormattedToken2"], (OracleSQLPlusStmtSubType)(int)caret["stmtSubType"], (OracleInternal.StatementsInfo.StatementContext)(int)caret["stmtContext"]));
             Assert.Equal("EMPLOYEES", (string)caret["aliasInfo"]["tableAliases"].Single(a => (string)a["alias"] == "e")["parsedObject"]["dbFormatedName"]);
 
-            foreach ((string language, string chosen, bool enabled) in new[] { ("sql", "Other", false), ("oraclesql", "Oracle", true) })
-            {
-                await client.SendAsync($"{{\"jsonrpc\":\"2.0\",\"method\":\"connection/languageServicechanged\",\"params\":{{\"uri\":\"{uri}\",\"language\":\"{language}\",\"langServiceChosen\":\"{chosen}\"}}}}");
-                Assert.True(System.Threading.SpinWait.SpinUntil(() => languageService.IsFileLevelLangServEnabled(uri) == enabled, 5000));
-            }
+            // another language service for the document clears its intellisense; back to Oracle builds it again
+            await Send("connection/languageServicechanged", $"{{\"uri\":\"{uri}\",\"language\":\"sql\",\"langServiceChosen\":\"Other\"}}", "textDocument/clearIntelliSenseCache", true);
+            Assert.False(languageService.IsFileLevelLangServEnabled(uri));
+            var back = await Send("connection/languageServicechanged", $"{{\"uri\":\"{uri}\",\"language\":\"oraclesql\",\"langServiceChosen\":\"Oracle\"}}", "textDocument/intelliSenseReady", true);
+            Assert.Contains(back, m => m.Item1 == "textDocument/intelliSenseColumnsData");
 
             var rebuilt = await Send("textDocument/rebuildIntelliSense", $"{{\"uri\":\"{uri}\"}}", "textDocument/intelliSenseReady", true);
             Assert.Equal("textDocument/clearIntelliSenseCache", rebuilt[0].Item1);

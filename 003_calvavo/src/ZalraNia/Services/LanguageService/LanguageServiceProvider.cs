@@ -584,7 +584,7 @@ namespace ZalraNia.Services.LanguageService
                     }
                     else
                     {
-                        if (create)
+                        if (create && IsFileLevelLangServEnabled(fileUri))
                         {
                             scriptMetaData = new ScriptMetadataCache();
                             ScriptMetaDataInfoMap.Add(fileUri, scriptMetaData);
@@ -863,7 +863,10 @@ namespace ZalraNia.Services.LanguageService
                 if (String.Equals("oraclesql", flavChangedParameter.language, StringComparison.OrdinalIgnoreCase) &&
                     String.Equals("Oracle", flavChangedParameter.langServiceChosen, StringComparison.OrdinalIgnoreCase))
                 {
-                    langserviceDisabledUri.TryRemove(flavChangedParameter.uri, out bool removedValue);
+                    if (langserviceDisabledUri.TryRemove(flavChangedParameter.uri, out bool removedValue))
+                    {
+                        await FetchIntelliSenseForConnection(flavChangedParameter.uri);
+                    }
                 }
                 else
                 {
@@ -873,6 +876,7 @@ namespace ZalraNia.Services.LanguageService
                                   return true;
                               }
                     );
+                    await ClearMetaDataForScriptAsync(flavChangedParameter.uri);
                 }
 
                 await Task.FromResult(0);
