@@ -58,6 +58,23 @@ namespace Tests.LanguageServer
             Assert.Equal(OracleInternal.StatementsInfo.StatementContext.where_clause, context);
         }
 
+        [Fact]
+        public void AliasesContextAndDeclarationsInABlockAsTheServerHandsIt()
+        {
+            string block = "DECLARE\n  v_total NUMBER := 0;\n  CURSOR c_emp IS SELECT e.salary FROM employees e WHERE e.department_id = 90;\n" +
+                "BEGIN\n  FOR r IN c_emp LOOP v_total := v_total + r.salary; END LOOP;\nEND;";
+            foreach (string statement in new[] { block + "\n/", block + " /" }) // its own '/' line; the ' /' the server appends
+            {
+                var request = new TokenRequestParameter { Line = 12, Column = 59, Source = TokenSource.AutoComplete };
+                (AliasInfo aliases, OracleInternal.StatementsInfo.StatementContext context) =
+                    oracleAutoCompletionHelper.getAliasesAndStamentContext("", request, statement, 10);
+                Assert.Equal("EMPLOYEES", ((ParsedTable)aliases.TableAliases.Single(a => a.Alias == "e").ParsedObject).DBFormatedName);
+                Assert.Equal(OracleInternal.StatementsInfo.StatementContext.where_clause, context);
+                Assert.Equal(new[] { "c_emp", "v_total" }, oracleAutoCompletionHelper.getParseContext(statement).CodeBlockItems
+                    .Where(i => i.Identifier != null).Select(i => i.Identifier.Name).OrderBy(n => n, StringComparer.Ordinal));
+            }
+        }
+
         /// <summary>The steps of statementContextRequest: parse, offset, hover tokens, items in scope.</summary>
         private static (StatementScopeItems, AliasInfo) ScopeAt(string statement, string hovered)
         {
@@ -198,11 +215,11 @@ namespace Tests.LanguageServer
                 ((TokenTerminator)(int)caret["tokenTerminator"], (string)caret["dbFormattedToken2"], (OracleSQLPlusStmtSubType)(int)caret["stmtSubType"], (OracleInternal.StatementsInfo.StatementContext)(int)caret["stmtContext"]));
             Assert.Equal("EMPLOYEES", (string)caret["aliasInfo"]["tableAliases"].Single(a => (string)a["alias"] == "e")["parsedObject"]["dbFormatedName"]);
 
-            foreach ((string language, string chosen, bool enabled) in new[] { ("sql", "Other", false), ("oraclesql", "Oracle", true) })
-            {
-                await client.SendAsync($"{{\"jsonrpc\":\"2.0\",\"method\":\"connection/languageServicechanged\",\"params\":{{\"uri\":\"{uri}\",\"language\":\"{language}\",\"langServiceChosen\":\"{chosen}\"}}}}");
-                Assert.True(System.Threading.SpinWait.SpinUntil(() => languageService.IsFileLevelLangServEnabled(uri) == enabled, 5000));
-            }
+            // another language service for the document clears its intellisense; back to Oracle builds it again
+            await Send("connection/languageServicechanged", $"{{\"uri\":\"{uri}\",\"language\":\"sql\",\"langServiceChosen\":\"Other\"}}", "textDocument/clearIntelliSenseCache", true);
+            Assert.False(languageService.IsFileLevelLangServEnabled(uri));
+            var back = await Send("connection/languageServicechanged", $"{{\"uri\":\"{uri}\",\"language\":\"oraclesql\",\"langServiceChosen\":\"Oracle\"}}", "textDocument/intelliSenseReady", true);
+            Assert.Contains(back, m => m.Item1 == "textDocument/intelliSenseColumnsData");
 
             var rebuilt = await Send("textDocument/rebuildIntelliSense", $"{{\"uri\":\"{uri}\"}}", "textDocument/intelliSenseReady", true);
             Assert.Equal("textDocument/clearIntelliSenseCache", rebuilt[0].Item1);
