@@ -304,6 +304,30 @@ namespace Tests.LanguageServer
         }
 
         [Fact]
+        public void SqlterminatorSetBackToSemicolonEndsStatementsAgain()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("set sqlterminator !\nselect 1 from dual!\nset sqlterminator ;\nselect 2 from dual;\nselect 3 from dual;", ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Empty(client.Messages);
+            Assert.Equal(new[] { "1", "2", "3" }, client.Data.Select(d => d.QueryResult.Rows.Single().First().Value));
+        }
+
+        [Fact]
+        public void ServeroutputOffDropsTheLinesOfItsBlocks()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript(string.Join("\n",
+                "exec dbms_output.put_line('first output')",
+                "set serveroutput off",
+                "exec dbms_output.put_line('hidden output')",
+                "set serveroutput on",
+                "exec dbms_output.put_line('shown output')"), ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Equal(new[] { "first output", "shown output" }, client.Messages.Where(m => m.EndsWith(" output")));
+        }
+
+        [Fact]
         public void CmdsepLinesPrefixedLinesAndUnknownCommands()
         {
             (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();

@@ -506,20 +506,20 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
         }
 
         /// <summary>
-        /// Turns DBMS_OUTPUT on once for each connection of the session (SERVEROUTPUT ON).
+        /// Turns DBMS_OUTPUT on once for each connection of the session (SERVEROUTPUT ON), off before each block run with SERVEROUTPUT OFF.
         /// </summary>
-        internal void EnableServerOutput()
+        internal void EnableServerOutput(bool on)
         {
-            if (ReferenceEquals(m_serverOutputConnection, UilConn))
+            if (on && ReferenceEquals(m_serverOutputConnection, UilConn))
             {
                 return;
             }
             using (DbCommand enable = UilConn.CreateCommand())
             {
-                enable.CommandText = "BEGIN DBMS_OUTPUT.ENABLE(NULL); END;";
+                enable.CommandText = on ? "BEGIN DBMS_OUTPUT.ENABLE(NULL); END;" : "BEGIN DBMS_OUTPUT.DISABLE; END;";
                 enable.ExecuteNonQuery();
             }
-            m_serverOutputConnection = UilConn;
+            m_serverOutputConnection = on ? UilConn : null;
         }
 
         /// <summary>

@@ -55,9 +55,9 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                 throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNSUPPORTED_COMMAND, "SP2-0640: Not connected");
             }
             var result = new OracleSQLPlusResultContainer(m_command);
-            if (IsPlsql && m_session.SET_SERVEROUTPUT.IsOn)
+            if (IsPlsql)
             {
-                m_session.EnableServerOutput();
+                m_session.EnableServerOutput(m_session.SET_SERVEROUTPUT.IsOn);
             }
             DbCommand dbCommand = connection.CreateCommand();
             dbCommand.CommandText = m_text;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
 {
@@ -10,7 +11,9 @@ namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
     {
         public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
         {
-            string text = OracleSQLPlusHelper.RemoveContinuationChar(iSQLCommand.ModifiedSQL ?? string.Empty).Trim().TrimEnd(';');
+            string text = OracleSQLPlusHelper.RemoveContinuationChar(iSQLCommand.ModifiedSQL ?? string.Empty).Trim();
+            // a ';' after a value ends the command; one standing alone is the value (SET SQLTERMINATOR ;)
+            text = Regex.IsMatch(text, @"\s;$") ? text : text.TrimEnd(';');
             string[] words = text.Split(OracleSQLPlusConstants.SEPRATOR_CHARS, StringSplitOptions.RemoveEmptyEntries);
             int i = 1;
             while (i < words.Length)
