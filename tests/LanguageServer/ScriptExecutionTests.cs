@@ -176,12 +176,13 @@ namespace Tests.LanguageServer
         public void UnitCreatedWithErrorsGivesTheWarningAndItsErrors()
         {
             (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
-            integrator.ExecuteScript("create or replace procedure broken as\nbegin\n  goto nowhere;\nend;\n/", ScriptExecutionRequestSource.ScriptExecution);
+            integrator.ExecuteScript("-- lower in the script\n\ncreate or replace procedure broken as\nbegin\n  goto nowhere;\nend;\n/", ScriptExecutionRequestSource.ScriptExecution);
 
             string message = client.Messages.Single();
             Assert.StartsWith("Warning: Procedure created with compilation errors.", message);
             Assert.Contains("3", message);
-            Assert.Contains(client.Events, e => e.method == "textDocument/publishDiagnostics");
+            var published = (ZalraNia.Services.LanguageService.Contracts.PublishDiagnosticParameters)client.Events.Single(e => e.method == "textDocument/publishDiagnostics").parameters;
+            Assert.Equal(4, published.Diagnostics.Single().Range.Start.Line);
         }
 
         [Fact]

@@ -106,6 +106,12 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                 owner = session.GetCurrentSchema();
             }
             var errors = ZalraNia.Utilities.Utils.FetchSourceTypeErrorText(session.UilConn, session.Provider, PreProcessName(created.Item3), created.Item1, owner);
+            foreach (var diagnostic in errors.Item2)
+            {
+                // the unit's lines count from the line the statement starts on in the document
+                var start = new ZalraNia.Services.Workspace.Contracts.TextPositionStartAtZero(diagnostic.Range.Start.Line + command.AbsoluteStartLine - 1, diagnostic.Range.Start.Character);
+                diagnostic.Range = new ZalraNia.Services.Workspace.Contracts.TextRangeStartAtZero(start, start);
+            }
             if (errors.Item2.Count > 0)
             {
                 session.Integrator?.PublishDiagnostics(errors.Item2);
