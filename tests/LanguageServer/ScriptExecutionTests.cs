@@ -157,6 +157,8 @@ namespace Tests.LanguageServer
             save.FileFormat = FileFormat.Text;
             string text = await client.Queries.SaveQueryResultAsync(save);
             Assert.Matches("LAST_NAME[^\n]*\n-+ -+", text.Replace("\r", ""));
+            string[] lines = text.Replace("\r", "").Split('\n');
+            Assert.Equal(lines[2].IndexOf(" King"), lines[1].IndexOf(' '));   // heading, underline and values take one width
             Assert.Contains("Kochhar", text);
         }
 

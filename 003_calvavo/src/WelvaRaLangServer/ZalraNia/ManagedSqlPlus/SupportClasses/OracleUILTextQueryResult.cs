@@ -106,7 +106,7 @@ namespace Oracle.VsDevTools
                     // formatted column subheader
                     if (bUnderline)    // if there is character to duplicate under each column then we only need format string of it.
                     {
-                        subHeaderStr = subHeaderStr.Insert(0, characterToPutUnderColumn, column.MaxLength);
+                        subHeaderStr = subHeaderStr.Insert(0, characterToPutUnderColumn, column.Width);
                         sTempFormatString = string.Format(column.Format, subHeaderStr.ToString());
                     }
 
