@@ -122,6 +122,32 @@ namespace Tests.LanguageServer
         }
 
         [Fact]
+        public async Task ConnectInAScriptConnectsTheDocument()
+        {
+            await StartAsync("connect hr/hr@HRDB\nselect user from dual;");
+            await RequestAsync("script/execute", new { ownerUri = Uri, executionId = "k1", executionMode = 0 });
+            await NextAsync("script/executionFinished");
+
+            Assert.Contains("Connected.", Items("script/executionMessage").Select(m => (string)m["message"]));
+            JToken connected = events.Last(e => (string)e["method"] == "connection/dbConnectDisconnect")["params"];
+            Assert.True((bool)connected["connected"]);
+            Assert.Equal(Uri, (string)connected["ownerUri"]);
+        }
+
+        [Fact]
+        public async Task DisconnectInAScriptDropsTheDocumentsConnection()
+        {
+            await StartAsync("disconnect");
+            await RequestAsync("script/execute", new { ownerUri = Uri, executionId = "d1", executionMode = 0 });
+            await NextAsync("script/executionFinished");
+
+            JToken disconnected = events.Single(e => (string)e["method"] == "connection/dbConnectDisconnect")["params"];
+            Assert.False((bool)disconnected["connected"]);
+            Assert.Equal(Uri, (string)disconnected["ownerUri"]);
+            Assert.False((bool)await RequestAsync("connection/disconnect", new { uri = Uri }));
+        }
+
+        [Fact]
         public async Task HistoryItemAndBookmarkRun()
         {
             await StartAsync("select 1 from dual;");

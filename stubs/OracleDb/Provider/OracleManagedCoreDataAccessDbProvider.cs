@@ -38,7 +38,19 @@ namespace Oracle.Tools.Shared.DbProviders.Contracts
         }
 
         public override DbConnectionStringBuilder CreateDbProviderConnectionStringBuilder(string connectionString) =>
-            new DbConnectionStringBuilder { ConnectionString = connectionString ?? "" };
+            new OracleConnectionStringBuilder { ConnectionString = connectionString ?? "" };
+
+        /// <summary>As the driver's builder, it knows its keywords: those the string leaves out are listed and read as empty.</summary>
+        sealed class OracleConnectionStringBuilder : DbConnectionStringBuilder
+        {
+            static readonly string[] Keywords = { "USER ID", "PASSWORD", "DATA SOURCE", "DBA PRIVILEGE", "PROXY USER ID", "PROXY PASSWORD" };
+            public override ICollection Keys => base.Keys.Cast<string>().Union(Keywords, StringComparer.OrdinalIgnoreCase).ToList();
+            public override object this[string keyword]
+            {
+                get => ContainsKey(keyword) || !Keywords.Contains(keyword, StringComparer.OrdinalIgnoreCase) ? base[keyword] : "";
+                set => base[keyword] = value;
+            }
+        }
 
         public override Dictionary<string, string> GetDbProviderDataSources(string tnsnamesFile) => TnsNames.Parse(tnsnamesFile);
 

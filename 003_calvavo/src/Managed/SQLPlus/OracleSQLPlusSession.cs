@@ -323,7 +323,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
             {
                 connectionInfo[key] = Convert.ToString(builder[key]);
             }
-            m_connectHandler?.Invoke(connection, OwnerUri, connectionString, tnsAdmin, walletLocation, connectionInfo);
+            m_connectHandler?.Invoke(connection, ExecutionRequestParams.OwnerUri, connectionString, tnsAdmin, walletLocation, connectionInfo);
             WriteToOutputWindow(command, OracleSQLPlusConstants.CONNECTED, false, false, false);
         }
 
@@ -375,7 +375,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
             {
                 connection.Close();
             }
-            m_disconnectHandler?.Invoke(OwnerUri);
+            m_disconnectHandler?.Invoke(ExecutionRequestParams.OwnerUri);
         }
 
         #endregion
