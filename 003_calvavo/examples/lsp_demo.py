@@ -118,12 +118,16 @@ if DEBUG:
     ls.request("plsqlDebug/startBlockExecution", {"connectionUri": uri})
     inputs = ls.event("script/userinputRequired")["params"]  # the procedure's parameters: give P_NAME, keep the default of P_LOCATION
     inputs["inputVariables"][0].update(value="Research", useNullValueForBinding=False)
+    inputs["inputVariables"][1].update(useDefaultValueForBinding=True)
     ls.request("script/consumeUserInput", inputs)
     frame_thread = da.event("stopped")["body"]["threadId"]
     da.request("stackTrace", {"threadId": frame_thread})
     da.request("continue", {"threadId": frame_thread})
     ls.event("script/executionFinished")
     da.request("disconnect")
+    ls.request("script/execute", {"ownerUri": uri, "executionId": "3", "executionMode": "File", "parseInlineScript": True,
+               "inlineScript": "SELECT department_name, location FROM departments WHERE department_id = 30;"})
+    ls.event("script/executionFinished")
 
 ls.request("shutdown")
 ls.notify("exit", None)
