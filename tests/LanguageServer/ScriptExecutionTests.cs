@@ -157,6 +157,8 @@ namespace Tests.LanguageServer
             save.FileFormat = FileFormat.Text;
             string text = await client.Queries.SaveQueryResultAsync(save);
             Assert.Matches("LAST_NAME[^\n]*\n-+ -+", text.Replace("\r", ""));
+            string[] lines = text.Replace("\r", "").Split('\n');
+            Assert.Equal(lines[2].IndexOf(" King"), lines[1].IndexOf(' '));   // heading, underline and values take one width
             Assert.Contains("Kochhar", text);
         }
 
@@ -176,12 +178,13 @@ namespace Tests.LanguageServer
         public void UnitCreatedWithErrorsGivesTheWarningAndItsErrors()
         {
             (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
-            integrator.ExecuteScript("create or replace procedure broken as\nbegin\n  goto nowhere;\nend;\n/", ScriptExecutionRequestSource.ScriptExecution);
+            integrator.ExecuteScript("-- lower in the script\n\ncreate or replace procedure broken as\nbegin\n  goto nowhere;\nend;\n/", ScriptExecutionRequestSource.ScriptExecution);
 
             string message = client.Messages.Single();
             Assert.StartsWith("Warning: Procedure created with compilation errors.", message);
             Assert.Contains("3", message);
-            Assert.Contains(client.Events, e => e.method == "textDocument/publishDiagnostics");
+            var published = (ZalraNia.Services.LanguageService.Contracts.PublishDiagnosticParameters)client.Events.Single(e => e.method == "textDocument/publishDiagnostics").parameters;
+            Assert.Equal(4, published.Diagnostics.Single().Range.Start.Line);
         }
 
         [Fact]
@@ -301,6 +304,30 @@ namespace Tests.LanguageServer
                 OwnerUri = data.OwnerUri, ExecutionId = data.ExecutionId, QueryId = data.QueryId, QueryResultId = data.QueryResultId, SaveType = SaveType.All, FileFormat = FileFormat.Text
             }).Result;
             Assert.Matches(@"^\s+70\|\(none\)", text.Replace("\r", ""));
+        }
+
+        [Fact]
+        public void SqlterminatorSetBackToSemicolonEndsStatementsAgain()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("set sqlterminator !\nselect 1 from dual!\nset sqlterminator ;\nselect 2 from dual;\nselect 3 from dual;", ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Empty(client.Messages);
+            Assert.Equal(new[] { "1", "2", "3" }, client.Data.Select(d => d.QueryResult.Rows.Single().First().Value));
+        }
+
+        [Fact]
+        public void ServeroutputOffDropsTheLinesOfItsBlocks()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript(string.Join("\n",
+                "exec dbms_output.put_line('first output')",
+                "set serveroutput off",
+                "exec dbms_output.put_line('hidden output')",
+                "set serveroutput on",
+                "exec dbms_output.put_line('shown output')"), ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Equal(new[] { "first output", "shown output" }, client.Messages.Where(m => m.EndsWith(" output")));
         }
 
         [Fact]
