@@ -95,6 +95,11 @@ namespace VelreNia.JDWP
                             lstValues.Clear();
                             break;
                         }
+                        // an element of a PL/SQL type (L$Oracle/Builtin/<TYPE>;) is a value of that type, as a field of a record is
+                        if (value is JDWPRefValue element && element.GetReferenceType(out JDWPRefType elementType) && elementType.TypeEnum != JDWPTypeEnum.REFERENCE)
+                        {
+                            JDWPValue.CreateObjectValue(m_virtualMachine, tag, xid, elementType.TypeEnum, out value);
+                        }
                         lstValues.Add(value);
                     }
                     ret = bSuccess;

@@ -173,9 +173,11 @@ namespace OracleDb.Debugger
                 var loc = new Loc { Class = fi.Class.Id, Method = fi.MethodId, Index = frame.Line };
                 var exType = TypeFor($"L$Oracle/Exception/ORA-{error.Code:D5};");
                 long exId = ObjectId(error);
+                var handler = error.Caught ? _stack.LastOrDefault(s => s.Frame == error.CatchFrame) : null;
+                var catchLoc = handler == null ? new Loc() : new Loc { Class = handler.Class.Id, Method = handler.MethodId, Index = error.CatchLine };
                 foreach (var r in Matching(EvException, ClassName(fi.Class.Signature), loc, exType, error.Caught))
                 {
-                    evs.Add((EvException, r.Id, w => w.Id(ThreadId).Location(loc).B(TagObject).Id(exId).Location(new Loc())));
+                    evs.Add((EvException, r.Id, w => w.Id(ThreadId).Location(loc).B(TagObject).Id(exId).Location(catchLoc)));
                     policy = Math.Max(policy, r.Policy);
                 }
                 if (evs.Count > 0 && policy != 0) _suspend++;
@@ -657,8 +659,8 @@ namespace OracleDb.Debugger
                         if (cmd == 1) { w.I(els.Count); return 0; }
                         int first = r.I(), len = r.I();
                         if (first < 0 || len < 0 || first + len > els.Count) return ErrInvalidLength;
-                        w.B(TagString).I(len);     // scalar elements: their text
-                        foreach (var e in els.Skip(first).Take(len)) w.B(TagString).Id(ObjectId(e.Text));
+                        w.B(TagObject).I(len);     // elements: values of the element type, as record fields are
+                        foreach (var e in els.Skip(first).Take(len)) w.B(TagObject).Id(ObjectId(e));
                         return 0;
                     }
 

@@ -17,6 +17,9 @@ namespace OracleDb.Plsql
         public string Name { get; set; }
         /// <summary>Whether an enclosing exception handler of the run takes this error (known when the debugger hears of it).</summary>
         public bool Caught { get; internal set; }
+        /// <summary>Where a caught error is handled: the frame and the first line of its handler.</summary>
+        public PlsqlFrame CatchFrame { get; internal set; }
+        public int CatchLine { get; internal set; }
         internal bool Reported;
         public PlsqlException(int code, string message) : base($"ORA-{code:D5}: {message}") { Code = code; }
     }
@@ -39,6 +42,14 @@ namespace OracleDb.Plsql
     public interface IPlsqlUnitResolver
     {
         string GetUnitSource(string name);
+    }
+
+    /// <summary>Optional on a host: the schema SQL names resolve in, set to a stored unit's owner while it runs (as the database runs it).</summary>
+    public interface IPlsqlSchemaHost
+    {
+        string Schema { get; set; }
+        /// <summary>The owner of the stored unit a name (<c>NAME</c>, <c>SCHEMA.NAME</c>, <c>PACKAGE.MEMBER</c>...) calls.</summary>
+        string OwnerOf(string name);
     }
 
     /// <summary>Where a debugger follows the run: called on the running thread, it may block there (suspend).</summary>

@@ -142,7 +142,7 @@ namespace OracleDb.Plsql
         readonly StringBuilder _partLine = new();
         PlsqlResult _res;
         readonly Dictionary<string, PlsqlUnit> _units = new();
-        readonly List<BlockStmt> _handlers = new();      // blocks with handlers being run
+        readonly List<(BlockStmt Block, PlsqlFrame Frame)> _handlers = new();      // blocks with handlers being run, and their frames
         readonly Dictionary<PlsqlUnit, PlsqlFrame> _packages = new();
 
         sealed class ExitSignal : Exception { }
@@ -187,7 +187,7 @@ namespace OracleDb.Plsql
                     if (v.Decl != null && v.Decl.IsParam && v.Decl.Mode != ParamMode.In) _res.OutValues[v.Name] = v.Value;
                 _res.ReturnValue = frame.Find("_return")?.Value;
             }
-            catch (PlsqlException e) { _res.Error = e; }
+            catch (PlsqlException e) { _res.Error = e.Code == 6510 && e.Name != null ? new PlsqlException(6510, "PL/SQL: unhandled user-defined exception") : e; }
             if (_partLine.Length > 0) { _res.Output.Add(_partLine.ToString()); _partLine.Clear(); }
             return _res;
         }
@@ -196,6 +196,9 @@ namespace OracleDb.Plsql
         {
             args = new Dictionary<string, object>(args ?? new Dictionary<string, object>(), StringComparer.OrdinalIgnoreCase);
             var unit = frame.Unit;
+            var host = _sql as IPlsqlSchemaHost;
+            string callerSchema = host?.Schema;
+            if (host != null && unit.Schema != null && unit.Schema != callerSchema) host.Schema = unit.Schema;
             try
             {
                 while (true)
@@ -213,7 +216,11 @@ namespace OracleDb.Plsql
                     catch (RestartSignal r) when (r.Frame == frame) { frame.RestartRequested = false; }
                 }
             }
-            finally { _hook?.Exit(frame); }
+            finally
+            {
+                _hook?.Exit(frame);
+                if (host != null && host.Schema != callerSchema) host.Schema = callerSchema;
+            }
         }
 
         /// <summary>A call statement: the called unit runs in its own frame; OUT arguments are copied back.</summary>
@@ -231,7 +238,7 @@ namespace OracleDb.Plsql
                 if (u.Subprograms.FirstOrDefault(x => x.Name == name || (u.Kind == "PackageBody" && u.Name + "." + x.Name == name)) is PlsqlUnit local) return local;
             string src = (_sql as IPlsqlUnitResolver)?.GetUnitSource(name);
             if (src == null) return null;
-            if (!_units.TryGetValue(src, out var unit)) _units[src] = unit = PlsqlUnit.Parse(src);
+            if (!_units.TryGetValue(src, out var unit)) _units[src] = unit = PlsqlUnit.Parse(src, (_sql as IPlsqlSchemaHost)?.OwnerOf(name));
             string last = name[(name.LastIndexOf('.') + 1)..];
             return unit.Kind != "PackageBody" ? unit
                 : unit.Subprograms.FirstOrDefault(x => x.Name == last) ?? throw new PlsqlException(6550, $"PLS-00302: component '{last}' must be declared");
@@ -305,7 +312,9 @@ namespace OracleDb.Plsql
                 catch (PlsqlException e) when (!e.Reported)
                 {
                     e.Reported = true; e.Line = s.Line;
-                    e.Caught = _handlers.Any(b => Handler(b, e).Body != null);
+                    var catcher = _handlers.LastOrDefault(b => Handler(b.Block, e).Body != null);
+                    e.Caught = catcher.Block != null;
+                    if (e.Caught) { e.CatchFrame = catcher.Frame; e.CatchLine = Handler(catcher.Block, e).Body.FirstOrDefault()?.Line ?? catcher.Block.Line; }
                     _hook?.Error(f, e);
                     CheckRestart(f);
                     throw;
@@ -351,7 +360,7 @@ namespace OracleDb.Plsql
                     if (r.Name == null) throw f.Error != null ? new PlsqlException(f.Error.Code, f.Error.Message[11..]) { Name = f.Error.Name } : new PlsqlException(6550, "PLS-00367: a RAISE statement with no exception name must be inside an exception handler");
                     throw s_named.TryGetValue(r.Name, out int c) ? new PlsqlException(c, r.Name.ToLowerInvariant().Replace('_', ' ')) { Name = r.Name }
                         : f.Unit.ExceptionCodes.TryGetValue(r.Name, out int uc) ? new PlsqlException(uc, "user-defined exception") { Name = r.Name }
-                        : new PlsqlException(6510, "PL/SQL: unhandled user-defined exception") { Name = r.Name };
+                        : new PlsqlException(6510, "User-Defined Exception") { Name = r.Name };
                 case SqlStmt q: Sql(q, f); break;
                 case CallStmt call: CallUnit(call, f); break;
                 default: throw new PlsqlException(6550, $"line {s.Line}, column {s.Column}: PLS-00103: statement not supported by the stand-in PL/SQL engine: {s.Text}");
@@ -363,17 +372,17 @@ namespace OracleDb.Plsql
 
         void ExecBlock(BlockStmt b, PlsqlFrame f)
         {
-            if (b.Handlers != null) _handlers.Add(b);
+            if (b.Handlers != null) _handlers.Add((b, f));
             try { ExecStmts(b.Body, f); }
             catch (PlsqlException e) when (b.Handlers != null)
             {
-                _handlers.Remove(b);
+                _handlers.Remove((b, f));
                 var h = Handler(b, e);
                 if (h.Body == null) throw;
                 var prev = f.Error; f.Error = e;
                 try { ExecStmts(h.Body, f); } finally { f.Error = prev; }
             }
-            finally { _handlers.Remove(b); }
+            finally { _handlers.Remove((b, f)); }
         }
 
         void Loop(LoopStmt l, PlsqlFrame f)

@@ -18,7 +18,7 @@ using OracleDb.Plsql;
 
 namespace OracleDb.Provider
 {
-    public sealed partial class OracleConnection : DbConnection, IPlsqlSqlHost, IPlsqlUnitResolver
+    public sealed partial class OracleConnection : DbConnection, IPlsqlSqlHost, IPlsqlUnitResolver, IPlsqlSchemaHost
     {
         const string DateFormat = "yyyy-MM-dd HH:mm:ss";
         static readonly string[] UnitKinds = { "PROCEDURE", "FUNCTION", "PACKAGE", "TRIGGER", "TYPE" };
@@ -75,6 +75,7 @@ namespace OracleDb.Provider
             Attach();
             foreach (string schema in fresh.Where(s => File.Exists(Path.Combine(Folder, s + ".sql"))))
                 RunScript(File.ReadAllText(Path.Combine(Folder, schema + ".sql")), schema);
+            if (Password(User) != (b.TryGetValue("PASSWORD", out var p) ? p as string : null)) { Close(); throw new OracleException(1017, "invalid username/password; logon denied"); }
         }
 
         public override void Close()
@@ -109,6 +110,7 @@ namespace OracleDb.Provider
                 Sqlite($"CREATE TABLE IF NOT EXISTS \"{s}\"._ORA_SEQUENCES (NAME TEXT PRIMARY KEY, LAST_NUMBER INTEGER, INCREMENT_BY INTEGER, MIN_VALUE INTEGER)");
                 Sqlite($"CREATE TABLE IF NOT EXISTS \"{s}\"._ORA_SYNONYMS (NAME TEXT PRIMARY KEY, TABLE_OWNER TEXT, TABLE_NAME TEXT)");
                 Sqlite($"CREATE TABLE IF NOT EXISTS \"{s}\"._ORA_PUBLIC_SYNONYMS (NAME TEXT PRIMARY KEY, TABLE_OWNER TEXT, TABLE_NAME TEXT)");
+                Sqlite($"CREATE TABLE IF NOT EXISTS \"{s}\"._ORA_PASSWORD (PASSWORD TEXT)");
             }
             _dictionaryStale = true;
         }
@@ -182,6 +184,7 @@ namespace OracleDb.Provider
             {
                 case "COMMIT": case "ROLLBACK": case "SAVEPOINT": case "GRANT": case "REVOKE": case "COMMENT": case "ANALYZE": return 0;
                 case "ALTER" when w1 == "SESSION": AlterSession(t); return 0;
+                case "ALTER" when w1 == "USER": AlterUser(t); return 0;
                 case "ALTER" when UnitKinds.Contains(w1): AlterUnit(t); return 0;
                 case "CREATE" when UnitKind(t) != null: CreateUnit(cmd.CommandText.Trim(), t); return 0;
                 case "CREATE" when t.Any(x => x.Is("SEQUENCE")) || t.Any(x => x.Is("SYNONYM")): CreateSequenceOrSynonym(t); return 0;
@@ -329,6 +332,24 @@ namespace OracleDb.Provider
                         break;
                 }
             }
+        }
+
+        /// <summary>The password kept in the user's schema file (null when none is kept).</summary>
+        string Password(string user)
+        {
+            using var c = new SqliteCommand($"SELECT PASSWORD FROM \"{user}\"._ORA_PASSWORD", _db);
+            return c.ExecuteScalar() as string;
+        }
+
+        /// <summary>ALTER USER name IDENTIFIED BY password [REPLACE old]: passwords are case-sensitive, quoted or not.</summary>
+        void AlterUser(List<Tok> t)
+        {
+            string user = Name(t[2].Text);
+            string Word(string after) { int i = t.FindIndex(x => x.Is(after)); return i >= 0 && i + 1 < t.Count ? t[i + 1].Text.Trim('"') : null; }
+            if (!_schemas.ContainsKey(user)) throw new OracleException(1918, $"user '{user}' does not exist");
+            if (t.Any(x => x.Is("REPLACE")) && Word("REPLACE") != Password(user)) throw new OracleException(28008, "invalid old password");
+            Sqlite($"DELETE FROM \"{user}\"._ORA_PASSWORD");
+            Sqlite($"INSERT INTO \"{user}\"._ORA_PASSWORD (PASSWORD) VALUES (:P)", new Dictionary<string, object> { ["P"] = Word("BY") });
         }
 
         #endregion

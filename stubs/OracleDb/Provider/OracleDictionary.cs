@@ -1,6 +1,6 @@
 // Stand-in for the Oracle data dictionary (not the real thing): the ALL_* views the tools read, computed from
 // the SQLite catalog of each attached schema and from the stand-in's own tables of PL/SQL unit sources,
-// sequences and synonyms; kept as TEMP tables and rebuilt when a DDL statement changed something.
+// sequences and synonyms; kept as TEMP tables and rebuilt when a DDL statement (of any session) changed something.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -42,8 +42,21 @@ namespace OracleDb.Provider
 
         readonly object _dictionaryLock = new();
 
-        /// <summary>Rebuilds the views once when stale; the tools use a session from several threads (the intellisense reads the default one's container).</summary>
-        void RefreshDictionary() { lock (_dictionaryLock) BuildDictionary(); }
+        string _dataVersions;
+
+        /// <summary>
+        /// Rebuilds the views once when stale: after this session's DDL, or when another session changed a schema file (its data_version);
+        /// the tools use a session from several threads (the intellisense reads the default one's container).
+        /// </summary>
+        void RefreshDictionary()
+        {
+            lock (_dictionaryLock)
+            {
+                string versions = string.Join(",", _schemas.Keys.Select(s => Rows($"PRAGMA \"{s}\".data_version")[0][0]));
+                if (versions != _dataVersions) { _dataVersions = versions; _dictionaryStale = true; }
+                BuildDictionary();
+            }
+        }
 
         void BuildDictionary()
         {

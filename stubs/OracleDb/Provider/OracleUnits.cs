@@ -132,14 +132,16 @@ namespace OracleDb.Provider
 
         /// <summary>
         /// The stand-in's compile: line, position and text of what the plain runner cannot parse or run.
-        /// Package specs are checked member by member; package bodies, triggers and types are taken as written.
+        /// Package specs are checked member by member, triggers from their DECLARE or BEGIN on; types are taken as written.
         /// </summary>
         internal static List<(int Line, int Position, string Text)> CompileErrors(string kind, string source)
         {
             var errors = new List<(int, int, string)>();
+            var body = Regex.Match(source, @"\b(DECLARE|BEGIN)\b", RegexOptions.IgnoreCase);
             IEnumerable<(string Text, int LineOffset)> parts = kind switch
             {
-                "PROCEDURE" or "FUNCTION" => new[] { (source, 0) },
+                "PROCEDURE" or "FUNCTION" or "PACKAGE BODY" => new[] { (source, 0) },
+                "TRIGGER" when body.Success => new[] { (source.Substring(body.Index), source.Substring(0, body.Index).Count(c => c == '\n')) },
                 "PACKAGE" => PackageMembers(source).Select(m => (m.Header + " IS BEGIN NULL; END;", m.Line - 1)),
                 _ => Enumerable.Empty<(string, int)>()
             };
@@ -176,7 +178,7 @@ namespace OracleDb.Provider
         public string GetUnitSource(string name)
         {
             var parts = Regex.Split(name, @"\s*\.\s*").Select(Name).ToList();
-            string owner = parts.Count > 1 && _schemas.ContainsKey(parts[0]) && (parts.Count == 3 || Source(parts[0], parts[1], null) != null) ? parts[0] : CurrentSchema;
+            string owner = OwnerOf(name);
             if (owner == parts[0] && parts.Count > 1) parts.RemoveAt(0);
             if (parts.Count == 1) return Source(owner, parts[0], null);
             string body = Source(owner, parts[0], "PACKAGE BODY");
@@ -184,6 +186,15 @@ namespace OracleDb.Provider
             var m = Regex.Match(body, $@"\b(PROCEDURE|FUNCTION)\s+{Regex.Escape(parts[1])}\b.*?\bEND\s+{Regex.Escape(parts[1])}\s*;", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             return m.Success ? m.Value : null;
         }
+
+        /// <summary>The schema of a stored unit name: its first part when that is a schema holding the unit, else the current schema.</summary>
+        public string OwnerOf(string name)
+        {
+            var parts = Regex.Split(name, @"\s*\.\s*").Select(Name).ToList();
+            return parts.Count > 1 && _schemas.ContainsKey(parts[0]) && (parts.Count == 3 || Source(parts[0], parts[1], null) != null) ? parts[0] : CurrentSchema;
+        }
+
+        string IPlsqlSchemaHost.Schema { get => CurrentSchema; set => SetCurrentSchema(value); }
 
         string Source(string owner, string name, string type)
         {
@@ -199,7 +210,7 @@ namespace OracleDb.Provider
         {
             if (CallBuiltIn(cmd.CommandText, cmd.Binds.Select(p => p.Value).ToList())) return;
             string source = GetUnitSource(cmd.CommandText.Trim()) ?? throw new OracleException(6550, $"PLS-00201: identifier '{cmd.CommandText.Trim()}' must be declared");
-            var unit = PlsqlUnit.Parse(source, CurrentSchema);
+            var unit = PlsqlUnit.Parse(source, OwnerOf(cmd.CommandText.Trim()));
             var args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             foreach (var p in cmd.Binds.Where(p => p.Direction == ParameterDirection.Input || p.Direction == ParameterDirection.InputOutput))
                 args[Name(p.ParameterName)] = ToRunner(p.Value);
