@@ -45,7 +45,31 @@ namespace Tests.DebugAdapter
         }
 
         [Fact]
-        public void Variables_ShowCollectionsWithTheirElements()
+        public void AllFilter_ACaughtUserException_IsReportedAsHandledWithItsOwnMessage()
+        {
+            const string unit =
+                "CREATE OR REPLACE PROCEDURE check_it(p_n IN NUMBER) IS\n" +
+                "  e_bad EXCEPTION;\n" +
+                "  v_x NUMBER;\n" +
+                "BEGIN\n" +
+                "  RAISE e_bad;\n" +
+                "EXCEPTION WHEN e_bad THEN\n" +
+                "  v_x := -1;\n" +
+                "END;\n";
+            using (DapSessionHarness h = new DapSessionHarness())
+            {
+                int port = h.Launch();
+                h.Body("setExceptionBreakpoints", new { filters = new[] { "all" } });
+                h.Run(port, unit);
+
+                Assert.Equal("exception", (string)h.WaitEvent("stopped")["body"]["reason"]);
+                JObject info = h.Body("exceptionInfo", new { threadId = 1 });
+                Assert.Equal(("always", "ORA-06510: User-Defined Exception"), ((string)info["breakMode"], (string)info["description"]));
+            }
+        }
+
+        [Fact]
+        public void Variables_ShowCollectionsWithTheirElements_SetVariableOfAnElement()
         {
             const string unit =
                 "CREATE OR REPLACE PROCEDURE fill(p_n IN NUMBER) IS\n" +
@@ -69,6 +93,7 @@ namespace Tests.DebugAdapter
                 Assert.Equal(3, (int)nums["indexedVariables"]);
                 JArray elements = (JArray)h.Body("variables", new { variablesReference = (int)nums["variablesReference"] })["variables"];
                 Assert.Equal("(1)=10 (2)=20 (3)=30", string.Join(" ", elements.Select(v => v["name"] + "=" + v["value"])));
+                Assert.Equal("25", (string)h.Body("setVariable", new { variablesReference = (int)nums["variablesReference"], name = "(2)", value = "25" })["value"]);
             }
         }
     }

@@ -93,6 +93,9 @@ namespace Tests.LanguageServer
             JToken failed = await NextAsync("connection/connectionComplete");
             Assert.Equal(12154, (int)failed["errorNumber"]);
             Assert.Equal("ORA-12154: TNS:could not resolve the connect identifier specified", (string)failed["errorMessage"]);
+            await SendAsync("connection/connect", $"{{\"ownerUri\":\"file:///b.sql\",\"type\":\"Default\",\"connectionAttributes\":{Attributes("HRDB").Replace("\"password\":\"hr\"", "\"password\":\"HR\"")}}}");
+            Assert.True((bool)await NextAsync());
+            Assert.Equal(1017, (int)(await NextAsync("connection/connectionComplete"))["errorNumber"]);   // passwords are case-sensitive
 
             await SendAsync("connection/connect", "{\"ownerUri\":\"file:///b.sql\",\"type\":\"Default\"}");
             Assert.True((bool)await NextAsync());

@@ -32,7 +32,7 @@ namespace Tests.LanguageServer
         private readonly FramedClient client = new FramedClient();
         private int id;
 
-        private async Task StartAsync()
+        private async Task StartAsync(string userID = "hr", string password = "hr")
         {
             string stubs = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(stubs, "PlsqlTools.slnx")))
@@ -42,6 +42,7 @@ namespace Tests.LanguageServer
             File.Copy(Path.Combine(stubs, "tnsnames.ora"), Path.Combine(tnsAdmin, "tnsnames.ora"));
             Directory.CreateDirectory(Path.Combine(tnsAdmin, "SampleDb"));
             File.Copy(Path.Combine(stubs, "SampleDb", "HR.sql"), Path.Combine(tnsAdmin, "SampleDb", "HR.sql"));
+            File.WriteAllText(Path.Combine(tnsAdmin, "SampleDb", "SCOTT.sql"), "ALTER USER SCOTT IDENTIFIED BY tiger;\n");
             foreach (IHostedService service in new IHostedService[] { new ConnectionServiceProvider(), new WorkspaceService(), new LanguageServiceProvider(), new ScriptExecutionService(), new DataExplorerService() })
             {
                 LanguageServerHost.Instance.ServiceRegistry.RegisterService(service);
@@ -49,7 +50,7 @@ namespace Tests.LanguageServer
             }
             await client.Manager.StartAsync();
             await RequestAsync("connection/connect", new { ownerUri = Uri, type = "Default", connectionSource = 0,
-                connectionAttributes = new { dataSource = "HRDB", userID = "hr", password = "hr", tnsAdmin } });
+                connectionAttributes = new { dataSource = "HRDB", userID, password, tnsAdmin } });
             await NextAsync("connection/connectionComplete");
         }
 
@@ -153,6 +154,17 @@ namespace Tests.LanguageServer
         }
 
         [Fact]
+        public async Task SaveOfABrokenPackageBodyGivesItsErrorsAsDiagnostics()
+        {
+            await StartAsync();
+            const string file = "file:///EMP_PKG_BODY.sql";
+            await OpenAsync(file, "CREATE OR REPLACE PACKAGE BODY HR.EMP_PKG AS\n  FUNCTION GET_SALARY (P_EMPLOYEE_ID IN NUMBER) RETURN NUMBER IS\n  BEGIN\n    GOTO nowhere;\n  END GET_SALARY;\nEND EMP_PKG;\n");
+            JToken broken = await RequestAsync("dataExplorer/saveToDatabase", new { fileUri = file, ownerUri = Uri, objectType = "PACKAGE_BODY", objectName = "EMP_PKG", schemaName = "HR" });
+            Assert.Equal(3, (int)broken["messageType"]);
+            Assert.Equal(3, (int)(await NextAsync("textDocument/publishDiagnostics"))["diagnostics"].Single()["range"]["start"]["line"]);
+        }
+
+        [Fact]
         public async Task SaveRefusesAnotherObjectSeveralObjectsAndAChangedOrMissingOne()
         {
             await StartAsync();
@@ -205,6 +217,18 @@ namespace Tests.LanguageServer
             Assert.Contains("Department Research added as 30", (string)(await NextAsync("script/executionMessage"))["message"]);
             JToken output = await NextAsync("script/codeObjectOutput");
             Assert.Equal("30", (string)output["inputVariables"][2]["value"]);
+        }
+
+        [Fact]
+        public async Task RunOfAnotherSchemasProcedureUsesItsOwnersNames()
+        {
+            await StartAsync("scott", "tiger");
+            await RequestAsync("dataExplorer/runCodeObject", new { ownerUri = Uri, connectionUri = Uri, executionId = "3", objectType = "PROCEDURE", objectName = "ADD_DEPARTMENT", schemaName = "HR" });
+            JToken input = await NextAsync("script/userinputRequired");
+            input["inputVariables"][0]["value"] = "Sales";
+            input["inputVariables"][0]["useNullValueForBinding"] = false;
+            await client.SendAsync(JsonConvert.SerializeObject(new { jsonrpc = "2.0", id = "input", method = "script/consumeUserInput", @params = input }));
+            Assert.Contains("Department Sales added as 30", (string)(await NextAsync("script/executionMessage"))["message"]);   // HR's sequence
         }
 
         [Fact]

@@ -204,9 +204,15 @@ namespace Tests.LanguageServer
                 Assert.True(System.Threading.SpinWait.SpinUntil(() => languageService.IsFileLevelLangServEnabled(uri) == enabled, 5000));
             }
 
+            using (DbCommand create = connection.CreateCommand())
+            {
+                create.CommandText = "CREATE TABLE JOBS (JOB_ID VARCHAR2(10))";   // on another connection than the service's
+                await Task.Run(() => create.ExecuteNonQuery());   // off the test thread: the service's work goes on meanwhile
+            }
             var rebuilt = await Send("textDocument/rebuildIntelliSense", $"{{\"uri\":\"{uri}\"}}", "textDocument/intelliSenseReady", true);
             Assert.Equal("textDocument/clearIntelliSenseCache", rebuilt[0].Item1);
             Assert.Contains(rebuilt, m => m.Item1 == "textDocument/intelliSenseColumnsData");
+            Assert.Contains("JOBS", rebuilt.Single(m => m.Item1 == "textDocument/intelliSenseAllObjectsData").Item2["objectList"].Select(o => (string)o["name"]));
             var cleared = await Send("connection/disconnect", $"{{\"uri\":\"{uri}\",\"type\":\"Default\"}}", "textDocument/clearIntelliSenseCache");
             Assert.Equal(uri, (string)cleared[^1].Item2["uri"]);
         }

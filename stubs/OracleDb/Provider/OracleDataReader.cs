@@ -48,14 +48,17 @@ namespace OracleDb.Provider
         readonly SqliteCommand _cmd;
         readonly Kind[] _kinds;
         readonly string[] _decl;
-        bool _first, _started, _closed;
+        bool _first, _closed;
+        readonly List<object[]> _rows = new();
+        readonly string[] _names;
+        object[] _row;
+        int _next;
 
-        readonly int? _affected;
+        readonly int _affected;
 
         internal OracleDataReader(SqliteCommand cmd, int? recordsAffected = null)
         {
             _cmd = cmd;
-            _affected = recordsAffected;
             _r = cmd.ExecuteReader();
             _first = _r.Read();
             _kinds = new Kind[_r.FieldCount];
@@ -67,6 +70,11 @@ namespace OracleDb.Provider
                 _kinds[i] = Regex.IsMatch(d, "CHAR|CLOB|TEXT|ROWID") ? Kind.Text : Regex.IsMatch(d, "DATE|TIMESTAMP") ? Kind.Date
                     : Regex.IsMatch(d, "BLOB|RAW") ? Kind.Raw : Regex.IsMatch(d, "NUM|INT|DEC|FLOAT|REAL|DOUBLE") ? Kind.Number : Kind.Text;
             }
+            // the rows are fetched at once and the statement ends: a reader a tool leaves open holds no lock on the schema files
+            _names = Enumerable.Range(0, _kinds.Length).Select(_r.GetName).ToArray();
+            for (bool more = _first; more; more = _r.Read()) { var row = new object[_kinds.Length]; _r.GetValues(row); _rows.Add(row); }
+            _affected = recordsAffected ?? _r.RecordsAffected;
+            _r.Dispose();
         }
 
         /// <summary>The declared type (with size) of a column read straight from a table.</summary>
@@ -88,26 +96,26 @@ namespace OracleDb.Provider
         public override int FieldCount => _kinds.Length;
         public override bool HasRows => _first;
         public override bool IsClosed => _closed;
-        public override int RecordsAffected => _affected ?? _r.RecordsAffected;
+        public override int RecordsAffected => _affected;
         public override int Depth => 0;
         public override object this[int ordinal] => GetValue(ordinal);
         public override object this[string name] => GetValue(GetOrdinal(name));
 
         public override bool Read()
         {
-            if (_closed) return false;
-            if (!_started) { _started = true; return _first; }
-            return _r.Read();
+            if (_closed || _next >= _rows.Count) return false;
+            _row = _rows[_next++];
+            return true;
         }
 
         public override bool NextResult() => false;
-        public override void Close() { if (_closed) return; _closed = true; _r.Dispose(); _cmd.Dispose(); }
+        public override void Close() { if (_closed) return; _closed = true; _cmd.Dispose(); }
         protected override void Dispose(bool disposing) { if (disposing) Close(); base.Dispose(disposing); }
 
-        public override string GetName(int ordinal) => _r.GetName(ordinal);
+        public override string GetName(int ordinal) => _names[ordinal];
         public override int GetOrdinal(string name)
         {
-            for (int i = 0; i < FieldCount; i++) if (string.Equals(_r.GetName(i), name, StringComparison.OrdinalIgnoreCase)) return i;
+            for (int i = 0; i < FieldCount; i++) if (string.Equals(_names[i], name, StringComparison.OrdinalIgnoreCase)) return i;
             throw new IndexOutOfRangeException(name);
         }
         public override string GetDataTypeName(int ordinal) => _kinds[ordinal] switch { Kind.Number => "Decimal", Kind.Date => "Date", Kind.Raw => "Raw", _ => "Varchar2" };
@@ -115,8 +123,8 @@ namespace OracleDb.Provider
 
         public override object GetValue(int ordinal)
         {
-            if (_r.IsDBNull(ordinal)) return DBNull.Value;
-            object v = _r.GetValue(ordinal);
+            if (IsDBNull(ordinal)) return DBNull.Value;
+            object v = _row[ordinal];
             switch (_kinds[ordinal])
             {
                 case Kind.Number: return v is string s ? decimal.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture) : Convert.ToDecimal(v, CultureInfo.InvariantCulture);
@@ -133,7 +141,7 @@ namespace OracleDb.Provider
             return n;
         }
 
-        public override bool IsDBNull(int ordinal) => _r.IsDBNull(ordinal);
+        public override bool IsDBNull(int ordinal) => _row[ordinal] is DBNull;
         public override bool GetBoolean(int ordinal) => Convert.ToBoolean(GetValue(ordinal));
         public override byte GetByte(int ordinal) => Convert.ToByte(GetValue(ordinal));
         public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length)
