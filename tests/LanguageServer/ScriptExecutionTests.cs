@@ -310,7 +310,7 @@ namespace Tests.LanguageServer
         public void SqlterminatorSetBackToSemicolonEndsStatementsAgain()
         {
             (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
-            integrator.ExecuteScript("set sqlterminator !\nselect 1 from dual!\nset sqlterminator ;\nselect 2 from dual;\nselect 3 from dual;", ScriptExecutionRequestSource.ScriptExecution);
+            integrator.ExecuteScript("set sqlterminator ;\nset sqlterminator !\nselect 1 from dual!\nset sqlterminator ;\nselect 2 from dual;\nselect 3 from dual;", ScriptExecutionRequestSource.ScriptExecution);
 
             Assert.Empty(client.Messages);
             Assert.Equal(new[] { "1", "2", "3" }, client.Data.Select(d => d.QueryResult.Rows.Single().First().Value));

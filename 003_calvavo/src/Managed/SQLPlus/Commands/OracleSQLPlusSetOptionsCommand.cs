@@ -12,8 +12,9 @@ namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
         public override OracleSQLPlusIResultContainer Execute(OracleSQLPlusISQLCommand iSQLCommand, OracleSQLPlusSession sQLPLUSSession)
         {
             string text = OracleSQLPlusHelper.RemoveContinuationChar(iSQLCommand.ModifiedSQL ?? string.Empty).Trim();
-            // a ';' after a value ends the command; one standing alone is the value (SET SQLTERMINATOR ;)
-            text = Regex.IsMatch(text, @"\s;$") ? text : text.TrimEnd(';');
+            // a ';' after a value ends the command; one standing alone is the value (SET SQLTERMINATOR ;),
+            // also where the script parser took it for the terminator (the displayed command keeps it)
+            text = Regex.IsMatch(iSQLCommand.DisplaySQL ?? text, @"\s;\s*$") ? text.TrimEnd(';').TrimEnd() + " ;" : text.TrimEnd(';');
             string[] words = text.Split(OracleSQLPlusConstants.SEPRATOR_CHARS, StringSplitOptions.RemoveEmptyEntries);
             int i = 1;
             while (i < words.Length)
