@@ -236,7 +236,7 @@ namespace QuaveVel.VsCodeDebuggerAdapter.Server
                                             }
                                             Logger.Log("Loaded source " + classEvent.RefType.Signature);
 
-                                            (request.DataContext as DASource)?.UpdateSourceStatus(classEvent);
+                                            (request?.DataContext as DASource)?.UpdateSourceStatus(classEvent);
 
                                             if (sp != ODT.JDWP.JDWPSuspendPolicy.NONE)
                                             {
