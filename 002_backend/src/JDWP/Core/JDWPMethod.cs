@@ -177,7 +177,6 @@ namespace VelreNia.JDWP
                             Int64 codeIndex;
                             String name, signature;
                             Int32 length, slot;
-                            Int32 argNum = m_argCount;
                             JDWPLocalVariable variable;
                             Boolean bNoError = true;
                             m_lstLocalVariables = new List<JDWPLocalVariable>();
@@ -193,7 +192,7 @@ namespace VelreNia.JDWP
                                     m_lstLocalVariables.Clear();
                                     break;
                                 }
-                                variable = new JDWPLocalVariable(m_virtualMachine, this, codeIndex, name, signature, length, slot, argNum > 0);
+                                variable = new JDWPLocalVariable(m_virtualMachine, this, codeIndex, name, signature, length, slot, slot < m_argCount);
                                 if (String.Equals(name, "_return", System.StringComparison.OrdinalIgnoreCase))
                                 {
                                     m_returnVariable = variable;
@@ -202,7 +201,6 @@ namespace VelreNia.JDWP
                                 {
                                     m_lstLocalVariables.Add(variable);
                                 }
-                                argNum--;
                             }
                             bRetVal = bNoError;
                         }
@@ -307,7 +305,7 @@ namespace VelreNia.JDWP
 
                     if (bRetVal == false)
                     {
-                        if (codeIndex == codePair.Key.CodeIndex)
+                        if (codeIndex >= codePair.Key.CodeIndex && codeIndex <= m_endCodeIndex)
                         {
                             lineNumber = codePair.Value;
                             bRetVal = true;
