@@ -242,7 +242,7 @@ namespace VelreNia.JDWP
             bool bRet = false;
             objRef = null;
 
-            if (!m_bIsStaticField && GetField(out field) && field.GetJDWPType(out fieldType) && JDWPValue.CreateObjectValue(m_virtualMachine, m_tag, m_objectID, fieldType.TypeEnum, out refValue))
+            if (!m_bIsStaticField && GetField(out field) && field.GetJDWPType(out fieldType) && JDWPValue.CreateObjectValue(m_virtualMachine, m_tag, m_objectID, JDWPTypeEnum.REFERENCE, out refValue))
             {
                 objRef = (JDWPRefValue)refValue;
                 bRet = true;
@@ -269,12 +269,26 @@ namespace VelreNia.JDWP
             if (base.RetrieveInfo(ref msgReader))
             {
                 if (msgReader.ReadData(out m_valueTag) &&
-                   msgReader.ReadData(out m_valueObjID, m_virtualMachine.VMProperties.ObjectIDSize))
+                   msgReader.ReadData(out m_valueObjID, GetValueSize(m_valueTag)))
                 {
                     bRetrieved = true;
                 }
             }
             return bRetrieved;
+        }
+
+        // Size in bytes of a tagged value's data, according to its tag.
+        private int GetValueSize(byte valueTag)
+        {
+            switch ((char)valueTag)
+            {
+                case 'V': return 0;
+                case 'B': case 'Z': return 1;
+                case 'C': case 'S': return 2;
+                case 'F': case 'I': return 4;
+                case 'D': case 'J': return 8;
+                default: return m_virtualMachine.VMProperties.ObjectIDSize;
+            }
         }
     }
 
