@@ -34,7 +34,6 @@ namespace VelreNia.JDWP
         {
             m_id = s_idGen++;
             m_len = 11;
-            m_id = 0;
             m_flags = 0;
             m_cmdSet = cmdSet;
             m_cmd = cmd;
