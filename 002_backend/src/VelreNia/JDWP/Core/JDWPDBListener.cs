@@ -125,7 +125,7 @@ namespace VelreNia.JDWP
                                 // try with each ip until it finds the one that works
                                 foreach (var ipAddress in ipAddressList)
                                 {
-                                    if (ipAddress.AddressFamily == AddressFamily.InterNetwork || ipAddress.AddressFamily == AddressFamily.InterNetworkV6)
+                                    if (_sListener == null && (ipAddress.AddressFamily == AddressFamily.InterNetwork || ipAddress.AddressFamily == AddressFamily.InterNetworkV6))
                                     {
                                         for (int port = StartPort; port <= EndPort; port++)
                                         {
@@ -142,6 +142,7 @@ namespace VelreNia.JDWP
                                             catch (SocketException)
                                             {
                                                 // Failed - Address already being used, try another port
+                                                _sListener = null;
                                             }
                                         }
                                     }
@@ -159,6 +160,9 @@ namespace VelreNia.JDWP
                                 {
                                     _sListener.Stop();
                                 }
+                                _sListener = null;
+                                IsStarted = false;
+                                IsListening = false;
 
                                 Logger.Log(ex, "StartListening");
 
