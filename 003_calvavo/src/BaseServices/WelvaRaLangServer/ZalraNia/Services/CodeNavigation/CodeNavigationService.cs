@@ -80,10 +80,13 @@ namespace ZalraNia.Services.CodeNavigation
                 {
                     if (connectionLost)
                     {
-                        throw new DataExplorerException(DataExplorerExceptionCodes.Error_NotConnectedToOracle,
-                            LocalizedResources.CouldnotFindConnection);
+                        await context.SendExceptionAsync(new DataExplorerException(DataExplorerExceptionCodes.Error_NotConnectedToOracle,
+                            LocalizedResources.CouldnotFindConnection));
                     }
-                    await context.SendResultAsync(sourceSymbols);
+                    else
+                    {
+                        await context.SendResultAsync(sourceSymbols);
+                    }
                 }
             });
 
