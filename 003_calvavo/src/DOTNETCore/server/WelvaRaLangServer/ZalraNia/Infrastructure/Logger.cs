@@ -50,7 +50,7 @@ namespace ZalraNia.Infrastructure
                 {
                     GetWriter(settings.LogFile).WriteLine(text);
                 }
-                catch (IOException)
+                catch (Exception)
                 {
                     // the log must never stop the server
                 }
