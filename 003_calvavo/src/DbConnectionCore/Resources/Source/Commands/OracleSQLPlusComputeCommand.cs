@@ -110,7 +110,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
                         ComputeSpecification oldComputeSpec = oldComputeSpecs.Find(old => { return (old.ColumnName == newComputeSpec.ColumnName && old.BreakColumn == newComputeSpec.BreakColumn); });
                         if (oldComputeSpec != null)
                         {
-                            oldComputeSpecs.Remove(oldComputeSpec);
+                            oldComputeSpecs.RemoveAll(old => Object.ReferenceEquals(old, oldComputeSpec));
                         }
                         oldComputeSpecs.Add(newComputeSpec);
                     }
