@@ -102,6 +102,10 @@ namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
                 pword = promptforParameters.Item2;
                 connectionIdentifier = promptforParameters.Item3;
                 role = promptforParameters.Item4;
+                if (namingOption == OracleConnectCommandMode.None)
+                {
+                    namingOption = promptforParameters.Item5;
+                }
             }
             else if (namingOption == OracleConnectCommandMode.SLASH)
             {
