@@ -548,11 +548,20 @@ namespace Oracle.VsDevTools.ManagedSqlPlus.Commands
             }
             using (System.Data.Common.DbCommand alter = sQLPLUSSession.UilConn.CreateCommand())
             {
+                if (!Regex.IsMatch(user, @"^(""[^""\0]+""|[\w$#]+)$") || !IsQuotable(newPassword) || !IsQuotable(oldPassword))
+                {
+                    throw new OracleSQLPlusException(OracleSQLPlusErrorCode.UNKNOWN_COMMAND_IGNORED, "ERROR:\nInvalid user name or password\n\nPassword unchanged");
+                }
                 alter.CommandText = string.Format("ALTER USER {0} IDENTIFIED BY \"{1}\" REPLACE \"{2}\"", user, newPassword, oldPassword);
                 alter.ExecuteNonQuery();
             }
             sQLPLUSSession.WriteToOutputWindow(iSQLCommand, "Password changed", false, false, false);
             return new OracleSQLPlusResultContainer(iSQLCommand);
+        }
+
+        private static bool IsQuotable(string text)
+        {
+            return text != null && text.IndexOf('"') < 0 && text.IndexOf('\0') < 0;
         }
     }
 }
