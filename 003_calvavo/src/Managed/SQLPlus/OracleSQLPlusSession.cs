@@ -313,6 +313,14 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
             walletLocation = string.IsNullOrEmpty(walletLocation) ? WalletLocation : walletLocation;
             DbConnection connection = Provider.CreateDbProviderConnection(connectionString, tnsAdmin, walletLocation);
             connection.Open();
+            if (!string.IsNullOrEmpty(edition))
+            {
+                using (DbCommand setEdition = connection.CreateCommand())
+                {
+                    setEdition.CommandText = "ALTER SESSION SET EDITION = " + edition;
+                    setEdition.ExecuteNonQuery();
+                }
+            }
             UilConn = connection;
             WatchWarnings();
             TnsAdmin = tnsAdmin;
