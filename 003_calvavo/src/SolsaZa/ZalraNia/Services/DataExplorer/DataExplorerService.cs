@@ -366,6 +366,12 @@ namespace ZalraNia.Services.DataExplorer
                     Infrastructure.Logger.Log(cmdException);
                     connected = false;
                 }
+                catch (Exception ex)
+                {
+                    Infrastructure.Logger.Log("Processing request - failed");
+                    Infrastructure.Logger.Log(ex);
+                    await context.SendExceptionAsync(ex);
+                }
             }
 
             if (!connected)
