@@ -470,6 +470,14 @@ namespace Oracle.VsDevTools
                 {
                     var row = new StringBuilder();
                     int index = 0;
+                    if (showRowNumber)
+                    {
+                        row.Append(string.Format(m_columnsMetadata[0].Format, (i + 1).ToString()));
+                        if (tableToUse.Columns.Count > 0)
+                        {
+                            row.Append(colSeparator);
+                        }
+                    }
                     for (int j = 0; j < tableToUse.Columns.Count; j++)
                     {
                         // Change the index access with calculated one instead of j. 
