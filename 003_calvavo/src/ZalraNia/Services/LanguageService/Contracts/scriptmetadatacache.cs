@@ -28,9 +28,9 @@ namespace ZalraNia.Services.LanguageService.Contracts
         /// </summary>
         private const int MetaDataBuildWaitTime = 300000;
 
-        private readonly object fetchingMetadataLock = new object();
+        private readonly System.Threading.SemaphoreSlim fetchingMetadataLock = new System.Threading.SemaphoreSlim(1, 1);
 
-        private object FetchingMetaDataLock
+        private System.Threading.SemaphoreSlim FetchingMetaDataLock
         {
             get { return fetchingMetadataLock; }
         }
@@ -43,7 +43,7 @@ namespace ZalraNia.Services.LanguageService.Contracts
         public async Task BuildMetaDataForScriptFileAsync(DbConnection dbConn, DbProvider dbProvider, string connectedUser, string docURI,
             ICommunicationManager hostingProviderService)
         {
-            if (System.Threading.Monitor.TryEnter(FetchingMetaDataLock, MetaDataBuildWaitTime))
+            if (await FetchingMetaDataLock.WaitAsync(MetaDataBuildWaitTime))
             {
                 try
                 {
@@ -70,7 +70,7 @@ namespace ZalraNia.Services.LanguageService.Contracts
                 }
                 finally
                 {
-                    System.Threading.Monitor.Exit(FetchingMetaDataLock);
+                    FetchingMetaDataLock.Release();
                 }
             }
         }
