@@ -194,12 +194,12 @@ namespace ZalraNia.Services.Workspace
         }
 
         /// <summary>
-        /// Removes one leading slash (/) or backslash character from the file path.
+        /// On Windows, removes one leading slash (/) or backslash character from the file path.
         /// </summary>
         /// <param name="docPath">The document path to modify.</param>
         private string ReplaceSlashes(string docPath)
         {
-            if (docPath.StartsWith("//") || docPath.StartsWith(@"\\") || docPath.StartsWith("/"))
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) && (docPath.StartsWith("//") || docPath.StartsWith(@"\\") || docPath.StartsWith("/")))
             {
                 docPath = docPath.Substring(1);
             }
