@@ -147,7 +147,7 @@ namespace ZalraNia.Infrastructure
 
                 Logger.Log("Dispatch  : Starting Request processing.");
 
-                messageHandler(request);
+                await (messageHandler(request) ?? Task.CompletedTask);
 
                 Logger.Log("Dispatch  : Finished Request processing.");
             }
