@@ -688,7 +688,7 @@ namespace ZalraNia.Services.LanguageService
                         tempIndex--;
                     }
 
-                    return lstTokens[tempIndex].begin;
+                    return tempIndex >= 0 ? lstTokens[tempIndex].begin : -1;
                 }
             }
 
@@ -752,7 +752,7 @@ namespace ZalraNia.Services.LanguageService
                     {
                         offset = tokenRequest.Column;
                         strText = documentInEditor.FileLines[tokenRequest.Line];
-                        response.CtrlSpaceKeyPressed = strText[tokenRequest.Column - 1].Equals(' ');
+                        response.CtrlSpaceKeyPressed = tokenRequest.Column == 0 || strText[tokenRequest.Column - 1].Equals(' ');
                     }
 
                     if (response.CtrlSpaceKeyPressed == false)
