@@ -151,7 +151,7 @@ namespace ZalraNia.Services.ScriptExecutionService
                 if (existingResult == null)
                 {
                     existingResult = new QueryResult(queryInfo, output);
-                    query.QueryResults = new ConcurrentDictionary<string, QueryResult>();
+                    query.QueryResults = query.QueryResults ?? new ConcurrentDictionary<string, QueryResult>();
                     query.QueryResults.TryAdd(OracleSQLPlusConstants.EMPTYGUID, existingResult);
                 }
 
