@@ -31,7 +31,7 @@ namespace ZalraNia.Services.ConnectionManager
         /// <summary>
         /// A dictionary from ownerUri to DbConnection & ConnectionInfo
         /// </summary>
-        private readonly Dictionary<string, ConnectionInfo> mapOwnerToConnectionPerssitDetails = new Dictionary<string, ConnectionInfo>();
+        private readonly ConcurrentDictionary<string, ConnectionInfo> mapOwnerToConnectionPerssitDetails = new ConcurrentDictionary<string, ConnectionInfo>();
 
         /// <summary>
         /// A dictionary from ownerUri to CancellationTokenSource
@@ -447,7 +447,7 @@ namespace ZalraNia.Services.ConnectionManager
             // Remove the persisted connection details object if it's no longer
             // connected and it's not shared with other editor resources
             if (details.CountDBConnections == 0)
-                mapOwnerToConnectionPerssitDetails.Remove(disconnParams.uri);
+                mapOwnerToConnectionPerssitDetails.TryRemove(disconnParams.uri, out _);
 
             Logger.Log("Disconnect - End disconnecting connection");
 
@@ -1200,7 +1200,14 @@ namespace ZalraNia.Services.ConnectionManager
                 UserIdUsedToConnect = userIdUsedToConnect,
                 ErrorMessage = errorMessage
             };
-            await contextForRequest.SendResultAsync(response);
+            try
+            {
+                await contextForRequest.SendResultAsync(response);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(ex);
+            }
             Logger.Log("GetSchemas Request Processed");
         }
 
@@ -1237,7 +1244,7 @@ namespace ZalraNia.Services.ConnectionManager
                     connDetails.RemoveAllDBConnections();
 
                     // Cleanup the dictionary
-                    mapOwnerToConnectionPerssitDetails.Remove(ownerUri);
+                    mapOwnerToConnectionPerssitDetails.TryRemove(ownerUri, out _);
                 }
             }
             catch (Exception ex)
