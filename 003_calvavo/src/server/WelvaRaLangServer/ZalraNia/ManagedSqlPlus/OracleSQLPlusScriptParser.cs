@@ -575,7 +575,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                             !(temp.Replace("^\\s+", string.Empty).StartsWith("--")))))
                         {
                             bool flag = false;
-                            foreach (char ch in temp)
+                            foreach (char ch in temp.Reverse())
                             {
                                 if (ch.Equals('-') && !flag)
                                 {
@@ -1853,7 +1853,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
                             }
 
                             if ((tokenLower.Equals("head")) &&
-                                (tokens[lastEnd + 1].ToLower(en_US).StartsWith("mark")) && !(((pos + 1) == (tokens.Length - 1))) &&
+                                (tokens[lastEnd + 1].ToLower(en_US).StartsWith("mark")) && ((pos + 1) < (tokens.Length - 1)) &&
                                 !(((tokens[pos + 1].ToLower(en_US).Equals("on")) || (tokens[pos + 1].ToLower(en_US).Equals("off")))
                                  ) //set head mark csv on
                                 )
@@ -3514,7 +3514,7 @@ namespace Oracle.VsDevTools.ManagedSqlPlus
 
                                 innerScope.EndLine = tokens[bodyStart].line + cmd.StartLine;
                                 item = new SymbolInformationResponse() { DisplayName = tokens[startPos].content.ToUpper() + " " + tokens[startPos + 1].content, ObjectName = name, QuoteNeeded = isNameQuoted, ObjectTypeName = sName, LocalObjectType = GetLocalSymbolType(tokens[startPos].content.ToLower()), StartLine = tokens[startPos].line + cmd.StartLine, EndLine = tokens[bodyStart].line + cmd.StartLine, SymbolParams = new List<MethodParam>(paramsList), Scope = scope };
-                                item.DataType = item.LocalObjectType == LocalSymbolType.Function ? paramsList[0].DataType : null;
+                                item.DataType = item.LocalObjectType == LocalSymbolType.Function ? returnType?.DataType : null;
                                 paramsList.Clear();
                                 symbols.Add(item);
                                 startPos = bodyStart + 1;
