@@ -192,7 +192,8 @@ namespace Oracle.Tools.Shared.DataModel
       int lengthToken = tokenName.Length;
       if (lengthToken >= 2 && tokenName[0] == '"' && tokenName[lengthToken - 1] == '"')
       {
-        return string.Compare(tokenName, 1, omoObjectName, 0, lengthToken - 2) == 0;
+        return omoObjectName != null && omoObjectName.Length == lengthToken - 2
+               && string.Compare(tokenName, 1, omoObjectName, 0, lengthToken - 2) == 0;
       }
       return string.Compare(tokenName, omoObjectName) == 0;
     }
