@@ -436,7 +436,7 @@ namespace OracleInternal.StatementsInfo
             {
                 case "'FROM'":
                     {
-                        int pos1 = h.m_vInputPosition + 1;
+                        int pos1 = h.m_vInputPosition >= h.m_vLexerTokens.Count ? h.m_vInputPosition : h.m_vInputPosition + 1;
                         pc.InsertIdentifier(h, pos1++, s_errorInsertIdentifier);
                         if (errorType == ParseErrorType.EndOfText)
                         {
@@ -447,7 +447,7 @@ namespace OracleInternal.StatementsInfo
                 case "','":
                 case "'.'":
                     {
-                        int pos1 = h.m_vInputPosition + 1;
+                        int pos1 = h.m_vInputPosition >= h.m_vLexerTokens.Count ? h.m_vInputPosition : h.m_vInputPosition + 1;
                         pc.InsertIdentifier(h, pos1++, s_errorInsertIdentifier);
                         if (errorType == ParseErrorType.EndOfText)
                         {
@@ -467,7 +467,7 @@ namespace OracleInternal.StatementsInfo
             {
                 case "'GROUP'":
                     {
-                        int pos1 = h.m_vInputPosition + 1;
+                        int pos1 = h.m_vInputPosition >= h.m_vLexerTokens.Count ? h.m_vInputPosition : h.m_vInputPosition + 1;
                         pc.InsertIdentifier(h, pos1++, "BY");
                         if (errorType == ParseErrorType.EndOfText)
                         {
@@ -514,7 +514,7 @@ namespace OracleInternal.StatementsInfo
             {
                 case "'HAVING'":
                     {
-                        int pos1 = h.m_vInputPosition + 1;
+                        int pos1 = h.m_vInputPosition >= h.m_vLexerTokens.Count ? h.m_vInputPosition : h.m_vInputPosition + 1;
                         pc.InsertIdentifier(h, pos1++, s_errorInsertIdentifier);
                         pc.InsertOperation(h, pos1++, "=");
                         pc.InsertIdentifier(h, pos1++, s_errorInsertIdentifier);
@@ -607,7 +607,7 @@ namespace OracleInternal.StatementsInfo
                 case "'ORDER'":
                 case "'SIBLINGS'":
                     {
-                        int pos1 = h.m_vInputPosition + 1;
+                        int pos1 = h.m_vInputPosition >= h.m_vLexerTokens.Count ? h.m_vInputPosition : h.m_vInputPosition + 1;
                         pc.InsertIdentifier(h, pos1++, "BY");
                         if (errorType == ParseErrorType.EndOfText)
                         {
@@ -619,7 +619,7 @@ namespace OracleInternal.StatementsInfo
                 case "','":
                 case "'.'":
                     {
-                        int pos1 = h.m_vInputPosition + 1;
+                        int pos1 = h.m_vInputPosition >= h.m_vLexerTokens.Count ? h.m_vInputPosition : h.m_vInputPosition + 1;
                         pc.InsertIdentifier(h, pos1++, s_errorInsertIdentifier);
                         if (errorType == ParseErrorType.EndOfText)
                         {
@@ -750,7 +750,7 @@ namespace OracleInternal.StatementsInfo
                             }
                         }
 
-                        p = h.m_vInputPosition + 1;
+                        p = h.m_vInputPosition >= h.m_vLexerTokens.Count ? h.m_vInputPosition : h.m_vInputPosition + 1;
                         pc.InsertIdentifier(h, p++, s_errorInsertIdentifier);
                         pc.InsertOperation(h, p++, "=");
                         pc.InsertIdentifier(h, p++, s_errorInsertIdentifier);
