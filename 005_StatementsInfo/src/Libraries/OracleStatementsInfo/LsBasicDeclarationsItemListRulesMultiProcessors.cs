@@ -293,8 +293,6 @@ namespace OracleInternal.StatementsInfo
       OracleMbEarleyParserMultiContext            oCtx,
       int                 ruleMatchPosition)             
     {
-      ParseContext oParseInfo  = ((LsRuleProcessorContext)oCtx).ParseInfo;
-
       OracleMbEarleyRuleMultiProcessorTable oOriginalRuleProcessorTable =
         oCtx.RuleProcessorTable;
 
@@ -312,8 +310,6 @@ namespace OracleInternal.StatementsInfo
         );
 
       oCtx.RuleProcessorTable = oOriginalRuleProcessorTable;
-
-      oParseInfo.CodeBlockItems.Add(vThisModel);
 
       return vThisModel;
     }
