@@ -150,7 +150,7 @@ namespace OracleInternal.StatementsInfo
             List<ParseNode> lUnknownRuleParseRoot = oCtx.CurrentParseNode.Children;
             return new CodeBlockType
             {
-                Identifier = new DeclarationIdentifier() { Owner = lUnknownRuleParseRoot[2].Content(oCtx.Tokens, oCtx.Script), Name = lUnknownRuleParseRoot[4].Content(oCtx.Tokens, oCtx.Script) },
+                Identifier = new DeclarationIdentifier() { Owner = lUnknownRuleParseRoot[1].Content(oCtx.Tokens, oCtx.Script), Name = lUnknownRuleParseRoot[3].Content(oCtx.Tokens, oCtx.Script) },
                 TypeDefintion = lUnknownRuleParseRoot[lUnknownRuleParseRoot.Count - 1].Content(oCtx.Tokens, oCtx.Script),
                 Parent = ((LsRuleProcessorContext)oCtx).ParseInfo.CurrentBlockSubprogram,
             };
@@ -161,7 +161,7 @@ namespace OracleInternal.StatementsInfo
             List<ParseNode> lUnknownRuleParseRoot = oCtx.CurrentParseNode.Children;
             return new CodeBlockType
             {
-                Identifier = new DeclarationIdentifier() { Name = lUnknownRuleParseRoot[2].Content(oCtx.Tokens, oCtx.Script) },
+                Identifier = new DeclarationIdentifier() { Name = lUnknownRuleParseRoot[1].Content(oCtx.Tokens, oCtx.Script) },
                 TypeDefintion = lUnknownRuleParseRoot[lUnknownRuleParseRoot.Count - 1].Content(oCtx.Tokens, oCtx.Script),
                 Parent = ((LsRuleProcessorContext)oCtx).ParseInfo.CurrentBlockSubprogram,
             };
