@@ -231,7 +231,8 @@ namespace OracleInternal.SqlAndPlsqlParser
             }
             m_vRules = rules.ToArray();
             m_vAllSymbols = m_vSymbols.ToArray();
-            m_vStartSymbol = m_vRules[0].m_vHead;
+            m_vStartSymbol = m_vBaseNames.TryGetValue(m_vAllSymbols[m_vRules[0].m_vHead], out string startBase)
+                ? m_vSymbolIndexes[startBase] : m_vRules[0].m_vHead;
             m_vSymbolsFlags = new int[m_vAllSymbols.Length];
             m_vBaseSymbols = new int[m_vAllSymbols.Length];
             m_vSymbolRules = new List<int>[m_vAllSymbols.Length];
