@@ -264,7 +264,7 @@ namespace OracleInternal.StatementsInfo
 
           if (children.Count <= 1)
           {
-            parsedColumn.Name = tokens[subtree.From].m_vContent;
+            parsedColumn.Name = tokens[columnNode.From].m_vContent;
             if (parsedColumn.Name == "_aux_") return null;
           }
           else
