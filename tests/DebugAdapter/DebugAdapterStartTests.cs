@@ -88,6 +88,47 @@ namespace Tests.DebugAdapter
             }
         }
 
+        [Fact]
+        public void Server_LaunchWithoutAFreeJdwpPort_FailsAndTheNextSessionListens()
+        {
+            TcpListener busy = new TcpListener(IPAddress.Loopback, 0);
+            busy.Start();
+            int busyPort = ((IPEndPoint)busy.LocalEndpoint).Port;
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            using (Process adapter = DapTestClient.StartAdapter($"--server={port}"))
+            {
+                try
+                {
+                    foreach (int startPort in new[] { busyPort, 47300 })
+                    {
+                        using (TcpClient tcp = Connect(port))
+                        {
+                            NetworkStream stream = tcp.GetStream();
+                            DapTestClient client = new DapTestClient(stream, stream);
+                            client.Send($"{{\"seq\":2,\"type\":\"request\",\"command\":\"launch\",\"arguments\":{{\"jdwp_address\":\"127.0.0.1\",\"jdwp_startPort\":{startPort},\"jdwp_endPort\":{(startPort == busyPort ? busyPort : startPort + 99)}}}}}");
+                            JObject launch = client.Read();
+                            Assert.Equal(startPort != busyPort, (bool)launch["success"]);
+                            if (startPort != busyPort)
+                            {
+                                Assert.InRange((int)client.Read()["body"]["port"], startPort, startPort + 99);
+                            }
+                            client.Send(Disconnect);
+                            Assert.Equal("disconnect", (string)client.Read()["command"]);
+                        }
+                    }
+                }
+                finally
+                {
+                    adapter.Kill();
+                    busy.Stop();
+                }
+            }
+        }
+
         private static TcpClient Connect(int port)
         {
             DateTime deadline = DateTime.Now.AddSeconds(15);

@@ -214,6 +214,8 @@ namespace Tests.LanguageServer
             Assert.Equal((TokenTerminator.EndWithDOT, "E", OracleSQLPlusStmtSubType.G_S_SELECT, OracleInternal.StatementsInfo.StatementContext.where_clause),
                 ((TokenTerminator)(int)caret["tokenTerminator"], (string)caret["dbFormattedToken2"], (OracleSQLPlusStmtSubType)(int)caret["stmtSubType"], (OracleInternal.StatementsInfo.StatementContext)(int)caret["stmtContext"]));
             Assert.Equal("EMPLOYEES", (string)caret["aliasInfo"]["tableAliases"].Single(a => (string)a["alias"] == "e")["parsedObject"]["dbFormatedName"]);
+            JToken lineStart = (await Send("intelliSense/getTokens", $"{{\"uri\":\"{uri}\",\"line\":1,\"column\":0,\"scriptExecuteParams\":{{\"ownerUri\":\"{uri}\",\"executionMode\":1,\"selection\":{{\"startLine\":1,\"startColumn\":0,\"endLine\":1,\"endColumn\":0}}}}}}", null))[^1].Item2;
+            Assert.True((bool)lineStart["ctrlSpaceKeyPressed"]);
 
             // another language service for the document clears its intellisense; back to Oracle builds it again
             await Send("connection/languageServicechanged", $"{{\"uri\":\"{uri}\",\"language\":\"sql\",\"langServiceChosen\":\"Other\"}}", "textDocument/clearIntelliSenseCache", true);

@@ -270,6 +270,23 @@ namespace Tests.LanguageServer
             Assert.Equal("SP2-0640: Not connected", messages[1]);
             Assert.Equal("Connected.", messages[2]);
             Assert.Equal("HR", client.Data.Single().QueryResult.Rows.Single().First().Value);
+
+            // CONNECT alone asks for the user, then for the password
+            (integrator, client) = Start();
+            var answers = new Queue<string>(new[] { "hr@HRDB", "hr" });
+            client.OnEvent = method => client.Answer = method == "script/userinputRequired" ? answers.Dequeue() : client.Answer;
+            integrator.ExecuteScript("connect", ScriptExecutionRequestSource.ScriptExecution);
+            Assert.Equal("Connected.", client.Messages.Single());
+        }
+
+        [Fact]
+        public void ContinuedLineOfAStatementKeepsItsText()
+        {
+            (OracleSQLPlusIntegrator integrator, RecordingClient client) = Start();
+            integrator.ExecuteScript("begin insert into departments values (80, 'R-D', -\nnull); end;\n/\nselect department_name from departments where department_id = 80;",
+                ScriptExecutionRequestSource.ScriptExecution);
+
+            Assert.Equal("R-D", client.Data.Single().QueryResult.Rows.Single().First().Value);
         }
 
         [Fact]

@@ -39,6 +39,7 @@ namespace Tests.StatementsInfo
             Assert.False(pc.Success);
             Assert.Equal(ParseErrorType.EndOfText, pc.ErrorInfo.ErrorType);
             Assert.Equal(StatementContext.where_clause, pc.ErrorInfo.StatementContext);
+            Assert.True(pc.ErrorInfo.ParseRecovered);
 
             // as the language service sends it: with a ';' the parse recovers and the tree gives the context
             string sql = "SELECT * FROM t x WHERE ;";
