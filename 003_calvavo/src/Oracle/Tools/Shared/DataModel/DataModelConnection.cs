@@ -4,7 +4,7 @@ using Oracle.Management.Omo;
 namespace Oracle.Tools.Shared.DataModel
 {
     /// <summary>
-    /// The data explorer's view of a document's connection (its object listings come with the data explorer, issue 6).
+    /// The data explorer's view of a document's connection (its object listings come with the data explorer).
     /// </summary>
     public partial class DataModelConnection
     {
