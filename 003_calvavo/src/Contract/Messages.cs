@@ -138,20 +138,3 @@ namespace OracleDevTools.ServerContracts
         public string Message { get; set; }
     }
 }
-
-// The server contract areas the communication classes import; only the error event above is used.
-namespace OracleDevTools.ServerContracts.Admin { }
-namespace OracleDevTools.ServerContracts.Connection { }
-namespace OracleDevTools.ServerContracts.DataIO { }
-namespace OracleDevTools.ServerContracts.Documentation { }
-namespace OracleDevTools.ServerContracts.Miscellaneous { }
-namespace OracleDevTools.ServerContracts.OracleDictionary { }
-namespace OracleDevTools.ServerContracts.Package { }
-namespace OracleDevTools.ServerContracts.Reporting { }
-namespace OracleDevTools.ServerContracts.SQLScripts { }
-namespace OracleDevTools.ServerContracts.SessionMgmt { }
-namespace OracleDevTools.ServerContracts.SnippetLibrary { }
-namespace OracleDevTools.ServerContracts.UITracing { }
-namespace OracleDevTools.ServerContracts.Unit_Testing { }
-namespace OracleDevTools.ServerContracts.Web_Based_Reporting { }
-namespace OracleDevTools.ServerComponents { }

@@ -6,20 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using OracleDevTools.ServerContracts;
-using OracleDevTools.ServerContracts.Admin;
-using OracleDevTools.ServerContracts.Connection;
-using OracleDevTools.ServerContracts.DataIO;
-using OracleDevTools.ServerContracts.Documentation;
-using OracleDevTools.ServerContracts.Miscellaneous;
-using OracleDevTools.ServerContracts.OracleDictionary;
-using OracleDevTools.ServerContracts.Package;
-using OracleDevTools.ServerContracts.Reporting;
-using OracleDevTools.ServerContracts.SQLScripts;
-using OracleDevTools.ServerContracts.SessionMgmt;
-using OracleDevTools.ServerContracts.SnippetLibrary;
-using OracleDevTools.ServerContracts.UITracing;
-using OracleDevTools.ServerContracts.Unit_Testing;
-using OracleDevTools.ServerContracts.Web_Based_Reporting;
 using ZalraNia.Contract;
 
 namespace ZalraNia.Infrastructure

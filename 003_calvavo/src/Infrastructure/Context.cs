@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
-using OracleDevTools.ServerComponents;
 using ZalraNia.Contract;
 
 namespace ZalraNia.Infrastructure

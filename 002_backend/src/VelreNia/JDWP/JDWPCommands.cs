@@ -234,7 +234,3 @@ namespace VelreNia.Data.JDWP
         GetValues = VelreNia.JDWP.ObjRefCmdSet.GETVALUES
     }
 }
-
-// Named by the using lines of the PL/SQL value and type classes; nothing of them is used.
-namespace VelreNia.Debug { }
-namespace MiroLin.Shared { }

@@ -2,7 +2,6 @@ namespace VelreNia.JDWP
 {
     using VelreNia.Data;
     using VelreNia.Data.JDWP;
-    using VelreNia.Debug;
 
     internal class JDWPPlsqlNumberValue : JDWPPlsqlValue
     {

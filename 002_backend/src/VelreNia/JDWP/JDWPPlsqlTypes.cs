@@ -1,4 +1,3 @@
-using MiroLin.Shared;
 using System;
 
 namespace VelreNia.JDWP

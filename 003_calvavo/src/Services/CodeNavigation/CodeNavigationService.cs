@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Threading.Tasks;
-using Oracle.ManagedDataAccess.Client;
 using Oracle.Management.Omo;
 using Oracle.Tools.Shared.DataModel;
 using Oracle.VsDevTools.ManagedSqlPlus;

@@ -15,7 +15,6 @@ using ZalraNia.Localization;
 using ZalraNia.Services.ConnectionManager.Contracts;
 using ZalraNia.Services.Workspace;
 using ZalraNia.Utilities;
-using Oracle.Tools.Shared.Connection.Contracts;
 using Oracle.Tools.Shared.DataModel;
 using Oracle.Management.Omo;
 using System.Reflection;

@@ -1,9 +1,5 @@
-using Oracle.VsDevTools.CommonTools;
-using Oracle.VsDevTools.Contracts.VsCodeLanguageServer.DiagnosticRules;
-using Oracle.VsDevTools.SqlParser.VsOracleTypes;
 using ZalraNia.Infrastructure;
 using ZalraNia.ManagedSqlPlus;
-using ZalraNia.Services.CmdLine;
 using ZalraNia.Contract;
 using ZalraNia.Services.ConnectionManager;
 using ZalraNia.Services.ConnectionManager.Contracts;
@@ -11,7 +7,6 @@ using ZalraNia.Services.DataExplorer.Contracts;
 using ZalraNia.Services.LanguageService;
 using ZalraNia.Services.LanguageService.Contracts;
 using ZalraNia.Services.ScriptExecutionService;
-using ZalraNia.Services.ScriptExecutionService.Helpers;
 using ZalraNia.Utilities;
 using System;
 using System.Collections.Concurrent;
@@ -22,9 +17,7 @@ using System.Threading.Tasks;
 using ZalraNia.Services.ScriptExecutionService.Contracts;
 using ZalraNia.Localization;
 using Oracle.Management.Omo;
-using ZalraNia.CmdLine;
 using Oracle.VsDevTools.ManagedSqlPlus;
-using Oracle.VsDevTools.Debugger;
 
 namespace ZalraNia.Services.DataExplorer
 {

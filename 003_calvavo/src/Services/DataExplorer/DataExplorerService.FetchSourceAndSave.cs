@@ -16,12 +16,9 @@ using ZalraNia.Services.Workspace;
 using ZalraNia.ManagedSqlPlus;
 using ZalraNia.Services.LanguageService.Contracts;
 using ZalraNia.Services.LanguageService;
-using ZalraNia.Connection;
 using System.Linq;
 using ZalraNia.Localization;
-using ZalraNia.Services.Common;
 using ZalraNia.Utilities;
-using Oracle.Tools.Shared.Connection.Contracts;
 using System.Text;
 using System.Collections.Concurrent;
 

@@ -1,9 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Oracle.Management.Omo;
-using Oracle.Tools.Scripter;
 using Oracle.Tools.Shared.DataModel;
-using Oracle.Tools.Shared.DataModel.MetadataProviders;
 using ZalraNia.Contract;
 using ZalraNia.Infrastructure;
 using ZalraNia.Localization;

@@ -6,7 +6,6 @@ namespace ZalraNia.Services.LanguageService
     using System.Text.RegularExpressions;
     using Oracle.Tools.Shared.Stackparser;
     using Oracle.VsDevTools.ManagedSqlPlus;
-    using Oracle.VsDevTools.OpsBase;
     using OracleInternal.StatementsInfo;
     using ZalraNia.Infrastructure;
     using ZalraNia.Localization;

@@ -9,10 +9,6 @@ using System.Threading.Tasks;
 using Oracle.Management.Omo;
 using Oracle.Tools.Shared.Intellisense;
 using Oracle.VsDevTools.ManagedSqlPlus;
-using OracleInternal.Config;
-using OracleInternal.IntelliSense;
-using OracleInternal.ParserUtility;
-using OracleInternal.ServiceProvider;
 using OracleInternal.StatementsInfo;
 
 using ZalraNia.Contract;

@@ -22,13 +22,10 @@ using ZalraNia.Services.ScriptExecutionService.Contracts;
 using ZalraNia.Utilities;
 using Oracle.Management.Omo;
 using Oracle.Tools.Shared;
-using Oracle.Tools.Shared.Connection.Contracts;
 using Oracle.Tools.Shared.DataModel;
 using Oracle.Tools.Shared.DescribeCommand;
-using Oracle.Tools.Shared.ManagedSqlPlus;
 using Oracle.Tools.Shared.Stackparser;
 using Oracle.VsDevTools.ManagedSqlPlus;
-using Oracle.Tools.Shared.Connection;
 
 namespace ZalraNia.Services.ScriptExecutionService
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Oracle.Tools.Shared.Connection.Contracts;
 using Oracle.Tools.Shared.DataModel;
 using ZalraNia.Contract;
 

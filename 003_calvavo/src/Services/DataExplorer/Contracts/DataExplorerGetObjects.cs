@@ -1,6 +1,5 @@
 using Oracle.Management.Omo;
 using Oracle.Tools.Shared.DataModel;
-using Oracle.Tools.Shared.Extensions;
 using ZalraNia.Contract;
 using System;
 

@@ -8,7 +8,6 @@ using Oracle.Management.Omo;
 using ZalraNia.Contract;
 using ZalraNia.Infrastructure;
 using ZalraNia.Services.LanguageService.Contracts;
-using Oracle.Tools.Shared.Connection.Contracts;
 
 namespace Oracle.Tools.Shared.Intellisense
 {

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Oracle.Management.Omo;
-using Oracle.Tools.Shared.Connection.Contracts;
 using ZalraNia.Infrastructure;
 using ZalraNia.Utilities;
 using System;

@@ -1,5 +1,4 @@
 using Oracle.Management.Omo;
-using Oracle.Tools.Shared.Connection.Contracts;
 using ZalraNia.Infrastructure;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using System.Collections;
 using Oracle.Management.Omo;
 
 using Oracle.Tools.Shared.QueryContainer;
-using Oracle.Tools.Shared.ManagedSqlPlus;
 using Oracle.VsDevTools.ManagedSqlPlus;
 
 namespace Oracle.Tools.Shared.DataModel

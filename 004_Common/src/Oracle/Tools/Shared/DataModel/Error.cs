@@ -1,7 +1,6 @@
 using System.Data.Common;
 
 using Oracle.Tools.Shared.QueryContainer;
-using Oracle.Tools.Shared.ManagedSqlPlus;
 using Oracle.Management.Omo;
 
 namespace Oracle.Tools.Shared.DataModel

@@ -141,7 +141,3 @@ namespace Oracle.Tools.Shared.DataModel
         Warning
     }
 }
-
-// named by the using lines of OracleDDEXRestriction.cs, Error.cs and CodeObjectUtilities.cs
-namespace Oracle.Tools.Shared.Nodes { }
-namespace Oracle.Tools.Shared.ManagedSqlPlus { }

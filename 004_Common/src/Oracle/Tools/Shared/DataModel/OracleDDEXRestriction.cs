@@ -1,5 +1,4 @@
 using System;
-using Oracle.Tools.Shared.Nodes;
 namespace Oracle.Tools.Shared.DataModel
 {
     /// <summary>

@@ -98,6 +98,3 @@ namespace ZalraNia.Services.ConnectionManager.Contracts
         }
     }
 }
-
-// The library area the connection files import; the storage above is named in ZalraNia.Services.ConnectionManager.Contracts (Query.cs).
-namespace Oracle.Tools.Shared.Connection.Contracts { }
