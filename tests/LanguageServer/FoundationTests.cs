@@ -117,6 +117,11 @@ namespace Tests.LanguageServer
             Assert.Equal("no way", (string)error["error"]["message"]);
             Assert.Null(error["result"]);
 
+            await client.SendAsync("{\"jsonrpc\":\"2.0\",\"id\":\"a2\",\"method\":\"test/fail\",\"params\":\"way\"}");
+            JObject unreadableParams = await client.ReceiveAsync();
+            Assert.Equal("a2", (string)unreadableParams["id"]);
+            Assert.NotNull(unreadableParams["error"]["message"]);
+
             await client.SendAsync("{\"jsonrpc\":\"2.0\",\"id\":");
             JObject readError = await client.ReceiveAsync();
             Assert.Equal("communication/error", (string)readError["method"]);

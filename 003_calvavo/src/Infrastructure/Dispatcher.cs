@@ -208,7 +208,9 @@ namespace ZalraNia.Infrastructure
                 catch (Exception e)
                 {
                     Logger.Log(e);
+                    Task sent = contextObject.SendExceptionAsync(e);
                     Logger.Log("Handler Binder  : Sent Error.");
+                    return sent;
                 }
 
                 return task;
